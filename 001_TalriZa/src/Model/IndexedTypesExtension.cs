@@ -1,0 +1,18 @@
+using TalriZa.Extensions;
+using TalriZa.Portable.I18n;
+using TalriZa.Xamarin.i18n;
+using System.Xml.Serialization;
+
+namespace TalriZa.Model
+{
+    public static class IndexedTypesExtension
+    {
+        /// <summary>
+        /// Reads the IndexedFileAttribute placed on the enum value.
+        /// </summary>
+        public static IndexedFileAttribute GetInfo(this IndexedType enumerationValue)
+        {
+            return EnumExtensions.GetAttribute<IndexedFileAttribute>(enumerationValue);
+        }
+    }
+}

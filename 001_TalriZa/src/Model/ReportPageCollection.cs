@@ -1,0 +1,21 @@
+using System.Drawing.Printing;
+using System.Xml.Serialization;
+using Galtadex.Mobile.Droid;
+using OxyPlot;
+using SQLite;
+using TalriZa;
+using Xamarin.Forms;
+
+namespace TalriZa.Model
+{
+	/// <summary>
+	/// Holds the pages of a custom report, with that report set as the parent of each page.
+	/// </summary>
+	public class ReportPageCollection : ChildItemCollection<CustomReport, ReportPage>
+	{
+		public ReportPageCollection(CustomReport parent)
+			: base(parent)
+		{
+		}
+	}
+}

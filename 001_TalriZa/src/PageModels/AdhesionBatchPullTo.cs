@@ -1,0 +1,18 @@
+using Galtadex.Model;
+using TalriZa.Extensions;
+using TalriZa.Helpers;
+using TalriZa.Localisation;
+using TalriZa.Services;
+using SQLitePCL.pretty;
+
+namespace TalriZa.PageModels
+{
+    /// <summary>
+    /// Target for an adhesion pull. Limit is first, so default(AdhesionBatchPullTo) is Limit.
+    /// </summary>
+    public enum AdhesionBatchPullTo
+    {
+        Limit,
+        Max
+    }
+}

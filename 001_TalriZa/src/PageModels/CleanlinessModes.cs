@@ -1,0 +1,26 @@
+using Galtadex.Model;
+using TalriZa.Enumerations;
+using TalriZa.Extensions;
+using TalriZa.Helpers;
+using TalriZa.Localisation;
+using TalriZa.Services;
+using SQLitePCL.pretty;
+using Xamarin.Forms;
+
+namespace TalriZa.PageModels
+{
+    /// <summary>
+    /// CleanlinessModes
+    /// </summary>
+    public enum CleanlinessModes
+    {
+        /// <summary>
+        /// The normal
+        /// </summary>
+        Normal,
+        /// <summary>
+        /// The bresle
+        /// </summary>
+        Bresle,
+    }
+}

@@ -1,0 +1,19 @@
+using FreshMvvm;
+using TalriZa.Services;
+using TalriZa.Model;
+using TalriZa.Helpers;
+using Galtadex.Mobile;
+using Xamarin.Forms;
+using Xamarin.Forms.GoogleMaps;
+using TalriZa.MVVM;
+using TalriZa.Portable;
+
+namespace TalriZa.PageModels
+{
+    /// <summary>
+    /// Empty parameter type passed when navigating to the licences page; it carries no data.
+    /// </summary>
+    public class LicencesPageModelParameter
+    {
+    }
+}

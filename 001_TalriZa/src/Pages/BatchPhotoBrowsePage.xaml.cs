@@ -1,0 +1,17 @@
+namespace TalriZa.Pages
+{
+	using Galtadex.Mobile;
+	using Galtadex.Mobile.Controls;
+	using TalriZa.PageModels;
+	using Portable.Extensions;
+	using Xamarin.Forms.Xaml;
+
+	public partial class BatchPhotoBrowsePage : FreshBasePage
+	{
+		public BatchPhotoBrowsePage() 
+		{
+			// Builds the photo carousel and delete button declared in the XAML.
+			InitializeComponent();
+		}
+    }
+}

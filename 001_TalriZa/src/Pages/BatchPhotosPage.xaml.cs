@@ -1,0 +1,19 @@
+using Galtadex.Mobile;
+using TalriZa.Converters;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace TalriZa.Pages
+{
+    public partial class BatchPhotosPage : FreshBasePage
+	{
+        public BatchPhotosPage()
+        {
+            GridView?.GetType();
+            ActionButton?.GetType();
+            // Builds the XAML layout; the named GridView and ActionButton fields are assigned only
+            // here.
+            InitializeComponent();
+        }
+    }
+}

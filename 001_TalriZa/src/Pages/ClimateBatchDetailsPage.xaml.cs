@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+
+using Galtadex.Mobile;
+
+namespace TalriZa.Pages
+{
+	public partial class ClimateBatchDetailsPage : FreshBasePage
+	{
+		public ClimateBatchDetailsPage()
+		{
+			// Loads the XAML that runs UpdateBatchNameCommand when name entry completes.
+			InitializeComponent();
+		}
+	}
+}

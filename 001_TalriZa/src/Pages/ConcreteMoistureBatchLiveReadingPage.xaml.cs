@@ -1,0 +1,32 @@
+using Com.OpenXmlVelvoro;
+using TalriZa.ConcreteMoisture;
+using TalriZa.Mobile;
+using TalriZa.Mobile.Pages.Batch.Csv;
+using TalriZa.Models;
+using Galtadex.Driver;
+using Galtadex.Driver.ConcreteMoisture;
+using Galtadex.Driver.ConcreteMoisture.Droid;
+using Galtadex.Mobile;
+using Galtadex.Mobile.Settings;
+using OxyPlot;
+using OxyPlot.Xamarin.Forms;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using static TalriZa.Pages.Batch.ConcreteMoisture.BatchLiveReadingViewModel;
+
+namespace TalriZa.Pages
+{
+	public partial class ConcreteMoistureBatchLiveReadingPage : FreshBasePage
+	{
+		/// <summary>
+		/// Page for live moisture readings during a batch; the layout comes from the paired XAML
+		/// file, so the controls exist only after the constructor runs.
+		/// </summary>
+		public ConcreteMoistureBatchLiveReadingPage()
+		{
+			// Loads the XAML layout; named controls stay null until this call returns, so any
+			// setup that uses them must come after it.
+			InitializeComponent();
+		}
+	}
+}

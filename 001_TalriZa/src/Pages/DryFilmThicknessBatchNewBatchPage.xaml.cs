@@ -1,0 +1,29 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using Galtadex.Mobile;
+using Plugin.Geolocator;
+using Plugin.CurrentActivity;
+using Xamarin.Forms.GoogleMaps;
+using Extensions = TalriZa.Portable.Extensions;
+using Plugin.Geolocator.Abstractions;
+using TalriZa.Controllers;
+using Acr.UserDialogs;
+using TalriZa.Views;
+using TalriZa.Resources;
+
+namespace TalriZa.Pages
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class DryFilmThicknessBatchNewBatchPage : ModalCancelSavePage
+    {
+        /// <summary>
+        /// No BindingContext is set here; Title, both commands and BatchName bind to whatever
+        /// context the page receives.
+        /// </summary>
+        public DryFilmThicknessBatchNewBatchPage()
+        {
+            // Builds the XAML controls, so it must run before anything touches them.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using Galtadex.FileManager;
+using Galtadex.Mobile;
+using TalriZa.Objects;
+using TalriZa.Tabs;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace TalriZa.Pages
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class FilesPage : FreshBasePage
+    {
+        /// <summary>
+        /// Code-behind for the files page; layout and list content come from the XAML markup.
+        /// </summary>
+        public FilesPage()
+        {
+            // Must run first so the XAML-declared elements exist before anything touches them.
+            InitializeComponent();
+        }
+    }
+}

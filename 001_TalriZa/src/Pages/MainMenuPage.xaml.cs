@@ -1,0 +1,15 @@
+using TalriZa.Portable;
+using TalriZa.Portable.Helpers;
+
+using Galtadex.Mobile;
+
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+
+namespace TalriZa.Pages
+{
+    public partial class MainMenuPage : FreshBasePage
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace TalriZa.Pages {
+    
+    public partial class MaterialVelocityBatchNewBatchPage : TalriZa.Pages.ModalCancelSavePage {
+        
+        public MaterialVelocityBatchNewBatchPage() {
+            // Builds the controls, bindings and triggers declared in this page's XAML.
+            this.InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using Galtadex.Mobile;
+using TalriZa.Portable.ViewModels.ReportTemplate;
+using Xamarin.Forms.Xaml;
+
+namespace TalriZa.Pages
+{
+    [XamlFilePath("ReportTemplate/SelectReportTemplatePage.xaml")]
+    public partial class SelectReportTemplatePage : FreshBasePopupPage
+    {
+        public SelectReportTemplatePage()
+            : base()
+        {
+            // Loads the XAML list, whose selection binds two-way to SelectedReportTemplateItem.
+            InitializeComponent();
+        }
+    }
+}

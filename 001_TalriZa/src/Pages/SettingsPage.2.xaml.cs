@@ -1,0 +1,6 @@
+namespace TalriZa.Pages
+{
+    public partial class SettingsPage
+    {
+    }
+}

@@ -1,0 +1,30 @@
+using TalriZa.PageModels;
+using Galtadex.Mobile;
+using Xamarin.Forms;
+
+namespace TalriZa.Pages
+{
+    public partial class SurfaceProfileBatchReadingsPage : FreshBasePage
+    {
+        public SurfaceProfileBatchReadingsPage()
+        {
+            if (ReadingsList is var _)
+            {
+            }
+
+            InitializeComponent();
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+
+            // On screens 320 units wide or less, the statistics text shrinks to size 12 so the
+            // grid fits.
+            if (App.Current.MainPage.Width <= 320)
+            {
+                StatisticsGrid.FontSize = 12;
+            }
+        }
+    }
+}

@@ -1,0 +1,6 @@
+using Google.Apis.Drive.v3.Data;
+using Google.Apis.Drive.v3;
+
+namespace TalriZa.Services
+{
+}

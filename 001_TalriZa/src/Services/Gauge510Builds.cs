@@ -1,0 +1,19 @@
+using TalriZa.Model;
+using TalriZa.Repositories;
+using TalriZa.Repositories.Generic;
+using TalriZa.Repositories.Gauges.Generic;
+using Google.Apis.Drive.v3.Data;
+using Newtonsoft.Json;
+
+namespace TalriZa.Services
+{
+    public enum Gauge510Builds
+    {
+        /// <summary>
+        /// Unknown is 0xffff; a zero-initialised value is neither Unknown nor a build.
+        /// </summary>
+        Unknown = 0xffff,
+        Standard = 26116,
+        Top = 26117
+    }
+}

@@ -1,0 +1,17 @@
+using TalriZa.Model;
+using TalriZa.Repositories;
+using TalriZa.Repositories.Generic;
+using TalriZa.Repositories.Gauges.Generic;
+using Newtonsoft.Json;
+
+namespace TalriZa.Services
+{
+    /// <summary>
+    /// Implicit values: Thickness is 0, so it is also the default.
+    /// </summary>
+    public enum GaugeMTGBatchBatchTypes
+    {
+        Thickness,
+        Velocity
+    }
+}
