@@ -1,7 +1,4 @@
 using System;
-using System.Reactive.Disposables;
-using Android.Bluetooth;
-using Android.Runtime;
 
 namespace TalriZa
 {

@@ -1,4 +1,3 @@
-using TalriZa.Repositories;
 
 namespace Talriza.Helpers
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Android.OS;
 using TalriZa.Helpers;
 using TalriZa.Portable;
 

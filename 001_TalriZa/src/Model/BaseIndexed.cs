@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Serialization;
-using TalriZa.DataRequests;
 using TalriZa.Extensions;
 using TalriZa.Helpers;
 using TalriZa.Model;

@@ -2,8 +2,6 @@ using System.Drawing;
 using TalriZa.Portable.I18n;
 using TalriZa.Xamarin.i18n;
 using TalriZa.Extensions;
-using TalriZa.DataRequests;
-using TalriZa.Model.Runtime;
 using TalriZa.Helpers;
 
 namespace TalriZa.Model

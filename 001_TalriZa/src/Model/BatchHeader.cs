@@ -1,4 +1,3 @@
-using TalriZa.Model.Runtime;
 
 namespace TalriZa.Model
 {

@@ -1,8 +1,6 @@
 using Galtadex.Model;
-using TalriZa.Enumerations;
 using TalriZa.Extensions;
 using TalriZa.Helpers;
-using TalriZa.Interfaces;
 using SQLitePCL.pretty;
 
 namespace TalriZa.Model

@@ -3,7 +3,6 @@ using System.Drawing.Printing;
 using System.Xml.Serialization;
 using Galtadex.Mobile.Droid;
 using OxyPlot;
-using SQLite;
 
 namespace TalriZa.Model
 {

@@ -4,7 +4,6 @@ using System.Drawing.Printing;
 using System.Xml.Serialization;
 using Galtadex.Mobile.Droid;
 using OxyPlot;
-using SQLite;
 using Xamarin.Forms;
 
 namespace TalriZa.Model

@@ -2,7 +2,6 @@ using System.Drawing.Printing;
 using System.Xml.Serialization;
 using Galtadex.Mobile.Droid;
 using OxyPlot;
-using SQLite;
 using TalriZa;
 using Xamarin.Forms;
 

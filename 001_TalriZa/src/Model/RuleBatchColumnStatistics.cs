@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using TalriZa.Extensions;
 using TalriZa.Helpers;
 using TalriZa.Portable;
-using TalriZa.Portable.Controls;
 
 namespace TalriZa.Model {
 	public class RuleBatchColumnStatistics: BatchColumnStatistics {

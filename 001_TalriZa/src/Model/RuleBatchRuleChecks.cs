@@ -1,6 +1,5 @@
 using Galtadex.Model;
 using TalriZa.Extensions;
-using TalriZa.Localisation;
 
 namespace TalriZa.Model
 {

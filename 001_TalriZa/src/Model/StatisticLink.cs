@@ -1,4 +1,3 @@
-using ReportLib;
 using System.Linq;
 
 namespace TalriZa.Model

@@ -9,7 +9,6 @@ using System.Linq;
 using Galtadex.Mobile.Droid;
 using OxyPlot;
 using System.Collections.Generic;
-using SQLite;
 using Xamarin.Forms;
 
 namespace TalriZa.Model

@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using Galtadex.Mobile;
 using TalriZa.Helpers;
 using TalriZa.Extensions;
-using TalriZa.Messages;
 using TalriZa.Portable;
 using TalriZa.Services;
 using Xamarin.Forms;

@@ -1,7 +1,6 @@
 using Galtadex.Model;
 using TalriZa.Extensions;
 using TalriZa.Helpers;
-using TalriZa.Localisation;
 using TalriZa.Services;
 using SQLitePCL.pretty;
 

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using TalriZa.Helpers;
 using FreshMvvm;
-using Splat;
 using Xamarin.Forms;
 using Xamarin.Forms.GoogleMaps;
 using TalriZa.Services;

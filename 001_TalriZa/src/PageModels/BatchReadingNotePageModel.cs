@@ -5,7 +5,6 @@ using TalriZa.Model;
 using TalriZa.Services;
 using Galtadex.Mobile;
 using Xamarin.Forms;
-using Splat;
 
 namespace TalriZa.PageModels
 {

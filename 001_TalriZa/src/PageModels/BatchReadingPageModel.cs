@@ -4,7 +4,6 @@ using TalriZa.Model;
 using TalriZa.Services;
 using Galtadex.Mobile;
 using Xamarin.Forms;
-using Splat;
 using TalriZa.Portable;
 
 namespace TalriZa.PageModels

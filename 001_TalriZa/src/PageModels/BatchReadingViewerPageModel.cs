@@ -5,7 +5,6 @@ using TalriZa.Services;
 using FreshMvvm;
 using Galtadex.Mobile;
 using Xamarin.Forms;
-using Splat;
 using TalriZa.Portable;
 
 namespace TalriZa.PageModels

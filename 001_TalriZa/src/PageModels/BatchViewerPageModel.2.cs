@@ -1,5 +1,3 @@
-using System.Reactive.Disposables;
-using System.Reactive.Linq;
 using TalriZa.Model;
 using TalriZa.Services;
 using Xamarin.Forms;

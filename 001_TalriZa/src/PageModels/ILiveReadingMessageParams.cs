@@ -1,9 +1,6 @@
-using Galtadex.Service;
 using TalriZa.Extensions;
 using TalriZa.Helpers;
 using TalriZa.Model;
-using GalaSoft.MvvmLight.Messaging;
-using TalriZa.Interfaces;
 using SQLitePCL.pretty;
 using System.Collections.Generic;
 using Xamarin.Forms;

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Reactive.Linq;
 using System.Threading.Tasks;
 using TalriZa.Helpers;
 using TalriZa.Model;

@@ -14,7 +14,6 @@ using TalriZa.Helpers;
 using TalriZa.Model;
 using TalriZa.Portable;
 using TalriZa.Services;
-using Plugin.CurrentActivity;
 using Xamarin.Forms;
 
 namespace TalriZa.PageModels

@@ -1,6 +1,5 @@
 using TalriZa.Models;
 using TalriZa.PageModels;
-using TalriZa.Pages.Results;
 using TalriZa.Portable.Helpers;
 using TalriZa.Portable.Services;
 using Galtadex.Mobile;

@@ -1,16 +1,9 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using TalriZa.Classes;
-using TalriZa.Classes.Stats.Interfaces;
 
 using Galtadex.Mobile;
-using Galtadex.Mobile.Classes.Base;
-using Galtadex.Mobile.Classes.Interface;
-using Galtadex.Mobile.Classes.Reports;
 
-using TalriZa.Templates.Property;
-using TalriZa.Templates.Frames;
 
 using Acr.UserDialogs;
 

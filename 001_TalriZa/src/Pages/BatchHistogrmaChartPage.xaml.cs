@@ -1,4 +1,3 @@
-using System.Reactive.Linq;
 using Xamarin.Forms;
 using Galtadex.Mobile;
 using Xamarin.Forms.Xaml;

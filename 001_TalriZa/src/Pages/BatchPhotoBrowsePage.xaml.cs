@@ -1,7 +1,6 @@
 namespace TalriZa.Pages
 {
 	using Galtadex.Mobile;
-	using Galtadex.Mobile.Controls;
 	using TalriZa.PageModels;
 	using Portable.Extensions;
 	using Xamarin.Forms.Xaml;

@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using TalriZa.Logic.Models;
 using TalriZa.Portable.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,18 +1,10 @@
-using Com.OpenXmlVelvoro;
-using TalriZa.ConcreteMoisture;
 using TalriZa.Mobile;
-using TalriZa.Mobile.Pages.Batch.Csv;
 using TalriZa.Models;
-using Galtadex.Driver;
-using Galtadex.Driver.ConcreteMoisture;
-using Galtadex.Driver.ConcreteMoisture.Droid;
 using Galtadex.Mobile;
-using Galtadex.Mobile.Settings;
 using OxyPlot;
 using OxyPlot.Xamarin.Forms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static TalriZa.Pages.Batch.ConcreteMoisture.BatchLiveReadingViewModel;
 
 namespace TalriZa.Pages
 {

@@ -1,5 +1,4 @@
 using TalriZa.Controls;
-using System.Reactive.Linq;
 using TalriZa.Portable;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,7 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Galtadex.Mobile;
-using Galtadex.Portable.Mobile.Extensions;
 using TalriZa.Portable.Extensions;
 
 namespace TalriZa.Pages

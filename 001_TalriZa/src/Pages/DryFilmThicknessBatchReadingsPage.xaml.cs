@@ -4,9 +4,7 @@ using Galtadex.Mobile;
 
 using TalriZa.Helpers;
 using TalriZa.Services;
-using TalriZa.Style;
 using TalriZa.Views;
-using TalriZa.Portable.Metadata;
 using TalriZa.PageModels;
 
 namespace TalriZa.Pages

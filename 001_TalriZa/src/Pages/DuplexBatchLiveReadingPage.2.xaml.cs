@@ -1,7 +1,6 @@
 using TalriZa.PageModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using System.Reactive.Linq;
 using Galtadex.Mobile;
 using TalriZa.Converters;
 

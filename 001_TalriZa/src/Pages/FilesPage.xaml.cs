@@ -1,7 +1,4 @@
-using Galtadex.FileManager;
 using Galtadex.Mobile;
-using TalriZa.Objects;
-using TalriZa.Tabs;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

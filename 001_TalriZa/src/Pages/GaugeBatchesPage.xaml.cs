@@ -8,7 +8,6 @@ using OxyPlot.Xamarin.Forms;
 using Xamarin.Forms.CarouselView;
 using TalriZa;
 using TalriZa.Portable;
-using ZXing.Net.Mobile.Forms;
 using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Series;

@@ -1,4 +1,3 @@
-using System.Reactive.Linq;
 using Galtadex.Mobile;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

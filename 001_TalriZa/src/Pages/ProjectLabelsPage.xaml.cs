@@ -1,6 +1,4 @@
 using Xamarin.Forms;
-using System.Reactive.Subjects;
-using System.Reactive.Linq;
 using TalriZa.ViewModels;
 
 namespace TalriZa.Pages

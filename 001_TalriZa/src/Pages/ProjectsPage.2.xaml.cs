@@ -13,7 +13,6 @@ using System.Threading.Tasks;
 using TalriZa.webservice;
 using TalriZa.Utils;
 using I18NPortable;
-using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using static TalriZa.viewmodels.ProjectsViewModel;

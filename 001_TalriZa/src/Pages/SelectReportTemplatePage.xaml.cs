@@ -1,5 +1,4 @@
 using Galtadex.Mobile;
-using TalriZa.Portable.ViewModels.ReportTemplate;
 using Xamarin.Forms.Xaml;
 
 namespace TalriZa.Pages

@@ -1,5 +1,4 @@
 using Galtadex.Mobile;
-using TalriZa.Portable.PageModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,8 +1,6 @@
-using TalriZa.Portable.Models.Readings.Thickness;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Galtadex.Mobile;
-using TalriZa.Portable.ViewModels.Batch;
 
 namespace TalriZa.Pages
 {

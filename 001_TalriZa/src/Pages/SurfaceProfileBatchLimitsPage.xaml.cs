@@ -1,6 +1,5 @@
 using Galtadex.Mobile;
 using TalriZa.Controls;
-using TalriZa.Portable.ViewModels.Batch;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

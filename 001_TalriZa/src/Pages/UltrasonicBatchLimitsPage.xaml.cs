@@ -1,8 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Galtadex.Mobile;
-using System.Reactive.Disposables;
-using System.Reactive.Linq;
 using Acr.UserDialogs;
 using TalriZa.Portable.Extensions;
 using Xamarin.Forms.PlatformConfiguration;

@@ -1,5 +1,4 @@
 using System;
-using Android.OS;
 using Galtadex.Mobile;
 using TalriZa.Helpers;
 using TalriZa.Model;

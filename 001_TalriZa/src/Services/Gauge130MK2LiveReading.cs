@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using TalriZa.PageModels;
 using TalriZa.Model;
-using System.Neno.BCLExtensions;
 
 namespace TalriZa.Services
 {

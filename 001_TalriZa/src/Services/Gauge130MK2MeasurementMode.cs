@@ -1,12 +1,5 @@
-using Android.Bluetooth;
 using Galtadex.Mobile.Droid;
-using Java.Util;
 using TalriZa.Model;
-using ReactiveSockets;
-using System.Reactive;
-using Java.Interop;
-using System.Reactive.Concurrency;
-using System.Reactive.Linq;
 
 namespace TalriZa.Services
 {

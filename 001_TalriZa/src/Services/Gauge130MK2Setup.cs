@@ -1,10 +1,5 @@
-using Android.Bluetooth;
 using Galtadex.Mobile.Droid;
-using Java.Util;
 using TalriZa.Model;
-using ReactiveSockets;
-using System.Reactive;
-using Java.Interop;
 
 namespace TalriZa.Services
 {

@@ -1,4 +1,3 @@
-using TalriZa.Ext;
 using TalriZa.Model;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using TalriZa.Extensions;
-using TalriZa.Messages;
 using TalriZa.Model;
 using TalriZa.PageModels;
 using System;

@@ -1,7 +1,6 @@
 using TalriZa.Model;
 using System;
 using System.Collections.Generic;
-using System.Reactive.Linq;
 
 namespace TalriZa.Services
 {

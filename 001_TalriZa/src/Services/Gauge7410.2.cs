@@ -1,13 +1,9 @@
-using Android.Bluetooth;
-using TalriZa.Api;
-using TalriZa.Droid.Helpers;
 using TalriZa.Helpers;
 using TalriZa.Model;
 using Galtadex.Mobile;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.IO.Ports;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;

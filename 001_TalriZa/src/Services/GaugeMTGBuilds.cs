@@ -1,7 +1,4 @@
 using TalriZa.Model;
-using TalriZa.Repositories;
-using TalriZa.Repositories.Generic;
-using TalriZa.Repositories.Gauges.Generic;
 using Newtonsoft.Json;
 
 namespace TalriZa.Services

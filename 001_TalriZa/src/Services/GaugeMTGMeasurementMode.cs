@@ -1,8 +1,5 @@
 using Acr.UserDialogs;
 using TalriZa.Model;
-using TalriZa.Repositories;
-using TalriZa.Repositories.Generic;
-using TalriZa.Repositories.Gauges.Generic;
 using Newtonsoft.Json;
 
 namespace TalriZa.Services

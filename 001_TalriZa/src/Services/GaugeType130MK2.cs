@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Java.Util;
 using TalriZa.Model;
 using Galtadex.Mobile.Droid;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Android.OS;
 using TalriZa.Enums;
 using TalriZa.Helpers;
 using TalriZa.Model;

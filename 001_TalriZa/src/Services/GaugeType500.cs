@@ -2,7 +2,6 @@ using System;
 
 using System.Collections.Generic;
 
-using Android.Hardware.Display;
 
 using TalriZa.Model;
 

@@ -1,4 +1,3 @@
-using Galtadex.Mobile.Droid.Services.Gauges;
 using System;
 using System.Collections.Generic;
 using TalriZa.Model;

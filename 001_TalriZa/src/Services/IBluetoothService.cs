@@ -1,5 +1,4 @@
 using TalriZa.MVVM;
-using TalriZa.Views.Screens;
 using System.Threading.Tasks;
 
 namespace TalriZa.Services

@@ -1,5 +1,4 @@
 using TalriZa.MVVM;
-using TalriZa.Repositories.ViewModels;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using TalriZa.Model;

@@ -1,6 +1,4 @@
-using Android.Bluetooth;
 using TalriZa.Helpers;
-using Plugin.CurrentActivity;
 using System;
 using System.Collections.Generic;
 using System.Linq;

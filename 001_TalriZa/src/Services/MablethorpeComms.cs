@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using TalriZa.Resources;
-using Galtadex.Plugin.Services;
 using System.Threading;
 
 namespace TalriZa.Services

@@ -10,7 +10,6 @@ using SharpCompress.Writer;
 using SharpCompress.Common;
 using SharpCompress.Archive;
 using TalriZa.Services;
-using Plugin.CurrentActivity;
 using PdfSharp.Pdf;
 using OxyPlot;
 using PdfSharp.Drawing;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Android.Bluetooth;
-using Android.OS;
 using triaxis.Monads;
 
 namespace triaxis.BluetoothLE
