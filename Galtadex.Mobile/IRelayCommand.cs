@@ -1,0 +1,65 @@
+using System;
+using System.Threading.Tasks;
+using System.Windows.Input;
+
+namespace Galtadex.Mobile
+{
+    public interface IRelayCommand : ICommand
+    {
+        void RaiseCanExecuteChanged();
+    }
+
+    public interface IRelayCommand<T> : IRelayCommand
+    {
+        void Execute(T parameter);
+    }
+
+    /// <summary>
+    /// A command made by a page model's AddCommand or AddAsyncCommand. Can-execute is the function it
+    /// was given (true when there is none). An asynchronous command runs only while its page model is
+    /// processing input, and keeps the page model from processing other input until it completes.
+    /// </summary>
+    internal class RelayCommand : IRelayCommand
+    {
+        private readonly Func<object, Task> _execute;
+        private readonly Func<object, bool> _canExecute;
+        private readonly FreshBasePageModelBase _pageModel;
+
+        public RelayCommand(Func<object, Task> execute, Func<object, bool> canExecute, FreshBasePageModelBase pageModel)
+        {
+            _execute = execute;
+            _canExecute = canExecute;
+            _pageModel = pageModel;
+        }
+
+        public event EventHandler CanExecuteChanged;
+
+        public bool CanExecute(object parameter) => _canExecute == null || _canExecute(parameter);
+
+        public void Execute(object parameter)
+        {
+            if (_pageModel == null)
+            {
+                _execute(parameter);
+            }
+            else
+            {
+                _pageModel.RunCommand(() => _execute(parameter));
+            }
+        }
+
+        public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+    }
+
+    internal class RelayCommand<T> : RelayCommand, IRelayCommand<T>
+    {
+        public RelayCommand(Func<T, Task> execute, Func<T, bool> canExecute, FreshBasePageModelBase pageModel)
+            : base(p => execute(Cast(p)), canExecute == null ? null : (Func<object, bool>)(p => p is T || p == null ? canExecute(Cast(p)) : false), pageModel)
+        {
+        }
+
+        public void Execute(T parameter) => Execute((object)parameter);
+
+        private static T Cast(object parameter) => parameter is T value ? value : default(T);
+    }
+}
