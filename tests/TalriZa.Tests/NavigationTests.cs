@@ -69,13 +69,8 @@ namespace TalriZa.Tests
 
     public class NavigationTests
     {
-        private class TestContext : Android.Content.Context
-        {
-        }
-
         static NavigationTests()
         {
-            Forms.Init(new TestContext(), null);
             FreshIOC.Container.Register<IClock, Clock>();
         }
 
@@ -99,7 +94,7 @@ namespace TalriZa.Tests
             return (StepPageModel)((NavigationPage)top).CurrentPage.BindingContext;
         }
 
-        private static Task OnMainThread(Func<Task> test) => Device.InvokeOnMainThreadAsync(test);
+        private static Task OnMainThread(Func<Task> test) => MainThread.Run(test);
 
         [Fact]
         public Task PushedPageModelIsInitialisedOpenedAndClosedByTheBackButton() => OnMainThread(async () =>

@@ -18,7 +18,7 @@ using TalriZa.Portable.Extensions;
 
 namespace TalriZa.Pages
 {
-	public partial class GaugeBatchesPage : global::TalriZa.Pages.ModalCancelPage
+	public partial class GaugeBatchesPage : global::TalriZa.ModalCancelPage
 	{
 		/// <summary>
 		/// Modal page listing gauge batches; selection state and every command come from the bound

@@ -208,7 +208,7 @@ namespace TalriZa.Pages
             ns79.Add("", "http://xamarin.com/schemas/2014/forms");
             ns79.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
             ns79.Add("converters", "clr-namespace:TalriZa.Converters");
-            ns79.Add("el", "clr-namespace:Galtadex.Mobile;assembly=Xamarin.Forms.Core.UnitTests");
+            ns79.Add("el", "clr-namespace:Galtadex.Mobile;assembly=Galtadex.Mobile");
             ns79.Add("ext", "clr-namespace:TalriZa.Portable.Extensions;assembly=TalriZa.Portable");
             w79.Add(typeof(global::Xamarin.Forms.Xaml.IXamlTypeResolver), new global::Xamarin.Forms.Xaml.Internals.XamlTypeResolver(ns79, typeof(global::TalriZa.Pages.GaugePopupPage).Assembly));
             w79.Add(typeof(global::Xamarin.Forms.Xaml.IXmlLineInfoProvider), new global::Xamarin.Forms.Xaml.Internals.XmlLineInfoProvider(new global::Xamarin.Forms.Xaml.XmlLineInfo(49, 21)));
@@ -231,7 +231,7 @@ namespace TalriZa.Pages
             ns80.Add("", "http://xamarin.com/schemas/2014/forms");
             ns80.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
             ns80.Add("converters", "clr-namespace:TalriZa.Converters");
-            ns80.Add("el", "clr-namespace:Galtadex.Mobile;assembly=Xamarin.Forms.Core.UnitTests");
+            ns80.Add("el", "clr-namespace:Galtadex.Mobile;assembly=Galtadex.Mobile");
             ns80.Add("ext", "clr-namespace:TalriZa.Portable.Extensions;assembly=TalriZa.Portable");
             w80.Add(typeof(global::Xamarin.Forms.Xaml.IXamlTypeResolver), new global::Xamarin.Forms.Xaml.Internals.XamlTypeResolver(ns80, typeof(global::TalriZa.Pages.GaugePopupPage).Assembly));
             w80.Add(typeof(global::Xamarin.Forms.Xaml.IXmlLineInfoProvider), new global::Xamarin.Forms.Xaml.Internals.XmlLineInfoProvider(new global::Xamarin.Forms.Xaml.XmlLineInfo(62, 25)));
@@ -256,7 +256,7 @@ namespace TalriZa.Pages
             ns81.Add("", "http://xamarin.com/schemas/2014/forms");
             ns81.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
             ns81.Add("converters", "clr-namespace:TalriZa.Converters");
-            ns81.Add("el", "clr-namespace:Galtadex.Mobile;assembly=Xamarin.Forms.Core.UnitTests");
+            ns81.Add("el", "clr-namespace:Galtadex.Mobile;assembly=Galtadex.Mobile");
             ns81.Add("ext", "clr-namespace:TalriZa.Portable.Extensions;assembly=TalriZa.Portable");
             w81.Add(typeof(global::Xamarin.Forms.Xaml.IXamlTypeResolver), new global::Xamarin.Forms.Xaml.Internals.XamlTypeResolver(ns81, typeof(global::TalriZa.Pages.GaugePopupPage).Assembly));
             w81.Add(typeof(global::Xamarin.Forms.Xaml.IXmlLineInfoProvider), new global::Xamarin.Forms.Xaml.Internals.XmlLineInfoProvider(new global::Xamarin.Forms.Xaml.XmlLineInfo(75, 25)));
@@ -277,7 +277,7 @@ namespace TalriZa.Pages
             ns82.Add("", "http://xamarin.com/schemas/2014/forms");
             ns82.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
             ns82.Add("converters", "clr-namespace:TalriZa.Converters");
-            ns82.Add("el", "clr-namespace:Galtadex.Mobile;assembly=Xamarin.Forms.Core.UnitTests");
+            ns82.Add("el", "clr-namespace:Galtadex.Mobile;assembly=Galtadex.Mobile");
             ns82.Add("ext", "clr-namespace:TalriZa.Portable.Extensions;assembly=TalriZa.Portable");
             w82.Add(typeof(global::Xamarin.Forms.Xaml.IXamlTypeResolver), new global::Xamarin.Forms.Xaml.Internals.XamlTypeResolver(ns82, typeof(global::TalriZa.Pages.GaugePopupPage).Assembly));
             w82.Add(typeof(global::Xamarin.Forms.Xaml.IXmlLineInfoProvider), new global::Xamarin.Forms.Xaml.Internals.XmlLineInfoProvider(new global::Xamarin.Forms.Xaml.XmlLineInfo(83, 21)));
@@ -300,7 +300,7 @@ namespace TalriZa.Pages
             ns83.Add("", "http://xamarin.com/schemas/2014/forms");
             ns83.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
             ns83.Add("converters", "clr-namespace:TalriZa.Converters");
-            ns83.Add("el", "clr-namespace:Galtadex.Mobile;assembly=Xamarin.Forms.Core.UnitTests");
+            ns83.Add("el", "clr-namespace:Galtadex.Mobile;assembly=Galtadex.Mobile");
             ns83.Add("ext", "clr-namespace:TalriZa.Portable.Extensions;assembly=TalriZa.Portable");
             w83.Add(typeof(global::Xamarin.Forms.Xaml.IXamlTypeResolver), new global::Xamarin.Forms.Xaml.Internals.XamlTypeResolver(ns83, typeof(global::TalriZa.Pages.GaugePopupPage).Assembly));
             w83.Add(typeof(global::Xamarin.Forms.Xaml.IXmlLineInfoProvider), new global::Xamarin.Forms.Xaml.Internals.XmlLineInfoProvider(new global::Xamarin.Forms.Xaml.XmlLineInfo(96, 25)));
@@ -325,7 +325,7 @@ namespace TalriZa.Pages
             ns84.Add("", "http://xamarin.com/schemas/2014/forms");
             ns84.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
             ns84.Add("converters", "clr-namespace:TalriZa.Converters");
-            ns84.Add("el", "clr-namespace:Galtadex.Mobile;assembly=Xamarin.Forms.Core.UnitTests");
+            ns84.Add("el", "clr-namespace:Galtadex.Mobile;assembly=Galtadex.Mobile");
             ns84.Add("ext", "clr-namespace:TalriZa.Portable.Extensions;assembly=TalriZa.Portable");
             w84.Add(typeof(global::Xamarin.Forms.Xaml.IXamlTypeResolver), new global::Xamarin.Forms.Xaml.Internals.XamlTypeResolver(ns84, typeof(global::TalriZa.Pages.GaugePopupPage).Assembly));
             w84.Add(typeof(global::Xamarin.Forms.Xaml.IXmlLineInfoProvider), new global::Xamarin.Forms.Xaml.Internals.XmlLineInfoProvider(new global::Xamarin.Forms.Xaml.XmlLineInfo(109, 25)));
@@ -346,7 +346,7 @@ namespace TalriZa.Pages
             ns85.Add("", "http://xamarin.com/schemas/2014/forms");
             ns85.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
             ns85.Add("converters", "clr-namespace:TalriZa.Converters");
-            ns85.Add("el", "clr-namespace:Galtadex.Mobile;assembly=Xamarin.Forms.Core.UnitTests");
+            ns85.Add("el", "clr-namespace:Galtadex.Mobile;assembly=Galtadex.Mobile");
             ns85.Add("ext", "clr-namespace:TalriZa.Portable.Extensions;assembly=TalriZa.Portable");
             w85.Add(typeof(global::Xamarin.Forms.Xaml.IXamlTypeResolver), new global::Xamarin.Forms.Xaml.Internals.XamlTypeResolver(ns85, typeof(global::TalriZa.Pages.GaugePopupPage).Assembly));
             w85.Add(typeof(global::Xamarin.Forms.Xaml.IXmlLineInfoProvider), new global::Xamarin.Forms.Xaml.Internals.XmlLineInfoProvider(new global::Xamarin.Forms.Xaml.XmlLineInfo(117, 21)));
@@ -369,7 +369,7 @@ namespace TalriZa.Pages
             ns86.Add("", "http://xamarin.com/schemas/2014/forms");
             ns86.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
             ns86.Add("converters", "clr-namespace:TalriZa.Converters");
-            ns86.Add("el", "clr-namespace:Galtadex.Mobile;assembly=Xamarin.Forms.Core.UnitTests");
+            ns86.Add("el", "clr-namespace:Galtadex.Mobile;assembly=Galtadex.Mobile");
             ns86.Add("ext", "clr-namespace:TalriZa.Portable.Extensions;assembly=TalriZa.Portable");
             w86.Add(typeof(global::Xamarin.Forms.Xaml.IXamlTypeResolver), new global::Xamarin.Forms.Xaml.Internals.XamlTypeResolver(ns86, typeof(global::TalriZa.Pages.GaugePopupPage).Assembly));
             w86.Add(typeof(global::Xamarin.Forms.Xaml.IXmlLineInfoProvider), new global::Xamarin.Forms.Xaml.Internals.XmlLineInfoProvider(new global::Xamarin.Forms.Xaml.XmlLineInfo(130, 25)));
@@ -394,7 +394,7 @@ namespace TalriZa.Pages
             ns87.Add("", "http://xamarin.com/schemas/2014/forms");
             ns87.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
             ns87.Add("converters", "clr-namespace:TalriZa.Converters");
-            ns87.Add("el", "clr-namespace:Galtadex.Mobile;assembly=Xamarin.Forms.Core.UnitTests");
+            ns87.Add("el", "clr-namespace:Galtadex.Mobile;assembly=Galtadex.Mobile");
             ns87.Add("ext", "clr-namespace:TalriZa.Portable.Extensions;assembly=TalriZa.Portable");
             w87.Add(typeof(global::Xamarin.Forms.Xaml.IXamlTypeResolver), new global::Xamarin.Forms.Xaml.Internals.XamlTypeResolver(ns87, typeof(global::TalriZa.Pages.GaugePopupPage).Assembly));
             w87.Add(typeof(global::Xamarin.Forms.Xaml.IXmlLineInfoProvider), new global::Xamarin.Forms.Xaml.Internals.XmlLineInfoProvider(new global::Xamarin.Forms.Xaml.XmlLineInfo(143, 25)));
@@ -424,7 +424,7 @@ namespace TalriZa.Pages
             ns88.Add("", "http://xamarin.com/schemas/2014/forms");
             ns88.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
             ns88.Add("converters", "clr-namespace:TalriZa.Converters");
-            ns88.Add("el", "clr-namespace:Galtadex.Mobile;assembly=Xamarin.Forms.Core.UnitTests");
+            ns88.Add("el", "clr-namespace:Galtadex.Mobile;assembly=Galtadex.Mobile");
             ns88.Add("ext", "clr-namespace:TalriZa.Portable.Extensions;assembly=TalriZa.Portable");
             w88.Add(typeof(global::Xamarin.Forms.Xaml.IXamlTypeResolver), new global::Xamarin.Forms.Xaml.Internals.XamlTypeResolver(ns88, typeof(global::TalriZa.Pages.GaugePopupPage).Assembly));
             w88.Add(typeof(global::Xamarin.Forms.Xaml.IXmlLineInfoProvider), new global::Xamarin.Forms.Xaml.Internals.XmlLineInfoProvider(new global::Xamarin.Forms.Xaml.XmlLineInfo(163, 25)));
@@ -449,7 +449,7 @@ namespace TalriZa.Pages
             ns89.Add("", "http://xamarin.com/schemas/2014/forms");
             ns89.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
             ns89.Add("converters", "clr-namespace:TalriZa.Converters");
-            ns89.Add("el", "clr-namespace:Galtadex.Mobile;assembly=Xamarin.Forms.Core.UnitTests");
+            ns89.Add("el", "clr-namespace:Galtadex.Mobile;assembly=Galtadex.Mobile");
             ns89.Add("ext", "clr-namespace:TalriZa.Portable.Extensions;assembly=TalriZa.Portable");
             w89.Add(typeof(global::Xamarin.Forms.Xaml.IXamlTypeResolver), new global::Xamarin.Forms.Xaml.Internals.XamlTypeResolver(ns89, typeof(global::TalriZa.Pages.GaugePopupPage).Assembly));
             w89.Add(typeof(global::Xamarin.Forms.Xaml.IXmlLineInfoProvider), new global::Xamarin.Forms.Xaml.Internals.XmlLineInfoProvider(new global::Xamarin.Forms.Xaml.XmlLineInfo(176, 25)));
@@ -479,7 +479,7 @@ namespace TalriZa.Pages
             ns90.Add("", "http://xamarin.com/schemas/2014/forms");
             ns90.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
             ns90.Add("converters", "clr-namespace:TalriZa.Converters");
-            ns90.Add("el", "clr-namespace:Galtadex.Mobile;assembly=Xamarin.Forms.Core.UnitTests");
+            ns90.Add("el", "clr-namespace:Galtadex.Mobile;assembly=Galtadex.Mobile");
             ns90.Add("ext", "clr-namespace:TalriZa.Portable.Extensions;assembly=TalriZa.Portable");
             w90.Add(typeof(global::Xamarin.Forms.Xaml.IXamlTypeResolver), new global::Xamarin.Forms.Xaml.Internals.XamlTypeResolver(ns90, typeof(global::TalriZa.Pages.GaugePopupPage).Assembly));
             w90.Add(typeof(global::Xamarin.Forms.Xaml.IXmlLineInfoProvider), new global::Xamarin.Forms.Xaml.Internals.XmlLineInfoProvider(new global::Xamarin.Forms.Xaml.XmlLineInfo(196, 25)));
@@ -504,7 +504,7 @@ namespace TalriZa.Pages
             ns91.Add("", "http://xamarin.com/schemas/2014/forms");
             ns91.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
             ns91.Add("converters", "clr-namespace:TalriZa.Converters");
-            ns91.Add("el", "clr-namespace:Galtadex.Mobile;assembly=Xamarin.Forms.Core.UnitTests");
+            ns91.Add("el", "clr-namespace:Galtadex.Mobile;assembly=Galtadex.Mobile");
             ns91.Add("ext", "clr-namespace:TalriZa.Portable.Extensions;assembly=TalriZa.Portable");
             w91.Add(typeof(global::Xamarin.Forms.Xaml.IXamlTypeResolver), new global::Xamarin.Forms.Xaml.Internals.XamlTypeResolver(ns91, typeof(global::TalriZa.Pages.GaugePopupPage).Assembly));
             w91.Add(typeof(global::Xamarin.Forms.Xaml.IXmlLineInfoProvider), new global::Xamarin.Forms.Xaml.Internals.XmlLineInfoProvider(new global::Xamarin.Forms.Xaml.XmlLineInfo(209, 25)));
@@ -525,7 +525,7 @@ namespace TalriZa.Pages
             ns92.Add("", "http://xamarin.com/schemas/2014/forms");
             ns92.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
             ns92.Add("converters", "clr-namespace:TalriZa.Converters");
-            ns92.Add("el", "clr-namespace:Galtadex.Mobile;assembly=Xamarin.Forms.Core.UnitTests");
+            ns92.Add("el", "clr-namespace:Galtadex.Mobile;assembly=Galtadex.Mobile");
             ns92.Add("ext", "clr-namespace:TalriZa.Portable.Extensions;assembly=TalriZa.Portable");
             w92.Add(typeof(global::Xamarin.Forms.Xaml.IXamlTypeResolver), new global::Xamarin.Forms.Xaml.Internals.XamlTypeResolver(ns92, typeof(global::TalriZa.Pages.GaugePopupPage).Assembly));
             w92.Add(typeof(global::Xamarin.Forms.Xaml.IXmlLineInfoProvider), new global::Xamarin.Forms.Xaml.Internals.XmlLineInfoProvider(new global::Xamarin.Forms.Xaml.XmlLineInfo(218, 21)));
@@ -548,7 +548,7 @@ namespace TalriZa.Pages
             ns93.Add("", "http://xamarin.com/schemas/2014/forms");
             ns93.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
             ns93.Add("converters", "clr-namespace:TalriZa.Converters");
-            ns93.Add("el", "clr-namespace:Galtadex.Mobile;assembly=Xamarin.Forms.Core.UnitTests");
+            ns93.Add("el", "clr-namespace:Galtadex.Mobile;assembly=Galtadex.Mobile");
             ns93.Add("ext", "clr-namespace:TalriZa.Portable.Extensions;assembly=TalriZa.Portable");
             w93.Add(typeof(global::Xamarin.Forms.Xaml.IXamlTypeResolver), new global::Xamarin.Forms.Xaml.Internals.XamlTypeResolver(ns93, typeof(global::TalriZa.Pages.GaugePopupPage).Assembly));
             w93.Add(typeof(global::Xamarin.Forms.Xaml.IXmlLineInfoProvider), new global::Xamarin.Forms.Xaml.Internals.XmlLineInfoProvider(new global::Xamarin.Forms.Xaml.XmlLineInfo(231, 25)));
@@ -573,7 +573,7 @@ namespace TalriZa.Pages
             ns94.Add("", "http://xamarin.com/schemas/2014/forms");
             ns94.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
             ns94.Add("converters", "clr-namespace:TalriZa.Converters");
-            ns94.Add("el", "clr-namespace:Galtadex.Mobile;assembly=Xamarin.Forms.Core.UnitTests");
+            ns94.Add("el", "clr-namespace:Galtadex.Mobile;assembly=Galtadex.Mobile");
             ns94.Add("ext", "clr-namespace:TalriZa.Portable.Extensions;assembly=TalriZa.Portable");
             w94.Add(typeof(global::Xamarin.Forms.Xaml.IXamlTypeResolver), new global::Xamarin.Forms.Xaml.Internals.XamlTypeResolver(ns94, typeof(global::TalriZa.Pages.GaugePopupPage).Assembly));
             w94.Add(typeof(global::Xamarin.Forms.Xaml.IXmlLineInfoProvider), new global::Xamarin.Forms.Xaml.Internals.XmlLineInfoProvider(new global::Xamarin.Forms.Xaml.XmlLineInfo(244, 25)));
@@ -600,7 +600,7 @@ namespace TalriZa.Pages
             ns95.Add("", "http://xamarin.com/schemas/2014/forms");
             ns95.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
             ns95.Add("converters", "clr-namespace:TalriZa.Converters");
-            ns95.Add("el", "clr-namespace:Galtadex.Mobile;assembly=Xamarin.Forms.Core.UnitTests");
+            ns95.Add("el", "clr-namespace:Galtadex.Mobile;assembly=Galtadex.Mobile");
             ns95.Add("ext", "clr-namespace:TalriZa.Portable.Extensions;assembly=TalriZa.Portable");
             w95.Add(typeof(global::Xamarin.Forms.Xaml.IXamlTypeResolver), new global::Xamarin.Forms.Xaml.Internals.XamlTypeResolver(ns95, typeof(global::TalriZa.Pages.GaugePopupPage).Assembly));
             w95.Add(typeof(global::Xamarin.Forms.Xaml.IXmlLineInfoProvider), new global::Xamarin.Forms.Xaml.Internals.XmlLineInfoProvider(new global::Xamarin.Forms.Xaml.XmlLineInfo(262, 17)));
@@ -614,7 +614,7 @@ namespace TalriZa.Pages
             ns96.Add("", "http://xamarin.com/schemas/2014/forms");
             ns96.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
             ns96.Add("converters", "clr-namespace:TalriZa.Converters");
-            ns96.Add("el", "clr-namespace:Galtadex.Mobile;assembly=Xamarin.Forms.Core.UnitTests");
+            ns96.Add("el", "clr-namespace:Galtadex.Mobile;assembly=Galtadex.Mobile");
             ns96.Add("ext", "clr-namespace:TalriZa.Portable.Extensions;assembly=TalriZa.Portable");
             w96.Add(typeof(global::Xamarin.Forms.Xaml.IXamlTypeResolver), new global::Xamarin.Forms.Xaml.Internals.XamlTypeResolver(ns96, typeof(global::TalriZa.Pages.GaugePopupPage).Assembly));
             w96.Add(typeof(global::Xamarin.Forms.Xaml.IXmlLineInfoProvider), new global::Xamarin.Forms.Xaml.Internals.XmlLineInfoProvider(new global::Xamarin.Forms.Xaml.XmlLineInfo(263, 17)));
@@ -628,7 +628,7 @@ namespace TalriZa.Pages
             ns97.Add("", "http://xamarin.com/schemas/2014/forms");
             ns97.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
             ns97.Add("converters", "clr-namespace:TalriZa.Converters");
-            ns97.Add("el", "clr-namespace:Galtadex.Mobile;assembly=Xamarin.Forms.Core.UnitTests");
+            ns97.Add("el", "clr-namespace:Galtadex.Mobile;assembly=Galtadex.Mobile");
             ns97.Add("ext", "clr-namespace:TalriZa.Portable.Extensions;assembly=TalriZa.Portable");
             w97.Add(typeof(global::Xamarin.Forms.Xaml.IXamlTypeResolver), new global::Xamarin.Forms.Xaml.Internals.XamlTypeResolver(ns97, typeof(global::TalriZa.Pages.GaugePopupPage).Assembly));
             w97.Add(typeof(global::Xamarin.Forms.Xaml.IXmlLineInfoProvider), new global::Xamarin.Forms.Xaml.Internals.XmlLineInfoProvider(new global::Xamarin.Forms.Xaml.XmlLineInfo(264, 17)));
