@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Newtonsoft.Json;
+using TalriZa.Portable.Extensions;
 
 namespace TalriZa.Extensions
 {
@@ -28,11 +29,12 @@ namespace TalriZa.Extensions
         }
 
         /// <summary>
-        /// The member's Description, or its name when it has none.
+        /// The text of the resource the member's Description names (the member's name when it has
+        /// none); a name with no resource is shown as it is.
         /// </summary>
         public static string GetDescription(this Enum value)
         {
-            return GetAttribute<DescriptionAttribute>(value)?.Description ?? value.ToString();
+            return (GetAttribute<DescriptionAttribute>(value)?.Description ?? value.ToString()).Translate();
         }
 
         /// <summary>

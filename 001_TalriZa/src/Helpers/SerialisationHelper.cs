@@ -11,9 +11,10 @@ using System.Xml;
 
 using System.Xml.Serialization;
 
-using SharpCompress.Compressor;
+using SharpCompress.Compressors;
 
-using SharpCompress.Compressor.Deflate;
+using SharpCompress.Compressors.Deflate;
+using SharpCompress.IO;
 
 #endregion
 
@@ -159,7 +160,7 @@ namespace TalriZa.Helpers
         {
             MemoryStream result = new MemoryStream();
 
-            using (DeflateStream ds = new DeflateStream(result, CompressionMode.Compress, CompressionLevel.Level6, true))
+            using (DeflateStream ds = new DeflateStream(NonDisposingStream.Create(result, false), CompressionMode.Compress, CompressionLevel.Level6))
             {
                 XmlSerializer serializer = new XmlSerializer(objectToSerialise.GetType());
 

@@ -505,7 +505,7 @@ namespace TalriZa.Model {
 			_adhesionData.Data.PlotCount = (ushort)data.Length;
 		}
 		public override void SetRaw (int index, ISQLiteValue data) {
-			var arr = data.ToBlob ();
+			var arr = data.ToBlob ().ToArray ();
 			var pinnedData = System.Runtime.InteropServices.GCHandle.Alloc (arr, System.Runtime.InteropServices.GCHandleType.Pinned);
 			var pinnedPtr = pinnedData.AddrOfPinnedObject ();
 			_adhesionData.Data = (AdhesionData)Marshal.PtrToStructure (pinnedPtr, typeof (AdhesionData));

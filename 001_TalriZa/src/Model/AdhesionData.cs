@@ -71,7 +71,8 @@ public enum AdhesionBatchSkirtType : byte { [Description ( "SkirtTypeThin14Point
     /// Enum for layer 0 types
     /// </summary>
     public enum AdhesionBatchLayer0 : byte { 
-        AdhesiveNone, 
+        None = 0,
+        AdhesiveNone = 0, 
         AdhesiveAB, AdhesiveBC, AdhesiveCD, AdhesiveDE, AdhesiveEF, AdhesiveY, AdhesiveYZ, 
         CohesiveNone, 
         CohesiveA, CohesiveB, CohesiveC, CohesiveD, CohesiveE, CohesiveF, CohesiveY 
@@ -82,7 +83,8 @@ public enum AdhesionBatchSkirtType : byte { [Description ( "SkirtTypeThin14Point
     /// </summary>
     public enum AdhesionBatchLayer1 : byte
     {
-        CohesiveNone,
+        None = 0,
+        CohesiveNone = 0,
         CohesiveA, CohesiveB, CohesiveC, CohesiveD, CohesiveE, CohesiveF, CohesiveY,
         AdhesiveNone,
         AdhesiveAB, AdhesiveBC, AdhesiveCD, AdhesiveDE, AdhesiveEF, AdhesiveY, AdhesiveYZ

@@ -3,7 +3,6 @@ using System.Xml.Serialization;
 using TalriZa.Extensions;
 using TalriZa.Helpers;
 using TalriZa.Model;
-using TalriZa.Portable.I18n;
 
 namespace TalriZa.Model
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
+using System.Drawing;
 
 namespace TalriZa.Model
 {
@@ -69,7 +70,7 @@ namespace TalriZa.Model
             return "";
         }
 
-        public virtual string GetValue(ReportPage page, bool showUnits, bool showIndicator)
+        public virtual string GetValue(ReportPage page, bool showUnits = false, bool showIndicator = false)
         {
             return "";
         }

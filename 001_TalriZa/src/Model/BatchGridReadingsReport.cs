@@ -1,6 +1,4 @@
 using System.Drawing;
-using TalriZa.Portable.I18n;
-using TalriZa.Xamarin.i18n;
 using TalriZa.Extensions;
 using TalriZa.Helpers;
 

@@ -1,4 +1,4 @@
-using OxyPlot.Xamarin.Forms;
+using System.Drawing;
 
 namespace TalriZa.Model
 {
@@ -122,7 +122,7 @@ namespace TalriZa.Model
                 Height = 10,
                 HorizontalAnchor = HorizontalAnchors.Left,
                 VerticalAnchor = VerticalAnchors.Bottom,
-                LineAlignment = OxyPlot.StringAlignment.Far,
+                LineAlignment = StringAlignment.Far,
                 Text = TalriZa.Portable.AppResources.PoweredByGaltadex,
                 FontSize = 7
             };
@@ -134,8 +134,8 @@ namespace TalriZa.Model
                 Height = 10,
                 HorizontalAnchor = HorizontalAnchors.Center,
                 VerticalAnchor = VerticalAnchors.Bottom,
-                Alignment = OxyPlot.StringAlignment.Center,
-                LineAlignment = OxyPlot.StringAlignment.Far,
+                Alignment = StringAlignment.Center,
+                LineAlignment = StringAlignment.Far,
                 Text = TalriZa.Portable.AppResources.WebAddress
             };
             // The logo sits in the right half: X is Width/2 and its width stops 10 short of the

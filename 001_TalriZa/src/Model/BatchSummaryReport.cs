@@ -5,6 +5,7 @@ using System.Linq;
 using OxyPlot;
 
 using TalriZa.Portable;
+using TalriZa.Portable.Helpers;
 
 namespace TalriZa.Model
 {

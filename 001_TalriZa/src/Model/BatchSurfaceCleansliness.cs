@@ -1,4 +1,3 @@
-using Galtadex.Model;
 using TalriZa.Extensions;
 using TalriZa.Helpers;
 using SQLitePCL.pretty;
@@ -24,6 +23,7 @@ namespace TalriZa.Model
         /// </summary>
         [Description(nameof(Bresle))]
         Bresle = 1,
+        BlastCleanliness = Normal,
         #endregion
     }
     #endregion
@@ -46,6 +46,7 @@ namespace TalriZa.Model
         /// </summary>
         [Description(nameof(Rough))]
         Rough = 1,
+        ADD_3_MICRONS = Rough,
         #endregion
     }
     #endregion

@@ -1,5 +1,6 @@
 using System;
 using System.Xml.Serialization;
+using System.Drawing;
 
 namespace TalriZa.Model
 {

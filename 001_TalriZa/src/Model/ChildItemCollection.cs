@@ -106,6 +106,24 @@ namespace TalriZa.Model
             return result;
         }
 
+        /// <summary>
+        /// Removes every item that matches, clearing their Parent as Remove does.
+        /// </summary>
+        public int RemoveAll(System.Predicate<T> match)
+        {
+            var removed = 0;
+            for (var i = _collection.Count - 1; i >= 0; i--)
+            {
+                if (match(_collection[i]))
+                {
+                    RemoveAt(i);
+                    removed++;
+                }
+            }
+
+            return removed;
+        }
+
         public void RemoveAt(int index)
         {
             var oldValue = _collection[index];

@@ -33,6 +33,11 @@ namespace TalriZa.Model
         public const string MinimumTalriZa2033 = "2.0.33";
 
         /// <summary>
+        /// The side of the square that collect item positions are given in.
+        /// </summary>
+        public const int ImageSize = 1000;
+
+        /// <summary>
         /// One column by default; ReadingColumns and Limit are separate arrays and are not kept to
         /// the same length here.
         /// </summary>

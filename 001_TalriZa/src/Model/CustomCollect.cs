@@ -1,4 +1,3 @@
-using TalriZa.Common;
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;

@@ -9,7 +9,7 @@ using TalriZa.Helpers;
 using TalriZa.Portable;
 using TalriZa.Portable.Helpers;
 using OxyPlot;
-using OxyPlot.Xamarin.Forms;
+using System.Drawing;
 
 namespace TalriZa.Model
 {

@@ -1,7 +1,6 @@
 using System.Drawing;
 using System.Drawing.Printing;
 using System.Xml.Serialization;
-using Galtadex.Mobile.Droid;
 using OxyPlot;
 
 namespace TalriZa.Model

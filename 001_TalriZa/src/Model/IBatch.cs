@@ -7,6 +7,7 @@ namespace TalriZa.Model
     /// </summary>
     public enum DetailRows : int
     {
+        StartBatchInformation = 100,
         ProjectName = 100,
         BatchName = 101,
         ProjectPath = 102,
@@ -27,6 +28,7 @@ namespace TalriZa.Model
         BatchLabelFour = 117,
         BatchLabelFive = 118,
         UpdateDate = 119,
+        EndBatchInformation = 120,
 
         RuleCheckMethod = 201,
         ProbeType = 202,
@@ -135,6 +137,7 @@ namespace TalriZa.Model
         Left = 1,
         Right = 2,
         Top = 4,
-        Bottom = 8
+        Bottom = 8,
+        All = Left | Right | Top | Bottom
     }
 }

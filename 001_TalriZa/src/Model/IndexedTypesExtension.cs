@@ -1,6 +1,4 @@
 using TalriZa.Extensions;
-using TalriZa.Portable.I18n;
-using TalriZa.Xamarin.i18n;
 using System.Xml.Serialization;
 
 namespace TalriZa.Model

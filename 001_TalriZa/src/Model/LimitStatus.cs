@@ -10,5 +10,9 @@ namespace TalriZa.Model
         WithinSpecification,
         AboveSpecification,
         BelowSpecification,
+        NotSet = Default,
+        InSpecification = WithinSpecification,
+        UpperLimitReached = AboveSpecification,
+        LowerLimitReached = BelowSpecification,
     }
 }

@@ -1,4 +1,5 @@
 using TalriZa.Portable;
+using TalriZa.Portable.Helpers;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -625,7 +626,7 @@ namespace TalriZa.Model
             signature.Y = CurrentPage.Size.Height - 15;
             signature.Width = 40;
             signature.Height = 0;
-            signature.LineColor = Portable.XmlColor.FromRgb(200, 200, 200);
+            signature.LineColor = XmlColor.FromRgb(200, 200, 200);
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using OxyPlot;
+using System.Drawing;
 
 namespace TalriZa.Model
 {

@@ -3,7 +3,6 @@ using System;
 using System.Drawing.Printing;
 using System.Xml.Serialization;
 using System.Linq;
-using Galtadex.Mobile.Droid;
 using OxyPlot;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,4 +1,5 @@
 using OxyPlot;
+using System.Drawing;
 
 namespace TalriZa.Model
 {
@@ -25,6 +26,11 @@ namespace TalriZa.Model
         public static OxyRect ToOxyRect(this RectangleF rectangle)
         {
             return new OxyRect(rectangle.Left, rectangle.Top, rectangle.Width, rectangle.Height);
+        }
+
+        public static OxyColor ToOxyColor(this Color color)
+        {
+            return OxyColor.FromArgb(color.A, color.R, color.G, color.B);
         }
 
         /// <summary>

@@ -1,6 +1,4 @@
 using TalriZa.Helpers;
-using Galtadex.Helpers;
-using Galtadex.Mobile.Model;
 using OxyPlot;
 using System.Globalization;
 using System.Xml;

@@ -4,11 +4,9 @@ using System.Drawing;
 using System.Linq;
 using OxyPlot;
 using OxyPlot.Series;
-using Galtadex.Core.Resources;
 using OxyPlot.Axes;
 using System.Xml.Serialization;
 using Device = Xamarin.Forms.Device;
-using Galtadex.Mobile.Droid.Extensions;
 
 namespace TalriZa.Model
 {

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using OxyPlot;
 using TalriZa.Portable;
-using TalriZa.Portable.Services;
-using OxyPlot.Xamarin.Forms;
 using System.Globalization;
 
 namespace TalriZa.Model
@@ -47,7 +45,7 @@ namespace TalriZa.Model
 
 			var r = GetNormalizedRectangle(Rectangle);
 
-			if (Parent.ParentReport.ViewMode == ReportViewModesEnum.Prepare)
+			if (Parent.ParentReport.ViewMode == ViewModes.Viewing)
 			{
 				// In prepare mode, the box is only shown as an editable area. The check mark is
 				// drawn in other modes.

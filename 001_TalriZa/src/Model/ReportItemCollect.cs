@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Galtadex.Mobile.Shared;
+using System.Drawing;
 
 namespace TalriZa.Model
 {

@@ -195,32 +195,32 @@ public class ReportItemCollectReadingTable : ReportItemBase
                     StringAlignment.Center, StringAlignment.Center, 1, 1,
                     null, Borders.Left | Borders.Right | Borders.Top | Borders.Bottom,
                     false, null, null, false,
-                    new FontInfo() { FontSize = 12, FontStyle = OxyPlot.FontStyle.Bold});
+                    new FontInfo() { FontSize = 12, FontStyle = TalriZa.FontStyle.Bold});
                 painter.Cells[new CellLocation(0, 1)] = new CellDetails(AppResources.ReadingCount,
                     StringAlignment.Center, StringAlignment.Near, 1, 1,
                     null, Borders.Left | Borders.Right | Borders.Top | Borders.Bottom,
                     false, null, null, false,
-                    new FontInfo() { FontSize = 12, FontStyle = OxyPlot.FontStyle.Bold});
+                    new FontInfo() { FontSize = 12, FontStyle = TalriZa.FontStyle.Bold});
                 painter.Cells[new CellLocation(0, 2)] = new CellDetails(AppResources.Mean,
                     StringAlignment.Center, StringAlignment.Center, 1, 1,
                     null, Borders.Left | Borders.Right | Borders.Top | Borders.Bottom,
                     false, null, null, false,
-                    new FontInfo() { FontSize = 12, FontStyle = OxyPlot.FontStyle.Bold});
+                    new FontInfo() { FontSize = 12, FontStyle = TalriZa.FontStyle.Bold});
                 painter.Cells[new CellLocation(0, 3)] = new CellDetails(AppResources.StandardDeviation,
                     StringAlignment.Center, StringAlignment.Near, 1, 1,
                     null, Borders.Left | Borders.Right | Borders.Top | Borders.Bottom,
                     false, null, null, false,
-                    new FontInfo() { FontSize = 12, FontStyle = OxyPlot.FontStyle.Bold});
+                    new FontInfo() { FontSize = 12, FontStyle = TalriZa.FontStyle.Bold});
                 painter.Cells[new CellLocation(0, 4)] = new CellDetails(AppResources.Maximum,
                     StringAlignment.Center, StringAlignment.Near, 1, 1,
                     null, Borders.Left | Borders.Right | Borders.Top | Borders.Bottom,
                     false, null, null, false,
-                    new FontInfo() { FontSize = 12, FontStyle = OxyPlot.FontStyle.Bold});
+                    new FontInfo() { FontSize = 12, FontStyle = TalriZa.FontStyle.Bold});
                 painter.Cells[new CellLocation(0, 5)] = new CellDetails(AppResources.Minimum,
                     StringAlignment.Center, StringAlignment.Near, 1, 1,
                     null, Borders.Left | Borders.Right | Borders.Top | Borders.Bottom,
                     false, null, null, false,
-                    new FontInfo() { FontSize = 12, FontStyle = OxyPlot.FontStyle.Bold});
+                    new FontInfo() { FontSize = 12, FontStyle = TalriZa.FontStyle.Bold});
 
                 // Get sortet column indexes
                 int[] sorted_columns = Batch.GetVisibleColumnIndexes();
@@ -270,27 +270,27 @@ public class ReportItemCollectReadingTable : ReportItemBase
 	                        StringAlignment.Center, StringAlignment.Center, 1, 1, null,
 	                        Borders.Left | Borders.Right | Borders.Top | Borders.Bottom,
 	                        false, null, null, false,
-	                        new FontInfo() { FontSize = 12, FontStyle = OxyPlot.FontStyle.Regular});
+	                        new FontInfo() { FontSize = 12, FontStyle = TalriZa.FontStyle.Regular});
 						painter.Cells[new CellLocation(r + 1, 2)] = new CellDetails(BaseUnits.ToDisplayStringWithUnit(info.Mean),
 							StringAlignment.Center, StringAlignment.Center, 1, 1, null,
 							Borders.Left | Borders.Right | Borders.Top | Borders.Bottom,
 							false, null, null, false,
-							new FontInfo() { FontSize = 12, FontStyle = OxyPlot.FontStyle.Regular});
+							new FontInfo() { FontSize = 12, FontStyle = TalriZa.FontStyle.Regular});
 						painter.Cells[new CellLocation(r + 1, 3)] = new CellDetails(BaseUnits.ToStatisticStringWithUnit(info.Sdev),
 							StringAlignment.Center, StringAlignment.Center, 1, 1, null,
 							Borders.Left | Borders.Right | Borders.Top | Borders.Bottom,
 							false, null, null, false,
-							new FontInfo() { FontSize = 12, FontStyle = OxyPlot.FontStyle.Regular});
+							new FontInfo() { FontSize = 12, FontStyle = TalriZa.FontStyle.Regular});
 						painter.Cells[new CellLocation(r + 1, 4)] = new CellDetails(BaseUnits.ToDisplayStringWithUnit(info.Maximum),
 							StringAlignment.Center, StringAlignment.Center, 1, 1, null,
 							Borders.Left | Borders.Right | Borders.Top | Borders.Bottom,
 							false, null, null, false,
-							new FontInfo() { FontSize = 12, FontStyle = OxyPlot.FontStyle.Regular});
+							new FontInfo() { FontSize = 12, FontStyle = TalriZa.FontStyle.Regular});
 						painter.Cells[new CellLocation(r + 1, 5)] = new CellDetails(BaseUnits.ToDisplayStringWithUnit(info.Minimum),
 							StringAlignment.Center, StringAlignment.Center, 1, 1, null,
 							Borders.Left | Borders.Right | Borders.Top | Borders.Bottom,
 							false, null, null, false,
-							new FontInfo() { FontSize = 12, FontStyle = OxyPlot.FontStyle.Regular});
+							new FontInfo() { FontSize = 12, FontStyle = TalriZa.FontStyle.Regular});
     					}
 
                     // The counters advance even when no cell is written, so every row stays in

@@ -1,5 +1,4 @@
 using OxyPlot;
-using OxyPlot.Xamarin.Forms;
 
 namespace TalriZa.Model
 {

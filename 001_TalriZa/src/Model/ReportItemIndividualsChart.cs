@@ -1,6 +1,5 @@
 using System.Linq;
 using OxyPlot;
-using OxyPlot.Xamarin.Forms;
 
 namespace TalriZa.Model
 {

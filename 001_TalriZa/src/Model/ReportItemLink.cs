@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Galtadex.Mobile.Shared;
+using System.Drawing;
+using OxyPlot;
 
 namespace TalriZa.Model
 {

@@ -62,7 +62,7 @@ namespace TalriZa.Model
                 float length;
                 foreach (string word in words)
                 {
-                    length = (float)gr.MeasureText(sb + word, fontFamily, fontSize, FontWeights.Regular).Width;
+                    length = (float)gr.MeasureText(sb + word, fontFamily, fontSize, FontWeights.Normal).Width;
                     // Unlike the RTF item, this does not skip the first word, so an overlong first
                     // word adds an empty line before it.
                     if (length > pixels)
@@ -94,10 +94,10 @@ namespace TalriZa.Model
                     for (var i = 0; i < lines.Count; i++)
                     {
                         var line = lines[i];
-                        gr.DrawClippedText(Rectangle.ToOxyRect(), new OxyPlot.ScreenPoint(x, y), line, t.Format.TextColor.ToOxyColor(), null, t.Format.FontSize, t.Format.Bold ? OxyPlot.FontWeights.Bold : OxyPlot.FontWeights.Regular);
+                        gr.DrawClippedText(Rectangle.ToOxyRect(), new OxyPlot.ScreenPoint(x, y), line, t.Format.TextColor.ToOxyColor(), null, t.Format.FontSize, t.Format.Bold ? OxyPlot.FontWeights.Bold : OxyPlot.FontWeights.Normal);
                         // Width is measured with regular weight even for bold text, so bold runs
                         // advance less than they draw.
-                        var size = gr.MeasureText(line, null, t.Format.FontSize, OxyPlot.FontWeights.Regular);
+                        var size = gr.MeasureText(line, null, t.Format.FontSize, OxyPlot.FontWeights.Normal);
                         maxHeight = Math.Max(maxHeight, (float)size.Height);
                         x += (float)size.Width;
                         if (i < lines.Count - 1 || x - X > Width)

@@ -8,6 +8,7 @@ namespace TalriZa.Model
     using Newtonsoft.Json.Linq;
     using OxyPlot;
     using RtfDomParser;
+    using System.Drawing;
 
     /// <summary>
     /// The class detailing a report rich text item
@@ -158,11 +159,11 @@ namespace TalriZa.Model
             {
                 // The current offset from the item's left edge is passed so the first wrapped line
                 // accounts for text already on that line.
-                var lines = ReportItemRTF.WrapText(gr, rtfText.Text, x - X, Width, null, rtfText.Format.FontSize, rtfText.Format.Bold ? FontWeights.Bold : FontWeights.Regular, firstItem);
+                var lines = ReportItemRTF.WrapText(gr, rtfText.Text, x - X, Width, null, rtfText.Format.FontSize, rtfText.Format.Bold ? FontWeights.Bold : FontWeights.Normal, firstItem);
                 for (var i = 0; i < lines.Count; i++)
                 {
                     var line = lines[i];
-                    OxySize size = gr.MeasureText(line, null, rtfText.Format.FontSize, rtfText.Format.Bold ? FontWeights.Bold : FontWeights.Regular);
+                    OxySize size = gr.MeasureText(line, null, rtfText.Format.FontSize, rtfText.Format.Bold ? FontWeights.Bold : FontWeights.Normal);
                     switch (alignment)
                     {
                         case RTFAlignment.Center:
@@ -216,11 +217,11 @@ namespace TalriZa.Model
             RTFDomText rtfText = element as RTFDomText;
             if (rtfText != null && !rtfText.Format.Hidden)
             {
-                var lines = ReportItemRTF.WrapText(gr, rtfText.Text, curx - x, Width, null, rtfText.Format.FontSize, rtfText.Format.Bold ? FontWeights.Bold : FontWeights.Regular, firstItem);
+                var lines = ReportItemRTF.WrapText(gr, rtfText.Text, curx - x, Width, null, rtfText.Format.FontSize, rtfText.Format.Bold ? FontWeights.Bold : FontWeights.Normal, firstItem);
                 for (var i = 0; i < lines.Count; i++)
                 {
                     var line = lines[i];
-                    OxySize size = gr.MeasureText(line, null, rtfText.Format.FontSize, rtfText.Format.Bold ? FontWeights.Bold : FontWeights.Regular);
+                    OxySize size = gr.MeasureText(line, null, rtfText.Format.FontSize, rtfText.Format.Bold ? FontWeights.Bold : FontWeights.Normal);
                     switch (alignment)
                     {
                         case RTFAlignment.Center:
@@ -234,7 +235,7 @@ namespace TalriZa.Model
 
                     // Text is clipped to the item rectangle, so anything past the bottom is cut
                     // rather than enlarging the box.
-                    gr.DrawClippedText(Rectangle.ToOxyRect(), new ScreenPoint(curx, cury), line, rtfText.Format.TextColor.ToOxyColor(), null, rtfText.Format.FontSize, rtfText.Format.Bold ? FontWeights.Bold : FontWeights.Regular);
+                    gr.DrawClippedText(Rectangle.ToOxyRect(), new ScreenPoint(curx, cury), line, rtfText.Format.TextColor.ToOxyColor(), null, rtfText.Format.FontSize, rtfText.Format.Bold ? FontWeights.Bold : FontWeights.Normal);
                     maxHeight = Math.Max(maxHeight, (float)size.Height);
                     curx += (float)size.Width;
                     // Must match the line advance in MeasureText, or alignment computed from the

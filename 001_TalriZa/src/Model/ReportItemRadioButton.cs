@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Galtadex.Mobile.Shared;
+using System.Drawing;
+using OxyPlot;
 
 namespace TalriZa.Model
 {
@@ -62,7 +63,7 @@ namespace TalriZa.Model
             RectangleF dr = ReportItemBase.GetNormalizedRectangle(Rectangle);
             // Outside design mode only the editable area is filled, and the check cross is drawn
             // only in design mode.
-            if (Parent.ParentReport.ViewMode != ReportViewModes.Design)
+            if (Parent.ParentReport.ViewMode != ViewModes.Designing)
             {
                 gr.FillRectangle(dr.ToOxyRect(), ReportItemBase.EditableColor);
                 return;

@@ -4,6 +4,7 @@ namespace TalriZa.Model
     using System.Collections.Generic;
     using System.Linq;
     using OxyPlot;
+    using System.Drawing;
 
     /// <summary>
     /// The class detailing a report statistic grid item

@@ -2,7 +2,6 @@ using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.Drawing.Printing;
 using System.Xml.Serialization;
-using Galtadex.Mobile.Droid;
 using OxyPlot;
 using Xamarin.Forms;
 

@@ -48,8 +48,8 @@ namespace TalriZa.Model
                 var lines = WrapText(gr, this.Text, this.Width, null, FontSize);
 
                 // Absolute start of the string
-                var x = this.Rectangle.X;
-                var y = this.Rectangle.Y;
+                double x = this.Rectangle.X;
+                double y = this.Rectangle.Y;
                 // Line height is measured once from a sample with an ascender and a descender, so
                 // every line advances by the same step whatever its own glyphs.
                 var height = gr.MeasureText("Aj", null, FontSize, 400, 0).Height;
@@ -65,8 +65,8 @@ namespace TalriZa.Model
             else
             {
                 // Absolute start of the string
-                var x = this.Rectangle.X;
-                var y = this.Rectangle.Y;
+                double x = this.Rectangle.X;
+                double y = this.Rectangle.Y;
 
                 // Measuring the whole text is required by the Far and Center cases below; Near
                 // ignores the size.

@@ -1,6 +1,5 @@
 using System.Drawing.Printing;
 using System.Xml.Serialization;
-using Galtadex.Mobile.Droid;
 using OxyPlot;
 using TalriZa;
 using Xamarin.Forms;

@@ -29,10 +29,22 @@ namespace TalriZa.Model
             return null;
         }
 
+        /// <summary>
+        /// Writes one value inside its value element; a subclass may store its values another way.
+        /// </summary>
+        protected virtual void SerialiseValue(XmlWriter writer, TValue value)
+        {
+            new XmlSerializer(typeof(TValue)).Serialize(writer, value);
+        }
+
+        protected virtual TValue DeserialiseValue(XmlReader reader)
+        {
+            return (TValue)new XmlSerializer(typeof(TValue)).Deserialize(reader);
+        }
+
         void IXmlSerializable.ReadXml(XmlReader reader)
         {
             var keySerializer = new XmlSerializer(typeof(TKey));
-            var valueSerializer = new XmlSerializer(typeof(TValue));
             if (reader.IsEmptyElement)
             {
                 reader.Read();
@@ -47,7 +59,7 @@ namespace TalriZa.Model
                 var key = (TKey)keySerializer.Deserialize(reader);
                 reader.ReadEndElement();
                 reader.ReadStartElement(ValueNodeName);
-                var value = (TValue)valueSerializer.Deserialize(reader);
+                var value = DeserialiseValue(reader);
                 reader.ReadEndElement();
                 reader.ReadEndElement();
                 Add(key, value);
@@ -59,7 +71,6 @@ namespace TalriZa.Model
         void IXmlSerializable.WriteXml(XmlWriter writer)
         {
             var keySerializer = new XmlSerializer(typeof(TKey));
-            var valueSerializer = new XmlSerializer(typeof(TValue));
             foreach (var pair in this)
             {
                 writer.WriteStartElement(ItemNodeName);
@@ -67,7 +78,7 @@ namespace TalriZa.Model
                 keySerializer.Serialize(writer, pair.Key);
                 writer.WriteEndElement();
                 writer.WriteStartElement(ValueNodeName);
-                valueSerializer.Serialize(writer, pair.Value);
+                SerialiseValue(writer, pair.Value);
                 writer.WriteEndElement();
                 writer.WriteEndElement();
             }

@@ -17,5 +17,6 @@ namespace TalriZa.Model
         /// The raw store value
         /// </summary>
         RawStoreValue,
+        FormattedDisplay = FormattedDisplayValue,
     }
 }

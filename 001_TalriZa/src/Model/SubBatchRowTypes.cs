@@ -32,6 +32,7 @@ namespace TalriZa.Model
         /// The maximum
         /// </summary>
         Maximum,
+        SubBatchName = Name,
     }
     #endregion
 }

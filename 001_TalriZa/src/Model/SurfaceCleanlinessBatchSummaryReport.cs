@@ -2,7 +2,6 @@ using TalriZa.Extensions;
 using TalriZa.Portable;
 
 #if !GaltadexBluetoothThicknessGauge
-using TalriZa.Enums;
 #endif
 
 namespace TalriZa.Model

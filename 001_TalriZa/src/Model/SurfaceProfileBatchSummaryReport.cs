@@ -36,7 +36,7 @@ namespace TalriZa.Model
             }
 
             // The standard row is left out when the standard is None.
-            if (this.Batch.BatchStandard != BatchStandards.None)
+            if (this.Batch.BatchStandard != SurfaceProfileBatchStandards.None)
             {
                 table1.AddRow(AppResources.Standard, new string[] { this.Batch.BatchStandard.GetDescription() });
             }

@@ -6,7 +6,6 @@ using System.Drawing.Imaging;
 using System.Drawing.Printing;
 using System.Xml.Serialization;
 using System.Linq;
-using Galtadex.Mobile.Droid;
 using OxyPlot;
 using System.Collections.Generic;
 using Xamarin.Forms;

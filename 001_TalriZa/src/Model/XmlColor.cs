@@ -75,6 +75,11 @@ namespace TalriZa.Model
             return new XmlColor(OxyColor.FromRgb(r, g, b));
         }
 
+        public static implicit operator OxyColor(XmlColor color)
+        {
+            return color.OxyColor;
+        }
+
         public static XmlColor FromArgbInt(uint color)
         {
             return new XmlColor(OxyColor.FromUInt32(color));

@@ -165,11 +165,38 @@ namespace TalriZa.Portable {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to All.
+        /// </summary>
+        public static string All {
+            get {
+                return ResourceManager.GetString("All", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to All data.
+        /// </summary>
+        public static string AllData {
+            get {
+                return ResourceManager.GetString("AllData", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to All rules {0}.
         /// </summary>
         public static string AllRulesX {
             get {
                 return ResourceManager.GetString("AllRulesX", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Aluminium 7075.
+        /// </summary>
+        public static string Aluminium7075 {
+            get {
+                return ResourceManager.GetString("Aluminium7075", resourceCulture);
             }
         }
         
@@ -192,11 +219,56 @@ namespace TalriZa.Portable {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to AS 3894.5.
+        /// </summary>
+        public static string AS3894_5 {
+            get {
+                return ResourceManager.GetString("AS3894_5", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to ASTM.
+        /// </summary>
+        public static string ASTM {
+            get {
+                return ResourceManager.GetString("ASTM", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to ASTM highest.
+        /// </summary>
+        public static string ASTMHighest {
+            get {
+                return ResourceManager.GetString("ASTMHighest", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to ASTM mean.
+        /// </summary>
+        public static string ASTMMean {
+            get {
+                return ResourceManager.GetString("ASTMMean", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Attribute.
         /// </summary>
         public static string Attribute {
             get {
                 return ResourceManager.GetString("Attribute", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Australian.
+        /// </summary>
+        public static string Australian {
+            get {
+                return ResourceManager.GetString("Australian", resourceCulture);
             }
         }
         
@@ -282,11 +354,47 @@ namespace TalriZa.Portable {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Bismuth.
+        /// </summary>
+        public static string Bismuth {
+            get {
+                return ResourceManager.GetString("Bismuth", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Bluetooth classic.
         /// </summary>
         public static string BluetoothClassic {
             get {
                 return ResourceManager.GetString("BluetoothClassic", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Brass (naval).
+        /// </summary>
+        public static string BrassNaval {
+            get {
+                return ResourceManager.GetString("BrassNaval", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Bresle.
+        /// </summary>
+        public static string Bresle {
+            get {
+                return ResourceManager.GetString("Bresle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Cadmium.
+        /// </summary>
+        public static string Cadmium {
+            get {
+                return ResourceManager.GetString("Cadmium", resourceCulture);
             }
         }
         
@@ -408,6 +516,15 @@ namespace TalriZa.Portable {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Cloud.
+        /// </summary>
+        public static string Cloud {
+            get {
+                return ResourceManager.GetString("Cloud", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Cloud providers.
         /// </summary>
         public static string CloudProviders {
@@ -440,6 +557,15 @@ namespace TalriZa.Portable {
         public static string Coating {
             get {
                 return ResourceManager.GetString("Coating", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Coating material.
+        /// </summary>
+        public static string CoatingMaterial {
+            get {
+                return ResourceManager.GetString("CoatingMaterial", resourceCulture);
             }
         }
         
@@ -552,11 +678,29 @@ namespace TalriZa.Portable {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Constantan.
+        /// </summary>
+        public static string Constantan {
+            get {
+                return ResourceManager.GetString("Constantan", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Continue.
         /// </summary>
         public static string Continue {
             get {
                 return ResourceManager.GetString("Continue", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Copper.
+        /// </summary>
+        public static string Copper {
+            get {
+                return ResourceManager.GetString("Copper", resourceCulture);
             }
         }
         
@@ -593,6 +737,60 @@ namespace TalriZa.Portable {
         public static string Custom {
             get {
                 return ResourceManager.GetString("Custom", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Custom 10 highest.
+        /// </summary>
+        public static string Custom10Highest {
+            get {
+                return ResourceManager.GetString("Custom10Highest", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Custom 10 lowest.
+        /// </summary>
+        public static string Custom10Lowest {
+            get {
+                return ResourceManager.GetString("Custom10Lowest", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Custom 10 mean.
+        /// </summary>
+        public static string Custom10Mean {
+            get {
+                return ResourceManager.GetString("Custom10Mean", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Custom 5 highest.
+        /// </summary>
+        public static string Custom5Highest {
+            get {
+                return ResourceManager.GetString("Custom5Highest", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Custom 5 lowest.
+        /// </summary>
+        public static string Custom5Lowest {
+            get {
+                return ResourceManager.GetString("Custom5Lowest", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Custom 5 mean.
+        /// </summary>
+        public static string Custom5Mean {
+            get {
+                return ResourceManager.GetString("Custom5Mean", resourceCulture);
             }
         }
         
@@ -777,11 +975,56 @@ namespace TalriZa.Portable {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Dolly.
+        /// </summary>
+        public static string Dolly {
+            get {
+                return ResourceManager.GetString("Dolly", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Dolly size.
         /// </summary>
         public static string DollySize {
             get {
                 return ResourceManager.GetString("DollySize", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to 10 mm.
+        /// </summary>
+        public static string DollySize10mm {
+            get {
+                return ResourceManager.GetString("DollySize10mm", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to 14.2 mm.
+        /// </summary>
+        public static string DollySize14Point2mm {
+            get {
+                return ResourceManager.GetString("DollySize14Point2mm", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to 20 mm.
+        /// </summary>
+        public static string DollySize20mm {
+            get {
+                return ResourceManager.GetString("DollySize20mm", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to 50 mm.
+        /// </summary>
+        public static string DollySize50mm {
+            get {
+                return ResourceManager.GetString("DollySize50mm", resourceCulture);
             }
         }
         
@@ -912,6 +1155,15 @@ namespace TalriZa.Portable {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Epoxy resin.
+        /// </summary>
+        public static string EpoxyResin {
+            get {
+                return ResourceManager.GetString("EpoxyResin", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Error.
         /// </summary>
         public static string Error {
@@ -993,6 +1245,15 @@ namespace TalriZa.Portable {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Five.
+        /// </summary>
+        public static string Five {
+            get {
+                return ResourceManager.GetString("Five", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Fixed.
         /// </summary>
         public static string Fixed {
@@ -1029,6 +1290,15 @@ namespace TalriZa.Portable {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Four.
+        /// </summary>
+        public static string Four {
+            get {
+                return ResourceManager.GetString("Four", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Frequency.
         /// </summary>
         public static string Frequency {
@@ -1052,6 +1322,15 @@ namespace TalriZa.Portable {
         public static string Galtadex {
             get {
                 return ResourceManager.GetString("Galtadex", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Galtadex 130.
+        /// </summary>
+        public static string Galtadex130 {
+            get {
+                return ResourceManager.GetString("Galtadex130", resourceCulture);
             }
         }
         
@@ -1101,6 +1380,51 @@ namespace TalriZa.Portable {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to German silver.
+        /// </summary>
+        public static string GermanSilver {
+            get {
+                return ResourceManager.GetString("GermanSilver", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Glass (crown).
+        /// </summary>
+        public static string GlassCrown {
+            get {
+                return ResourceManager.GetString("GlassCrown", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Glass fibre.
+        /// </summary>
+        public static string GlassFibre {
+            get {
+                return ResourceManager.GetString("GlassFibre", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Glass (flint).
+        /// </summary>
+        public static string GlassFlint {
+            get {
+                return ResourceManager.GetString("GlassFlint", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Glass (quartz).
+        /// </summary>
+        public static string GlassQuartz {
+            get {
+                return ResourceManager.GetString("GlassQuartz", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Gloss standard.
         /// </summary>
         public static string GlossStandard {
@@ -1133,6 +1457,15 @@ namespace TalriZa.Portable {
         public static string GlueDolly {
             get {
                 return ResourceManager.GetString("GlueDolly", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Gold.
+        /// </summary>
+        public static string Gold {
+            get {
+                return ResourceManager.GetString("Gold", resourceCulture);
             }
         }
         
@@ -1263,6 +1596,15 @@ namespace TalriZa.Portable {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Immediate.
+        /// </summary>
+        public static string Immediate {
+            get {
+                return ResourceManager.GetString("Immediate", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Import file.
         /// </summary>
         public static string ImportFile {
@@ -1295,6 +1637,15 @@ namespace TalriZa.Portable {
         public static string IncludeReading {
             get {
                 return ResourceManager.GetString("IncludeReading", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Inconel.
+        /// </summary>
+        public static string Inconel {
+            get {
+                return ResourceManager.GetString("Inconel", resourceCulture);
             }
         }
         
@@ -1340,6 +1691,51 @@ namespace TalriZa.Portable {
         public static string InvalidFile {
             get {
                 return ResourceManager.GetString("InvalidFile", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Iron (cast).
+        /// </summary>
+        public static string IronCast {
+            get {
+                return ResourceManager.GetString("IronCast", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Iron (soft).
+        /// </summary>
+        public static string IronSoft {
+            get {
+                return ResourceManager.GetString("IronSoft", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to ISO.
+        /// </summary>
+        public static string ISO {
+            get {
+                return ResourceManager.GetString("ISO", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Just readings.
+        /// </summary>
+        public static string JustReadings {
+            get {
+                return ResourceManager.GetString("JustReadings", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Knife.
+        /// </summary>
+        public static string Knife {
+            get {
+                return ResourceManager.GetString("Knife", resourceCulture);
             }
         }
         
@@ -1515,6 +1911,15 @@ namespace TalriZa.Portable {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Lead.
+        /// </summary>
+        public static string Lead {
+            get {
+                return ResourceManager.GetString("Lead", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Legacy.
         /// </summary>
         public static string Legacy {
@@ -1583,6 +1988,15 @@ namespace TalriZa.Portable {
         public static string LiveReadings {
             get {
                 return ResourceManager.GetString("LiveReadings", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Local.
+        /// </summary>
+        public static string Local {
+            get {
+                return ResourceManager.GetString("Local", resourceCulture);
             }
         }
         
@@ -1668,6 +2082,15 @@ namespace TalriZa.Portable {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Megapascal.
+        /// </summary>
+        public static string LongMegapascal {
+            get {
+                return ResourceManager.GetString("LongMegapascal", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Micron.
         /// </summary>
         public static string LongMicron {
@@ -1709,6 +2132,15 @@ namespace TalriZa.Portable {
         public static string LowLimit {
             get {
                 return ResourceManager.GetString("LowLimit", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Magnesium.
+        /// </summary>
+        public static string Magnesium {
+            get {
+                return ResourceManager.GetString("Magnesium", resourceCulture);
             }
         }
         
@@ -1956,6 +2388,15 @@ namespace TalriZa.Portable {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Nickel.
+        /// </summary>
+        public static string Nickel {
+            get {
+                return ResourceManager.GetString("Nickel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to No.
         /// </summary>
         public static string No {
@@ -2055,6 +2496,15 @@ namespace TalriZa.Portable {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Nylon.
+        /// </summary>
+        public static string Nylon {
+            get {
+                return ResourceManager.GetString("Nylon", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Off.
         /// </summary>
         public static string Off {
@@ -2078,6 +2528,15 @@ namespace TalriZa.Portable {
         public static string OK {
             get {
                 return ResourceManager.GetString("OK", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to One.
+        /// </summary>
+        public static string One {
+            get {
+                return ResourceManager.GetString("One", resourceCulture);
             }
         }
         
@@ -2114,6 +2573,15 @@ namespace TalriZa.Portable {
         public static string OneLabel {
             get {
                 return ResourceManager.GetString("OneLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to One point.
+        /// </summary>
+        public static string OnePoint {
+            get {
+                return ResourceManager.GetString("OnePoint", resourceCulture);
             }
         }
         
@@ -2226,6 +2694,15 @@ namespace TalriZa.Portable {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Platinum.
+        /// </summary>
+        public static string Platinum {
+            get {
+                return ResourceManager.GetString("Platinum", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Please confirm the reading on the gauge.
         /// </summary>
         public static string PleaseConfirmReadingOnGauge {
@@ -2235,11 +2712,47 @@ namespace TalriZa.Portable {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Plexiglas.
+        /// </summary>
+        public static string Plexiglas {
+            get {
+                return ResourceManager.GetString("Plexiglas", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Point {0}.
         /// </summary>
         public static string PointX {
             get {
                 return ResourceManager.GetString("PointX", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Polystyrene.
+        /// </summary>
+        public static string Polystyrene {
+            get {
+                return ResourceManager.GetString("Polystyrene", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Polyurethane.
+        /// </summary>
+        public static string Polyurethane {
+            get {
+                return ResourceManager.GetString("Polyurethane", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Porcelain.
+        /// </summary>
+        public static string Porcelain {
+            get {
+                return ResourceManager.GetString("Porcelain", resourceCulture);
             }
         }
         
@@ -2325,6 +2838,15 @@ namespace TalriZa.Portable {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to PSPC.
+        /// </summary>
+        public static string PSPC {
+            get {
+                return ResourceManager.GetString("PSPC", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Pull chart and photo.
         /// </summary>
         public static string PullChartAndPhoto {
@@ -2339,6 +2861,15 @@ namespace TalriZa.Portable {
         public static string PullTo {
             get {
                 return ResourceManager.GetString("PullTo", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to PVC.
+        /// </summary>
+        public static string PVC {
+            get {
+                return ResourceManager.GetString("PVC", resourceCulture);
             }
         }
         
@@ -2550,11 +3081,38 @@ namespace TalriZa.Portable {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Rough.
+        /// </summary>
+        public static string Rough {
+            get {
+                return ResourceManager.GetString("Rough", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Rspec.
         /// </summary>
         public static string RSpec {
             get {
                 return ResourceManager.GetString("RSpec", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Rubber (butyl).
+        /// </summary>
+        public static string RubberButyl {
+            get {
+                return ResourceManager.GetString("RubberButyl", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Rubber (natural).
+        /// </summary>
+        public static string RubberNatural {
+            get {
+                return ResourceManager.GetString("RubberNatural", resourceCulture);
             }
         }
         
@@ -2573,6 +3131,15 @@ namespace TalriZa.Portable {
         public static string SaltDensityMap {
             get {
                 return ResourceManager.GetString("SaltDensityMap", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to SANS 5772.
+        /// </summary>
+        public static string SANS5772 {
+            get {
+                return ResourceManager.GetString("SANS5772", resourceCulture);
             }
         }
         
@@ -2775,6 +3342,15 @@ namespace TalriZa.Portable {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to MPa.
+        /// </summary>
+        public static string ShortMegapascal {
+            get {
+                return ResourceManager.GetString("ShortMegapascal", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to µm.
         /// </summary>
         public static string ShortMicron {
@@ -2789,6 +3365,15 @@ namespace TalriZa.Portable {
         public static string ShortMillimetre {
             get {
                 return ResourceManager.GetString("ShortMillimetre", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to %.
+        /// </summary>
+        public static string ShortPercent {
+            get {
+                return ResourceManager.GetString("ShortPercent", resourceCulture);
             }
         }
         
@@ -2811,6 +3396,24 @@ namespace TalriZa.Portable {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Silver.
+        /// </summary>
+        public static string Silver {
+            get {
+                return ResourceManager.GetString("Silver", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Single point.
+        /// </summary>
+        public static string SinglePoint {
+            get {
+                return ResourceManager.GetString("SinglePoint", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Skirt type.
         /// </summary>
         public static string SkirtType {
@@ -2820,11 +3423,92 @@ namespace TalriZa.Portable {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Standard 20 mm.
+        /// </summary>
+        public static string SkirtTypeStandard20MM {
+            get {
+                return ResourceManager.GetString("SkirtTypeStandard20MM", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Standard 50 mm.
+        /// </summary>
+        public static string SkirtTypeStandard50MM {
+            get {
+                return ResourceManager.GetString("SkirtTypeStandard50MM", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Thin 14.2 mm.
+        /// </summary>
+        public static string SkirtTypeThin14Point2MM {
+            get {
+                return ResourceManager.GetString("SkirtTypeThin14Point2MM", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Thin 20 mm.
+        /// </summary>
+        public static string SkirtTypeThin20MM {
+            get {
+                return ResourceManager.GetString("SkirtTypeThin20MM", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Smooth.
+        /// </summary>
+        public static string Smooth {
+            get {
+                return ResourceManager.GetString("Smooth", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Smooth auto calibration.
+        /// </summary>
+        public static string SmoothAutoCalibration {
+            get {
+                return ResourceManager.GetString("SmoothAutoCalibration", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Specific humidity.
         /// </summary>
         public static string SpecifcHumidity {
             get {
                 return ResourceManager.GetString("SpecifcHumidity", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to SS.
+        /// </summary>
+        public static string SS {
+            get {
+                return ResourceManager.GetString("SS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to SSPC.
+        /// </summary>
+        public static string SSPC {
+            get {
+                return ResourceManager.GetString("SSPC", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Stainless steel.
+        /// </summary>
+        public static string StainlessSteel {
+            get {
+                return ResourceManager.GetString("StainlessSteel", resourceCulture);
             }
         }
         
@@ -2870,6 +3554,33 @@ namespace TalriZa.Portable {
         public static string StatisticsAndCollect {
             get {
                 return ResourceManager.GetString("StatisticsAndCollect", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Steel 1018.
+        /// </summary>
+        public static string Steel1018 {
+            get {
+                return ResourceManager.GetString("Steel1018", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Steel 4340.
+        /// </summary>
+        public static string Steel4340 {
+            get {
+                return ResourceManager.GetString("Steel4340", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Stellite.
+        /// </summary>
+        public static string Stellite {
+            get {
+                return ResourceManager.GetString("Stellite", resourceCulture);
             }
         }
         
@@ -2942,6 +3653,15 @@ namespace TalriZa.Portable {
         public static string SurfaceTemperature {
             get {
                 return ResourceManager.GetString("SurfaceTemperature", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Swedish.
+        /// </summary>
+        public static string Swedish {
+            get {
+                return ResourceManager.GetString("Swedish", resourceCulture);
             }
         }
         
@@ -3135,6 +3855,15 @@ namespace TalriZa.Portable {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Teflon.
+        /// </summary>
+        public static string Teflon {
+            get {
+                return ResourceManager.GetString("Teflon", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Temperature.
         /// </summary>
         public static string Temperature {
@@ -3198,11 +3927,38 @@ namespace TalriZa.Portable {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Three.
+        /// </summary>
+        public static string Three {
+            get {
+                return ResourceManager.GetString("Three", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Time.
         /// </summary>
         public static string Time {
             get {
                 return ResourceManager.GetString("Time", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Tin.
+        /// </summary>
+        public static string Tin {
+            get {
+                return ResourceManager.GetString("Tin", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Titanium.
+        /// </summary>
+        public static string Titanium {
+            get {
+                return ResourceManager.GetString("Titanium", resourceCulture);
             }
         }
         
@@ -3225,11 +3981,47 @@ namespace TalriZa.Portable {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Tungsten.
+        /// </summary>
+        public static string Tungsten {
+            get {
+                return ResourceManager.GetString("Tungsten", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Twb.
         /// </summary>
         public static string Twb {
             get {
                 return ResourceManager.GetString("Twb", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Two.
+        /// </summary>
+        public static string Two {
+            get {
+                return ResourceManager.GetString("Two", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Two point.
+        /// </summary>
+        public static string TwoPoint {
+            get {
+                return ResourceManager.GetString("TwoPoint", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Two point auto calibration.
+        /// </summary>
+        public static string TwoPointAutoCalibration {
+            get {
+                return ResourceManager.GetString("TwoPointAutoCalibration", resourceCulture);
             }
         }
         
@@ -3266,6 +4058,15 @@ namespace TalriZa.Portable {
         public static string UpdatedDate {
             get {
                 return ResourceManager.GetString("UpdatedDate", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to User defined.
+        /// </summary>
+        public static string UserDefined {
+            get {
+                return ResourceManager.GetString("UserDefined", resourceCulture);
             }
         }
         
@@ -3320,6 +4121,15 @@ namespace TalriZa.Portable {
         public static string WaitingForMotorToRewind {
             get {
                 return ResourceManager.GetString("WaitingForMotorToRewind", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Water.
+        /// </summary>
+        public static string Water {
+            get {
+                return ResourceManager.GetString("Water", resourceCulture);
             }
         }
         
@@ -3500,6 +4310,42 @@ namespace TalriZa.Portable {
         public static string Yes {
             get {
                 return ResourceManager.GetString("Yes", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Zero.
+        /// </summary>
+        public static string Zero {
+            get {
+                return ResourceManager.GetString("Zero", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Zero offset.
+        /// </summary>
+        public static string ZeroOffset {
+            get {
+                return ResourceManager.GetString("ZeroOffset", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Zero set.
+        /// </summary>
+        public static string ZeroSet {
+            get {
+                return ResourceManager.GetString("ZeroSet", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Zero set (remote).
+        /// </summary>
+        public static string ZeroSetRemote {
+            get {
+                return ResourceManager.GetString("ZeroSetRemote", resourceCulture);
             }
         }
         
