@@ -6,6 +6,7 @@ namespace TalriZa.PageModels
     using Services;
     using System;
     using System.Diagnostics.CodeAnalysis;
+    using System.Drawing;
     using System.IO;
     using System.Threading.Tasks;
 
