@@ -68,5 +68,51 @@ namespace TalriZa.Tests
             Assert.Equal(3, reread.ReadSetting("Report/Columns", 7));
             Assert.Equal("Site A", reread.ReadSetting("Report/Title", ""));
         }
+
+        [Fact]
+        public void SettingsSurviveANewServiceAndADeletedLogoReadsAsNone()
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", _folder);
+            var settings = new SettingsService(null, null) { FirstTimeRun = false, CustomReportLogo = new byte[] { 1, 2 } };
+
+            var again = new SettingsService(null, null);
+            Assert.False(again.FirstTimeRun);
+            Assert.Equal(new byte[] { 1, 2 }, again.CustomReportLogo);
+
+            settings.CustomReportLogo = null;
+            Assert.Null(new SettingsService(null, null).CustomReportLogo);
+        }
+
+        [Fact]
+        public void RtfNoteBecomesPlainTextWithParagraphsAndLineBreaks()
+        {
+            var rtf = @"{\rtf1\ansi{\fonttbl{\f0 Arial;}}\f0 First coat\line wet\par Second {\v hidden}coat\par}";
+
+            Assert.Equal("First coat\nwet\nSecond coat", RTFHelper.RTFToString(rtf, int.MaxValue));
+        }
+
+        [Fact]
+        public void BatchSyncWritesAFileThatReadsBackTheSameReadings()
+        {
+            var project = new Project(_folder, "Bridge");
+            var path = Path.Combine(_folder, "Bridge", "Deck4.db");
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            var batch = new DryFilmThicknessBatch(project, path, new SystemUnits());
+            batch.AddReading(new DateTime(2026, 5, 1, 9, 0, 0), new[] { 123.4, 120, 126 }, BatchReadingFlags.IncludeInStats);
+            batch.AddReading(new DateTime(2026, 5, 1, 9, 1, 0), new[] { 150.0, double.NaN, double.NaN }, BatchReadingFlags.None);
+            batch.SetLimitEnabled(0, Batch.HighLimit, true);
+            new BatchSync().Sync(batch, true);
+
+            var loaded = new DryFilmThicknessBatch(project, path, new SystemUnits());
+            new BatchSync().Sync(loaded);
+
+            Assert.Equal(2, loaded.RowCount);
+            Assert.Equal(1, loaded.IncludedCount);
+            Assert.True(loaded.GetLimitEnabled(0, Batch.HighLimit));
+            var readings = loaded.GetReadings().Values.OrderBy(r => r.Time).ToList();
+            Assert.Equal(new[] { 123.4, 120, 126 }, Enumerable.Range(0, 3).Select(c => readings[0][c]));
+            Assert.Equal(150.0, readings[1][0]);
+            Assert.Equal(new DateTime(2026, 5, 1, 9, 1, 0), readings[1].Time);
+        }
     }
 }

@@ -580,26 +580,26 @@ namespace TalriZa.Services
 
 			// Details, note, limits, statistics and photos appear only in a full export. The
 			// readings are always written.
-			if (_exportType == ExportType.Full)
+			if (_exportType == ExportType.AllData)
 			{
 				AddDetails ();
 			}
-			if (_exportType == ExportType.Full)
+			if (_exportType == ExportType.AllData)
 			{
 				AddNote ();
 			}
-			if (_exportType == ExportType.Full)
+			if (_exportType == ExportType.AllData)
 			{
 				AddLimits ();
 			}
-			if (_exportType == ExportType.Full)
+			if (_exportType == ExportType.AllData)
 			{
 				AddStatistics ();
 			}
 
 			AddReadings ();
 
-			if (_exportType == ExportType.Full)
+			if (_exportType == ExportType.AllData)
 			{
 				AddPhotos ();
 			}
@@ -866,7 +866,7 @@ namespace TalriZa.Services
 			}
 
 			_row += 1;
-			List<string> ids = _batch.GetLimitIds();
+			List<string> ids = _batch.GetLimitIds().ToList();
 
 			foreach (string id in ids)
 			{

@@ -1,4 +1,3 @@
-using Galtadex.Mobile.CrossPlatform.Services;
 using TalriZa.Model;
 using SQLitePCL.pretty;
 using System;
@@ -145,7 +144,7 @@ namespace TalriZa.Services
             foreach (IReadOnlyList<IResultSetValue> row in results)
             {
                 int id = row[0].ToInt();
-                byte[] value = row[3].ToBlob();
+                byte[] value = row[3].ToBlob().ToArray();
                 updatedPhotos[id] = new BatchPhoto(value, row[1].ToString(), row[2].ToString(), row[4].ToInt(), row[5].ToInt());
                 nowState.PhotoModified = Math.Max(nowState.PhotoModified, row[5].ToInt());
             }

@@ -1,5 +1,5 @@
 using TalriZa.Model;
-using SharpCompress.Archive;
+using SharpCompress.Archives;
 using SharpCompress.Common;
 using System.Collections.Generic;
 using System.IO;
@@ -25,7 +25,7 @@ namespace TalriZa.Services
         public static CollectState LoadDesign(Stream designStream)
         {
             // KeepStreamsOpen leaves closing designStream to the caller, which owns it.
-            var entry = ArchiveFactory.Open(designStream, Options.KeepStreamsOpen).Entries.FirstOrDefault(x => x.Key == "design");
+            var entry = ArchiveFactory.Open(designStream, new SharpCompress.Readers.ReaderOptions { LeaveStreamOpen = true }).Entries.FirstOrDefault(x => x.Key == "design");
 
             if (entry != null)
             {

@@ -205,7 +205,7 @@ namespace TalriZa.Services
             // A false result from FluentFTP becomes an exception, so callers never mistake a
             // failed transfer for success.
             var result = _client.DownloadFile(fullLocalPath, Path.Combine(_root, cloudInfo.FileName));
-            if (!result)
+            if (result == FtpStatus.Failed)
             {
                 throw new Exception("Failed to download file to ftp");
             }
@@ -214,7 +214,7 @@ namespace TalriZa.Services
         protected override ICloudFileInfo TransferFromLocalAbsoluteToCloudFile(ICloudFileInfo parent, ICloudFileInfo existing, ICloudFileInfo localInfo, string fullLocalPath, Action<int> progressCallback)
         {
             var result = _client.UploadFile(fullLocalPath, Path.Combine(_root, localInfo.FileName));
-            if (!result)
+            if (result == FtpStatus.Failed)
             {
                 throw new Exception("Failed to upload file to ftp");
             }

@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Galtadex.Mobile;
-using SharpCompress.Archive;
+using SharpCompress.Archives;
 using Xamarin.Forms;
 using TalriZa.Helpers;
 using PdfSharp.Pdf;

@@ -1,5 +1,6 @@
 using TalriZa.Helpers;
 using TalriZa.Model;
+using SQLitePCL.pretty;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -6,14 +6,13 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using SharpCompress.Writer;
+using SharpCompress.Writers;
 using SharpCompress.Common;
-using SharpCompress.Archive;
+using SharpCompress.Archives;
 using TalriZa.Services;
 using PdfSharp.Pdf;
 using OxyPlot;
 using PdfSharp.Drawing;
-using OxyPlot.Xamarin.Forms.Platform.Android;
 
 namespace TalriZa.Services
 {
@@ -184,7 +183,7 @@ namespace TalriZa.Services
             {
                 using (var fs = new FileStream(destinationPath, FileMode.Create))
                 {
-                    using (var writer = WriterFactory.Open(fs, ArchiveType.Zip, CompressionType.Deflate, false))
+                    using (var writer = WriterFactory.Open(fs, ArchiveType.Zip, new WriterOptions(CompressionType.Deflate) { LeaveStreamOpen = false }))
                     {
                         using (MemoryStream ms = new MemoryStream())
                         {
@@ -292,7 +291,7 @@ namespace TalriZa.Services
             CustomReportSettings settings = null;
 
             // KeepStreamsOpen leaves closing the file to the caller.
-            using (var archive = ArchiveFactory.Open(stream, Options.KeepStreamsOpen))
+            using (var archive = ArchiveFactory.Open(stream, new SharpCompress.Readers.ReaderOptions { LeaveStreamOpen = true }))
             {
                 var entry = archive.Entries.FirstOrDefault(x => x.Key == "info");
 
@@ -345,7 +344,7 @@ namespace TalriZa.Services
 
             using (FileStream fs = new FileStream(path, FileMode.Open))
             {
-                using (var archive = ArchiveFactory.Open(fs, Options.KeepStreamsOpen))
+                using (var archive = ArchiveFactory.Open(fs, new SharpCompress.Readers.ReaderOptions { LeaveStreamOpen = true }))
                 {
                     var entry = archive.Entries.FirstOrDefault(x => x.Key == "design");
 

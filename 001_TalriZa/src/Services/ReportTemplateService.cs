@@ -1,6 +1,6 @@
 using TalriZa.Helpers;
 using TalriZa.Model;
-using SharpCompress.Archive;
+using SharpCompress.Archives;
 using SharpCompress.Common;
 using System;
 using System.Collections.Generic;
@@ -39,7 +39,7 @@ namespace TalriZa.Services
 
             // KeepStreamsOpen leaves the caller's stream open, so the caller's using block stays
             // the only owner of the file handle.
-            using (var zipFile = ArchiveFactory.Open(stream, Options.KeepStreamsOpen))
+            using (var zipFile = ArchiveFactory.Open(stream, new SharpCompress.Readers.ReaderOptions { LeaveStreamOpen = true }))
             {
                 var designEntry = zipFile.Entries.FirstOrDefault(x => x.Key == "design");
                 if (designEntry != null)
@@ -84,7 +84,7 @@ namespace TalriZa.Services
         {
             CustomReportSettings settings = null;
 
-            using (var zipFile = ArchiveFactory.Open(stream, Options.KeepStreamsOpen))
+            using (var zipFile = ArchiveFactory.Open(stream, new SharpCompress.Readers.ReaderOptions { LeaveStreamOpen = true }))
             {
                 var settingsEntry = zipFile.Entries.FirstOrDefault(x => x.Key == "info");
                 if (settingsEntry != null)
