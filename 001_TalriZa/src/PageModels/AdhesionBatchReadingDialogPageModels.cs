@@ -1,6 +1,5 @@
 using Galtadex.Mobile;
 using TalriZa.Model;
-using TalriZa.Resources;
 using Xamarin.Forms;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using TalriZa.Model;
-using TalriZa.Resx;
 using TalriZa.Services;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using TalriZa.Helpers;
-using FreshMvvm;
 using Xamarin.Forms;
 using Xamarin.Forms.GoogleMaps;
 using TalriZa.Services;

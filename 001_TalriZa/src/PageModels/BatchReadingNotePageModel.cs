@@ -1,5 +1,4 @@
 using System;
-using FreshMvvm;
 using TalriZa.Helpers;
 using TalriZa.Model;
 using TalriZa.Services;

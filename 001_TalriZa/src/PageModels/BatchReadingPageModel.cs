@@ -1,4 +1,3 @@
-using FreshMvvm;
 using TalriZa.Helpers;
 using TalriZa.Model;
 using TalriZa.Services;

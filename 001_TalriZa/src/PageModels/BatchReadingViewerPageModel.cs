@@ -2,7 +2,6 @@ using System;
 using TalriZa.Helpers;
 using TalriZa.Model;
 using TalriZa.Services;
-using FreshMvvm;
 using Galtadex.Mobile;
 using Xamarin.Forms;
 using TalriZa.Portable;

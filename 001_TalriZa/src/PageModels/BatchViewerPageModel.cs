@@ -1,13 +1,13 @@
 namespace TalriZa.PageModels
 {
     using System.Threading.Tasks;
+    using TalriZa.Extensions;
     using TalriZa.Helpers;
     using TalriZa.Model;
     using TalriZa.Services;
     using Acr.UserDialogs;
     using Galtadex.Mobile;
     using System;
-    using TalriZa.Resources;
 
     /// <summary>
     /// Batch viewer page model.

@@ -1,4 +1,3 @@
-using Galtadex.Model;
 using TalriZa.Extensions;
 using TalriZa.Helpers;
 using TalriZa.Services;

@@ -1,4 +1,3 @@
-using FreshMvvm;
 using TalriZa.Services;
 using TalriZa.Model;
 using TalriZa.Helpers;

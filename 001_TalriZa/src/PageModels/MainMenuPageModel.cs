@@ -1,4 +1,5 @@
 using System;
+using TalriZa.Extensions;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
@@ -9,7 +10,6 @@ using TalriZa.Helpers;
 using TalriZa.Model;
 using TalriZa.Portable;
 using TalriZa.Services;
-using TalriZa.Views;
 using Galtadex.Mobile;
 using Xamarin.Forms;
 

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using TalriZa.Extensions;
 using TalriZa.Model;
 using TalriZa.Services;
-using TalriZa.ViewModels;
 
 namespace TalriZa.PageModels
 {

@@ -1,8 +1,5 @@
-using TalriZa.Enums;
 using TalriZa.Extensions;
 using TalriZa.Model;
-using TalriZa.Settings;
-using TalriZa.ViewModels;
 
 namespace TalriZa.PageModels
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using TalriZa.Model;
 using TalriZa.PageModels;
-using TalriZa.Portable.Services;
 
 namespace TalriZa.Services;
 

@@ -1,4 +1,3 @@
-using Galtadex.Mobile.Droid;
 using TalriZa.Model;
 
 namespace TalriZa.Services

@@ -1,5 +1,4 @@
 using System;
-using Galtadex.Model;
 using TalriZa.Extensions;
 using TalriZa.Helpers;
 using SQLitePCL.pretty;

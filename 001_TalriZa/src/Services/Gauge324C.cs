@@ -11,7 +11,6 @@ using TalriZa.Helpers;
 using TalriZa.Model;
 using TalriZa.PageModels;
 using Galtadex.Mobile;
-using Galtadex.Mobile.Services;
 using System.ComponentModel;
 
 namespace TalriZa.Services

@@ -16,7 +16,6 @@ namespace TalriZa.Services
     using TalriZa.Helpers;
     using TalriZa.Model;
     using TalriZa.PageModels;
-    using TalriZa.Portable.Services;
 
     using Xamarin.Forms;
 

@@ -12,7 +12,6 @@ using TalriZa.Helpers;
 using TalriZa.Model;
 using TalriZa.PageModels;
 using Galtadex.Mobile;
-using Galtadex.Mobile.Services;
 using System.ComponentModel;
 using static TalriZa.Services.Gauge460Interface;
 

@@ -1,7 +1,6 @@
 using TalriZa.Extensions;
 using TalriZa.Helpers;
 using TalriZa.Model;
-using TalriZa.Model.Visitor;
 using TalriZa.PageModels;
 using System;
 using System.ComponentModel;

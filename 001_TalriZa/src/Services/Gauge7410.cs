@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
-using Galtadex.Commands;
 using TalriZa.Model;
 using TalriZa.PageModels;
 using System.Linq;
 using TalriZa.Logic.Logic;
 using static TalriZa.Logic.Logic.Gauge7410Interface;
 using Gauge7410Interface;
-using Galtadex.Mobile.Droid.Bluetooth;
 
 namespace TalriZa.Services
 {

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using TalriZa.Enums;
 using TalriZa.Helpers;
 using TalriZa.Model;
 using TalriZa.PageModels;
-using Galtadex.Mobile.Droid.Bluetooth;
 using Xamarin.Forms;
 
 namespace TalriZa.Services

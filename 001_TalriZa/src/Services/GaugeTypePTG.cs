@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using TalriZa.Model;
-using TalriZa.Portable.Services;
 
 namespace TalriZa.Services;
 

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using Acr.UserDialogs;
 
 using TalriZa.Portable;
-using TalriZa.Portable.Services;
 
 using Google.Apis.Auth.OAuth2;
 using Google.Apis.Drive.v3;
@@ -18,10 +17,8 @@ using Google.Apis.Upload;
 using SQLitePCL.pretty;
 
 using Xamarin.Forms;
-using TalriZa.Portable.Model;
 using TalriZa.Helpers;
 using Galtadex.Mobile;
-using TalriZa.Droid.Services;
 using System.Threading;
 
 namespace TalriZa.Services

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using TalriZa.Resources;
 using System.Threading;
 
 namespace TalriZa.Services
