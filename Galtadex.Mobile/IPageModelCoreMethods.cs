@@ -25,7 +25,7 @@ namespace Galtadex.Mobile
         /// <summary>
         /// Asks for a line of text; null when cancelled.
         /// </summary>
-        Task<string> DisplayPrompt(string title, string message, string accept, string cancel, string initialValue);
+        Task<PromptResult> DisplayPrompt(string title, string message, string accept, string cancel, string initialValue);
 
         Task PushPageModel<TPageModel, TParameter>(TParameter parameter, bool modal = false, bool animate = true)
             where TPageModel : FreshBasePageModel<TParameter>;
@@ -64,5 +64,21 @@ namespace Galtadex.Mobile
         Task PushNewNavigationServiceModal(IFreshNavigationService navigationService, bool animate = true);
 
         Task PopModalNavigationService(bool animate = true);
+    }
+
+    /// <summary>
+    /// The answer to a prompt: Ok when it was accepted, with the text entered.
+    /// </summary>
+    public class PromptResult
+    {
+        public PromptResult(bool ok, string value)
+        {
+            Ok = ok;
+            Value = value;
+        }
+
+        public bool Ok { get; }
+
+        public string Value { get; }
     }
 }

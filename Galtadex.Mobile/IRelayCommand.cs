@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq.Expressions;
 using System.Threading.Tasks;
 using System.Windows.Input;
 
@@ -7,6 +9,11 @@ namespace Galtadex.Mobile
     public interface IRelayCommand : ICommand
     {
         void RaiseCanExecuteChanged();
+
+        /// <summary>
+        /// Re-checks can-execute whenever the page model raises a change of the given property.
+        /// </summary>
+        IRelayCommand DependsOn<TProperty>(Expression<Func<TProperty>> property);
     }
 
     public interface IRelayCommand<T> : IRelayCommand
@@ -24,6 +31,7 @@ namespace Galtadex.Mobile
         private readonly Func<object, Task> _execute;
         private readonly Func<object, bool> _canExecute;
         private readonly FreshBasePageModelBase _pageModel;
+        private readonly HashSet<string> _dependsOn = new HashSet<string>();
 
         public RelayCommand(Func<object, Task> execute, Func<object, bool> canExecute, FreshBasePageModelBase pageModel)
         {
@@ -49,6 +57,23 @@ namespace Galtadex.Mobile
         }
 
         public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+
+        /// <summary>
+        /// Commands are kept and handed out again, so each property is watched once.
+        /// </summary>
+        public IRelayCommand DependsOn<TProperty>(Expression<Func<TProperty>> property)
+        {
+            var name = ((property.Body as MemberExpression) ?? (property.Body as UnaryExpression)?.Operand as MemberExpression)?.Member.Name;
+            if (_pageModel != null && name != null && _dependsOn.Add(name))
+            {
+                _pageModel.PropertyChanged += (sender, e) =>
+                {
+                    if (e.PropertyName == name)
+                        RaiseCanExecuteChanged();
+                };
+            }
+            return this;
+        }
     }
 
     internal class RelayCommand<T> : RelayCommand, IRelayCommand<T>

@@ -43,11 +43,12 @@ namespace Galtadex.Mobile
             _openAlert?.Result.TrySetResult(false);
         }
 
-        public Task<string> DisplayPrompt(string title, string message, string accept, string cancel, string initialValue)
+        public async Task<PromptResult> DisplayPrompt(string title, string message, string accept, string cancel, string initialValue)
         {
             var prompt = new PromptArguments(title, message, accept, cancel, null, -1, null, initialValue);
             MessagingCenter.Send(_page, Page.PromptSignalName, prompt);
-            return prompt.Result.Task;
+            var value = await prompt.Result.Task;
+            return new PromptResult(value != null, value ?? "");
         }
 
         public async Task PushPageModel<TPageModel, TParameter>(TParameter parameter, bool modal = false, bool animate = true)

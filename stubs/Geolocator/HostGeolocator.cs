@@ -43,7 +43,7 @@ namespace Plugin.Geolocator
             }
         }
 
-        /// <param name="minimumTime">Milliseconds between updates; here updates come when the host sets a position.</param>
+        /// <param name="minimumTime">Milliseconds between updates; unused, as updates come when the host sets a position.</param>
         /// <param name="minimumDistance">Movement between updates; likewise unused.</param>
         public Task<bool> StartListeningAsync(int minimumTime, double minimumDistance)
         {

@@ -10,7 +10,7 @@ namespace TalriZa.Helpers
         /// The path of a file under root, relative to root, e.g. "/data/Data/P1/a.el3" under "/data"
         /// is "Data/P1/a.el3"; a path that is not under root comes back unchanged.
         /// </summary>
-        public static string RelativePathTo(string root, string path)
+        public static string RelativePathTo(this string root, string path)
         {
             var relative = Path.GetRelativePath(root, path);
             return relative == "." ? "" : relative.StartsWith("..", StringComparison.Ordinal) ? path : relative;

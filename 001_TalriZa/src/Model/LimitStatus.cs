@@ -14,5 +14,7 @@ namespace TalriZa.Model
         InSpecification = WithinSpecification,
         UpperLimitReached = AboveSpecification,
         LowerLimitReached = BelowSpecification,
+        High = AboveSpecification,
+        Low = BelowSpecification,
     }
 }

@@ -72,5 +72,7 @@ namespace TalriZa.Model
         public string Guid { get; set; }
 
         public int ReadingCount { get; set; }
+
+        public string Name => System.IO.Path.GetFileNameWithoutExtension(FilePath);
     }
 }

@@ -21,7 +21,7 @@ namespace TalriZa.Model
         /// A null options argument gives an empty list.
         /// </summary>
         public ProjectBatchLabel(string description, ProjectBatchLabelType labelType, IEnumerable<string> options,
-            bool enabled, int modified)
+            bool enabled = true, int modified = 0)
         {
             _description = description;
             _labelType = labelType;

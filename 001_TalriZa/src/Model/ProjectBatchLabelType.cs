@@ -17,5 +17,7 @@ namespace TalriZa.Model
         /// The combined
         /// </summary>
         Combined,
+        TextValueList = DropDown,
+        TextTripleZone = Combined,
     }
 }

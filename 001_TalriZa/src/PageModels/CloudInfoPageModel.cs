@@ -283,7 +283,7 @@ namespace TalriZa.PageModels
         /// Groups are observable collections of items with a header, shaped for a grouped list
         /// view.
         /// </summary>
-        public class CloudActionGroupItem : ObservableCollection<CloudActionItem>
+        public class CloudActionGroupItem : TalriZa.MVVM.ObservableCollectionFast<CloudActionItem>
         {
             #region Fields
 

@@ -179,7 +179,7 @@ namespace TalriZa.Services
 			if (localInfo.IsFolder)
 			{
 				System.IO.Directory.Delete(path, recursive: true);
-				_indexingService.UpdateFolder(localInfo.FileName, createDir: false, emitChange: false);
+				_indexingService.UpdateFolder(localInfo.FileName);
 				return !System.IO.Directory.Exists(path);
 			}
 			System.IO.File.Delete(path);
@@ -415,7 +415,7 @@ namespace TalriZa.Services
 			{
 				System.IO.Directory.CreateDirectory(absolutePath);
 				DateTime lastWriteTime3 = System.IO.Directory.GetLastWriteTime(absolutePath);
-				_indexingService.UpdateFolder(cloudInfo.FileName, createDir: false, emitChange: false);
+				_indexingService.UpdateFolder(cloudInfo.FileName);
 				_indexingService.UpdateIsSynced(cloudInfo.FileName);
 				return new LocalCloudFileInfo(cloudInfo.FileName, cloudInfo.IsFolder, lastWriteTime3, true, true);
 			}

@@ -102,7 +102,7 @@ namespace TalriZa.Services
 
                 foreach (var relativePath in includeIndexedRelativePaths)
                 {
-                    var children = _indexingService.GetIndexed(relativePath, includeFolders: true, includeActual: true);
+                    var children = _indexingService.GetIndexed(relativePath, recurse: true, includeSelf: true);
 
                     foreach (var indexedFile in children)
                     {
@@ -143,7 +143,7 @@ namespace TalriZa.Services
 
                 foreach (var relativePath in includeIndexedRelativePaths)
                 {
-                    var children = _indexingService.GetIndexed(relativePath, includeFolders: true, includeActual: true);
+                    var children = _indexingService.GetIndexed(relativePath, recurse: true, includeSelf: true);
 
                     foreach (var indexedFile in children)
                     {
@@ -423,7 +423,7 @@ namespace TalriZa.Services
                         }
 
                         // A freshly loaded report starts out unmodified.
-                        report.Modified = CustomReport.Modification.None;
+                        report.Modified = 0;
                     }
                 }
             }
