@@ -3,14 +3,7 @@ using Xamarin.Forms.Internals;
 
 using Galtadex.Mobile;
 
-using TalriZa.Models;
-using TalriZa.ViewModels;
-using TalriZa.ViewModels.Factories;
-using TalriZa.Resources;
 using TalriZa.TriggerActions;
-using TalriZa.Portable.Services.Interfaces;
-using TalriZa.Portable.Models;
-using TalriZa.Exceptions;
 
 namespace TalriZa.Pages
 {

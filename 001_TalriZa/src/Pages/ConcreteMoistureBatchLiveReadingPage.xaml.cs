@@ -1,5 +1,4 @@
 using TalriZa.Mobile;
-using TalriZa.Models;
 using Galtadex.Mobile;
 using OxyPlot;
 using OxyPlot.Xamarin.Forms;

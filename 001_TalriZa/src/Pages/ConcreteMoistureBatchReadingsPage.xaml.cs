@@ -1,4 +1,3 @@
-using TalriZa.Views;
 using Galtadex.Mobile;
 using TalriZa.Helpers;
 using TalriZa.PageModels;

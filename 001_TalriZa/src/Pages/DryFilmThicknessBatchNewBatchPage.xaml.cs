@@ -6,8 +6,6 @@ using Xamarin.Forms.GoogleMaps;
 using Extensions = TalriZa.Portable.Extensions;
 using Plugin.Geolocator.Abstractions;
 using Acr.UserDialogs;
-using TalriZa.Views;
-using TalriZa.Resources;
 
 namespace TalriZa.Pages
 {

@@ -4,7 +4,6 @@ using Galtadex.Mobile;
 
 using TalriZa.Helpers;
 using TalriZa.Services;
-using TalriZa.Views;
 using TalriZa.PageModels;
 
 namespace TalriZa.Pages

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 using Acr.UserDialogs;
 
 using Galtadex.Mobile;
-using Galtadex.Mobile.Droid;
 
 
 using TalriZa.Extensions;
@@ -14,7 +13,6 @@ using TalriZa.Portable.Extensions;
 using TalriZa.Portable.Helpers;
 using Xamarin.Forms.Internals;
 using TalriZa.Converters;
-using Device = Galtadex.Mobile.Droid.Device;
 using Double = System.Double;
 using Int32 = System.Int32;
 using Boolean = System.Boolean;

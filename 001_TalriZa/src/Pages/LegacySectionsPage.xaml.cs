@@ -1,13 +1,9 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using TalriZa.Portable.Models;
 using Galtadex.Mobile;
-using TalriZa.Enums;
 using System;
-using TalriZa.Portable.ViewModels;
 using TalriZa.Portable.Helpers;
 using Acr.UserDialogs;
-using Environment = Android.OS.Environment;
 
 namespace TalriZa.Pages
 {

@@ -2,15 +2,11 @@ using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using TalriZa.Portable;
-using TalriZa.Portable.Reports;
 
 using Galtadex.Mobile;
-using TalriZa.Portable.Tables;
-using TalriZa.Enums;
 using TalriZa.TriggerActions;
 using TalriZa.Controls;
 using TalriZa.Portable.Extensions;
-using TalriZa.Portable.ViewModels;
 using TalriZa.Converters;
 
 namespace TalriZa.Pages

@@ -1,5 +1,4 @@
 using Xamarin.Forms;
-using TalriZa.ViewModels;
 
 namespace TalriZa.Pages
 {

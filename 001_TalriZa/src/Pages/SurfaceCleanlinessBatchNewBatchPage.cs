@@ -1,7 +1,6 @@
 using TalriZa.Behaviors;
 using TalriZa.PageModels;
 using TalriZa.Portable.Extensions;
-using TalriZa.Portable.ViewModels;
 using Galtadex.Mobile;
 using Xamarin.Forms;
 

@@ -1,4 +1,3 @@
-using TalriZa.Resx;
 using TalriZa.PageModels;
 using TalriZa.Portable.Extensions;
 using Galtadex.Mobile;

@@ -1,5 +1,4 @@
 using TalriZa.Helpers;
-using TalriZa.Resx;
 using Xamarin.Forms.Xaml;
 
 namespace TalriZa.Pages

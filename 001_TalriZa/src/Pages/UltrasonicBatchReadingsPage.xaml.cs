@@ -1,8 +1,6 @@
 using TalriZa.Converters;
 using TalriZa.Portable.Extensions;
-using TalriZa.ViewModels;
 using Galtadex.Mobile;
-using Galtadex.Mobile.Presentation;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
