@@ -192,7 +192,7 @@ namespace Galtadex.Mobile
         protected virtual Task Opened() => Task.CompletedTask;
 
         /// <summary>
-        /// The page is shown again after another page covered it.
+        /// The page is shown: after Opened the first time, and whenever it is uncovered again.
         /// </summary>
         protected virtual Task Activated() => Task.CompletedTask;
 
@@ -228,10 +228,7 @@ namespace Galtadex.Mobile
                     _opened = true;
                     await Opened();
                 }
-                else
-                {
-                    await Activated();
-                }
+                await Activated();
             };
             page.Disappearing += async (s, e) =>
             {

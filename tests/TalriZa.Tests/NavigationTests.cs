@@ -105,9 +105,9 @@ namespace TalriZa.Tests
             var pushed = Top();
 
             Assert.NotSame(root, pushed);
-            Assert.Equal(new[] { "Init details", "Opened" }, pushed.Log);
+            Assert.Equal(new[] { "Init details", "Opened", "Activated" }, pushed.Log);
             Assert.Same(pushed, pushed.CurrentPage.BindingContext);
-            Assert.Equal(new[] { "Init root", "Opened", "Deactivated" }, root.Log);
+            Assert.Equal(new[] { "Init root", "Opened", "Activated", "Deactivated" }, root.Log);
             Assert.True(pushed.IsAtNavigationTop);
             Assert.False(root.IsAtNavigationTop);
 
@@ -117,8 +117,8 @@ namespace TalriZa.Tests
 
             pushed.KeepOnBack = false;
             Assert.True(Application.Current.MainPage.SendBackButtonPressed());
-            Assert.Equal(new[] { "Init details", "Opened", "Closed" }, pushed.Log);
-            Assert.Equal(new[] { "Init root", "Opened", "Deactivated", "Activated" }, root.Log);
+            Assert.Equal(new[] { "Init details", "Opened", "Activated", "Closed" }, pushed.Log);
+            Assert.Equal(new[] { "Init root", "Opened", "Activated", "Deactivated", "Activated" }, root.Log);
         });
 
         [Fact]
@@ -135,9 +135,9 @@ namespace TalriZa.Tests
             await second.CoreMethods.PopModalNavigationService();
 
             Assert.Empty(Application.Current.MainPage.Navigation.ModalStack);
-            Assert.Equal(new[] { "Init first", "Opened", "Deactivated", "Closed" }, first.Log);
-            Assert.Equal(new[] { "Init second", "Opened", "Closed" }, second.Log);
-            Assert.Equal(new[] { "Init root", "Opened", "Deactivated", "Activated" }, root.Log);
+            Assert.Equal(new[] { "Init first", "Opened", "Activated", "Deactivated", "Closed" }, first.Log);
+            Assert.Equal(new[] { "Init second", "Opened", "Activated", "Closed" }, second.Log);
+            Assert.Equal(new[] { "Init root", "Opened", "Activated", "Deactivated", "Activated" }, root.Log);
             Assert.True(root.IsAtNavigationTop);
         });
 
