@@ -38,9 +38,10 @@ namespace Galtadex.Mobile
 
         /// <summary>
         /// Builds a page on top of this one without showing it yet, and returns its page model, whose
-        /// own CoreMethods add the next page; ShowDelayed shows them all.
+        /// own CoreMethods add the next page (it comes back as the base type, so one variable can hold
+        /// the page models of a whole stack); ShowDelayed shows them all.
         /// </summary>
-        Task<TPageModel> PushPageModeDelayed<TPageModel, TParameter>(TParameter parameter)
+        Task<FreshBasePageModelBase> PushPageModeDelayed<TPageModel, TParameter>(TParameter parameter)
             where TPageModel : FreshBasePageModel<TParameter>;
 
         Task ShowDelayed(bool animate);

@@ -74,12 +74,12 @@ namespace Galtadex.Mobile
             Navigation.InsertPageBefore(page, _page);
         }
 
-        public Task<TPageModel> PushPageModeDelayed<TPageModel, TParameter>(TParameter parameter)
+        public Task<FreshBasePageModelBase> PushPageModeDelayed<TPageModel, TParameter>(TParameter parameter)
             where TPageModel : FreshBasePageModel<TParameter>
         {
             var pageModel = FreshIOC.Container.Resolve<TPageModel>();
             Navigation.AddDelayed(FreshPageModelResolver.ResolvePageModel(pageModel, parameter, Navigation));
-            return Task.FromResult(pageModel);
+            return Task.FromResult<FreshBasePageModelBase>(pageModel);
         }
 
         public Task ShowDelayed(bool animate)

@@ -38,7 +38,7 @@ namespace TalriZa.PageModels
 				0,
 				ColorHelper.GaltadexOrange,
 				new BatchReadingPageModelParameter<IBatchReading>(Batch.GetReading(readingitem.Row)),
-				nameof(BatchReadingGui));
+				"BatchReadingGui");
 
 			await CoreMethods.PushNewNavigationServiceModal(container);
 		}, (BatchReadingItem readingitem) => IsProcessingInput);

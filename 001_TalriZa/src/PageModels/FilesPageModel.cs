@@ -140,7 +140,7 @@ namespace TalriZa.PageModels
 								false,
 								true);
 						}
-						else if (_action == FileAction.Open)
+						else if (_action == FileAction.None)
 						{
 							ShowBusy = true;
 							await _indexingService.OpenViewer(CoreMethods, fileitem.IndexedRelativePath);
