@@ -25,7 +25,7 @@ namespace Dropbox.Api
 
         internal DropboxStore()
         {
-            _root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "CloudStores", "Dropbox");
+            _root = Path.Combine(Path.GetFullPath(Environment.GetEnvironmentVariable("TALRIZA_DATA") ?? "data"), "CloudStores", "Dropbox");
         }
 
         private string StatePath => Path.Combine(_root, BookkeepingPrefix + ".json");

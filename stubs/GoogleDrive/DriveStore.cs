@@ -25,7 +25,7 @@ namespace Google.Apis.Drive.v3
 
         internal DriveStore()
         {
-            _root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "CloudStores", "GoogleDrive");
+            _root = Path.Combine(Path.GetFullPath(Environment.GetEnvironmentVariable("TALRIZA_DATA") ?? "data"), "CloudStores", "GoogleDrive");
         }
 
         private string StatePath => Path.Combine(_root, BookkeepingPrefix + ".json");

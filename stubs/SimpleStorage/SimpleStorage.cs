@@ -15,7 +15,7 @@ namespace TalriZa.Mobile
 
         private SimpleStorage(string group)
         {
-            _filePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SimpleStorage", group + ".json");
+            _filePath = Path.Combine(Path.GetFullPath(Environment.GetEnvironmentVariable("TALRIZA_DATA") ?? "data"), "SimpleStorage", group + ".json");
         }
 
         public static SimpleStorage EditGroup(string group)

@@ -72,7 +72,7 @@ namespace TalriZa.Tests
         [Fact]
         public void SettingsSurviveANewServiceAndADeletedLogoReadsAsNone()
         {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", _folder);
+            Environment.SetEnvironmentVariable("TALRIZA_DATA", _folder);
             var settings = new SettingsService(null, null) { FirstTimeRun = false, CustomReportLogo = new byte[] { 1, 2 } };
 
             var again = new SettingsService(null, null);
