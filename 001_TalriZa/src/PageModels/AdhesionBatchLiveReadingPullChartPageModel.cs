@@ -215,7 +215,7 @@ namespace TalriZa.PageModels
 					Reading.Latitude = _geoLocator.Position.Latitude;
 				}
 
-				Reading.Batch.AddReading(Reading);
+				Reading.Batch.AddReading(Reading, true);
 				Reading.Batch.UpdateColumnsForReading(Reading);
 			}
 

@@ -46,7 +46,7 @@ namespace TalriZa.PageModels
         {
             get
             {
-                return AddAsyncCommand(
+                return AddAsyncCommand<ListItem>(
                     execute: async (listitem) =>
                     {
                         // None saves and closes the whole modal stack. Adhesive and Cohesive push

@@ -52,7 +52,7 @@ namespace TalriZa.PageModels
         {
             get
             {
-                return AddAsyncCommand(
+                return AddAsyncCommand<BluetoothLEDeviceInfo>(
                     execute: async (listitem) =>
                     {
                         // The busy flag is cleared in finally, so it is reset even when connecting

@@ -89,7 +89,7 @@ namespace TalriZa.PageModels
 		}
 
 		public IRelayCommand<FileItem> FileItemSelectedCommand =>
-			AddAsyncCommand(
+			AddAsyncCommand<FileItem>(
 				async fileitem =>
 				{
 					if (fileitem != null)
@@ -119,7 +119,7 @@ namespace TalriZa.PageModels
 									pageModelTabs.ToArray(),
 									0, 
 									ColorHelper.GaltadexOrange,
-									new ReportTemplateViewerPageModelParameter(customReport: item, isRunAllowed: true), 
+									new ReportTemplateViewerPageModelParameter(null, null, item, false), 
 									"ReportTemplate");
 
 							await CoreMethods.PushNewNavigationServiceModal(navigation);

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using TalriZa.Model;
 using TalriZa.PageModels;
 using System.Linq;
-using TalriZa.Logic.Logic;
-using static TalriZa.Logic.Logic.Gauge7410Interface;
-using Gauge7410Interface;
+using static TalriZa.Services.Gauge7410Interface;
 
 namespace TalriZa.Services
 {

@@ -378,7 +378,7 @@ namespace TalriZa.Services
                         item.Data.CTMean.HasValue ? item.Data.CTMean.Value / 10.0 : double.NaN,
                         item.Data.CTMinimum.HasValue ? item.Data.CTMinimum.Value / 10.0 : double.NaN,
                         item.Data.CTMaximum.HasValue ? item.Data.CTMaximum.Value / 10.0 : double.NaN
-                    }, item.Data.Tag ? BatchReadingFlags.None : BatchReadingFlags.Exclude);
+                    }, item.Data.Tag ? BatchReadingFlags.None : BatchReadingFlags.GaugeExcluded);
 
                     if (gaugeBatch.FixedSize > 0)
                     {
@@ -522,7 +522,7 @@ namespace TalriZa.Services
                         item.Data.CTMaximum.HasValue ? item.Data.CTMaximum.Value / 10.0 : double.NaN,
                         item.Data.ZNMinimum.HasValue ? item.Data.ZNMinimum.Value / 10.0 : double.NaN,
                         item.Data.ZNMaximum.HasValue ? item.Data.ZNMaximum.Value / 10.0 : double.NaN
-                    }, item.Data.Tag ? BatchReadingFlags.None : BatchReadingFlags.Exclude);
+                    }, item.Data.Tag ? BatchReadingFlags.None : BatchReadingFlags.GaugeExcluded);
 
                     if (gaugeBatch.FixedSize > 0)
                     {
@@ -784,9 +784,16 @@ namespace TalriZa.Services
             public GaltadexBristolGaugeLiveReadingType Type { get; set; }
         }
 
-        public class GaltadexBristolGaugeLiveReadingItems
+        /// <summary>
+        /// The readings the gauge took since the last request.
+        /// </summary>
+        public class GaltadexBristolGaugeLiveReadingResult
         {
-            public GaltadexBristolGaugeLiveReadingItem[] Readings { get; set; }
+            public GaltadexBristolGaugeLiveReadingItem[] Readings { get; set; } = new GaltadexBristolGaugeLiveReadingItem[0];
+        }
+
+        public class GaltadexBristolGaugeLiveReadingItems : GaltadexBristolGaugeLiveReadingResult
+        {
         }
 
         public class GaltadexBristolGaugeReadingItem

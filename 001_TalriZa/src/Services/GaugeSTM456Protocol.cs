@@ -37,7 +37,8 @@ namespace TalriZa.Services
         LiveScan,
         ScanMaximum,
         ScanMean,
-        ScanMinimum
+        ScanMinimum,
+        Probe
     }
 
     /// <summary>
