@@ -191,6 +191,18 @@ namespace Galtadex.Mobile
 
     public class ExtendedSwitchCell : SwitchCell
     {
+        /// <summary>
+        /// The height the cell asks for (its Height), as a view's HeightRequest.
+        /// </summary>
+        public static readonly BindableProperty HeightRequestProperty =
+            BindableProperty.Create(nameof(HeightRequest), typeof(double), typeof(ExtendedSwitchCell), -1d,
+                propertyChanged: (b, o, n) => ((ExtendedSwitchCell)b).Height = (double)n);
+
+        public double HeightRequest
+        {
+            get => (double)GetValue(HeightRequestProperty);
+            set => SetValue(HeightRequestProperty, value);
+        }
     }
 
     public class ExtendedTextCell : TextCell

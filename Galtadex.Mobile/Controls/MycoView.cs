@@ -61,23 +61,33 @@ namespace Galtadex.Mobile
 
     public class MycoGrid : Grid
     {
-        public static new readonly BindableProperty RowProperty = Grid.RowProperty;
-        public static new readonly BindableProperty ColumnProperty = Grid.ColumnProperty;
-        public static new readonly BindableProperty RowSpanProperty = Grid.RowSpanProperty;
-        public static new readonly BindableProperty ColumnSpanProperty = Grid.ColumnSpanProperty;
+        /// <summary>
+        /// The grid's own place in a parent MycoGrid, as MycoView.Grid.
+        /// </summary>
+        public MycoGridInfo Grid => new MycoGridInfo(this);
 
-        public static new int GetRow(BindableObject view) => Grid.GetRow(view);
-        public static new void SetRow(BindableObject view, int value) => Grid.SetRow(view, value);
-        public static new int GetColumn(BindableObject view) => Grid.GetColumn(view);
-        public static new void SetColumn(BindableObject view, int value) => Grid.SetColumn(view, value);
-        public static new int GetRowSpan(BindableObject view) => Grid.GetRowSpan(view);
-        public static new void SetRowSpan(BindableObject view, int value) => Grid.SetRowSpan(view, value);
-        public static new int GetColumnSpan(BindableObject view) => Grid.GetColumnSpan(view);
-        public static new void SetColumnSpan(BindableObject view, int value) => Grid.SetColumnSpan(view, value);
+        public static new readonly BindableProperty RowProperty = Xamarin.Forms.Grid.RowProperty;
+        public static new readonly BindableProperty ColumnProperty = Xamarin.Forms.Grid.ColumnProperty;
+        public static new readonly BindableProperty RowSpanProperty = Xamarin.Forms.Grid.RowSpanProperty;
+        public static new readonly BindableProperty ColumnSpanProperty = Xamarin.Forms.Grid.ColumnSpanProperty;
+
+        public static new int GetRow(BindableObject view) => Xamarin.Forms.Grid.GetRow(view);
+        public static new void SetRow(BindableObject view, int value) => Xamarin.Forms.Grid.SetRow(view, value);
+        public static new int GetColumn(BindableObject view) => Xamarin.Forms.Grid.GetColumn(view);
+        public static new void SetColumn(BindableObject view, int value) => Xamarin.Forms.Grid.SetColumn(view, value);
+        public static new int GetRowSpan(BindableObject view) => Xamarin.Forms.Grid.GetRowSpan(view);
+        public static new void SetRowSpan(BindableObject view, int value) => Xamarin.Forms.Grid.SetRowSpan(view, value);
+        public static new int GetColumnSpan(BindableObject view) => Xamarin.Forms.Grid.GetColumnSpan(view);
+        public static new void SetColumnSpan(BindableObject view, int value) => Xamarin.Forms.Grid.SetColumnSpan(view, value);
     }
 
     public class MycoLabel : Label
     {
+        /// <summary>
+        /// The label's place in its MycoGrid, as MycoView.Grid.
+        /// </summary>
+        public MycoGridInfo Grid => new MycoGridInfo(this);
+
         public static readonly BindableProperty WordWrapProperty =
             BindableProperty.Create(nameof(WordWrap), typeof(bool), typeof(MycoLabel), true,
                 propertyChanged: (b, o, n) => ((MycoLabel)b).LineBreakMode = (bool)n ? LineBreakMode.WordWrap : LineBreakMode.TailTruncation);
@@ -85,6 +95,12 @@ namespace Galtadex.Mobile
         public static readonly BindableProperty StrikeThroughProperty =
             BindableProperty.Create(nameof(StrikeThrough), typeof(bool), typeof(MycoLabel), false,
                 propertyChanged: (b, o, n) => ((MycoLabel)b).TextDecorations = (bool)n ? TextDecorations.Strikethrough : TextDecorations.None);
+
+        /// <summary>
+        /// Whether the text is cut at the label's bounds rather than drawn past them.
+        /// </summary>
+        public static readonly BindableProperty IsClippedToBoundsProperty =
+            BindableProperty.Create(nameof(IsClippedToBounds), typeof(bool), typeof(MycoLabel), false);
 
         public bool WordWrap
         {
@@ -96,6 +112,12 @@ namespace Galtadex.Mobile
         {
             get => (bool)GetValue(StrikeThroughProperty);
             set => SetValue(StrikeThroughProperty, value);
+        }
+
+        public bool IsClippedToBounds
+        {
+            get => (bool)GetValue(IsClippedToBoundsProperty);
+            set => SetValue(IsClippedToBoundsProperty, value);
         }
     }
 
@@ -126,6 +148,11 @@ namespace Galtadex.Mobile
 
     public class MycoImage : Image
     {
+        /// <summary>
+        /// The image's place in its MycoGrid, as MycoView.Grid.
+        /// </summary>
+        public MycoGridInfo Grid => new MycoGridInfo(this);
+
         public static readonly BindableProperty ImageWidthProperty =
             BindableProperty.Create(nameof(ImageWidth), typeof(double), typeof(MycoImage), -1d);
 
@@ -286,6 +313,33 @@ namespace Galtadex.Mobile
         {
             bindable.SetBinding(property, binding);
             return bindable;
+        }
+
+        /// <summary>
+        /// Places the view in a row of its grid and hands it back, so placements can be chained.
+        /// </summary>
+        public static T Row<T>(this T view, int row) where T : BindableObject
+        {
+            Xamarin.Forms.Grid.SetRow(view, row);
+            return view;
+        }
+
+        public static T Column<T>(this T view, int column) where T : BindableObject
+        {
+            Xamarin.Forms.Grid.SetColumn(view, column);
+            return view;
+        }
+
+        public static T RowSpan<T>(this T view, int span) where T : BindableObject
+        {
+            Xamarin.Forms.Grid.SetRowSpan(view, span);
+            return view;
+        }
+
+        public static T ColumnSpan<T>(this T view, int span) where T : BindableObject
+        {
+            Xamarin.Forms.Grid.SetColumnSpan(view, span);
+            return view;
         }
     }
 }

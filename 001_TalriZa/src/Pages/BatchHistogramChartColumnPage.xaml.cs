@@ -3,7 +3,6 @@ namespace TalriZa.Pages
     using Galtadex.Mobile;
     using Xamarin.Forms.Xaml;
 
-    [XamlFilePath("Pages/Batch/BatchHistogramChartColumnPage.xaml")]
     public partial class BatchHistogramChartColumnPage : FreshBasePage
     {
         public BatchHistogramChartColumnPage()

@@ -33,16 +33,16 @@ namespace TalriZa.Pages
             var box = new MycoCheckImage
             {
                 Margin = new Thickness(5, 10, 5, 10),
-                IsCheckable = new Binding("IsCheckable", mode: BindingMode.OneWay),
-                IsSelected = new Binding("Selected", mode: BindingMode.OneWay),
-                LongPressCommand = new Binding("BindingContext.SingleItemSelectCommand", mode: BindingMode.OneWay, source: new Reference { Name = "ListView" }),
-                LongPressCommandParameter = new Binding(".", mode: BindingMode.OneWay),
-                Source = new Binding("Icon", mode: BindingMode.OneWay),
                 WidthRequest = 45,
                 HeightRequest = 45,
                 VerticalOptions = LayoutOptions.Center,
                 Grid = { Column = 0, Row = 0 }
             };
+            box.SetBinding(MycoCheckImage.IsCheckableProperty, new Binding("IsCheckable", mode: BindingMode.OneWay));
+            box.SetBinding(MycoCheckImage.IsSelectedProperty, new Binding("Selected", mode: BindingMode.OneWay));
+            box.SetBinding(MycoCheckImage.LongPressCommandProperty, new Binding("BindingContext.SingleItemSelectCommand", mode: BindingMode.OneWay, source: ListView));
+            box.SetBinding(MycoCheckImage.LongPressCommandParameterProperty, new Binding(".", mode: BindingMode.OneWay));
+            box.SetBinding(MycoCheckImage.SourceProperty, new Binding("Icon", mode: BindingMode.OneWay));
             grid.Children.Add(box);
 
             //Item button
@@ -50,11 +50,11 @@ namespace TalriZa.Pages
             {
                 Grid = { Column = 1, Row = 0 },
                 BackgroundColorToggle = false,
-                Command = new Binding("BindingContext.BatchItemSelectedCommand", source: new Reference { Name = "ListView" }),
-                CommandParameter = new Binding("."),
-                LongPressCommand = new Binding("BindingContext.SingleItemSelectCommand", source: new Reference { Name = "ListView" }),
-                LongPressCommandParameter = new Binding(".")
             };
+            itemButton.SetBinding(MycoLabelButton.CommandProperty, new Binding("BindingContext.BatchItemSelectedCommand", source: ListView));
+            itemButton.SetBinding(MycoLabelButton.CommandParameterProperty, new Binding("."));
+            itemButton.SetBinding(MycoLabelButton.LongPressCommandProperty, new Binding("BindingContext.SingleItemSelectCommand", source: ListView));
+            itemButton.SetBinding(MycoLabelButton.LongPressCommandParameterProperty, new Binding("."));
             // The button is added after the icon, but it does not overlap it, because it sits only
             // in column 1. Ticking the icon therefore does not also open the batch. Both views
             // bind their long press to the same select command, so a long press selects wherever
@@ -120,10 +120,10 @@ namespace TalriZa.Pages
                 Grid = { Column = 0, Row = 0, ColumnSpan = 2 },
                 FontAttributes = FontAttributes.Bold,
                 FontSize = 16,
-                Text = new Binding("Text"),
                 TextColor = new Color(.2, .2, .2),
                 VerticalTextAlignment = TextAlignment.Center
             };
+            lbl.SetBinding(MycoLabel.TextProperty, new Binding("Text"));
 
             layout.Children.Add(lbl);
             #endregion
@@ -136,12 +136,12 @@ namespace TalriZa.Pages
                 Grid = { Column = 0, Row = 1 },
                 FontSize = 14,
                 HorizontalOptions = LayoutOptions.Fill,
-                IsVisible = new Binding("Labels[0].Enabled"),
-                Text = new Binding("Labels[0].Header"),
                 TextColor = new Color(.666, .666, .666),
                 VerticalOptions = LayoutOptions.Fill,
                 VerticalTextAlignment = TextAlignment.Center
             };
+            header0Label.SetBinding(MycoLabel.IsVisibleProperty, new Binding("Labels[0].Enabled"));
+            header0Label.SetBinding(MycoLabel.TextProperty, new Binding("Labels[0].Header"));
 
             layout.Children.Add(header0Label);
 
@@ -151,12 +151,12 @@ namespace TalriZa.Pages
                 FontSize = 14,
                 HorizontalOptions = LayoutOptions.Fill,
                 HorizontalTextAlignment = TextAlignment.End,
-                IsVisible = new Binding("Labels[0].Enabled"),
-                Text = new Binding("Labels[0].Value"),
                 TextColor = new Color(.666, .666, .666),
                 VerticalOptions = LayoutOptions.Fill,
                 VerticalTextAlignment = TextAlignment.Center
             };
+            value0Label.SetBinding(MycoLabel.IsVisibleProperty, new Binding("Labels[0].Enabled"));
+            value0Label.SetBinding(MycoLabel.TextProperty, new Binding("Labels[0].Value"));
 
             layout.Children.Add(value0Label);
             #endregion
@@ -167,12 +167,12 @@ namespace TalriZa.Pages
                 Grid = { Column = 0, Row = 2 },
                 FontSize = 14,
                 HorizontalOptions = LayoutOptions.Fill,
-                IsVisible = new Binding("Labels[1].Enabled"),
-                Text = new Binding("Labels[1].Header"),
                 TextColor = new Color(.666, .666, .666),
                 VerticalOptions = LayoutOptions.Fill,
                 VerticalTextAlignment = TextAlignment.Center
             };
+            header1Label.SetBinding(MycoLabel.IsVisibleProperty, new Binding("Labels[1].Enabled"));
+            header1Label.SetBinding(MycoLabel.TextProperty, new Binding("Labels[1].Header"));
 
             layout.Children.Add(header1Label);
 
@@ -182,12 +182,12 @@ namespace TalriZa.Pages
                 FontSize = 14,
                 HorizontalOptions = LayoutOptions.Fill,
                 HorizontalTextAlignment = TextAlignment.End,
-                IsVisible = new Binding("Labels[1].Enabled"),
-                Text = new Binding("Labels[1].Value"),
                 TextColor = new Color(.666, .666, .666),
                 VerticalOptions = LayoutOptions.Fill,
                 VerticalTextAlignment = TextAlignment.Center
             };
+            value1Label.SetBinding(MycoLabel.IsVisibleProperty, new Binding("Labels[1].Enabled"));
+            value1Label.SetBinding(MycoLabel.TextProperty, new Binding("Labels[1].Value"));
 
             layout.Children.Add(value1Label);
             #endregion
@@ -198,12 +198,12 @@ namespace TalriZa.Pages
                 Grid = { Column = 0, Row = 3 },
                 FontSize = 14,
                 HorizontalOptions = LayoutOptions.Fill,
-                IsVisible = new Binding("Labels[2].Enabled"),
-                Text = new Binding("Labels[2].Header"),
                 TextColor = new Color(.666, .666, .666),
                 VerticalOptions = LayoutOptions.Fill,
                 VerticalTextAlignment = TextAlignment.Center
             };
+            header2Label.SetBinding(MycoLabel.IsVisibleProperty, new Binding("Labels[2].Enabled"));
+            header2Label.SetBinding(MycoLabel.TextProperty, new Binding("Labels[2].Header"));
 
             layout.Children.Add(header2Label);
 
@@ -213,12 +213,12 @@ namespace TalriZa.Pages
                 FontSize = 14,
                 HorizontalOptions = LayoutOptions.Fill,
                 HorizontalTextAlignment = TextAlignment.End,
-                IsVisible = new Binding("Labels[2].Enabled"),
-                Text = new Binding("Labels[2].Value"),
                 TextColor = new Color(.666, .666, .666),
                 VerticalOptions = LayoutOptions.Fill,
                 VerticalTextAlignment = TextAlignment.Center
             };
+            value2Label.SetBinding(MycoLabel.IsVisibleProperty, new Binding("Labels[2].Enabled"));
+            value2Label.SetBinding(MycoLabel.TextProperty, new Binding("Labels[2].Value"));
 
             layout.Children.Add(value2Label);
             #endregion
@@ -229,12 +229,12 @@ namespace TalriZa.Pages
                 Grid = { Column = 0, Row = 4 },
                 FontSize = 14,
                 HorizontalOptions = LayoutOptions.Fill,
-                IsVisible = new Binding("Labels[3].Enabled"),
-                Text = new Binding("Labels[3].Header"),
                 TextColor = new Color(.666, .666, .666),
                 VerticalOptions = LayoutOptions.Fill,
                 VerticalTextAlignment = TextAlignment.Center
             };
+            header3Label.SetBinding(MycoLabel.IsVisibleProperty, new Binding("Labels[3].Enabled"));
+            header3Label.SetBinding(MycoLabel.TextProperty, new Binding("Labels[3].Header"));
 
             layout.Children.Add(header3Label);
 
@@ -244,12 +244,12 @@ namespace TalriZa.Pages
                 FontSize = 14,
                 HorizontalOptions = LayoutOptions.Fill,
                 HorizontalTextAlignment = TextAlignment.End,
-                IsVisible = new Binding("Labels[3].Enabled"),
-                Text = new Binding("Labels[3].Value"),
                 TextColor = new Color(.666, .666, .666),
                 VerticalOptions = LayoutOptions.Fill,
                 VerticalTextAlignment = TextAlignment.Center
             };
+            value3Label.SetBinding(MycoLabel.IsVisibleProperty, new Binding("Labels[3].Enabled"));
+            value3Label.SetBinding(MycoLabel.TextProperty, new Binding("Labels[3].Value"));
 
             layout.Children.Add(value3Label);
             #endregion
@@ -260,12 +260,12 @@ namespace TalriZa.Pages
                 Grid = { Column = 0, Row = 5 },
                 FontSize = 14,
                 HorizontalOptions = LayoutOptions.Fill,
-                IsVisible = new Binding("Labels[4].Enabled"),
-                Text = new Binding("Labels[4].Header"),
                 TextColor = new Color(.666, .666, .666),
                 VerticalOptions = LayoutOptions.Fill,
                 VerticalTextAlignment = TextAlignment.Center
             };
+            header4Label.SetBinding(MycoLabel.IsVisibleProperty, new Binding("Labels[4].Enabled"));
+            header4Label.SetBinding(MycoLabel.TextProperty, new Binding("Labels[4].Header"));
 
             layout.Children.Add(header4Label);
 
@@ -275,12 +275,12 @@ namespace TalriZa.Pages
                 FontSize = 14,
                 HorizontalOptions = LayoutOptions.Fill,
                 HorizontalTextAlignment = TextAlignment.End,
-                IsVisible = new Binding("Labels[4].Enabled"),
-                Text = new Binding("Labels[4].Value"),
                 TextColor = new Color(.666, .666, .666),
                 VerticalOptions = LayoutOptions.Fill,
                 VerticalTextAlignment = TextAlignment.Center
             };
+            value4Label.SetBinding(MycoLabel.IsVisibleProperty, new Binding("Labels[4].Enabled"));
+            value4Label.SetBinding(MycoLabel.TextProperty, new Binding("Labels[4].Value"));
 
             layout.Children.Add(value4Label);
             #endregion
@@ -310,7 +310,7 @@ namespace TalriZa.Pages
             // bindings or triggers inside this cell resolve within the cell rather than against
             // siblings. Registration must follow SetNameScope, because RegisterName writes into
             // the scope attached here.
-            nameScope.RegisterName("ItemCell", cell);
+            ((INameScope)nameScope).RegisterName("ItemCell", cell);
             return cell;
         });
     }

@@ -8,9 +8,8 @@ namespace TalriZa.Pages
     {
         private void __InitComponentRuntime() 
         {
-            // Loads this page from the XAML resource tied to its type at run time, so that markup
-            // must exist for this exact type.
-            global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(ConductivityBatchLiveReadingPage)); 
+            // There is no markup for this page, so it is built from the templates below.
+            BuildLayout();
         }
 
         private sealed class GroupHeaderTemplate

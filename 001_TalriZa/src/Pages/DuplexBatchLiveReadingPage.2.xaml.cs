@@ -9,10 +9,6 @@ namespace TalriZa.Pages
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class DuplexBatchLiveReadingPage : FreshBasePage
 	{
-		public DuplexBatchLiveReadingPage ()
-		{
-		}
-
 		/// <summary>
 		/// A new label is built on each call, bound to "Text" on its binding context.
 		/// </summary>

@@ -203,7 +203,6 @@ namespace TalriZa.Pages
             w16.Path = "SupportsReports";
             var w79 = new global::Xamarin.Forms.Xaml.Internals.XamlServiceProvider();
             w79.Add(typeof(global::Xamarin.Forms.Xaml.IProvideValueTarget), new global::Xamarin.Forms.Xaml.Internals.SimpleValueTargetProvider(new object[]{w24, w68, w76, w77, w78}, MycoView.IsVisibleProperty));
-            w79.Add(typeof(global::Xamarin.Forms.Xaml.Internals.INameScopeProvider), new global::Xamarin.Forms.Xaml.Internals.NameScopeProvider { NameScope = namescope });
             var ns79 = new global::Xamarin.Forms.Xaml.Internals.XmlNamespaceResolver();
             ns79.Add("", "http://xamarin.com/schemas/2014/forms");
             ns79.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
@@ -226,7 +225,6 @@ namespace TalriZa.Pages
             w20.Path = "NewReportCommand";
             var w80 = new global::Xamarin.Forms.Xaml.Internals.XamlServiceProvider();
             w80.Add(typeof(global::Xamarin.Forms.Xaml.IProvideValueTarget), new global::Xamarin.Forms.Xaml.Internals.SimpleValueTargetProvider(new object[]{w21, w24, w68, w76, w77, w78}, MycoImageButton.CommandProperty));
-            w80.Add(typeof(global::Xamarin.Forms.Xaml.Internals.INameScopeProvider), new global::Xamarin.Forms.Xaml.Internals.NameScopeProvider { NameScope = namescope });
             var ns80 = new global::Xamarin.Forms.Xaml.Internals.XmlNamespaceResolver();
             ns80.Add("", "http://xamarin.com/schemas/2014/forms");
             ns80.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
@@ -251,7 +249,6 @@ namespace TalriZa.Pages
             w22.Text = "NewCustomReport";
             var w81 = new global::Xamarin.Forms.Xaml.Internals.XamlServiceProvider();
             w81.Add(typeof(global::Xamarin.Forms.Xaml.IProvideValueTarget), new global::Xamarin.Forms.Xaml.Internals.SimpleValueTargetProvider(new object[]{w23, w24, w68, w76, w77, w78}, MycoLabel.TextProperty));
-            w81.Add(typeof(global::Xamarin.Forms.Xaml.Internals.INameScopeProvider), new global::Xamarin.Forms.Xaml.Internals.NameScopeProvider { NameScope = namescope });
             var ns81 = new global::Xamarin.Forms.Xaml.Internals.XmlNamespaceResolver();
             ns81.Add("", "http://xamarin.com/schemas/2014/forms");
             ns81.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
@@ -272,7 +269,6 @@ namespace TalriZa.Pages
             w25.Path = "SupportsImportDocument";
             var w82 = new global::Xamarin.Forms.Xaml.Internals.XamlServiceProvider();
             w82.Add(typeof(global::Xamarin.Forms.Xaml.IProvideValueTarget), new global::Xamarin.Forms.Xaml.Internals.SimpleValueTargetProvider(new object[]{w33, w68, w76, w77, w78}, MycoView.IsVisibleProperty));
-            w82.Add(typeof(global::Xamarin.Forms.Xaml.Internals.INameScopeProvider), new global::Xamarin.Forms.Xaml.Internals.NameScopeProvider { NameScope = namescope });
             var ns82 = new global::Xamarin.Forms.Xaml.Internals.XmlNamespaceResolver();
             ns82.Add("", "http://xamarin.com/schemas/2014/forms");
             ns82.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
@@ -295,7 +291,6 @@ namespace TalriZa.Pages
             w29.Path = "ImportDocumentCommand";
             var w83 = new global::Xamarin.Forms.Xaml.Internals.XamlServiceProvider();
             w83.Add(typeof(global::Xamarin.Forms.Xaml.IProvideValueTarget), new global::Xamarin.Forms.Xaml.Internals.SimpleValueTargetProvider(new object[]{w30, w33, w68, w76, w77, w78}, MycoImageButton.CommandProperty));
-            w83.Add(typeof(global::Xamarin.Forms.Xaml.Internals.INameScopeProvider), new global::Xamarin.Forms.Xaml.Internals.NameScopeProvider { NameScope = namescope });
             var ns83 = new global::Xamarin.Forms.Xaml.Internals.XmlNamespaceResolver();
             ns83.Add("", "http://xamarin.com/schemas/2014/forms");
             ns83.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
@@ -320,7 +315,6 @@ namespace TalriZa.Pages
             w31.Text = "ImportDocument";
             var w84 = new global::Xamarin.Forms.Xaml.Internals.XamlServiceProvider();
             w84.Add(typeof(global::Xamarin.Forms.Xaml.IProvideValueTarget), new global::Xamarin.Forms.Xaml.Internals.SimpleValueTargetProvider(new object[]{w32, w33, w68, w76, w77, w78}, MycoLabel.TextProperty));
-            w84.Add(typeof(global::Xamarin.Forms.Xaml.Internals.INameScopeProvider), new global::Xamarin.Forms.Xaml.Internals.NameScopeProvider { NameScope = namescope });
             var ns84 = new global::Xamarin.Forms.Xaml.Internals.XmlNamespaceResolver();
             ns84.Add("", "http://xamarin.com/schemas/2014/forms");
             ns84.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
@@ -341,7 +335,6 @@ namespace TalriZa.Pages
             w34.Path = "SupportsImportFile";
             var w85 = new global::Xamarin.Forms.Xaml.Internals.XamlServiceProvider();
             w85.Add(typeof(global::Xamarin.Forms.Xaml.IProvideValueTarget), new global::Xamarin.Forms.Xaml.Internals.SimpleValueTargetProvider(new object[]{w42, w68, w76, w77, w78}, MycoView.IsVisibleProperty));
-            w85.Add(typeof(global::Xamarin.Forms.Xaml.Internals.INameScopeProvider), new global::Xamarin.Forms.Xaml.Internals.NameScopeProvider { NameScope = namescope });
             var ns85 = new global::Xamarin.Forms.Xaml.Internals.XmlNamespaceResolver();
             ns85.Add("", "http://xamarin.com/schemas/2014/forms");
             ns85.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
@@ -364,7 +357,6 @@ namespace TalriZa.Pages
             w38.Path = "ImportFileCommand";
             var w86 = new global::Xamarin.Forms.Xaml.Internals.XamlServiceProvider();
             w86.Add(typeof(global::Xamarin.Forms.Xaml.IProvideValueTarget), new global::Xamarin.Forms.Xaml.Internals.SimpleValueTargetProvider(new object[]{w39, w42, w68, w76, w77, w78}, MycoImageButton.CommandProperty));
-            w86.Add(typeof(global::Xamarin.Forms.Xaml.Internals.INameScopeProvider), new global::Xamarin.Forms.Xaml.Internals.NameScopeProvider { NameScope = namescope });
             var ns86 = new global::Xamarin.Forms.Xaml.Internals.XmlNamespaceResolver();
             ns86.Add("", "http://xamarin.com/schemas/2014/forms");
             ns86.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
@@ -389,7 +381,6 @@ namespace TalriZa.Pages
             w40.Text = "ImportFile";
             var w87 = new global::Xamarin.Forms.Xaml.Internals.XamlServiceProvider();
             w87.Add(typeof(global::Xamarin.Forms.Xaml.IProvideValueTarget), new global::Xamarin.Forms.Xaml.Internals.SimpleValueTargetProvider(new object[]{w41, w42, w68, w76, w77, w78}, MycoLabel.TextProperty));
-            w87.Add(typeof(global::Xamarin.Forms.Xaml.Internals.INameScopeProvider), new global::Xamarin.Forms.Xaml.Internals.NameScopeProvider { NameScope = namescope });
             var ns87 = new global::Xamarin.Forms.Xaml.Internals.XmlNamespaceResolver();
             ns87.Add("", "http://xamarin.com/schemas/2014/forms");
             ns87.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
@@ -419,7 +410,6 @@ namespace TalriZa.Pages
             w46.Path = "NewMessageCommand";
             var w88 = new global::Xamarin.Forms.Xaml.Internals.XamlServiceProvider();
             w88.Add(typeof(global::Xamarin.Forms.Xaml.IProvideValueTarget), new global::Xamarin.Forms.Xaml.Internals.SimpleValueTargetProvider(new object[]{w47, w50, w68, w76, w77, w78}, MycoImageButton.CommandProperty));
-            w88.Add(typeof(global::Xamarin.Forms.Xaml.Internals.INameScopeProvider), new global::Xamarin.Forms.Xaml.Internals.NameScopeProvider { NameScope = namescope });
             var ns88 = new global::Xamarin.Forms.Xaml.Internals.XmlNamespaceResolver();
             ns88.Add("", "http://xamarin.com/schemas/2014/forms");
             ns88.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
@@ -444,7 +434,6 @@ namespace TalriZa.Pages
             w48.Text = "NewMessage";
             var w89 = new global::Xamarin.Forms.Xaml.Internals.XamlServiceProvider();
             w89.Add(typeof(global::Xamarin.Forms.Xaml.IProvideValueTarget), new global::Xamarin.Forms.Xaml.Internals.SimpleValueTargetProvider(new object[]{w49, w50, w68, w76, w77, w78}, MycoLabel.TextProperty));
-            w89.Add(typeof(global::Xamarin.Forms.Xaml.Internals.INameScopeProvider), new global::Xamarin.Forms.Xaml.Internals.NameScopeProvider { NameScope = namescope });
             var ns89 = new global::Xamarin.Forms.Xaml.Internals.XmlNamespaceResolver();
             ns89.Add("", "http://xamarin.com/schemas/2014/forms");
             ns89.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
@@ -474,7 +463,6 @@ namespace TalriZa.Pages
             w54.Path = "NewFolderCommand";
             var w90 = new global::Xamarin.Forms.Xaml.Internals.XamlServiceProvider();
             w90.Add(typeof(global::Xamarin.Forms.Xaml.IProvideValueTarget), new global::Xamarin.Forms.Xaml.Internals.SimpleValueTargetProvider(new object[]{w55, w58, w68, w76, w77, w78}, MycoImageButton.CommandProperty));
-            w90.Add(typeof(global::Xamarin.Forms.Xaml.Internals.INameScopeProvider), new global::Xamarin.Forms.Xaml.Internals.NameScopeProvider { NameScope = namescope });
             var ns90 = new global::Xamarin.Forms.Xaml.Internals.XmlNamespaceResolver();
             ns90.Add("", "http://xamarin.com/schemas/2014/forms");
             ns90.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
@@ -499,7 +487,6 @@ namespace TalriZa.Pages
             w56.Text = "NewFolder";
             var w91 = new global::Xamarin.Forms.Xaml.Internals.XamlServiceProvider();
             w91.Add(typeof(global::Xamarin.Forms.Xaml.IProvideValueTarget), new global::Xamarin.Forms.Xaml.Internals.SimpleValueTargetProvider(new object[]{w57, w58, w68, w76, w77, w78}, MycoLabel.TextProperty));
-            w91.Add(typeof(global::Xamarin.Forms.Xaml.Internals.INameScopeProvider), new global::Xamarin.Forms.Xaml.Internals.NameScopeProvider { NameScope = namescope });
             var ns91 = new global::Xamarin.Forms.Xaml.Internals.XmlNamespaceResolver();
             ns91.Add("", "http://xamarin.com/schemas/2014/forms");
             ns91.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
@@ -520,7 +507,6 @@ namespace TalriZa.Pages
             w59.Path = "SupportsGauges";
             var w92 = new global::Xamarin.Forms.Xaml.Internals.XamlServiceProvider();
             w92.Add(typeof(global::Xamarin.Forms.Xaml.IProvideValueTarget), new global::Xamarin.Forms.Xaml.Internals.SimpleValueTargetProvider(new object[]{w67, w68, w76, w77, w78}, MycoView.IsVisibleProperty));
-            w92.Add(typeof(global::Xamarin.Forms.Xaml.Internals.INameScopeProvider), new global::Xamarin.Forms.Xaml.Internals.NameScopeProvider { NameScope = namescope });
             var ns92 = new global::Xamarin.Forms.Xaml.Internals.XmlNamespaceResolver();
             ns92.Add("", "http://xamarin.com/schemas/2014/forms");
             ns92.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
@@ -543,7 +529,6 @@ namespace TalriZa.Pages
             w63.Path = "GaugeConnectCommand";
             var w93 = new global::Xamarin.Forms.Xaml.Internals.XamlServiceProvider();
             w93.Add(typeof(global::Xamarin.Forms.Xaml.IProvideValueTarget), new global::Xamarin.Forms.Xaml.Internals.SimpleValueTargetProvider(new object[]{w64, w67, w68, w76, w77, w78}, MycoImageButton.CommandProperty));
-            w93.Add(typeof(global::Xamarin.Forms.Xaml.Internals.INameScopeProvider), new global::Xamarin.Forms.Xaml.Internals.NameScopeProvider { NameScope = namescope });
             var ns93 = new global::Xamarin.Forms.Xaml.Internals.XmlNamespaceResolver();
             ns93.Add("", "http://xamarin.com/schemas/2014/forms");
             ns93.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
@@ -568,7 +553,6 @@ namespace TalriZa.Pages
             w65.Text = "ConnectGauge";
             var w94 = new global::Xamarin.Forms.Xaml.Internals.XamlServiceProvider();
             w94.Add(typeof(global::Xamarin.Forms.Xaml.IProvideValueTarget), new global::Xamarin.Forms.Xaml.Internals.SimpleValueTargetProvider(new object[]{w66, w67, w68, w76, w77, w78}, MycoLabel.TextProperty));
-            w94.Add(typeof(global::Xamarin.Forms.Xaml.Internals.INameScopeProvider), new global::Xamarin.Forms.Xaml.Internals.NameScopeProvider { NameScope = namescope });
             var ns94 = new global::Xamarin.Forms.Xaml.Internals.XmlNamespaceResolver();
             ns94.Add("", "http://xamarin.com/schemas/2014/forms");
             ns94.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
@@ -595,7 +579,6 @@ namespace TalriZa.Pages
             w70.Path = "HasConnectedGauges";
             var w95 = new global::Xamarin.Forms.Xaml.Internals.XamlServiceProvider();
             w95.Add(typeof(global::Xamarin.Forms.Xaml.IProvideValueTarget), new global::Xamarin.Forms.Xaml.Internals.SimpleValueTargetProvider(new object[]{w75, w76, w77, w78}, MycoView.IsVisibleProperty));
-            w95.Add(typeof(global::Xamarin.Forms.Xaml.Internals.INameScopeProvider), new global::Xamarin.Forms.Xaml.Internals.NameScopeProvider { NameScope = namescope });
             var ns95 = new global::Xamarin.Forms.Xaml.Internals.XmlNamespaceResolver();
             ns95.Add("", "http://xamarin.com/schemas/2014/forms");
             ns95.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
@@ -609,7 +592,6 @@ namespace TalriZa.Pages
             w71.Path = "ConnectedGauges";
             var w96 = new global::Xamarin.Forms.Xaml.Internals.XamlServiceProvider();
             w96.Add(typeof(global::Xamarin.Forms.Xaml.IProvideValueTarget), new global::Xamarin.Forms.Xaml.Internals.SimpleValueTargetProvider(new object[]{w75, w76, w77, w78}, MycoPagingView.ItemsSourceProperty));
-            w96.Add(typeof(global::Xamarin.Forms.Xaml.Internals.INameScopeProvider), new global::Xamarin.Forms.Xaml.Internals.NameScopeProvider { NameScope = namescope });
             var ns96 = new global::Xamarin.Forms.Xaml.Internals.XmlNamespaceResolver();
             ns96.Add("", "http://xamarin.com/schemas/2014/forms");
             ns96.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
@@ -623,7 +605,6 @@ namespace TalriZa.Pages
             w72.Path = "SelectedGaugeIndex";
             var w97 = new global::Xamarin.Forms.Xaml.Internals.XamlServiceProvider();
             w97.Add(typeof(global::Xamarin.Forms.Xaml.IProvideValueTarget), new global::Xamarin.Forms.Xaml.Internals.SimpleValueTargetProvider(new object[]{w75, w76, w77, w78}, MycoPagingView.SelectedIndexProperty));
-            w97.Add(typeof(global::Xamarin.Forms.Xaml.Internals.INameScopeProvider), new global::Xamarin.Forms.Xaml.Internals.NameScopeProvider { NameScope = namescope });
             var ns97 = new global::Xamarin.Forms.Xaml.Internals.XmlNamespaceResolver();
             ns97.Add("", "http://xamarin.com/schemas/2014/forms");
             ns97.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
@@ -639,6 +620,17 @@ namespace TalriZa.Pages
             w76.Children.Add(w75);
             w77.SetValue(MycoContainer.ContentProperty, w76);
             w78.SetValue(ContentPage.ContentProperty, w77);
+        }
+
+        private global::Galtadex.Mobile.MycoPagingView GaugeGrid;
+
+        /// <summary>
+        /// Loads the markup that a XAML file provider serves for this page, then finds the named
+        /// pager in it.
+        /// </summary>
+        private void __InitComponentRuntime() {
+            global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(GaugePopupPage));
+            GaugeGrid = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Galtadex.Mobile.MycoPagingView>(this, "GaugeGrid");
         }
     }
 }

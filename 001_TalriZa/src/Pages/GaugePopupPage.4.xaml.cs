@@ -10,6 +10,9 @@ namespace TalriZa.Pages
     {
         private sealed partial class lv
         {
+            internal object[] parentValues;
+            internal GaugePopupPage root;
+
             /// <summary>
             /// Builds one gauge card for the list's data template; each call returns a fresh view
             /// tree, so no control is shared between cards.

@@ -11,5 +11,10 @@ namespace TalriZa.Pages
 {
     public partial class MainMenuPage : FreshBasePage
     {
+        public MainMenuPage()
+        {
+            // Builds the menu from MainMenuPage.xaml.
+            InitializeComponent();
+        }
     }
 }

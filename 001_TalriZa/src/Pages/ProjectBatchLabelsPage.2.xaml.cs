@@ -81,7 +81,7 @@ namespace TalriZa.Pages
 			var repeaterView = new global::Galtadex.Mobile.RepeaterView();
 			((INameScope)nameScope).RegisterName("RepeaterView", repeaterView);
 			this.RepeaterView = repeaterView;
-			repeaterView.SetValue(Layout.PaddingProperty, new Thickness(0d, 0d, 0d, 100d));
+			repeaterView.SetValue(global::Xamarin.Forms.Layout.PaddingProperty, new Thickness(0d, 0d, 0d, 100d));
 			repeaterView.SetBinding(global::Galtadex.Mobile.RepeaterView.ItemsSourceProperty, new Binding("Labels"));
 			var itemTemplate = new DataTemplate();
 			var templateLoader = new ml();
@@ -270,6 +270,18 @@ namespace TalriZa.Pages
 				Constraint.Constant(130d));
 
 			this.SetValue(ContentPage.ContentProperty, layout);
+		}
+
+		private global::Galtadex.Mobile.RepeaterView RepeaterView;
+
+		/// <summary>
+		/// Loads the markup that a XAML file provider serves for this page, then finds the named
+		/// list in it.
+		/// </summary>
+		private void __InitComponentRuntime()
+		{
+			global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(ProjectBatchLabelsPage));
+			RepeaterView = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Galtadex.Mobile.RepeaterView>(this, "RepeaterView");
 		}
 	}
 }

@@ -15,6 +15,9 @@ namespace TalriZa.Pages
     {
         private sealed partial class ml
         {
+            internal object[] parentValues;
+            internal ProjectBatchLabelsPage root;
+
             internal object LoadDataTemplate()
             {
                 // Item commands are bound to the repeater's BindingContext because each cell's own

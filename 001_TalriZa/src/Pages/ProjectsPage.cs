@@ -1,6 +1,9 @@
 namespace TalriZa.Pages {
 	public partial class ProjectsPage : global::Galtadex.Mobile.FreshBasePage {
 		private sealed partial class ProjectCellTemplate {
+			internal object[] parentValues;
+			internal ProjectsPage root;
+
 			/// <summary>
 			/// This builds one project row for the list and returns the ViewCell. The bindings
 			/// without an explicit source resolve against the row's project item. The commands

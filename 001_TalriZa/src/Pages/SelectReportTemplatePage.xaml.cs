@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace TalriZa.Pages
 {
-    [XamlFilePath("ReportTemplate/SelectReportTemplatePage.xaml")]
     public partial class SelectReportTemplatePage : FreshBasePopupPage
     {
         public SelectReportTemplatePage()

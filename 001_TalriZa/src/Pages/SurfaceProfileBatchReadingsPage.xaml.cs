@@ -21,7 +21,7 @@ namespace TalriZa.Pages
 
             // On screens 320 units wide or less, the statistics text shrinks to size 12 so the
             // grid fits.
-            if (App.Current.MainPage.Width <= 320)
+            if (Application.Current.MainPage.Width <= 320)
             {
                 StatisticsGrid.FontSize = 12;
             }

@@ -6,15 +6,8 @@ using Xamarin.Forms.Xaml;
 namespace TalriZa.Pages {
     [XamlFilePath("D:\\Projects\\Software\\TalriZa-cross\\App\\source\\TalriZa\\TalriZa\\Pages\\Batch\\" +
                   "Ultrasonic\\UltrasonicBatchReadingsPage.xaml")]
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class UltrasonicBatchReadingsPage : FreshBasePage {
         
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        private global::Galtadex.Mobile.StringPairGrid StatisticsGrid;
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        private global::Galtadex.Mobile.MycoSafeListView ReadingsList;
         
         private void __InitComponentRuntime() {
             global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(UltrasonicBatchReadingsPage));
