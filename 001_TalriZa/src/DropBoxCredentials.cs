@@ -8,7 +8,17 @@ namespace TalriZa
     {
         public string AccessToken { get; set; }
 
-        public bool IsLegacy => string.IsNullOrEmpty(AccessToken) && !string.IsNullOrEmpty(LegacyToken);
+        private bool? _isLegacy;
+
+        /// <summary>
+        /// Whether these are an older version's settings; unless set (as the Android part sets it for
+        /// the settings it reads), true when there is a legacy token and no access token.
+        /// </summary>
+        public bool IsLegacy
+        {
+            get => _isLegacy ?? (string.IsNullOrEmpty(AccessToken) && !string.IsNullOrEmpty(LegacyToken));
+            set => _isLegacy = value;
+        }
 
         public bool IsValid => !string.IsNullOrEmpty(AccessToken) || IsLegacy;
 

@@ -18,7 +18,7 @@ namespace Galtadex.Mobile.Droid
         public const string PathId = "Path";
         public const string ResultPageIndex = "SelectedPageIndex";
 
-        private GridView _gridView;
+        private Android.Widget.GridView _gridView;
         private PdfThumbnailAdapter _adapter;
 
         public override bool OnOptionsItemSelected(IMenuItem item)
@@ -48,7 +48,7 @@ namespace Galtadex.Mobile.Droid
             ActionBar.SetHomeButtonEnabled (true);
             Title = "";
 
-            _gridView = new GridView (this);
+            _gridView = new Android.Widget.GridView (this);
             _gridView.SetNumColumns (3);
             _adapter = new PdfThumbnailAdapter (this, path, currentPageIndex);
 

@@ -1,6 +1,7 @@
 using Android.Graphics;
 using TalriZa.Model;
 using System;
+using SizeF = System.Drawing.SizeF;
 
 namespace TalriZa.Droid
 {

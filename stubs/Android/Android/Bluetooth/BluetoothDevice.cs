@@ -1,0 +1,32 @@
+// Stand-in for Android's BluetoothDevice: a remote device, equal to another with the same address (as
+// on Android), and the broadcasts about devices.
+using Java.Util;
+
+namespace Android.Bluetooth
+{
+    public sealed class BluetoothDevice : Java.Lang.Object
+    {
+        public const string ActionAclDisconnected = "android.bluetooth.device.action.ACL_DISCONNECTED";
+        public const string ActionFound = "android.bluetooth.device.action.FOUND";
+        public const string ExtraDevice = "android.bluetooth.device.extra.DEVICE";
+
+        internal BluetoothDevice(string address, string name)
+        {
+            Address = address;
+            Name = name;
+        }
+
+        public string Address { get; }
+
+        public string Name { get; }
+
+        public BluetoothSocket CreateRfcommSocketToServiceRecord(UUID uuid)
+        {
+            return new BluetoothSocket(this, uuid.ToString());
+        }
+
+        public override bool Equals(object obj) => obj is BluetoothDevice other && other.Address == Address;
+
+        public override int GetHashCode() => Address?.GetHashCode() ?? 0;
+    }
+}
