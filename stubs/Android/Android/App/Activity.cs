@@ -61,6 +61,10 @@ namespace Android.App
         {
         }
 
+        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults)
+        {
+        }
+
         public virtual bool OnCreateOptionsMenu(IMenu menu) => true;
 
         public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
@@ -95,6 +99,8 @@ namespace Android.App
         }
 
         internal void PerformCreate() => OnCreate(null);
+
+        internal void PerformRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults) => OnRequestPermissionsResult(requestCode, permissions, grantResults);
 
         internal void PerformStart() => OnStart();
 

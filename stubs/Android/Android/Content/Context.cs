@@ -11,6 +11,8 @@ namespace Android.Content
 {
     public abstract class Context : Java.Lang.Object
     {
+        public const string ConnectivityService = "connectivity";
+
         public const string PrintService = "print";
 
         private Resources.Theme _theme;
@@ -40,7 +42,7 @@ namespace Android.Content
         }
 
         /// <summary>
-        /// The system services the code asks for: "layout_inflater" and "print".
+        /// The system services the code asks for: "layout_inflater", "print" and "connectivity".
         /// </summary>
         public Java.Lang.Object GetSystemService(string name)
         {
@@ -50,6 +52,8 @@ namespace Android.Content
                     return new LayoutInflater(this);
                 case PrintService:
                     return new Android.Print.PrintManager(this);
+                case ConnectivityService:
+                    return new Android.Net.ConnectivityManager();
                 default:
                     return null;
             }

@@ -25,6 +25,7 @@ namespace Xamarin.Forms.Platform.Android
         {
             _context = context;
             _root = root;
+            PopupDialogs.Subscribe(context);
         }
 
         public static IVisualElementRenderer CreateRenderer(VisualElement element) => CreateRenderer(element, Forms.Context);

@@ -1,0 +1,103 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Android;
+using Android.App;
+using Android.Content.PM;
+using Android.OS;
+using Android.Support.V4.App;
+using Android.Support.V4.Content;
+using Galtadex.Mobile;
+using Galtadex.Mobile.Droid;
+using TalriZa.Controls;
+using TalriZa.Droid.Services;
+using TalriZa.Services;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+
+namespace TalriZa.Droid
+{
+    /// <summary>
+    /// The activity that hosts the Forms app: it sets up Forms, registers the platform services
+    /// and renderers, and loads the App. It also asks for the permissions the services need.
+    /// </summary>
+    [Activity(Label = "TalriZa", Theme = "@style/Theme.Splash", ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize)]
+    public class MainActivity : FormsAppCompatActivity
+    {
+        private const int StorageRequest = 1;
+        private const int BluetoothRequest = 2;
+        private const int LocationRequest = 3;
+
+        private readonly Dictionary<int, TaskCompletionSource<bool>> _permissionRequests = new Dictionary<int, TaskCompletionSource<bool>>();
+
+        protected override void OnCreate(Bundle bundle)
+        {
+            base.OnCreate(bundle);
+            Forms.Init(this, bundle);
+
+            var ioc = FreshIOC.Container;
+            var applicationInfoService = new ApplicationInfoService();
+            ioc.Register<IApplicationInfoService>(applicationInfoService);
+            ioc.Register<IBluetoothService>(new BluetoothService(applicationInfoService));
+            ioc.Register<ILocalize>(new Localize());
+            ioc.Register<ILogService>(new LogService());
+            ioc.Register<IConnectivity>(new Connectivity());
+
+            RendererRegistry.Register<PdfView, PdfViewRenderer>();
+            RendererRegistry.Register<FoldableListView, FoldableListViewRenderer>();
+            RendererRegistry.Register<TableView, TableViewRendererEx>();
+
+            LoadApplication(new App());
+        }
+
+        public Task<bool> RequestStoragePermissions()
+        {
+            return RequestPermissions(StorageRequest, Manifest.Permission.ReadExternalStorage, Manifest.Permission.WriteExternalStorage);
+        }
+
+        /// <summary>
+        /// Android 12 and later ask for scanning and connecting; earlier versions for Bluetooth
+        /// and the location that discovery needs.
+        /// </summary>
+        public Task<bool> RequestBluetoothPermissions()
+        {
+            return Build.VERSION.SdkInt >= BuildVersionCodes.S
+                ? RequestPermissions(BluetoothRequest, Manifest.Permission.BluetoothScan, Manifest.Permission.BluetoothConnect)
+                : RequestPermissions(BluetoothRequest, Manifest.Permission.Bluetooth, Manifest.Permission.BluetoothAdmin, Manifest.Permission.AccessFineLocation);
+        }
+
+        public Task<bool> HasLocationPermissions()
+        {
+            return Task.FromResult(ContextCompat.CheckSelfPermission(this, Manifest.Permission.AccessFineLocation) == Permission.Granted);
+        }
+
+        public Task<bool> RequestLocationPermissions()
+        {
+            return RequestPermissions(LocationRequest, Manifest.Permission.AccessCoarseLocation, Manifest.Permission.AccessFineLocation);
+        }
+
+        /// <summary>
+        /// True when every permission is granted, at once when they already are.
+        /// </summary>
+        private Task<bool> RequestPermissions(int requestCode, params string[] permissions)
+        {
+            if (permissions.All(p => ContextCompat.CheckSelfPermission(this, p) == Permission.Granted))
+                return Task.FromResult(true);
+
+            var request = new TaskCompletionSource<bool>();
+            _permissionRequests[requestCode] = request;
+            ActivityCompat.RequestPermissions(this, permissions, requestCode);
+            return request.Task;
+        }
+
+        public override void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults)
+        {
+            base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
+            if (_permissionRequests.TryGetValue(requestCode, out var request))
+            {
+                _permissionRequests.Remove(requestCode);
+                request.TrySetResult(grantResults.All(x => x == Permission.Granted));
+            }
+        }
+    }
+}
