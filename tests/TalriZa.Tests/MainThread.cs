@@ -5,21 +5,20 @@ using Xamarin.Forms;
 namespace TalriZa.Tests
 {
     /// <summary>
-    /// Runs test code on the app's main thread, after Forms.Init, as the Android host runs the app.
+    /// Runs test code on the app's main thread, once the app has been started as the host starts it.
     /// </summary>
     public static class MainThread
     {
-        private class TestContext : Android.Content.Context
+        public static async Task Run(Func<Task> test)
         {
+            await AppHost.EnsureStarted();
+            await Device.InvokeOnMainThreadAsync(test);
         }
 
-        static MainThread()
+        public static async Task Run(Action test)
         {
-            Forms.Init(new TestContext(), null);
+            await AppHost.EnsureStarted();
+            await Device.InvokeOnMainThreadAsync(test);
         }
-
-        public static Task Run(Func<Task> test) => Device.InvokeOnMainThreadAsync(test);
-
-        public static Task Run(Action test) => Device.InvokeOnMainThreadAsync(test);
     }
 }

@@ -94,7 +94,21 @@ namespace TalriZa.Tests
             return (StepPageModel)((NavigationPage)top).CurrentPage.BindingContext;
         }
 
-        private static Task OnMainThread(Func<Task> test) => MainThread.Run(test);
+        /// <summary>
+        /// Each test shows its own Application; the app's is put back afterwards.
+        /// </summary>
+        private static Task OnMainThread(Func<Task> test) => MainThread.Run(async () =>
+        {
+            var app = Application.Current;
+            try
+            {
+                await test();
+            }
+            finally
+            {
+                Application.Current = app;
+            }
+        });
 
         [Fact]
         public Task PushedPageModelIsInitialisedOpenedAndClosedByTheBackButton() => OnMainThread(async () =>

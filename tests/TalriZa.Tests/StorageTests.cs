@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using TalriZa.Model;
 using TalriZa.Services;
 using Xunit;
@@ -70,9 +71,9 @@ namespace TalriZa.Tests
         }
 
         [Fact]
-        public void SettingsSurviveANewServiceAndADeletedLogoReadsAsNone()
+        public async Task SettingsSurviveANewServiceAndADeletedLogoReadsAsNone()
         {
-            Environment.SetEnvironmentVariable("TALRIZA_DATA", _folder);
+            await AppHost.EnsureStarted();
             var settings = new SettingsService(null, null) { FirstTimeRun = false, CustomReportLogo = new byte[] { 1, 2 } };
 
             var again = new SettingsService(null, null);

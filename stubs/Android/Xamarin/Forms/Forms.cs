@@ -24,6 +24,9 @@ namespace Xamarin.Forms
         public static void Init(Context activity, Bundle bundle)
         {
             Context = activity;
+            // On Android the app's private files folder is what .NET calls ApplicationData; here it
+            // is files/ under the data folder (.NET reads it from XDG_CONFIG_HOME on Linux).
+            System.Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Android.StandIn.DataPath("files"));
             if (IsInitialized)
             {
                 return;
