@@ -34,6 +34,8 @@ namespace TalriZa.Droid
         {
             base.OnCreate(bundle);
             Forms.Init(this, bundle);
+            // The SQLite engine of the bundle package, which the projects, batches and index use.
+            SQLitePCL.Batteries_V2.Init();
 
             var ioc = FreshIOC.Container;
             var applicationInfoService = new ApplicationInfoService();
