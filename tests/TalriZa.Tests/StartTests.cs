@@ -18,7 +18,7 @@ namespace TalriZa.Tests
         [Fact]
         public Task StartShowsTheMainMenuWithItsPageModelAndTheRegisteredServices() => MainThread.Run(() =>
         {
-            var page = AppHost.TopPage();
+            var page = ((Xamarin.Forms.NavigationPage)Xamarin.Forms.Application.Current.MainPage).RootPage;
 
             Assert.IsType<MainMenuPage>(page);
             Assert.IsType<MainMenuPageModel>(page.BindingContext);

@@ -7,13 +7,14 @@ namespace TalriZa.Helpers
     public static class PathHelper
     {
         /// <summary>
-        /// The path of a file under root, relative to root, e.g. "/data/Data/P1/a.el3" under "/data"
-        /// is "Data/P1/a.el3"; a path that is not under root comes back unchanged.
+        /// The path relative to root, e.g. "/data/Data/P1/a.el3" under "/data" is "Data/P1/a.el3";
+        /// root itself gives "", and a path outside root climbs out with "..". An empty root or path
+        /// is the top of the index.
         /// </summary>
         public static string RelativePathTo(this string root, string path)
         {
-            var relative = Path.GetRelativePath(root, path);
-            return relative == "." ? "" : relative.StartsWith("..", StringComparison.Ordinal) ? path : relative;
+            var relative = Path.GetRelativePath(root.Length == 0 ? "." : root, path.Length == 0 ? "." : path);
+            return relative == "." ? "" : relative;
         }
 
         /// <summary>
