@@ -52,6 +52,55 @@ namespace TalriZa.Tests
         public static string IndexFile => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "filesystem.idx");
 
         /// <summary>
+        /// The page model on top once it is a T (a command may push it a moment later).
+        /// </summary>
+        public static async Task<T> Top<T>() where T : class
+        {
+            for (var i = 0; i < 100; i++)
+            {
+                if (TopPage().BindingContext is T pageModel)
+                    return pageModel;
+                await Task.Delay(20);
+            }
+            throw new InvalidOperationException("The page on top is " + TopPage().GetType().Name + ", not the page of " + typeof(T).Name + string.Concat(Dialog.Showing.Select(d => "; " + d)));
+        }
+
+        /// <summary>
+        /// Waits (at most five seconds) until the app has done what the condition asks.
+        /// </summary>
+        public static async Task Until(Func<bool> condition)
+        {
+            for (var i = 0; i < 250 && !condition(); i++)
+                await Task.Delay(20);
+        }
+
+        /// <summary>
+        /// Runs a page model's command and lets the main thread carry out what it starts.
+        /// </summary>
+        public static async Task Run(System.Windows.Input.ICommand command, object parameter = null)
+        {
+            command.Execute(parameter);
+            await Task.Delay(100);
+        }
+
+        /// <summary>
+        /// Back to the main menu: every modal page closed, the main navigation at its root.
+        /// </summary>
+        public static async Task Home()
+        {
+            var main = Xamarin.Forms.Application.Current.MainPage;
+            while (main.Navigation.ModalStack.Count > 0)
+                await main.Navigation.PopModalAsync(false);
+            await main.Navigation.PopToRootAsync(false);
+            await Task.Delay(50);
+        }
+
+        /// <summary>
+        /// The main menu's page model, through which a test opens pages as the menu does.
+        /// </summary>
+        public static Galtadex.Mobile.FreshBasePageModelBase MainMenu => (Galtadex.Mobile.FreshBasePageModelBase)((NavigationPage)Xamarin.Forms.Application.Current.MainPage).RootPage.BindingContext;
+
+        /// <summary>
         /// The page on top: the modal one if any, inside its navigation and tabs.
         /// </summary>
         public static Page TopPage()

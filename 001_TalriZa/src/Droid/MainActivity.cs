@@ -44,6 +44,7 @@ namespace TalriZa.Droid
             ioc.Register<ILocalize>(new Localize());
             ioc.Register<ILogService>(new LogService());
             ioc.Register<IConnectivity>(new Connectivity());
+            ioc.Register<IImageSourceRaw>(new ImageSourceRaw());
 
             RendererRegistry.Register<PdfView, PdfViewRenderer>();
             RendererRegistry.Register<FoldableListView, FoldableListViewRenderer>();
