@@ -51,6 +51,14 @@ namespace Galtadex.Mobile
     }
 
     /// <summary>
+    /// Shows a PDF file in the platform's viewer, from which the user can e-mail and print it.
+    /// </summary>
+    public interface IPdfViewer
+    {
+        void OpenPdf(string path);
+    }
+
+    /// <summary>
     /// A file the user picked, held at a temporary path until it is saved or abandoned.
     /// </summary>
     public class FileData

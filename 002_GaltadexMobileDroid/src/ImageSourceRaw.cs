@@ -1,7 +1,7 @@
 namespace Galtadex.Mobile.Droid
 {
     /// <summary>
-    /// Image sources from raw image bytes on Android.
+    /// The platform's side of IImageSourceRaw, which asks nothing of it.
     /// </summary>
     public class ImageSourceRaw : IImageSourceRaw
     {

@@ -1,10 +1,16 @@
 // Stand-in for the Android host's start of the app: the launcher starts the app's launcher activity
 // (SplashScreen), which starts MainActivity, which loads the App, all through the Android stand-in.
 // After each step the screen is printed as text: the page on top (its title, labels, entries, buttons,
-// toolbar items, cells and list rows) and any open dialog. Commands come from standard input, one a
-// line: "tap TEXT" (a dialog choice, or a button, cell, toolbar item or row showing TEXT; an image
-// button shows its image's name), "enter TEXT VALUE" (the entry with that placeholder or text, or the
-// open prompt), "back" and "quit". The run ends at "quit" or at the end of the input.
+// toolbar items, cells and list rows) and any open dialog; when another activity is on top (the PDF
+// viewer, or a device app such as the camera), its title, its menu items (by title or icon name) and
+// its texts. Commands come from standard input, one a line: "tap TEXT" (a dialog choice, a menu item
+// of the activity on top, or a button, cell, toolbar item or row showing TEXT; an image button shows
+// its image's name), "enter TEXT VALUE" (the entry with that placeholder or text, or the open prompt),
+// "back" and "quit". When a device app asks (it prints its request), the next line answers it:
+// "pick PATH" (the file the camera, the gallery or the file picker gives back), "scan TEXT" (what the
+// barcode scanner read), "redirect URL" (where the browser goes next, such as the app's sign-in
+// redirect com.galtadex.talriza:/oauth?code=...&state=...), or "cancel" (or "back"). The run ends at
+// "quit" or at the end of the input.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -25,9 +31,16 @@ namespace Host
 {
     public static class Program
     {
+        private static readonly object _requestLock = new object();
+        private static TaskCompletionSource<string> _request;
+        private static string _requestVerb;
+
         public static async Task<int> Main(string[] args)
         {
             Console.OutputEncoding = Encoding.UTF8;
+            Android.StandIn.ActivityAnswer = intent => WaitForAnswer(GivesFile(intent) ? "pick PATH" : "scan TEXT");
+            Android.StandIn.BrowserAnswer = address => WaitForAnswer("redirect URL");
+            GaugeSimulation.SimulatedGauges.Install();
             Assembly.Load("TalriZa.Droid");
             var launcher = ActivityStack.FindLauncher();
             if (launcher == null)
@@ -69,8 +82,18 @@ namespace Host
             switch (verb)
             {
                 case "back":
-                    ActivityStack.Back();
+                    if (!Answer(null, null))
+                    {
+                        ActivityStack.Back();
+                    }
                     return true;
+                case "pick":
+                    return rest.Length > 0 && Answer("pick", Path.GetFullPath(rest));
+                case "scan":
+                case "redirect":
+                    return rest.Length > 0 && Answer(verb, rest);
+                case "cancel":
+                    return Answer(null, null);
                 case "tap":
                     return Tap(rest);
                 case "enter":
@@ -78,6 +101,53 @@ namespace Host
                 default:
                     return false;
             }
+        }
+
+        /// <summary>
+        /// Whether the device app gives a file (the camera, the gallery, the file picker) rather than
+        /// a text (the scanner).
+        /// </summary>
+        private static bool GivesFile(Android.Content.Intent intent)
+        {
+            return intent.Action == Android.Provider.MediaStore.ActionImageCapture
+                || intent.Action == Android.Content.Intent.ActionPick
+                || intent.Action == Android.Content.Intent.ActionGetContent;
+        }
+
+        /// <summary>
+        /// Waits, off the main thread, for the line that answers a device app: the verb given (with
+        /// its value), "cancel" or "back" (null).
+        /// </summary>
+        private static string WaitForAnswer(string answer)
+        {
+            var request = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+            lock (_requestLock)
+            {
+                _request = request;
+                _requestVerb = answer.Split(' ')[0];
+            }
+            Console.WriteLine("(answer with \"" + answer + "\" or \"cancel\")");
+            return request.Task.Result;
+        }
+
+        /// <summary>
+        /// Answers the device app that waits, when it waits for that verb (any, for null); false
+        /// when none waits.
+        /// </summary>
+        private static bool Answer(string verb, string value)
+        {
+            TaskCompletionSource<string> request;
+            lock (_requestLock)
+            {
+                if (_request == null || (verb != null && verb != _requestVerb))
+                {
+                    return false;
+                }
+                request = _request;
+                _request = null;
+            }
+            request.SetResult(value);
+            return true;
         }
 
         private static Task<T> OnMainThread<T>(Func<T> action)
@@ -156,7 +226,20 @@ namespace Host
         {
             var text = new StringBuilder();
             var page = TopPage();
-            if (page == null)
+            var activity = ActivityStack.Top;
+            if (activity != null && !(activity is FormsAppCompatActivity))
+            {
+                text.AppendLine("== " + (string.IsNullOrEmpty(activity.Title) ? activity.GetType().Name : activity.Title) + " ==");
+                foreach (var item in ActivityStack.MenuItems)
+                {
+                    text.AppendLine("[" + item + "]");
+                }
+                foreach (var shown in Texts(activity.ContentView))
+                {
+                    text.AppendLine(shown);
+                }
+            }
+            else if (page == null)
             {
                 text.AppendLine("(no page)");
             }
@@ -182,6 +265,27 @@ namespace Host
                 text.AppendLine(dialog.ToString());
             }
             return text.ToString();
+        }
+
+        /// <summary>
+        /// The texts of an Android view and its children.
+        /// </summary>
+        private static IEnumerable<string> Texts(Android.Views.View view)
+        {
+            if (view is Android.Widget.TextView textView && !string.IsNullOrEmpty(textView.Text))
+            {
+                yield return textView.Text;
+            }
+            if (view is Android.Views.ViewGroup group)
+            {
+                for (var i = 0; i < group.ChildCount; i++)
+                {
+                    foreach (var text in Texts(group.GetChildAt(i)))
+                    {
+                        yield return text;
+                    }
+                }
+            }
         }
 
         private static string ImageName(ImageSource source)
@@ -302,6 +406,11 @@ namespace Host
                 return dialog.Choose(dialog.Choices.First(c => string.Equals(c, text, StringComparison.CurrentCultureIgnoreCase)));
             }
 
+            var activity = ActivityStack.Top;
+            if (activity != null && !(activity is FormsAppCompatActivity))
+            {
+                return ActivityStack.SelectMenuItem(text);
+            }
             var page = TopPage();
             if (page == null)
             {
@@ -347,26 +456,47 @@ namespace Host
             return false;
         }
 
+        /// <summary>
+        /// A tap lands on the view, or on a tappable view laid over it in the same grid cell (a
+        /// button without text over a label), or else on the nearest tappable view it is in.
+        /// </summary>
         private static bool TapView(View view)
         {
             for (Element element = view; element is View current; element = element.Parent)
             {
-                var gesture = current.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
-                if (gesture != null)
+                var over = current == view && current.Parent is Grid grid
+                    ? grid.Children.FirstOrDefault(c => c != current && Grid.GetRow(c) == Grid.GetRow(current) && Grid.GetColumn(c) <= Grid.GetColumn(current)
+                        && Grid.GetColumn(c) + Grid.GetColumnSpan(c) > Grid.GetColumn(current) && (Command(c) != null || c.GestureRecognizers.Any()))
+                    : null;
+                if (over != null && TapOne(over))
                 {
-                    gesture.SendTapped(current);
                     return true;
                 }
-                var command = Command(current);
-                if (command != null)
+                if (TapOne(current))
                 {
-                    var parameter = current.GetType().GetProperty("CommandParameter")?.GetValue(current);
-                    if (command.CanExecute(parameter))
-                    {
-                        command.Execute(parameter);
-                    }
                     return true;
                 }
+            }
+            return false;
+        }
+
+        private static bool TapOne(View current)
+        {
+            var gesture = current.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
+            if (gesture != null)
+            {
+                gesture.SendTapped(current);
+                return true;
+            }
+            var command = Command(current);
+            if (command != null)
+            {
+                var parameter = current.GetType().GetProperty("CommandParameter")?.GetValue(current);
+                if (command.CanExecute(parameter))
+                {
+                    command.Execute(parameter);
+                }
+                return true;
             }
             return false;
         }

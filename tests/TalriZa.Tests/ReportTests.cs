@@ -1,37 +1,21 @@
 using System;
 using System.IO;
 using System.Linq;
-using OxyPlot;
-using PdfSharp.Pdf;
+using System.Threading.Tasks;
+using Galtadex.Mobile;
 using TalriZa.Model;
+using TalriZa.Services;
 using Xunit;
 
 namespace TalriZa.Tests
 {
+    /// <summary>
+    /// The standard PDF report of a saved batch, as the batches page makes it: the report service
+    /// asks the index for the batch's pages.
+    /// </summary>
     public class ReportTests
     {
-        private static string DrawToPdfText(Batch batch)
-        {
-            var document = new PdfDocument();
-            foreach (var report in batch.NewReport(new BatchReportConfig { ReportOutputs = ReportOutputs.Summary | ReportOutputs.Readings, UnitTypes = new TalriZa.Services.UnitService().UnitViaReportId, IndividualColumns = Enumerable.Repeat(true, batch.ColumnCount).ToArray() }))
-            {
-                report.GenerateReport();
-                for (var i = 0; i < report.PageCount; i++)
-                {
-                    var page = document.AddPage();
-                    var rc = new PdfRenderContextEx(OxyColors.Transparent, page);
-                    rc.SetViewport(0, 0, page.Width.Point, page.Height.Point, page.Width.Point * 25.4 / 72, page.Height.Point * 25.4 / 72, true);
-                    report.DrawPage(i, rc);
-                }
-            }
-            var stream = new MemoryStream();
-            document.Save(stream, false);
-            using (var pdf = UglyToad.PdfPig.PdfDocument.Open(stream.ToArray()))
-            {
-                Assert.True(pdf.NumberOfPages > 0);
-                return string.Join(" ", pdf.GetPages().Select(p => string.Join(" ", p.GetWords().Select(w => w.Text))));
-            }
-        }
+        private static T Service<T>() where T : class => FreshIOC.Container.Resolve<T>();
 
         [Theory]
         [InlineData(typeof(DryFilmThicknessBatch))]
@@ -44,13 +28,25 @@ namespace TalriZa.Tests
         [InlineData(typeof(DuplexBatch))]
         [InlineData(typeof(ConcreteMoistureBatch))]
         [InlineData(typeof(ClimateBatch))]
-        public void EachBatchFamilyReportsToAPdfNamingTheBatch(Type batchType)
+        public Task EachBatchFamilyReportsToAPdfNamingTheBatch(Type batchType) => MainThread.Run(async () =>
         {
-            var project = new Project("/tmp/projects", "Bridge");
-            var batch = (Batch)Activator.CreateInstance(batchType, project, "/tmp/projects/Bridge/Deck4.db", new SystemUnits());
+            var models = Service<IModelService>();
+            var project = models.GetProject("Reported");
+            var name = batchType.Name.Replace("Batch", "") + " run";
+            var batch = (Batch)typeof(IModelService).GetMethod(nameof(IModelService.GetBatch), 1, new[] { typeof(Project), typeof(string), typeof(BatchSync.Flags) })
+                .MakeGenericMethod(batchType).Invoke(models, new object[] { project, name, BatchSync.Flags.All });
             batch.AddReading(DateTime.Now, Enumerable.Repeat(100.0, batch.ColumnCount).ToArray(), BatchReadingFlags.IncludeInStats);
+            models.SyncBatch(batch);
+            Service<IIndexingService>().UpdateFolder("Data", true);
+            var pdf = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".pdf");
 
-            Assert.Contains("Deck4", DrawToPdfText(batch));
-        }
+            await Service<IReportService>().GenerateReport(new[] { Path.Combine("Data", "Reported", Path.GetFileName(batch.SqliteFilePath)) }, pdf);
+
+            using (var document = UglyToad.PdfPig.PdfDocument.Open(pdf))
+            {
+                Assert.True(document.NumberOfPages > 0);
+                Assert.Contains(name, string.Join(" ", document.GetPages().SelectMany(p => p.GetWords()).Select(w => w.Text)));
+            }
+        });
     }
 }

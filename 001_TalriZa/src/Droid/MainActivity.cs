@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Android;
 using Android.App;
+using Android.Content;
 using Android.Content.PM;
 using Android.OS;
 using Android.Support.V4.App;
@@ -11,6 +12,8 @@ using Galtadex.Mobile;
 using Galtadex.Mobile.Droid;
 using TalriZa.Controls;
 using TalriZa.Droid.Services;
+using TalriZa.Helpers;
+using TalriZa.PageModels;
 using TalriZa.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
@@ -44,7 +47,13 @@ namespace TalriZa.Droid
             ioc.Register<ILocalize>(new Localize());
             ioc.Register<ILogService>(new LogService());
             ioc.Register<IConnectivity>(new Connectivity());
+            ioc.Register<IEmailService>(new EmailService());
+            ioc.Register<IFilePicker>(new FilePicker());
+            ioc.Register<IMedia>(new Media());
+            ioc.Register<IBarcodeService>(new BarcodeService());
             ioc.Register<IImageSourceRaw>(new ImageSourceRaw());
+            ioc.Register<IBrowser>(new Browser());
+            ioc.Register<IPdfViewer>(new PdfViewer());
 
             RendererRegistry.Register<PdfView, PdfViewRenderer>();
             RendererRegistry.Register<FoldableListView, FoldableListViewRenderer>();
@@ -59,13 +68,13 @@ namespace TalriZa.Droid
         }
 
         /// <summary>
-        /// Android 12 and later ask for scanning and connecting; earlier versions for Bluetooth
-        /// and the location that discovery needs.
+        /// Android 12 and later ask for scanning and connecting, earlier versions for Bluetooth;
+        /// both with the location that discovery needs and ApplicationInfoService checks.
         /// </summary>
         public Task<bool> RequestBluetoothPermissions()
         {
             return Build.VERSION.SdkInt >= BuildVersionCodes.S
-                ? RequestPermissions(BluetoothRequest, Manifest.Permission.BluetoothScan, Manifest.Permission.BluetoothConnect)
+                ? RequestPermissions(BluetoothRequest, Manifest.Permission.BluetoothScan, Manifest.Permission.BluetoothConnect, Manifest.Permission.AccessFineLocation)
                 : RequestPermissions(BluetoothRequest, Manifest.Permission.Bluetooth, Manifest.Permission.BluetoothAdmin, Manifest.Permission.AccessFineLocation);
         }
 
@@ -91,6 +100,26 @@ namespace TalriZa.Droid
             _permissionRequests[requestCode] = request;
             ActivityCompat.RequestPermissions(this, permissions, requestCode);
             return request.Task;
+        }
+
+        /// <summary>
+        /// The results of the activities that the host services start go back to them.
+        /// </summary>
+        protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
+        {
+            base.OnActivityResult(requestCode, resultCode, data);
+            ActivityResults.OnActivityResult(requestCode, resultCode, data);
+        }
+
+        /// <summary>
+        /// An address of the app's own that the browser was sent to (the Dropbox sign-in's
+        /// redirect) goes to whoever waits for it.
+        /// </summary>
+        protected override void OnNewIntent(Intent intent)
+        {
+            base.OnNewIntent(intent);
+            if (intent.Action == Intent.ActionView && intent.Data != null)
+                MessagingCenterHelper.Send(this, TalriZaMessages.OpenUrlMessage, intent.DataString);
         }
 
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults)

@@ -126,10 +126,15 @@ namespace TalriZa.PageModels
         }
 
         /// <summary>
-        /// Makes the view ask again for its rows, which refills those whose reading changed.
+        /// Makes the view ask again for its rows, each refilled, since the batch's limits or
+        /// units may have changed without the readings changing.
         /// </summary>
         public void RefreshCollection()
         {
+            foreach (var item in _cache.Values)
+            {
+                item.Modified = -1;
+            }
             CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 

@@ -122,12 +122,19 @@ namespace TalriZa.Services
     }
 
     /// <summary>
-    /// Indexes PDF files, and adds their pages to a combined report.
+    /// Indexes PDF files, opens them in the platform's PDF viewer, and adds their pages to a
+    /// combined report.
     /// </summary>
     public class PdfFileIndexingService : BaseFileIndexingService<PdfIndexed>
     {
         public PdfFileIndexingService(IIndexingService indexingService) : base(indexingService)
         {
+        }
+
+        public override Task OpenViewer(IPageModelCoreMethods coreMethods, string indexedRelativePath)
+        {
+            FreshIOC.Container.Resolve<IPdfViewer>().OpenPdf(Path.Combine(IndexingService.IndexedRoot, indexedRelativePath));
+            return Task.FromResult(true);
         }
 
         public override void AddPagesToDocument(string indexedRelativePath, PdfDocument document)

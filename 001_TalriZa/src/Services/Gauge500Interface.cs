@@ -116,8 +116,9 @@ namespace TalriZa.Services
         {
             var variable = _variables.Find(x => x.Name == "C_BUILD_TYPE");
             var data = _remoteComms.GetVariable(variable);
-            // Any number is cast, including values with no Gauge500Builds member.
-            return (Gauge500Builds) Convert.ToUInt32(data);
+            // Any number is cast, including values with no Gauge500Builds member; a 2-byte code
+            // arrives as a signed short, so it is taken back to its 16 bits.
+            return (Gauge500Builds)(Convert.ToInt64(data) & 0xFFFF);
         }
 
         public bool GetLiveReading(out List<double[]> values)

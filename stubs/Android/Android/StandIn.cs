@@ -1,10 +1,11 @@
 // Stand-in for the Android host: the settings that a host program or a test gives the stand-in in
-// place of a device (its storage, its Android version, the user's answers to dialogs, the Bluetooth
-// devices in range). Not an Android API.
+// place of a device (its storage, its Android version, the user's answers to dialogs and to the
+// device's apps, the Bluetooth devices in range). Not an Android API.
 using System;
 using System.IO;
 using Android.App;
 using Android.Bluetooth;
+using Android.Content;
 using Android.OS;
 
 namespace Android
@@ -46,6 +47,26 @@ namespace Android
         /// a button), or null to leave the dialog open.
         /// </summary>
         public static Func<Dialog, string> DialogAnswer { get; set; }
+
+        /// <summary>
+        /// Answers the device's apps that the app asks for something: the camera
+        /// (MediaStore.ActionImageCapture), the gallery (Intent.ActionPick), the file picker
+        /// (Intent.ActionGetContent) and the barcode scanner (the action
+        /// "com.galtadex.mobile.SCAN"). Given the app's request, it gives the path of the file to
+        /// return (the photo taken, the photo or file picked) or the text scanned, or null to
+        /// cancel. It is asked off the main thread, as the other app runs on its own, so it may wait
+        /// for a user. With none set, every request is cancelled.
+        /// </summary>
+        public static Func<Intent, string> ActivityAnswer { get; set; }
+
+        /// <summary>
+        /// Answers the browser: given the address it shows, the address it goes to next, or null
+        /// when the user closes it. An address of the app's own (its scheme, such as a sign-in's
+        /// redirect) is handed to the app's activity that takes it; a web address is shown and asked
+        /// about in turn. It is asked off the main thread. With none set, the browser shows the
+        /// address and is closed at once.
+        /// </summary>
+        public static Func<string, string> BrowserAnswer { get; set; }
 
         /// <summary>
         /// The Bluetooth devices in range; none when not set.

@@ -61,6 +61,13 @@ namespace Android.App
         {
         }
 
+        /// <summary>
+        /// An intent for the activity while it runs (an address of the app's own that it takes).
+        /// </summary>
+        protected virtual void OnNewIntent(Intent intent)
+        {
+        }
+
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults)
         {
         }
@@ -80,6 +87,14 @@ namespace Android.App
         public void Finish()
         {
             ActivityStack.Finish(this);
+        }
+
+        /// <summary>
+        /// Ends the activity that this one started with StartActivityForResult and the request code.
+        /// </summary>
+        public void FinishActivity(int requestCode)
+        {
+            ActivityStack.FinishStarted(this, requestCode);
         }
 
         public void SetContentView(View view)
@@ -113,6 +128,8 @@ namespace Android.App
         internal void PerformDestroy() => OnDestroy();
 
         internal void PerformActivityResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
+
+        internal void PerformNewIntent(Intent intent) => OnNewIntent(intent);
     }
 
     public enum Result

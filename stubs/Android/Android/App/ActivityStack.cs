@@ -4,13 +4,17 @@
 // (and destroyed when its activity says NoHistory); a finished one is paused, the one below gets its
 // result and is resumed, then the finished one is stopped and destroyed. An intent that names no
 // activity but sends something (ACTION_SEND, ACTION_SEND_MULTIPLE, through a chooser or not) is an
-// e-mail, put in the outbox (Outbox). The public members are the stand-in's, for a host program.
+// e-mail, put in the outbox (Outbox); one for the camera, the gallery, the file picker, the scanner or
+// the browser starts that app of the device (DeviceApp); ACTION_VIEW of an address of the app's own
+// goes to the app's activity whose intent filter takes it (the manifest): to the one running
+// (OnNewIntent), or else to a new one. The public members are the stand-in's, for a host program.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using Android.Content;
+using Android.Content.PM;
 using Android.OS;
 using Android.Views;
 
@@ -113,6 +117,28 @@ namespace Android.App
         }
 
         /// <summary>
+        /// The items of the options menu of the activity on top: each one's title, or the name of
+        /// its icon when it has none (e.g. "email").
+        /// </summary>
+        public static IReadOnlyList<string> MenuItems
+        {
+            get
+            {
+                return Top?.OptionsMenu?.Items.Select(Name).ToList() ?? new List<string>();
+            }
+        }
+
+        /// <summary>
+        /// Picks an item of the options menu of the activity on top, by its title or icon (as
+        /// MenuItems gives it, ignoring case); false when it has none.
+        /// </summary>
+        public static bool SelectMenuItem(string text)
+        {
+            var item = Top?.OptionsMenu?.Items.FirstOrDefault(i => string.Equals(Name(i), text, StringComparison.OrdinalIgnoreCase));
+            return item != null && SelectMenuItem(item.ItemId);
+        }
+
+        /// <summary>
         /// Picks an item of the options menu of the activity on top, by its id; false when it has none.
         /// </summary>
         public static bool SelectMenuItem(int itemId)
@@ -137,17 +163,38 @@ namespace Android.App
             Looper.MainLooper.Enqueue(() => FinishNow(activity));
         }
 
+        /// <summary>
+        /// Finishes the activity that the caller started for a result with that request code, if
+        /// it is still there.
+        /// </summary>
+        internal static void FinishStarted(Activity caller, int requestCode)
+        {
+            Looper.MainLooper.Enqueue(() =>
+            {
+                Record record;
+                lock (_lock)
+                {
+                    record = _stack.LastOrDefault(r => r.Caller == caller && r.RequestCode == requestCode);
+                }
+                if (record != null && !record.Activity.IsFinishing)
+                {
+                    record.Activity.IsFinishing = true;
+                    FinishNow(record.Activity);
+                }
+            });
+        }
+
         private static Activity StartNow(Context from, Intent intent, int requestCode)
         {
-            if (intent.Component == null)
+            var created = intent.Component != null ? (Activity)Activator.CreateInstance(intent.Component) : SendImplicit(intent);
+            if (created == null)
             {
-                SendImplicit(intent);
                 return null;
             }
             Record previous;
             var record = new Record
             {
-                Activity = (Activity)Activator.CreateInstance(intent.Component),
+                Activity = created,
                 Caller = requestCode >= 0 ? from as Activity : null,
                 RequestCode = requestCode,
             };
@@ -236,23 +283,50 @@ namespace Android.App
             activity.PerformDestroy();
         }
 
-        private static void SendImplicit(Intent intent)
+        /// <summary>
+        /// Carries out an intent that names no activity; gives the device's app to start for it, or
+        /// null.
+        /// </summary>
+        private static Activity SendImplicit(Intent intent)
         {
             if (intent.Action == Intent.ActionChooser)
             {
                 var target = intent.GetParcelableExtra(Intent.ExtraIntent) as Intent;
-                if (target != null)
-                {
-                    SendImplicit(target);
-                }
-                return;
+                return target == null ? null : SendImplicit(target);
             }
             if (intent.Action == Intent.ActionSend || intent.Action == Intent.ActionSendMultiple)
             {
                 Outbox.Send(intent);
-                return;
+                return null;
             }
-            StandIn.Screen.WriteLine("[android] no app handles " + intent.Action);
+            var app = DeviceApp.For(intent);
+            if (app != null)
+            {
+                return app;
+            }
+            var taker = intent.Action == Intent.ActionView ? AppManifest.FindViewActivity(intent.Data) : null;
+            if (taker == null)
+            {
+                StandIn.Screen.WriteLine("[android] no app handles " + intent.Action + (intent.Data == null ? "" : " " + intent.Data));
+                return null;
+            }
+            Activity running;
+            lock (_lock)
+            {
+                running = _stack.LastOrDefault(r => r.Activity.GetType() == taker && !r.Activity.IsFinishing)?.Activity;
+            }
+            if (running != null)
+            {
+                running.PerformNewIntent(intent);
+                return null;
+            }
+            StartNow(null, new Intent(Application.Context, taker) { Action = intent.Action }.SetData(intent.Data), -1);
+            return null;
+        }
+
+        private static string Name(MenuItem item)
+        {
+            return !string.IsNullOrEmpty(item.Title) ? item.Title : ResourceTable.Find(item.IconRes)?.Name ?? "";
         }
     }
 }

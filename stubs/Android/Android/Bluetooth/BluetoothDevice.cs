@@ -4,7 +4,7 @@ using Java.Util;
 
 namespace Android.Bluetooth
 {
-    public sealed class BluetoothDevice : Java.Lang.Object
+    public sealed class BluetoothDevice : Java.Lang.Object, Android.OS.IParcelable
     {
         public const string ActionAclDisconnected = "android.bluetooth.device.action.ACL_DISCONNECTED";
         public const string ActionFound = "android.bluetooth.device.action.FOUND";

@@ -21,6 +21,8 @@ namespace Android.Content
 
         public AssetManager Assets => AssetManager.Instance;
 
+        public ContentResolver ContentResolver { get; } = new ContentResolver();
+
         public Java.IO.File ExternalCacheDir => new Java.IO.File(StandIn.DataPath("sdcard", "Android", "data", PackageName, "cache"));
 
         public PackageManager PackageManager { get; } = new PackageManager();

@@ -1,12 +1,17 @@
-// Stand-in for Android's Intent: an action or an activity class, and the extras that go with it.
+// Stand-in for Android's Intent: an action or an activity class, the data (an address) and the
+// extras that go with it.
 using System;
 using Android.OS;
 
 namespace Android.Content
 {
-    public class Intent : Java.Lang.Object
+    public class Intent : Java.Lang.Object, IParcelable
     {
+        public const string ActionGetContent = "android.intent.action.GET_CONTENT";
+        public const string ActionPick = "android.intent.action.PICK";
         public const string ActionSendMultiple = "android.intent.action.SEND_MULTIPLE";
+        public const string ActionView = "android.intent.action.VIEW";
+        public const string CategoryOpenable = "android.intent.category.OPENABLE";
         public const string ExtraEmail = "android.intent.extra.EMAIL";
         public const string ExtraStream = "android.intent.extra.STREAM";
         public const string ExtraSubject = "android.intent.extra.SUBJECT";
@@ -28,12 +33,25 @@ namespace Android.Content
             Action = action;
         }
 
+        public Intent(string action, Android.Net.Uri uri)
+        {
+            Action = action;
+            Data = uri;
+        }
+
         public Intent(Context packageContext, Type type)
         {
             Component = type;
         }
 
         public string Action { get; set; }
+
+        /// <summary>
+        /// The address the intent is about (a page to view, a picked file), or null.
+        /// </summary>
+        public Android.Net.Uri Data { get; private set; }
+
+        public string DataString => Data?.ToString();
 
         /// <summary>
         /// The extras, or null when there are none.
@@ -57,13 +75,22 @@ namespace Android.Content
             return chooser;
         }
 
+        /// <summary>
+        /// The stand-in's apps give what they are asked for whatever the category (an openable
+        /// file is what they give anyway).
+        /// </summary>
+        public Intent AddCategory(string category)
+        {
+            return this;
+        }
+
         public int GetIntExtra(string name, int defaultValue) => _extras.Get(name) is int value ? value : defaultValue;
 
         public Java.Lang.Object GetParcelableExtra(string name) => _extras.Get(name) as Java.Lang.Object;
 
         internal string[] GetStringArrayExtra(string name) => _extras.Get(name) as string[];
 
-        internal string GetStringExtra(string name) => _extras.Get(name) as string;
+        public string GetStringExtra(string name) => _extras.Get(name) as string;
 
         public Intent PutExtra(string name, int value)
         {
@@ -83,9 +110,15 @@ namespace Android.Content
             return this;
         }
 
-        internal Intent PutExtra(string name, Java.Lang.Object value)
+        public Intent PutExtra(string name, IParcelable value)
         {
             _extras.Put(name, value);
+            return this;
+        }
+
+        public Intent SetData(Android.Net.Uri data)
+        {
+            Data = data;
             return this;
         }
 

@@ -22,6 +22,28 @@ namespace Android.Graphics
             return new Bitmap(new SKBitmap(width, height, SKColorType.Rgba8888, SKAlphaType.Premul));
         }
 
+        public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter)
+        {
+            return new Bitmap(src.SKBitmap.Resize(new SKImageInfo(dstWidth, dstHeight), filter ? SKFilterQuality.High : SKFilterQuality.None));
+        }
+
+        /// <summary>
+        /// Writes the bitmap to the stream as a JPEG or PNG file (the quality counts for JPEG).
+        /// </summary>
+        public bool Compress(CompressFormat format, int quality, Stream stream)
+        {
+            using (var image = SKImage.FromBitmap(SKBitmap))
+            using (var data = image.Encode(format == CompressFormat.Png ? SKEncodedImageFormat.Png : SKEncodedImageFormat.Jpeg, quality))
+            {
+                if (data == null)
+                {
+                    return false;
+                }
+                data.SaveTo(stream);
+                return true;
+            }
+        }
+
         public void Recycle()
         {
         }
@@ -43,6 +65,17 @@ namespace Android.Graphics
 
             public static readonly Config Argb8888 = new Config();
         }
+
+        public sealed class CompressFormat : Java.Lang.Object
+        {
+            private CompressFormat()
+            {
+            }
+
+            public static readonly CompressFormat Jpeg = new CompressFormat();
+
+            public static readonly CompressFormat Png = new CompressFormat();
+        }
     }
 
     public static class BitmapFactory
@@ -53,6 +86,21 @@ namespace Android.Graphics
         public static Bitmap DecodeByteArray(byte[] data, int offset, int length)
         {
             using (var stream = new MemoryStream(data, offset, length))
+            {
+                return Decode(stream);
+            }
+        }
+
+        /// <summary>
+        /// The image in the file, or null when it holds none (or there is no such file).
+        /// </summary>
+        public static Bitmap DecodeFile(string pathName)
+        {
+            if (!File.Exists(pathName))
+            {
+                return null;
+            }
+            using (var stream = File.OpenRead(pathName))
             {
                 return Decode(stream);
             }

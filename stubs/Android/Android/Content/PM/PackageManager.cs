@@ -1,11 +1,14 @@
 // Stand-in for Android's PackageManager: the package info of the app, read from the AndroidManifest.xml
-// that the app's assembly embeds.
+// that the app's assembly embeds, and the device's features: it has a camera (the host gives its
+// photos).
 using System;
 
 namespace Android.Content.PM
 {
     public class PackageManager : Java.Lang.Object
     {
+        public const string FeatureCameraAny = "android.hardware.camera.any";
+
         public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
         {
             if (packageName != AppManifest.PackageName)
@@ -13,6 +16,11 @@ namespace Android.Content.PM
                 throw new NameNotFoundException(packageName);
             }
             return new PackageInfo(AppManifest.VersionName);
+        }
+
+        public bool HasSystemFeature(string name)
+        {
+            return name == FeatureCameraAny;
         }
 
         public class NameNotFoundException : Java.Lang.Exception

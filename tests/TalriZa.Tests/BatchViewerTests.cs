@@ -1,0 +1,121 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Galtadex.Mobile;
+using OxyPlot.Series;
+using TalriZa.Model;
+using TalriZa.PageModels;
+using TalriZa.Services;
+using Xamarin.Forms;
+using Xunit;
+
+namespace TalriZa.Tests
+{
+    /// <summary>
+    /// A dry film thickness batch opened from its file in the tabbed viewer its BatchGui builds.
+    /// </summary>
+    public class BatchViewerTests
+    {
+        private static T Service<T>() where T : class => FreshIOC.Container.Resolve<T>();
+
+        /// <summary>
+        /// Saves a batch with the readings in a project of its own and opens it as the batches page does.
+        /// </summary>
+        private static async Task<TabbedPage> Open(string name, params double[] readings)
+        {
+            var models = Service<IModelService>();
+            var project = models.GetProject(name);
+            var batch = models.GetBatch<DryFilmThicknessBatch>(project, "Deck");
+            foreach (var value in readings)
+                batch.AddReading(DateTime.Now, new[] { value, double.NaN, double.NaN }, BatchReadingFlags.IncludeInStats);
+            models.SyncBatch(batch);
+            Service<IIndexingService>().UpdateFolder("Data", true);
+
+            await Service<IIndexingService>().OpenViewer(AppHost.MainMenu.CoreMethods, Path.Combine("Data", name, "Deck.el3"));
+            await AppHost.Until(() => AppHost.TopPage().Parent is TabbedPage);
+            return (TabbedPage)AppHost.TopPage().Parent;
+        }
+
+        private static T Tab<T>(TabbedPage viewer) where T : class
+        {
+            var page = viewer.Children.First(c => c.BindingContext is T);
+            viewer.CurrentPage = page;
+            return (T)page.BindingContext;
+        }
+
+        private static DryFilmThicknessBatch Reload(string name) =>
+            Service<IModelService>().GetBatch<DryFilmThicknessBatch>(Service<IModelService>().GetProject(name), "Deck");
+
+        [Fact]
+        public Task ViewerShowsTheTabsOfItsBatchGui() => MainThread.Run(async () =>
+        {
+            var viewer = await Open("Viewed", 100);
+
+            Assert.Equal(new[] { typeof(DryFilmThicknessBatchLiveReadingPageModel), typeof(DryFilmThicknessBatchReadingsPageModel), typeof(DryFilmThicknessBatchDetailsPageModel),
+                typeof(DryFilmThicknessBatchLimitsPageModel), typeof(BatchIndividualsChartPageModel), typeof(BatchHistogramChartPageModel), typeof(BatchLabelsPageModel),
+                typeof(BatchNotePageModel), typeof(BatchPhotosPageModel), typeof(BatchMapPageModel) }, viewer.Children.Select(c => c.BindingContext.GetType()));
+            Assert.IsType<BatchDetailsPageModel<DryFilmThicknessBatch>>(viewer.CurrentPage.BindingContext, exactMatch: false);
+            await AppHost.Home();
+        });
+
+        [Fact]
+        public Task ChangedLimitReMarksTheReadings() => MainThread.Run(async () =>
+        {
+            var viewer = await Open("Limited", 100, 150);
+            var readings = Tab<DryFilmThicknessBatchReadingsPageModel>(viewer);
+            await AppHost.Until(() => readings.Readings?.Count == 2);
+            Assert.Equal(ReadingStatus.Default, ((BatchReadingItem)readings.Readings[1]).Status);
+
+            Tab<DryFilmThicknessBatchLimitsPageModel>(viewer).Limits["THICKNESS"].HighLimit = "120";
+            viewer.CurrentPage = viewer.Children[1];
+            await AppHost.Until(() => ((BatchReadingItem)readings.Readings[1]).Status == ReadingStatus.AboveSpecification);
+
+            Assert.Equal(ReadingStatus.WithinSpecification, ((BatchReadingItem)readings.Readings[0]).Status);
+            Assert.Equal(ReadingStatus.AboveSpecification, ((BatchReadingItem)readings.Readings[1]).Status);
+            await AppHost.Home();
+        });
+
+        [Fact]
+        public Task ExcludedStatisticIsGoneFromTheReadingsTab() => MainThread.Run(async () =>
+        {
+            var viewer = await Open("Excluded", 100, 150);
+            var readings = Tab<DryFilmThicknessBatchReadingsPageModel>(viewer);
+            await AppHost.Until(() => readings.Statistics.Any(s => s.Id == BatchColumnStatistics.MeanId));
+
+            await AppHost.Run(readings.SelectStatisticsCommand);
+            var select = await AppHost.Top<BatchSelectStatisticsPageModel>();
+            select.Statistics.First().First(s => s.Id == BatchColumnStatistics.MeanId).On = false;
+            await select.CoreMethods.PopPageModel();
+            await AppHost.Until(() => readings.Statistics.All(s => s.Id != BatchColumnStatistics.MeanId));
+
+            Assert.DoesNotContain(readings.Statistics, s => s.Id == BatchColumnStatistics.MeanId);
+            Assert.Contains(readings.Statistics, s => s.Id == BatchColumnStatistics.MaximumId);
+            Tab<DryFilmThicknessBatchReadingsPageModel>(viewer);
+            await AppHost.Home();
+        });
+
+        [Fact]
+        public Task NoteIsSavedWithTheBatchWhenTheViewerCloses() => MainThread.Run(async () =>
+        {
+            var viewer = await Open("Noted", 100);
+
+            Tab<BatchNotePageModel>(viewer).Note = "Second coat after rain";
+            await AppHost.Home();
+            await Task.Delay(300);
+
+            Assert.Equal("Second coat after rain", Reload("Noted").Note);
+        });
+
+        [Fact]
+        public Task IndividualsChartHasAPointPerReading() => MainThread.Run(async () =>
+        {
+            var viewer = await Open("Charted", 100, 120, 140);
+            var chart = Tab<BatchIndividualsChartPageModel>(viewer);
+            await AppHost.Until(() => chart.IndividualsModel != null);
+
+            Assert.Equal(new[] { 100.0, 120, 140 }, chart.IndividualsModel.Series.OfType<LineSeries>().First().Points.Select(p => p.Y));
+            await AppHost.Home();
+        });
+    }
+}
