@@ -176,7 +176,7 @@ namespace Host
             var watch = Stopwatch.StartNew();
             var text = await OnMainThread(Describe);
             var stableSince = watch.ElapsedMilliseconds;
-            while (watch.ElapsedMilliseconds - stableSince < 400 && watch.ElapsedMilliseconds < 10000)
+            while (watch.ElapsedMilliseconds - stableSince < 1500 && watch.ElapsedMilliseconds < 10000)
             {
                 await Task.Delay(100);
                 var now = await OnMainThread(Describe);
