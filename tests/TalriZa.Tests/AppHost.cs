@@ -29,12 +29,21 @@ namespace TalriZa.Tests
 
         private static readonly Lazy<Task> Started = new Lazy<Task>(Start);
 
+        /// <summary>
+        /// The gauges in range: a 500 holding two batches; it takes a live reading when a test says.
+        /// </summary>
+        public const string Gauges = @"{ ""gauges"": [ { ""name"": ""E-500-123456"", ""kind"": ""500"",
+            ""batches"": [ { ""name"": ""DECK01"", ""limits"": { ""low"": 100, ""high"": 200 }, ""readings"": [ 120, 140, { ""values"": [ 900 ], ""deleted"": true } ] },
+                          { ""name"": ""HULL"", ""readings"": [ 210 ] } ] } ] }";
+
         public static Task EnsureStarted() => Started.Value;
 
         private static async Task Start()
         {
             Directory.CreateDirectory(DataFolder);
             Environment.SetEnvironmentVariable("TALRIZA_DATA", DataFolder);
+            File.WriteAllText(Path.Combine(DataFolder, "gauges.json"), Gauges);
+            GaugeSimulation.SimulatedGauges.Install();
             Android.StandIn.Screen = TextWriter.Null;
             Android.StandIn.DialogAnswer = dialog => Answers.FirstOrDefault(a => dialog.Title?.StartsWith(a.Key) ?? false).Value;
             Assembly.Load("TalriZa.Droid");

@@ -1,0 +1,96 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Galtadex.Mobile;
+using TalriZa.Model;
+using TalriZa.PageModels;
+using TalriZa.Services;
+using Xunit;
+
+namespace TalriZa.Tests
+{
+    /// <summary>
+    /// The simulated 500 in range, connected from the main menu through the Bluetooth picker.
+    /// </summary>
+    public class GaugeTests
+    {
+        private static T Service<T>() where T : class => FreshIOC.Container.Resolve<T>();
+
+        private static async Task<IGauge> Connect()
+        {
+            var gauges = Service<IGaugeService>().Gauges;
+            if (gauges.Count == 0)
+            {
+                AppHost.Answers["Select a Bluetooth device"] = "E-500-123456";
+                ((MainMenuPageModel)AppHost.MainMenu).BluetoothClassicCommand.Execute(null);
+                await AppHost.Until(() => gauges.Count == 1 && gauges[0].SupportsBatching);
+            }
+            return gauges.Single();
+        }
+
+        [Fact]
+        public Task ConnectedGaugeIsListedAndLeavesWhenItGoesAway() => MainThread.Run(async () =>
+        {
+            var gauge = await Connect();
+            Assert.Equal("123456", gauge.SerialNumber);
+            Assert.IsType<GaugeType500>(gauge.GaugeType);
+
+            GaugeSimulation.SimulatedGauges.Current["E-500-123456"].Drop();
+            await AppHost.Until(() => Service<IGaugeService>().Gauges.Count == 0);
+            Assert.Empty(Service<IGaugeService>().Gauges);
+            GaugeSimulation.SimulatedGauges.Current["E-500-123456"].ComeBack();
+        });
+
+        [Fact]
+        public Task StoredBatchesDownloadIntoBatchFilesWithTheirReadings() => MainThread.Run(async () =>
+        {
+            var gauge = await Connect();
+            var project = Service<IModelService>().GetProject("Downloaded");
+
+            await Task.Run(() =>
+            {
+                gauge.StartBatching();
+                var batches = gauge.GetBatches();
+                gauge.DownloadBatchesTo(batches, project, "");
+                gauge.EndBatching();
+            });
+
+            var deck = Service<IModelService>().GetBatch<DryFilmThicknessBatch>(project, "DECK01");
+            Assert.Equal(3, deck.RowCount);
+            Assert.Equal(2, deck.IncludedCount);
+            Assert.Equal(new[] { 120.0, 140 }, Enumerable.Range(0, deck.IncludedCount).Select(i => Math.Round(deck.GetIncludedReading(i)[0], 1)));
+            Assert.True(deck.GetLimitEnabled(0, Batch.HighLimit));
+            Assert.Equal(1, Service<IModelService>().GetBatch<DryFilmThicknessBatch>(project, "HULL").RowCount);
+        });
+
+        [Fact]
+        public Task LiveReadingsLandInTheOpenBatchWithItsStatistics() => MainThread.Run(async () =>
+        {
+            await Connect();
+            var models = Service<IModelService>();
+            var project = models.GetProject("Live");
+            var batch = models.GetBatch<DryFilmThicknessBatch>(project, "Deck");
+            batch.GaugeId = "123456";
+            models.SyncBatch(batch);
+            Service<IIndexingService>().UpdateFolder("Data", true);
+            await Service<IIndexingService>().OpenViewer(AppHost.MainMenu.CoreMethods, Path.Combine("Data", "Live", "Deck.el3"));
+            var viewer = await AppHost.Top<BatchDetailsPageModel<DryFilmThicknessBatch>>();
+
+            foreach (var value in new[] { 110.0, 130, 150 })
+            {
+                var count = viewer.Batch.IncludedCount;
+                GaugeSimulation.SimulatedGauges.Current["E-500-123456"].Take(value);
+                await AppHost.Until(() => viewer.Batch.IncludedCount == count + 1);
+            }
+            await Task.Delay(300);
+
+            var statistics = viewer.BatchStatistics.GetBatchColumnStatistics(0);
+            Assert.Equal(3, statistics.IncludedCount);
+            Assert.Equal(130, statistics.Mean, 3);
+            Assert.Equal(150, statistics.Maximum, 3);
+            await AppHost.Home();
+            Assert.Equal(3, models.GetBatch<DryFilmThicknessBatch>(project, "Deck").IncludedCount);
+        });
+    }
+}
