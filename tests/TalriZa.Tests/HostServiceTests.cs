@@ -1,0 +1,100 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Android.App;
+using Galtadex.Mobile;
+using TalriZa.Model;
+using TalriZa.PageModels;
+using TalriZa.Services;
+using Xamarin.Forms;
+using Xunit;
+
+namespace TalriZa.Tests
+{
+    /// <summary>
+    /// Jobs that end on the device: the e-mail app, the camera, the barcode scanner and the printer.
+    /// </summary>
+    public class HostServiceTests
+    {
+        private static T Service<T>() where T : class => FreshIOC.Container.Resolve<T>();
+
+        private static Project ProjectWithBatches(string name, params string[] batches)
+        {
+            var models = Service<IModelService>();
+            var project = models.GetProject(name);
+            foreach (var batch in batches)
+            {
+                var item = models.GetBatch<DryFilmThicknessBatch>(project, batch);
+                item.AddReading(DateTime.Now, new[] { 100.0, double.NaN, double.NaN }, BatchReadingFlags.IncludeInStats);
+                models.SyncBatch(item);
+            }
+            Service<IIndexingService>().UpdateFolder("Data", true);
+            return project;
+        }
+
+        [Fact]
+        public Task EmailingTwoBatchesLeavesADraftWithBothInTheOutbox() => MainThread.Run(async () =>
+        {
+            var project = ProjectWithBatches("Mailed", "Deck", "Hull");
+            await AppHost.MainMenu.CoreMethods.PushPageModel<BatchesPageModel, BatchesPageModelParameter>(new BatchesPageModelParameter(project, ""), true);
+            var batches = await AppHost.Top<BatchesPageModel>();
+            await AppHost.Until(() => batches.FlatBatches.Count == 2);
+
+            await AppHost.Run(batches.SelectAllCommand);
+            await AppHost.Run(batches.EmailCommand);
+            var outbox = Path.Combine(AppHost.DataFolder, "outbox");
+            await AppHost.Until(() => Directory.Exists(outbox));
+
+            var draft = Directory.GetDirectories(outbox).OrderBy(x => x).Last();
+            Assert.Equal(new[] { "Deck.el3", "Hull.el3", "message.txt" }, Directory.GetFiles(draft).Select(Path.GetFileName).OrderBy(x => x));
+        });
+
+        [Fact]
+        public Task PhotoTakenForABatchIsSavedWithIt() => MainThread.Run(async () =>
+        {
+            var project = ProjectWithBatches("Photographed", "Deck");
+            var photo = Path.Combine(AppHost.DataFolder, "photo.png");
+            using (var bitmap = new SkiaSharp.SKBitmap(40, 30))
+            using (var file = File.Create(photo))
+                bitmap.Encode(file, SkiaSharp.SKEncodedImageFormat.Png, 100);
+            Android.StandIn.ActivityAnswer = intent => photo;
+            try
+            {
+                await Service<IIndexingService>().OpenViewer(AppHost.MainMenu.CoreMethods, Path.Combine("Data", "Photographed", "Deck.el3"));
+                await AppHost.Top<BatchDetailsPageModel<DryFilmThicknessBatch>>();
+                var viewer = (TabbedPage)AppHost.TopPage().Parent;
+                var photos = (BatchPhotosPageModel)viewer.Children.First(c => c.BindingContext is BatchPhotosPageModel).BindingContext;
+                viewer.CurrentPage = viewer.Children.First(c => c.BindingContext == photos);
+
+                await AppHost.Run(photos.TakePhotoCommand);
+                await AppHost.Until(() => photos.Photos.Count == 1);
+                await AppHost.Home();
+            }
+            finally
+            {
+                Android.StandIn.ActivityAnswer = null;
+            }
+
+            Assert.Equal(1, Service<IModelService>().GetBatch<DryFilmThicknessBatch>(project, "Deck").PhotoCount);
+        });
+
+        [Fact]
+        public Task PrintedPdfLandsInThePrinterFolder() => MainThread.Run(async () =>
+        {
+            var pdf = Path.Combine(AppHost.DataFolder, "Order.pdf");
+            var document = new PdfSharp.Pdf.PdfDocument();
+            document.AddPage();
+            document.Save(pdf);
+
+            Service<IPdfViewer>().OpenPdf(pdf);
+            await AppHost.Until(() => ActivityStack.Top?.GetType().Name == "PdfViewerActivity");
+            ActivityStack.SelectMenuItem("print");
+            var printer = Path.Combine(AppHost.DataFolder, "printer");
+            await AppHost.Until(() => Directory.Exists(printer) && Directory.GetFiles(printer).Length > 0);
+            ActivityStack.Back();
+
+            Assert.Single(Directory.GetFiles(printer), f => f.EndsWith(".pdf"));
+        });
+    }
+}
