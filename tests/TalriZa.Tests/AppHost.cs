@@ -30,11 +30,13 @@ namespace TalriZa.Tests
         private static readonly Lazy<Task> Started = new Lazy<Task>(Start);
 
         /// <summary>
-        /// The gauges in range: a 500 holding two batches; it takes a live reading when a test says.
+        /// The devices in range: a 500 holding two batches, which takes a live reading when a test
+        /// says, and a device with a name no gauge type has.
         /// </summary>
         public const string Gauges = @"{ ""gauges"": [ { ""name"": ""E-500-123456"", ""kind"": ""500"",
             ""batches"": [ { ""name"": ""DECK01"", ""limits"": { ""low"": 100, ""high"": 200 }, ""readings"": [ 120, 140, { ""values"": [ 900 ], ""deleted"": true } ] },
-                          { ""name"": ""HULL"", ""readings"": [ 210 ] } ] } ] }";
+                          { ""name"": ""HULL"", ""readings"": [ 210 ] } ] },
+            { ""name"": ""Headset-77"", ""kind"": ""500"" } ] }";
 
         public static Task EnsureStarted() => Started.Value;
 
