@@ -43,5 +43,30 @@ namespace TalriZa.Tests
             Assert.DoesNotContain("Headset-77", picker.Choices);
             picker.Cancel();
         });
+
+        /// <summary>
+        /// The batches page's foldable list, on screen, gets its Android renderer: a header from
+        /// list_header for the group, and the group's rows once its toggle is clicked.
+        /// </summary>
+        [Fact]
+        public Task FoldableListGetsItsRendererWithHeaderAndRowsOnExpanding() => MainThread.Run(async () =>
+        {
+            var models = FreshIOC.Container.Resolve<IModelService>();
+            var project = models.GetProject("Folded");
+            foreach (var name in new[] { "Deck", "Hull" })
+                models.SyncBatch(models.GetBatch<TalriZa.Model.DryFilmThicknessBatch>(project, name));
+            FreshIOC.Container.Resolve<IIndexingService>().UpdateFolder("Data", true);
+            await AppHost.MainMenu.CoreMethods.PushPageModel<BatchesPageModel, BatchesPageModelParameter>(new BatchesPageModelParameter(project, ""), true);
+            await AppHost.Top<BatchesPageModel>();
+            var list = (FoldableListView)AppHost.TopPage().FindByName("ListView");
+            var renderer = (Galtadex.Mobile.Droid.FoldableListViewRenderer)Xamarin.Forms.Platform.Android.Platform.GetRenderer(list);
+            await AppHost.Until(() => renderer.Control.ChildCount == 2);
+
+            var header = renderer.Control.GetChildAt(0);
+            Assert.Equal(TalriZa.Portable.AppResources.DryFilmThickness, header.FindViewById<Android.Widget.TextView>(Galtadex.Mobile.Droid.Resource.Id.header_title).Text);
+            header.FindViewById(Galtadex.Mobile.Droid.Resource.Id.btn_expand_toggle).PerformClick();
+            await AppHost.Until(() => renderer.Control.ChildCount == 4);
+            Assert.Equal(4, renderer.Control.ChildCount);
+        });
     }
 }
