@@ -118,7 +118,7 @@ namespace GaugeSimulation
         /// </summary>
         public Stream Connect(string serviceUuid)
         {
-            if (!string.Equals(serviceUuid, SerialPortProfile, StringComparison.OrdinalIgnoreCase))
+            if (!string.Equals(serviceUuid, Service, StringComparison.OrdinalIgnoreCase))
             {
                 return null;
             }
@@ -138,6 +138,11 @@ namespace GaugeSimulation
         }
 
         public override string ToString() => $"{Name} ({Kind}, {Address})";
+
+        /// <summary>
+        /// The service that Connect opens: the serial port profile, or a Bluetooth LE gauge's GATT service.
+        /// </summary>
+        protected virtual string Service => SerialPortProfile;
 
         /// <summary>
         /// Serves one connection until its link is down; returning ends the connection.

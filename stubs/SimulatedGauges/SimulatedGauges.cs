@@ -1,6 +1,7 @@
 // Stands in for the gauges within Bluetooth range of the phone: the simulated gauges of gauges.json, given to the
 // Android stand-in as StandIn.BluetoothDevices so that its discovery finds them and its RFCOMM sockets connect to
-// them.
+// them, and as StandIn.BluetoothLEDevices so that its LE scan finds the Bluetooth LE ones (the 7410) and its GATT
+// client connects to them.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -55,6 +56,7 @@ namespace GaugeSimulation
             var source = new SimulatedGaugeSource(file.Gauges.Select(Create));
             Current = source;
             Android.StandIn.BluetoothDevices = source;
+            Android.StandIn.BluetoothLEDevices = source;
             return source;
         }
 
@@ -83,6 +85,8 @@ namespace GaugeSimulation
                     return new PacketGauge(config, false);
                 case "460":
                     return new Dover460(config);
+                case "7410":
+                    return new Moisture7410(config);
                 default:
                     throw new InvalidDataException($"gauges.json: gauge {config.Name} has the unknown kind {config.Kind} (known: {string.Join(", ", Kinds)})");
             }
@@ -91,13 +95,13 @@ namespace GaugeSimulation
         /// <summary>
         /// The kinds a gauge can be.
         /// </summary>
-        public static IReadOnlyList<string> Kinds { get; } = new[] { "500", "480", "130MK1", "130MK2", "MTG", "510", "STM456", "456MK3", "460" };
+        public static IReadOnlyList<string> Kinds { get; } = new[] { "500", "480", "130MK1", "130MK2", "MTG", "510", "STM456", "456MK3", "460", "7410" };
     }
 
     /// <summary>
     /// The simulated gauges as the Bluetooth devices in range.
     /// </summary>
-    public sealed class SimulatedGaugeSource : IBluetoothDeviceSource
+    public sealed class SimulatedGaugeSource : IBluetoothDeviceSource, IBluetoothLEDeviceSource
     {
         private readonly List<SimulatedGauge> _gauges;
 
@@ -115,7 +119,22 @@ namespace GaugeSimulation
 
         public IEnumerable<(string Address, string Name)> InRange()
         {
-            return _gauges.Where(g => g.InRange).Select(g => (g.Address, g.Name)).ToList();
+            return _gauges.Where(g => g.InRange && !(g is Moisture7410)).Select(g => (g.Address, g.Name)).ToList();
+        }
+
+        /// <summary>
+        /// The Bluetooth LE gauges in range, advertising.
+        /// </summary>
+        public IEnumerable<(string Address, byte[] Advertisement, int Rssi)> Advertising()
+        {
+            return _gauges.OfType<Moisture7410>().Where(g => g.InRange).Select(g => (g.Address, g.Advertisement(), -60)).ToList();
+        }
+
+        public IGattLink ConnectGatt(string address, Action lost)
+        {
+            var gauge = _gauges.OfType<Moisture7410>().FirstOrDefault(g => string.Equals(g.Address, address, StringComparison.OrdinalIgnoreCase));
+            var link = gauge?.Connect(Moisture7410.GattService);
+            return link == null ? null : new GattLink(link, lost);
         }
 
         public Stream Connect(string address, string serviceUuid)

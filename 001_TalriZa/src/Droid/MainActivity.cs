@@ -44,6 +44,7 @@ namespace TalriZa.Droid
             var applicationInfoService = new ApplicationInfoService();
             ioc.Register<IApplicationInfoService>(applicationInfoService);
             ioc.Register<IBluetoothService>(new BluetoothService(applicationInfoService));
+            ioc.Register<TalriZa.Services.Gauges.IBluetoothLEService>(new TalriZa.Services.Gauges.BluetoothLEService(new triaxis.BluetoothLE.Droid.BluetoothLE(this), ioc.Resolve<IBluetoothService>()));
             ioc.Register<ILocalize>(new Localize());
             ioc.Register<ILogService>(new LogService());
             ioc.Register<IConnectivity>(new Connectivity());

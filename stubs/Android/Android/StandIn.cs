@@ -79,6 +79,16 @@ namespace Android
         public static TimeSpan BluetoothDiscoveryTime { get; set; } = TimeSpan.FromSeconds(2);
 
         /// <summary>
+        /// The Bluetooth LE devices advertising in range; none when not set.
+        /// </summary>
+        public static IBluetoothLEDeviceSource BluetoothLEDevices { get; set; }
+
+        /// <summary>
+        /// How often a running Bluetooth LE scan reports the devices advertising.
+        /// </summary>
+        public static TimeSpan BluetoothLEScanInterval { get; set; } = TimeSpan.FromMilliseconds(500);
+
+        /// <summary>
         /// Where the system log (Android.Util.Log) goes; standard error by default.
         /// </summary>
         public static TextWriter Log { get; set; } = Console.Error;

@@ -1,6 +1,6 @@
 // Stand-in for Android's BluetoothAdapter: discovery reports each device of StandIn.BluetoothDevices
 // (ACTION_FOUND) and, StandIn.BluetoothDiscoveryTime later or when cancelled, that it has finished
-// (ACTION_DISCOVERY_FINISHED), as broadcasts.
+// (ACTION_DISCOVERY_FINISHED), as broadcasts. Its BluetoothLeScanner scans StandIn.BluetoothLEDevices.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,6 +22,8 @@ namespace Android.Bluetooth
         }
 
         public static BluetoothAdapter DefaultAdapter { get; } = new BluetoothAdapter();
+
+        public Android.Bluetooth.LE.BluetoothLeScanner BluetoothLeScanner { get; } = new Android.Bluetooth.LE.BluetoothLeScanner();
 
         public bool StartDiscovery()
         {

@@ -1,5 +1,6 @@
 // Stand-in for Android's BluetoothDevice: a remote device, equal to another with the same address (as
-// on Android), and the broadcasts about devices.
+// on Android), and the broadcasts about devices. ConnectGatt opens a GATT connection (BluetoothGatt) to a device of
+// StandIn.BluetoothLEDevices.
 using Java.Util;
 
 namespace Android.Bluetooth
@@ -23,6 +24,13 @@ namespace Android.Bluetooth
         public BluetoothSocket CreateRfcommSocketToServiceRecord(UUID uuid)
         {
             return new BluetoothSocket(this, uuid.ToString());
+        }
+
+        public BluetoothGatt ConnectGatt(Android.Content.Context context, bool autoConnect, BluetoothGattCallback callback)
+        {
+            var gatt = new BluetoothGatt(this, callback);
+            gatt.Connect();
+            return gatt;
         }
 
         public override bool Equals(object obj) => obj is BluetoothDevice other && other.Address == Address;
