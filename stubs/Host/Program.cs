@@ -9,8 +9,8 @@
 // "back" and "quit". When a device app asks (it prints its request), the next line answers it:
 // "pick PATH" (the file the camera, the gallery or the file picker gives back), "scan TEXT" (what the
 // barcode scanner read), "redirect URL" (where the browser goes next, such as the app's sign-in
-// redirect com.galtadex.talriza:/oauth?code=...&state=...), or "cancel" (or "back"). The run ends at
-// "quit" or at the end of the input.
+// redirect com.galtadex.talriza:/oauth?code=...&state=...), "code TEXT" (the code the Google Drive
+// sign-in gets back), or "cancel" (or "back"). The run ends at "quit" or at the end of the input.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -40,6 +40,11 @@ namespace Host
             Console.OutputEncoding = Encoding.UTF8;
             Android.StandIn.ActivityAnswer = intent => WaitForAnswer(GivesFile(intent) ? "pick PATH" : "scan TEXT");
             Android.StandIn.BrowserAnswer = address => WaitForAnswer("redirect URL");
+            Google.Apis.Auth.OAuth2.GoogleWebAuthorizationBroker.CodeReceiver = address => Task.Run(() =>
+            {
+                Console.WriteLine("Google sign-in: " + address);
+                return WaitForAnswer("code TEXT");
+            });
             GaugeSimulation.SimulatedGauges.Install();
             Assembly.Load("TalriZa.Droid");
             var launcher = ActivityStack.FindLauncher();
@@ -91,6 +96,7 @@ namespace Host
                     return rest.Length > 0 && Answer("pick", Path.GetFullPath(rest));
                 case "scan":
                 case "redirect":
+                case "code":
                     return rest.Length > 0 && Answer(verb, rest);
                 case "cancel":
                     return Answer(null, null);
@@ -313,7 +319,7 @@ namespace Host
                 {
                     foreach (var group in item is IEnumerable rows && !(item is string) ? rows.Cast<object>().Prepend(item) : new[] { item })
                     {
-                        yield return (list, "  - " + RowText(group));
+                        yield return (list, "  - " + RowText(list, group));
                     }
                 }
                 yield break;
@@ -365,8 +371,22 @@ namespace Host
             }
         }
 
-        private static string RowText(object item)
+        /// <summary>
+        /// A row shows the texts of the cell that the list's template makes for it; a group, or a row
+        /// whose cell shows none, its first text property.
+        /// </summary>
+        private static string RowText(ListView list, object item)
         {
+            var template = list.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, list) : list.ItemTemplate;
+            if (!(item is IEnumerable) && template?.CreateContent() is ViewCell cell)
+            {
+                cell.BindingContext = item;
+                var texts = Visible(cell.View).Select(found => found.Item2.Trim('[', ']')).ToList();
+                if (texts.Count > 0)
+                {
+                    return string.Join(" ", texts);
+                }
+            }
             foreach (var name in new[] { "Text", "Name", "Header", "Description", "Title" })
             {
                 var property = item.GetType().GetProperty(name);
@@ -395,7 +415,9 @@ namespace Host
 
         private static bool Matches(string shown, string text)
         {
-            return shown != null && string.Equals(shown.Trim('[', ']', ' ', '-'), text, StringComparison.CurrentCultureIgnoreCase);
+            // A cell with a detail shows "[Text] Detail" and is tapped by its text.
+            return shown != null && (string.Equals(shown.Trim('[', ']', ' ', '-'), text, StringComparison.CurrentCultureIgnoreCase)
+                || shown.StartsWith("[" + text + "] ", StringComparison.CurrentCultureIgnoreCase));
         }
 
         private static bool Tap(string text)
@@ -435,7 +457,7 @@ namespace Host
                         return true;
                     case ListView list:
                         var item = list.ItemsSource.Cast<object>().SelectMany(i => i is IEnumerable rows && !(i is string) ? rows.Cast<object>().Prepend(i) : new[] { i })
-                            .First(i => Matches(RowText(i), text));
+                            .First(i => Matches(RowText(list, i), text));
                         list.SelectedItem = item;
                         return true;
                     case Cell cell:

@@ -56,6 +56,9 @@ namespace TalriZa.Tests
             for (var i = 0; i < 200 && !File.Exists(IndexFile); i++)
                 await Task.Delay(50);
             await Task.Delay(200);
+            // The projects' and batches' first-visit help comes a moment late and would cover what a later test opens.
+            var settings = Galtadex.Mobile.FreshIOC.Container.Resolve<TalriZa.Services.ISettingsService>();
+            settings.ShowProjectsScreenHelp = settings.ShowBatchesScreenHelp = false;
         }
 
         /// <summary>

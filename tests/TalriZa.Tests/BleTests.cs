@@ -30,7 +30,7 @@ namespace TalriZa.Tests
                 await AppHost.Run(((MainMenuPageModel)AppHost.MainMenu).BluetoothFiveCommand);
                 var picker = await AppHost.Top<BluetoothLEPickerPageModel>();
                 await AppHost.Until(() => picker.Devices.Any());
-                picker.SelectedDevice = picker.Devices.Single(d => d.Description == "-CME5-123");
+                picker.SelectedDevice = picker.Devices.Single(d => d.CustomDescription == "Galtadex 7410 123");
                 for (var i = 0; i < 3 && Connected() == null; i++)
                     await AppHost.Until(() => Connected() != null);
             }

@@ -6,6 +6,7 @@ using Galtadex.Mobile;
 using TalriZa.Model;
 using TalriZa.PageModels;
 using TalriZa.Services;
+using Xamarin.Forms;
 using Xunit;
 
 namespace TalriZa.Tests
@@ -20,13 +21,13 @@ namespace TalriZa.Tests
         private static async Task<IGauge> Connect()
         {
             var gauges = Service<IGaugeService>().Gauges;
-            if (gauges.Count == 0)
+            if (!gauges.Any(g => g.GaugeType is GaugeType500))
             {
                 AppHost.Answers["Select a Bluetooth device"] = "E-500-123456";
                 ((MainMenuPageModel)AppHost.MainMenu).BluetoothClassicCommand.Execute(null);
-                await AppHost.Until(() => gauges.Count == 1 && gauges[0].SupportsBatching);
+                await AppHost.Until(() => gauges.Any(g => g.GaugeType is GaugeType500 && g.SupportsBatching));
             }
-            return gauges.Single();
+            return gauges.Single(g => g.GaugeType is GaugeType500);
         }
 
         [Fact]
@@ -36,9 +37,18 @@ namespace TalriZa.Tests
             Assert.Equal("123456", gauge.SerialNumber);
             Assert.IsType<GaugeType500>(gauge.GaugeType);
 
+            // The main menu shows it as a tile whose download button offers the projects to download into.
+            var grid = (RepeaterView)((Page)((NavigationPage)Application.Current.MainPage).RootPage).FindByName("GaugeGrid");
+            await AppHost.Until(() => grid.Children.Count > 0);
+            var tile = grid.Children.Select(c => (StackLayout)((MycoContainer)c).Content).Single(t => t.Children.OfType<MycoLabel>().Any(l => l.Text == "123456"));
+            var download = tile.Children.OfType<MycoImageButton>().Single(b => (b.Source as FileImageSource)?.File == "download.png");
+            download.Command.Execute(download.CommandParameter);
+            await AppHost.Top<ProjectsPageModel>();
+            await AppHost.Home();
+
             GaugeSimulation.SimulatedGauges.Current["E-500-123456"].Drop();
-            await AppHost.Until(() => Service<IGaugeService>().Gauges.Count == 0);
-            Assert.Empty(Service<IGaugeService>().Gauges);
+            await AppHost.Until(() => !Service<IGaugeService>().Gauges.Any(g => g.GaugeType is GaugeType500));
+            Assert.DoesNotContain(Service<IGaugeService>().Gauges, g => g.GaugeType is GaugeType500);
             GaugeSimulation.SimulatedGauges.Current["E-500-123456"].ComeBack();
         });
 

@@ -52,6 +52,22 @@ namespace TalriZa.Tests
             await AppHost.Home();
         });
 
+        /// <summary>
+        /// The menu's rows are made from its items by the page's template, and a row's button hands
+        /// its item to the page model, which opens that item's page.
+        /// </summary>
+        [Fact]
+        public Task MenuRowOpensItsItemsPage() => MainThread.Run(async () =>
+        {
+            var menu = (Page)((NavigationPage)Application.Current.MainPage).RootPage;
+            var projects = menu.LogicalChildren.SelectMany(Descendants).OfType<MycoLabelButton>()
+                .Single(b => b.Text == TalriZa.Portable.AppResources.Projects);
+
+            projects.Command.Execute(projects.CommandParameter);
+            await AppHost.Top<ProjectsPageModel>();
+            await AppHost.Home();
+        });
+
         private static System.Collections.Generic.IEnumerable<Element> Descendants(Element element) =>
             new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
     }

@@ -1,4 +1,5 @@
 using System;
+using Galtadex.Mobile;
 
 namespace TalriZa.Services.Gauges
 {
@@ -35,6 +36,13 @@ namespace TalriZa.Services.Gauges
         public uint ManufactuerId { get; }
 
         public IBluetoothLESession Session { get; set; }
+
+        /// <summary>
+        /// The name the picker lists: the description as the gauge type that claims the device
+        /// writes it, or the description itself when no type does.
+        /// </summary>
+        public string CustomDescription =>
+            FreshIOC.Container.Resolve<IGaugeTypeService>().FindFirstGaugeType(Description, ManufactuerId)?.GetCustomDescription(Description) ?? Description;
 
         /// <summary>
         /// Only another BLE device with the same address matches; a classic device never does.
