@@ -59,6 +59,7 @@ namespace TalriZa.Tests
             // The projects' and batches' first-visit help comes a moment late and would cover what a later test opens.
             var settings = Galtadex.Mobile.FreshIOC.Container.Resolve<TalriZa.Services.ISettingsService>();
             settings.ShowProjectsScreenHelp = settings.ShowBatchesScreenHelp = false;
+            await Until(() => !settings.ShowMainScreenHelp);
         }
 
         /// <summary>

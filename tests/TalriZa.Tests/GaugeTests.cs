@@ -52,6 +52,28 @@ namespace TalriZa.Tests
             GaugeSimulation.SimulatedGauges.Current["E-500-123456"].ComeBack();
         });
 
+        /// <summary>
+        /// The gauge's new-batch page, as its batch type's creator pushes it, saves the batch of the
+        /// trimmed name in the project, made by that gauge.
+        /// </summary>
+        [Fact]
+        public Task NewBatchPageSavesTheNamedBatchOfItsGauge() => MainThread.Run(async () =>
+        {
+            var gauge = await Connect();
+            var project = Service<IModelService>().GetProject("NewBatches");
+            await new DryFilmThicknessBatchGui().AppendCreator(AppHost.MainMenu, project, "", gauge);
+            var page = await AppHost.Top<DryFilmThicknessBatchNewBatchPageModel>();
+            await AppHost.Until(() => page.CollectNames.Count > 0);
+            page.BatchName = "Deck 3 ";
+            await AppHost.Run(page.DoneCommand);
+            await AppHost.Until(() => page.Batch != null && File.Exists(page.Batch.SqliteFilePath));
+            await AppHost.Home();
+
+            Assert.Equal("Deck 3", Path.GetFileNameWithoutExtension(page.Batch.SqliteFilePath));
+            Assert.True(File.Exists(page.Batch.SqliteFilePath));
+            Assert.Equal("123456", Service<IModelService>().GetBatch<DryFilmThicknessBatch>(project, "Deck 3").GaugeId);
+        });
+
         [Fact]
         public Task StoredBatchesDownloadIntoBatchFilesWithTheirReadings() => MainThread.Run(async () =>
         {
