@@ -30,14 +30,15 @@ namespace TalriZa.Tests
         private static readonly Lazy<Task> Started = new Lazy<Task>(Start);
 
         /// <summary>
-        /// The devices in range: a 500 holding two batches and a 7410 (Bluetooth LE), each taking a
+        /// The devices in range: a 500 holding two batches, a 510 and a 7410 (Bluetooth LE), each taking a
         /// live reading when a test says, and a device with a name no gauge type has.
         /// </summary>
         public const string Gauges = @"{ ""gauges"": [ { ""name"": ""E-500-123456"", ""kind"": ""500"",
             ""batches"": [ { ""name"": ""DECK01"", ""limits"": { ""low"": 100, ""high"": 200 }, ""readings"": [ 120, 140, { ""values"": [ 900 ], ""deleted"": true } ] },
                           { ""name"": ""HULL"", ""readings"": [ 210 ] } ] },
             { ""name"": ""-CME5-123"", ""kind"": ""7410"", ""manufacturerId"": 1450 },
-            { ""name"": ""Headset-77"", ""kind"": ""500"" } ] }";
+            { ""name"": ""Headset-77"", ""kind"": ""500"" },
+            { ""name"": ""E-510-444444"", ""kind"": ""510"", ""live"": { ""readings"": [ { ""value"": 3.5, ""duration"": 1 } ] } } ] }";
 
         public static Task EnsureStarted() => Started.Value;
 

@@ -12,23 +12,25 @@ using Xunit;
 namespace TalriZa.Tests
 {
     /// <summary>
-    /// The simulated 500 in range, connected from the main menu through the Bluetooth picker.
+    /// The simulated 500 and 510 in range, connected from the main menu through the Bluetooth picker.
     /// </summary>
     public class GaugeTests
     {
         private static T Service<T>() where T : class => FreshIOC.Container.Resolve<T>();
 
-        private static async Task<IGauge> Connect()
+        private static async Task<T> Connect<T>(string name = "E-500-123456") where T : class, IGauge
         {
             var gauges = Service<IGaugeService>().Gauges;
-            if (!gauges.Any(g => g.GaugeType is GaugeType500))
+            if (!gauges.OfType<T>().Any())
             {
-                AppHost.Answers["Select a Bluetooth device"] = "E-500-123456";
+                AppHost.Answers["Select a Bluetooth device"] = name;
                 ((MainMenuPageModel)AppHost.MainMenu).BluetoothClassicCommand.Execute(null);
-                await AppHost.Until(() => gauges.Any(g => g.GaugeType is GaugeType500 && g.SupportsBatching));
+                await AppHost.Until(() => gauges.OfType<T>().Any(g => g.SupportsBatching));
             }
-            return gauges.Single(g => g.GaugeType is GaugeType500);
+            return gauges.OfType<T>().Single();
         }
+
+        private static Task<Gauge500> Connect() => Connect<Gauge500>();
 
         [Fact]
         public Task ConnectedGaugeIsListedAndLeavesWhenItGoesAway() => MainThread.Run(async () =>
@@ -123,6 +125,47 @@ namespace TalriZa.Tests
             Assert.Equal(150, statistics.Maximum, 3);
             await AppHost.Home();
             Assert.Equal(3, models.GetBatch<DryFilmThicknessBatch>(project, "Deck").IncludedCount);
+        });
+
+        /// <summary>
+        /// A pull-off measurement of the simulated 510 from the adhesion batch's live tab saves its pressure and plot points.
+        /// </summary>
+        [Fact]
+        public Task Gauge510MeasurementSavesAnAdhesionReadingWithPressureAndPlotPoints() => MainThread.Run(async () =>
+        {
+            var gauge = await Connect<Gauge510>("E-510-444444");
+            Assert.Equal("444444", gauge.SerialNumber);
+            var models = Service<IModelService>();
+            var batch = models.GetBatch<AdhesionBatch>(models.GetProject("Adhesion"), "Pulls");
+            batch.GaugeId = "444444";
+            models.SyncBatch(batch);
+            Service<IIndexingService>().UpdateFolder("Data", true);
+            await Service<IIndexingService>().OpenViewer(AppHost.MainMenu.CoreMethods, Path.Combine("Data", "Adhesion", "Pulls.el13"));
+            await AppHost.Until(() => AppHost.TopPage().Parent is TabbedPage);
+            var tabs = (TabbedPage)AppHost.TopPage().Parent;
+            tabs.CurrentPage = tabs.Children.First(p => p.BindingContext is AdhesionBatchLiveReadingPageModel);
+            var live = (AdhesionBatchLiveReadingPageModel)tabs.CurrentPage.BindingContext;
+            await AppHost.Until(() => live.MeasureCommand.CanExecute(null));
+
+            AppHost.Answers["Change gauge settings"] = "Yes";
+            AppHost.Answers["Save"] = "Yes";
+            try
+            {
+                live.MeasureCommand.Execute(null);
+                for (var i = 0; i < 4 && live.Batch.IncludedCount == 0; i++)
+                    await AppHost.Until(() => live.Batch.IncludedCount == 1);
+            }
+            finally
+            {
+                AppHost.Answers.Remove("Save");
+            }
+
+            var reading = (AdhesionBatchReading)live.Batch.GetIncludedReading(0);
+            Assert.Equal(3.5, reading.Pressure, 3);
+            Assert.Equal(20, reading.NumberOfPoints);
+            Assert.Equal(3.5, reading.GetPlotPoint(reading.NumberOfPoints - 1), 3);
+            Assert.Equal(3.5 / 20, reading.GetPlotPoint(0), 3);
+            await AppHost.Home();
         });
     }
 }

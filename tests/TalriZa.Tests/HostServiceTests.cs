@@ -13,7 +13,7 @@ using Xunit;
 namespace TalriZa.Tests
 {
     /// <summary>
-    /// Jobs that end on the device: the e-mail app, the camera, the barcode scanner and the printer.
+    /// Jobs that end on the device: the e-mail app, the camera, the printer and the geolocator.
     /// </summary>
     public class HostServiceTests
     {
@@ -95,6 +95,39 @@ namespace TalriZa.Tests
             ActivityStack.Back();
 
             Assert.Single(Directory.GetFiles(printer), f => f.EndsWith(".pdf"));
+        });
+
+        /// <summary>
+        /// The viewer's map tab pins each reading that has a location and, at the geolocator's
+        /// position, the current one.
+        /// </summary>
+        [Fact]
+        public Task MapPinsTheLocatedReadingsAndTheCurrentPosition() => MainThread.Run(async () =>
+        {
+            Service<ISettingsService>().GPSTagLiveReadings = true;
+            var models = Service<IModelService>();
+            var project = models.GetProject("Mapped");
+            var batch = models.GetBatch<DryFilmThicknessBatch>(project, "Deck");
+            batch.AddReading(DateTime.Now, new[] { 100.0, double.NaN, double.NaN }, BatchReadingFlags.IncludeInStats, -0.1, 51.6);
+            batch.AddReading(DateTime.Now, new[] { 110.0, double.NaN, double.NaN }, BatchReadingFlags.IncludeInStats, -0.2, 51.4);
+            batch.AddReading(DateTime.Now, new[] { 120.0, double.NaN, double.NaN }, BatchReadingFlags.IncludeInStats);
+            models.SyncBatch(batch);
+            Service<IIndexingService>().UpdateFolder("Data", true);
+            await Service<IIndexingService>().OpenViewer(AppHost.MainMenu.CoreMethods, Path.Combine("Data", "Mapped", "Deck.el3"));
+            await AppHost.Until(() => AppHost.TopPage().Parent is TabbedPage);
+
+            var viewer = (TabbedPage)AppHost.TopPage().Parent;
+            viewer.CurrentPage = viewer.Children.Single(c => c.BindingContext is BatchMapPageModel);
+            var map = (BatchMapPageModel)viewer.CurrentPage.BindingContext;
+            await AppHost.Until(() => map.Items.Count == 2);
+            // The device moves while the viewer listens.
+            Plugin.Geolocator.CrossGeolocator.Position = new Plugin.Geolocator.Abstractions.Position { Latitude = 51.5, Longitude = -0.12 };
+            await AppHost.Until(() => map.Items.Count == 3);
+            Assert.Equal(new[] { 51.4, 51.6 }, map.Items.Where(i => i.Title != TalriZa.Portable.AppResources.Current).Select(i => i.Latitude).OrderBy(x => x));
+            var current = map.Items.Single(i => i.Title == TalriZa.Portable.AppResources.Current);
+            Assert.Equal((51.5, -0.12), (current.Latitude, current.Longitude));
+            Service<ISettingsService>().GPSTagLiveReadings = false;
+            await AppHost.Home();
         });
     }
 }
