@@ -107,6 +107,37 @@ namespace TalriZa.Tests
             Assert.Equal("Second coat after rain", Reload("Noted").Note);
         });
 
+        /// <summary>
+        /// A reading opened from the readings tab takes a scanned barcode into its note, which is saved
+        /// with the batch.
+        /// </summary>
+        [Fact]
+        public Task ScannedBarcodeIsSavedInTheReadingsNote() => MainThread.Run(async () =>
+        {
+            var viewer = await Open("Scanned", 100);
+            var readings = Tab<DryFilmThicknessBatchReadingsPageModel>(viewer);
+            await AppHost.Until(() => readings.Readings?.Count == 1);
+            await AppHost.Run(readings.ReadingInfoCommand, readings.Readings[0]);
+            await AppHost.Until(() => AppHost.TopPage().BindingContext is BatchReadingDetailsPageModel);
+            var note = Tab<BatchReadingNotePageModel>((TabbedPage)AppHost.TopPage().Parent);
+            note.Comment = "Bay 4";
+
+            Android.StandIn.ActivityAnswer = intent => "DECK-0042";
+            try
+            {
+                await AppHost.Run(note.ScanCommand);
+                await AppHost.Until(() => note.Comment.EndsWith("DECK-0042"));
+            }
+            finally
+            {
+                Android.StandIn.ActivityAnswer = null;
+            }
+            await AppHost.Home();
+            await Task.Delay(300);
+
+            Assert.Equal("Bay 4\r\nDECK-0042", Reload("Scanned").GetReading(0).Comment);
+        });
+
         [Fact]
         public Task IndividualsChartHasAPointPerReading() => MainThread.Run(async () =>
         {
