@@ -119,6 +119,31 @@ namespace TalriZa.Tests
             await UploadAndDownload<FtpCloudProvider>("CloudFtp", Path.Combine(server.Root, "TalriZa 2.0"), () => EnterFtp(server.Port, FtpServer.Password));
         });
 
+        /// <summary>
+        /// The actions that a scan queues for a changed file are stored as they are queued, and a
+        /// load of the stored state brings back the same ones.
+        /// </summary>
+        [Fact]
+        public Task QueuedActionsAreKeptAcrossALoad() => MainThread.Run(async () =>
+        {
+            Google.Apis.Auth.OAuth2.GoogleWebAuthorizationBroker.CodeReceiver = uri => Task.FromResult("standin-code");
+            try
+            {
+                await SignIn<GoogleCloudProvider>();
+                NewBatch("CloudKept", "Deck");
+                Assert.True(await Service<ICloudService>().ScanForChanges());
+                var queued = Service<ICloudService>().CloudActions.Select(x => x.FileInfo.FileName).OrderBy(x => x).ToList();
+                Assert.Contains(queued, x => x.Contains("CloudKept"));
+
+                await Service<ICloudService>().Load();
+                Assert.Equal(queued, Service<ICloudService>().CloudActions.Select(x => x.FileInfo.FileName).OrderBy(x => x));
+            }
+            finally
+            {
+                Service<ISettingsService>().CloudProvider = null;
+            }
+        });
+
         [Fact]
         public Task FtpFailedLoginIsReportedOnce() => MainThread.Run(async () =>
         {
