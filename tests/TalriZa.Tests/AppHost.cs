@@ -30,7 +30,7 @@ namespace TalriZa.Tests
         private static readonly Lazy<Task> Started = new Lazy<Task>(Start);
 
         /// <summary>
-        /// The devices in range: a 500 holding two batches, a 510 and a 7410 (Bluetooth LE), each taking a
+        /// The devices in range: a 500 holding two batches, a 510, a 130 MK2 and a 7410 (Bluetooth LE), each taking a
         /// live reading when a test says, and a device with a name no gauge type has.
         /// </summary>
         public const string Gauges = @"{ ""gauges"": [ { ""name"": ""E-500-123456"", ""kind"": ""500"",
@@ -38,7 +38,8 @@ namespace TalriZa.Tests
                           { ""name"": ""HULL"", ""readings"": [ 210 ] } ] },
             { ""name"": ""-CME5-123"", ""kind"": ""7410"", ""manufacturerId"": 1450 },
             { ""name"": ""Headset-77"", ""kind"": ""500"" },
-            { ""name"": ""E-510-444444"", ""kind"": ""510"", ""live"": { ""readings"": [ { ""value"": 3.5, ""duration"": 1 } ] } } ] }";
+            { ""name"": ""E-510-444444"", ""kind"": ""510"", ""live"": { ""readings"": [ { ""value"": 3.5, ""duration"": 1 } ] } },
+            { ""name"": ""E-130-777777"", ""kind"": ""130MK2"", ""mode"": ""CD"" } ] }";
 
         public static Task EnsureStarted() => Started.Value;
 

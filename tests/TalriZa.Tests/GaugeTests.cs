@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Galtadex.Mobile;
 using TalriZa.Model;
 using TalriZa.PageModels;
+using TalriZa.Portable;
 using TalriZa.Services;
 using Xamarin.Forms;
 using Xunit;
@@ -126,6 +127,149 @@ namespace TalriZa.Tests
             await AppHost.Home();
             Assert.Equal(3, models.GetBatch<DryFilmThicknessBatch>(project, "Deck").IncludedCount);
         });
+
+        [Fact]
+        public Task DeletingTheLastLiveReadingRemovesItFromTheBatch() => MainThread.Run(async () =>
+        {
+            await Connect();
+            var models = Service<IModelService>();
+            var project = models.GetProject("Live");
+            var batch = models.GetBatch<DryFilmThicknessBatch>(project, "Trim");
+            batch.GaugeId = "123456";
+            models.SyncBatch(batch);
+            Service<IIndexingService>().UpdateFolder("Data", true);
+            await Service<IIndexingService>().OpenViewer(AppHost.MainMenu.CoreMethods, Path.Combine("Data", "Live", "Trim.el3"));
+            await AppHost.Until(() => AppHost.TopPage().Parent is TabbedPage);
+            var tabs = (TabbedPage)AppHost.TopPage().Parent;
+            tabs.CurrentPage = tabs.Children.First(p => p.BindingContext is DryFilmThicknessBatchLiveReadingPageModel);
+            var live = (DryFilmThicknessBatchLiveReadingPageModel)tabs.CurrentPage.BindingContext;
+
+            foreach (var value in new[] { 110.0, 130, 150 })
+            {
+                var count = live.Batch.IncludedCount;
+                GaugeSimulation.SimulatedGauges.Current["E-500-123456"].Take(value);
+                await AppHost.Until(() => live.Batch.IncludedCount == count + 1);
+            }
+            await Task.Delay(300);
+            Assert.Equal(3, live.Batch.RowCount);
+
+            AppHost.Answers[AppResources.Delete] = AppResources.Yes;
+            try
+            {
+                await AppHost.Until(() => live.DeleteLastReadingCommand.CanExecute(null));
+                live.DeleteLastReadingCommand.Execute(null);
+                await AppHost.Until(() => live.Batch.RowCount == 2);
+                await Task.Delay(300);
+            }
+            finally
+            {
+                AppHost.Answers.Remove(AppResources.Delete);
+            }
+
+            Assert.Equal(2, live.Batch.RowCount);
+            Assert.Equal(new[] { 110.0, 130 }, Enumerable.Range(0, live.Batch.IncludedCount).Select(i => Math.Round(live.Batch.GetIncludedReading(i)[0], 1)));
+            var statistics = live.BatchStatistics.GetBatchColumnStatistics(0);
+            Assert.Equal(2, statistics.IncludedCount);
+            Assert.Equal(120, statistics.Mean, 3);
+            Assert.Equal(130, statistics.Maximum, 3);
+            await AppHost.Home();
+            Assert.Equal(2, models.GetBatch<DryFilmThicknessBatch>(project, "Trim").IncludedCount);
+        });
+
+        /// <summary>
+        /// The simulated 130 MK2 starts in conductivity (CD) mode; opening a surface-cleanliness batch of it asks for
+        /// its status, offers to change its settings, and on Yes the gauge is set to surface cleanliness (SC).
+        /// </summary>
+        [Fact]
+        public Task Gauge130CleanlinessModeIsCheckedBeforeASurfaceCleanlinessBatch() => MainThread.Run(async () =>
+        {
+            var gauge = await Connect<Gauge130MK2>("E-130-777777");
+            Assert.Equal("777777", gauge.SerialNumber);
+            var statuses = new System.Collections.Generic.List<Gauge130MK2GaugeStatus>();
+            var subscriber = new object();
+            TalriZa.Helpers.MessagingCenterHelper.Subscribe<Gauge130MK2GaugeStatus>(subscriber, "GaugeStatusMessage", (s, status) => statuses.Add(status));
+            try
+            {
+                var models = Service<IModelService>();
+                var batch = models.GetBatch<SurfaceCleanlinessBatch>(models.GetProject("Cleanliness"), "Plate");
+                batch.GaugeId = gauge.SerialNumber;
+                models.SyncBatch(batch);
+                Service<IIndexingService>().UpdateFolder("Data", true);
+                AppHost.Answers["Change gauge settings"] = "Yes";
+                await Service<IIndexingService>().OpenViewer(AppHost.MainMenu.CoreMethods, Path.Combine("Data", "Cleanliness", "Plate.el11"));
+                await AppHost.Until(() => AppHost.TopPage().Parent is TabbedPage);
+
+                await AppHost.Until(() => statuses.Any(s => s.MeasurementMode == Gauge130MK2MeasurementMode.CD));
+                await AppHost.Until(() => statuses.Any(s => s.MeasurementMode == Gauge130MK2MeasurementMode.SC));
+                Assert.Equal(Gauge130MK2MeasurementMode.CD, statuses.First().MeasurementMode);
+                var set = statuses.Last();
+                Assert.Equal(Gauge130MK2MeasurementMode.SC, set.MeasurementMode);
+                // The simulated gauge is of the Top build: only the Profiler build takes the batch's cleanliness mode
+                // and profile correction, so it is set to Normal and None.
+                Assert.Equal(SurfaceCleanlinessBatchMode.Normal, set.CleanlinessMode);
+                Assert.Equal(SurfaceCleanlinessBatchProfileCorrection.None, set.ProfileCorrection);
+            }
+            finally
+            {
+                TalriZa.Helpers.MessagingCenterHelper.Unsubscribe<Gauge130MK2GaugeStatus>(subscriber, "GaugeStatusMessage");
+            }
+            await AppHost.Home();
+        });
+
+        /// <summary>
+        /// MablethorpeRawComms discards a SOH frame that ends (ETB) before its body (STX) and still takes the next one.
+        /// </summary>
+        [Fact]
+        public void MablethorpeFrameWithoutABodyIsDiscarded()
+        {
+            var session = new FakeSession();
+            var comms = new MablethorpeRawComms(session);
+            var received = new System.Collections.Generic.List<byte[]>();
+            var linked = 0;
+            comms.DataRx += (s, e) => received.Add(e.Data);
+            comms.LinkConnected += (s, e) => linked++;
+
+            Assert.True(comms.Link(0, MablethorpeProtocols.Batch));
+            session.Feed(0x1C, 0x06, 0x17);
+            for (var i = 0; i < 10; i++)
+                comms.Process();
+            Assert.Equal(1, linked);
+
+            // SOH, sequence, data bytes, ETB: no STX, so no body (it would otherwise make a one-byte message).
+            session.Feed(0x1C, 0x01, 0x30, (byte)'x', (byte)'y', 0x17);
+            comms.Process();
+            Assert.Empty(received);
+
+            // SOH, sequence, STX, payload, ETB.
+            session.Feed(0x1C, 0x01, 0x31, 0x02, (byte)'h', (byte)'i', 0x17);
+            comms.Process();
+            Assert.Single(received);
+            Assert.Equal(new[] { (byte)'h', (byte)'i' }, received[0]);
+        }
+
+        private sealed class FakeSession : IBluetoothSession
+        {
+            private readonly System.Collections.Generic.Queue<byte> _incoming = new System.Collections.Generic.Queue<byte>();
+
+            public System.Collections.Generic.List<byte> Written { get; } = new System.Collections.Generic.List<byte>();
+
+            public void Feed(params byte[] bytes)
+            {
+                foreach (var value in bytes)
+                    _incoming.Enqueue(value);
+            }
+
+            public int BytesAvailable => _incoming.Count;
+            public int PacketsAvailable => 0;
+            public bool IsConnected => true;
+            public void FlushReadBuffer() => _incoming.Clear();
+            public byte ReadByte() => _incoming.Dequeue();
+            public byte[] ReadData(int bytesToRead) => Enumerable.Range(0, Math.Min(bytesToRead, _incoming.Count)).Select(_ => _incoming.Dequeue()).ToArray();
+            public void WriteByte(byte data) => Written.Add(data);
+            public void WriteData(byte[] data) => Written.AddRange(data);
+            public void WriteData(byte[] data, int start, int length) => Written.AddRange(data.Skip(start).Take(length));
+            public byte[] ReadPacket() => null;
+        }
 
         /// <summary>
         /// A pull-off measurement of the simulated 510 from the adhesion batch's live tab saves its pressure and plot points.
