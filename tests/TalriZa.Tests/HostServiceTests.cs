@@ -50,6 +50,39 @@ namespace TalriZa.Tests
             Assert.Equal(new[] { "Deck.el3", "Hull.el3", "message.txt" }, Directory.GetFiles(draft).Select(Path.GetFileName).OrderBy(x => x));
         });
 
+        /// <summary>
+        /// The batches page e-mails the chosen batch as a workbook whose rows hold its readings in order.
+        /// </summary>
+        [Fact]
+        public Task EmailedExcelExportHoldsTheReadingsInOrder() => MainThread.Run(async () =>
+        {
+            var models = Service<IModelService>();
+            var project = models.GetProject("Exported");
+            var batch = models.GetBatch<DryFilmThicknessBatch>(project, "Deck");
+            foreach (var value in new[] { 150.0, 110.0, 130.0 })
+                batch.AddReading(DateTime.Now, new[] { value, double.NaN, double.NaN }, BatchReadingFlags.IncludeInStats);
+            models.SyncBatch(batch);
+            Service<IIndexingService>().UpdateFolder("Data", true);
+            await AppHost.MainMenu.CoreMethods.PushPageModel<BatchesPageModel, BatchesPageModelParameter>(new BatchesPageModelParameter(project, ""), true);
+            var batches = await AppHost.Top<BatchesPageModel>();
+            await AppHost.Until(() => batches.FlatBatches.Count == 1);
+
+            var outbox = Path.Combine(AppHost.DataFolder, "outbox");
+            var drafts = Directory.Exists(outbox) ? Directory.GetDirectories(outbox).Length : 0;
+            await AppHost.Run(batches.SelectAllCommand);
+            await AppHost.Run(batches.EmailExcelCommand);
+            await AppHost.Until(() => Directory.Exists(outbox) && Directory.GetDirectories(outbox).Length > drafts);
+            await AppHost.Home();
+
+            var draft = Directory.GetDirectories(outbox).OrderBy(x => x).Last();
+            using (var workbook = new NPOI.XSSF.UserModel.XSSFWorkbook(Path.Combine(draft, TalriZa.Portable.AppResources.TalriZaBatchesFile)))
+            {
+                var sheet = workbook.GetSheetAt(0);
+                var header = Enumerable.Range(0, sheet.LastRowNum + 1).Select(sheet.GetRow).First(r => r?.GetCell(0)?.StringCellValue == TalriZa.Portable.AppResources.Number);
+                Assert.Equal(new[] { 150.0, 110.0, 130.0 }, Enumerable.Range(1, 3).Select(i => sheet.GetRow(header.RowNum + i).GetCell(2).NumericCellValue));
+            }
+        });
+
         [Fact]
         public Task PhotoTakenForABatchIsSavedWithIt() => MainThread.Run(async () =>
         {
