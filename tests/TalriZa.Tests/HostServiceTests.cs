@@ -83,6 +83,42 @@ namespace TalriZa.Tests
             }
         });
 
+        /// <summary>
+        /// The batches page's PDF report of two batches, with the outputs its settings page offers,
+        /// is saved into the project's Reports folder and holds the pages of both batches.
+        /// </summary>
+        [Fact]
+        public Task GeneratedReportOfTwoBatchesIsSavedInTheProjectsReports() => MainThread.Run(async () =>
+        {
+            var project = ProjectWithBatches("Reported", "Deck", "Hull");
+            await AppHost.MainMenu.CoreMethods.PushPageModel<BatchesPageModel, BatchesPageModelParameter>(new BatchesPageModelParameter(project, ""), true);
+            var batches = await AppHost.Top<BatchesPageModel>();
+            await AppHost.Until(() => batches.FlatBatches.Count == 2);
+            await AppHost.Run(batches.SelectAllCommand);
+            await AppHost.Run(batches.GeneratePDFCommand);
+            await AppHost.Run((await AppHost.Top<ReportSettingsPageModel>()).OkCommand);
+
+            await AppHost.Until(() => AppHost.TopPage().BindingContext is BatchesPageModel save && save != batches);
+            var saveHere = (BatchesPageModel)AppHost.TopPage().BindingContext;
+            await AppHost.Until(() => saveHere.SaveHereCommand.CanExecute(null));
+            saveHere.SaveToFilename = "Two batches";
+            await AppHost.Run(saveHere.SaveHereCommand);
+            var saved = Path.Combine(Service<IIndexingService>().IndexedRoot, "Data", "Reported", "Reports", "Two batches.pdf");
+            await AppHost.Until(() => File.Exists(saved));
+            // It opens in the PDF viewer.
+            await AppHost.Until(() => ActivityStack.Top?.GetType().Name == "PdfViewerActivity");
+            Assert.Equal("PdfViewerActivity", ActivityStack.Top?.GetType().Name);
+            ActivityStack.Back();
+            await AppHost.Home();
+
+            using (var document = UglyToad.PdfPig.PdfDocument.Open(saved))
+            {
+                var text = string.Concat(document.GetPages().Select(p => p.Text));
+                Assert.Contains("Deck", text);
+                Assert.Contains("Hull", text);
+            }
+        });
+
         [Fact]
         public Task PhotoTakenForABatchIsSavedWithIt() => MainThread.Run(async () =>
         {
