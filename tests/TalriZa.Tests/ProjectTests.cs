@@ -92,7 +92,7 @@ namespace TalriZa.Tests
             await AppHost.MainMenu.CoreMethods.PushPageModel<CloudSynchronizePageModel, CloudSynchronizePageModelParameter>(new CloudSynchronizePageModelParameter(), true);
             var page = await AppHost.Top<CloudSynchronizePageModel>();
 
-            page.SelectedItem = page.Times.Single(x => x.Minutes == 15);
+            page.SelectedItem = page.Times.Single(x => x.Value == 15);
             await Task.Delay(200);
             await AppHost.Home();
 
