@@ -16,127 +16,14 @@ namespace TalriZa.PageModels
     /// carrying on the file action, type filter and expand-all setting. In a copy, move or save the
     /// bar's "here" buttons act on the project's own folder.
     /// </summary>
-    public class ProjectSectionsPageModel : FreshBasePageModel<ProjectSectionsPageModelParameter>
+    public class ProjectSectionsPageModel : SectionsPageModel<ProjectSectionsPageModelParameter>
     {
-        private IFileOperationService _fileOperationService;
-        private IIndexingService _indexingService;
-        private FileAction _fileAction;
-        private bool _expandAll;
-        private HashSet<IndexedType> _filteredTypes;
         private Project _project;
         private ProjectSections _projectSections;
-        private ObservableCollection<SectionItem> _sections = new ObservableCollection<SectionItem>();
-        private SectionItem _selectedSectionItem;
 
         public ProjectSectionsPageModel(IIndexingService indexingService, IFileOperationService fileOperationService)
+            : base(indexingService, fileOperationService)
         {
-            _indexingService = indexingService;
-            _fileOperationService = fileOperationService;
-        }
-
-        public IRelayCommand CancelCopyMoveCommand => AddAsyncCommand(async () =>
-        {
-            await CoreMethods.PopModalNavigationService();
-        }, () => IsProcessingInput);
-
-        public IRelayCommand CopyHereCommand => AddAsyncCommand(async () =>
-        {
-            await _fileOperationService.ExecuteAction(FileAction.Copy);
-            MessagingCenterHelper.Send(this, "CopyMoveCompleteMessage");
-            await CoreMethods.PopModalNavigationService();
-        }, () => IsProcessingInput);
-
-        /// <summary>
-        /// True while the page is part of a picker (copy, move, save, download, create or select),
-        /// which shows the bar with Cancel.
-        /// </summary>
-        public bool HasFileAction => HasAction(_fileAction);
-
-        public bool IsCopying => _fileAction == FileAction.Copy;
-
-        public bool IsMoving => _fileAction == FileAction.Move;
-
-        public bool IsSaving => _fileAction == FileAction.Save;
-
-        public IRelayCommand MoveHereCommand => AddAsyncCommand(async () =>
-        {
-            await _fileOperationService.ExecuteAction(FileAction.Move);
-            MessagingCenterHelper.Send(this, "CopyMoveCompleteMessage");
-            await CoreMethods.PopModalNavigationService();
-        }, () => IsProcessingInput);
-
-        /// <summary>
-        /// Saves the file the save was started with under the name already chosen, asking first
-        /// when that would overwrite a file, then reports the saved path as BatchesPageModel does.
-        /// </summary>
-        public IRelayCommand SaveHereCommand => AddAsyncCommand(async () =>
-        {
-            var save = true;
-            if (_fileOperationService.SaveWillOverwrite)
-            {
-                save = await CoreMethods.DisplayAlert(AppResources.Overwrite, AppResources.OverwriteExistingFile,
-                    AppResources.Yes, AppResources.No);
-            }
-
-            if (save)
-            {
-                await _fileOperationService.ExecuteAction(FileAction.Save);
-                var openFileName = Path.Combine(_fileOperationService.CurrentPath,
-                    _fileOperationService.SaveToFilename + _fileOperationService.SaveToExtension);
-                await CoreMethods.PopModalNavigationService();
-                MessagingCenterHelper.Send(this, "FileSavedMessage", openFileName);
-
-                if (_fileOperationService.OpenAfterSave)
-                {
-                    MessagingCenterHelper.Send(this, "OpenItemMessage", new OpenItemMessageParams(openFileName));
-                }
-            }
-        }, () => IsProcessingInput && IsSaveToFilenameValid(_fileOperationService.SaveToFilename));
-
-        public IRelayCommand<SectionItem> SectionItemSelectedCommand => AddAsyncCommand<SectionItem>(async item =>
-        {
-            await OpenSection(CoreMethods, _project, item.Section, _fileAction, _projectSections, _filteredTypes, _expandAll);
-        }, item => IsProcessingInput && item != null);
-
-        public ObservableCollection<SectionItem> Sections
-        {
-            get => _sections;
-            set
-            {
-                if (Equals(_sections, value))
-                {
-                    return;
-                }
-
-                _sections = value;
-                RaisePropertyChanged();
-            }
-        }
-
-        /// <summary>
-        /// Bound to the list selection: picking a row opens its section, then the selection is
-        /// cleared so the same row can be picked again on return.
-        /// </summary>
-        public SectionItem SelectedSectionItem
-        {
-            get => _selectedSectionItem;
-            set
-            {
-                if (Equals(_selectedSectionItem, value))
-                {
-                    return;
-                }
-
-                _selectedSectionItem = value;
-                RaisePropertyChanged();
-                if (_selectedSectionItem != null)
-                {
-                    SectionItemSelectedCommand.Execute(value);
-                }
-
-                _selectedSectionItem = null;
-                RaisePropertyChanged();
-            }
         }
 
         public string Title => _project?.Name ?? "";
@@ -146,10 +33,8 @@ namespace TalriZa.PageModels
             base.Init(parameter);
 
             _project = parameter.Project;
-            _fileAction = parameter.Action;
             _projectSections = parameter.Sections;
-            _filteredTypes = parameter.FilteredTypes;
-            _expandAll = parameter.ExpandAll;
+            CarryOn(parameter.Action, parameter.FilteredTypes, parameter.ExpandAll);
 
             foreach (ProjectSections section in new[] { ProjectSections.Measurements, ProjectSections.Documents, ProjectSections.Reports })
             {
@@ -165,18 +50,15 @@ namespace TalriZa.PageModels
             }
         }
 
-        protected override async Task Activated()
-        {
-            await base.Activated();
-            SetCurrentPath();
-        }
+        /// <summary>
+        /// "Here" on this page is the project's own folder, where the measurements are.
+        /// </summary>
+        protected override string HerePath => _project.GetIndexedRelativePath(IndexingService.IndexedRoot);
 
-        protected override async Task Opened()
+        protected override Task OpenSection(ProjectSections section, FileAction action, HashSet<IndexedType> filteredTypes, bool expandAll)
         {
-            await base.Opened();
-            SetCurrentPath();
+            return OpenSection(CoreMethods, _project, section, action, _projectSections, filteredTypes, expandAll);
         }
-
 
         /// <summary>
         /// Pushes the batches page of one section of a project. The projects page uses this too
@@ -250,27 +132,6 @@ namespace TalriZa.PageModels
                 default:
                     return AppResources.Measurements;
             }
-        }
-
-        /// <summary>
-        /// While a copy, move or save is under way, "here" on this page is the project's own
-        /// folder, where the measurements are.
-        /// </summary>
-        private void SetCurrentPath()
-        {
-            if (HasFileAction)
-            {
-                _fileOperationService.CurrentPath = _project.GetIndexedRelativePath(_indexingService.IndexedRoot);
-            }
-        }
-
-        public class SectionItem
-        {
-            public string ImageSource { get; set; }
-
-            public ProjectSections Section { get; set; }
-
-            public string Text { get; set; }
         }
     }
 
