@@ -31,7 +31,8 @@ namespace TalriZa.Tests
 
         /// <summary>
         /// The devices in range: a 500 holding two batches, a 510, a 130 MK2 and a 7410 (Bluetooth LE), each taking a
-        /// live reading when a test says, and a device with a name no gauge type has.
+        /// live reading when a test says, a device with a name no gauge type has, a gauge of each protocol family
+        /// holding a batch, and a gauge of each other classic gauge type.
         /// </summary>
         public const string Gauges = @"{ ""gauges"": [ { ""name"": ""E-500-123456"", ""kind"": ""500"",
             ""batches"": [ { ""name"": ""DECK01"", ""limits"": { ""low"": 100, ""high"": 200 }, ""readings"": [ 120, 140, { ""values"": [ 900 ], ""deleted"": true } ] },
@@ -39,7 +40,15 @@ namespace TalriZa.Tests
             { ""name"": ""-CME5-123"", ""kind"": ""7410"", ""manufacturerId"": 1450 },
             { ""name"": ""Headset-77"", ""kind"": ""500"" },
             { ""name"": ""E-510-444444"", ""kind"": ""510"", ""live"": { ""readings"": [ { ""value"": 3.5, ""duration"": 1 } ] } },
-            { ""name"": ""E-130-777777"", ""kind"": ""130MK2"", ""mode"": ""CD"" } ] }";
+            { ""name"": ""E-130-777777"", ""kind"": ""130MK2"", ""mode"": ""CD"" },
+            { ""name"": ""E-224/2-100003"", ""kind"": ""STM456"", ""batches"": [ { ""name"": ""BEAM"", ""limits"": { ""low"": 100, ""high"": 150 }, ""readings"": [ [110, 105, 115], 130, { ""values"": [99], ""deleted"": true } ] } ] },
+            { ""name"": ""Galtadex 456 200001"", ""kind"": ""456MK3"", ""batches"": [ { ""name"": ""LID"", ""readings"": [ 75, 76, 77 ] } ] },
+            { ""name"": ""E-460-300001"", ""kind"": ""460"", ""batches"": [ { ""name"": ""CAR"", ""limits"": { ""low"": 85, ""high"": 95 }, ""readings"": [ [85, 90, 11], 91 ] } ] },
+            { ""name"": ""E-MTG-333333"", ""kind"": ""MTG"", ""batches"": [ { ""name"": ""PIPE"", ""readings"": [ 12.1, 12.2, 11.9 ] } ] },
+            { ""name"": ""GALTADEX-130-100002"", ""kind"": ""130MK1"" }, { ""name"": ""E-311-100001"", ""kind"": ""STM456"" },
+            { ""name"": ""E-304-100004"", ""kind"": ""MTG"" }, { ""name"": ""E-307-100005"", ""kind"": ""MTG"" },
+            { ""name"": ""E-324-100006"", ""kind"": ""STM456"" }, { ""name"": ""E-415-100007"", ""kind"": ""STM456"" },
+            { ""name"": ""E-480-100008"", ""kind"": ""480"" }, { ""name"": ""E-PTG-100009"", ""kind"": ""MTG"" } ] }";
 
         public static Task EnsureStarted() => Started.Value;
 

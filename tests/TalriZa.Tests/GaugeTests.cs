@@ -247,30 +247,6 @@ namespace TalriZa.Tests
             Assert.Equal(new[] { (byte)'h', (byte)'i' }, received[0]);
         }
 
-        private sealed class FakeSession : IBluetoothSession
-        {
-            private readonly System.Collections.Generic.Queue<byte> _incoming = new System.Collections.Generic.Queue<byte>();
-
-            public System.Collections.Generic.List<byte> Written { get; } = new System.Collections.Generic.List<byte>();
-
-            public void Feed(params byte[] bytes)
-            {
-                foreach (var value in bytes)
-                    _incoming.Enqueue(value);
-            }
-
-            public int BytesAvailable => _incoming.Count;
-            public int PacketsAvailable => 0;
-            public bool IsConnected => true;
-            public void FlushReadBuffer() => _incoming.Clear();
-            public byte ReadByte() => _incoming.Dequeue();
-            public byte[] ReadData(int bytesToRead) => Enumerable.Range(0, Math.Min(bytesToRead, _incoming.Count)).Select(_ => _incoming.Dequeue()).ToArray();
-            public void WriteByte(byte data) => Written.Add(data);
-            public void WriteData(byte[] data) => Written.AddRange(data);
-            public void WriteData(byte[] data, int start, int length) => Written.AddRange(data.Skip(start).Take(length));
-            public byte[] ReadPacket() => null;
-        }
-
         /// <summary>
         /// A pull-off measurement of the simulated 510 from the adhesion batch's live tab saves its pressure and plot points.
         /// </summary>
