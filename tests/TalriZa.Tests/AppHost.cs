@@ -52,6 +52,10 @@ namespace TalriZa.Tests
 
         public static Task EnsureStarted() => Started.Value;
 
+        public static string RestoredCloudProvider { get; private set; }
+
+        public static bool RestoredSyncReachedServer { get; private set; }
+
         private static async Task Start()
         {
             Directory.CreateDirectory(DataFolder);
@@ -61,6 +65,10 @@ namespace TalriZa.Tests
             Android.StandIn.Screen = TextWriter.Null;
             Android.StandIn.DialogAnswer = dialog => Answers.FirstOrDefault(a => dialog.Title?.StartsWith(a.Key) ?? false).Value;
             Assembly.Load("TalriZa.Droid");
+            // The old app's cloud settings on the phone: sync with the tests' FTP server.
+            var legacy = Android.Preferences.PreferenceManager.GetDefaultSharedPreferences(Android.App.Application.Context);
+            legacy.Edit().PutString("CLOUD_STORE", "FTP").PutString("CLOUD_STORE_HOST", "127.0.0.1").PutInt("CLOUD_STORE_PORT", FtpServer.Instance.Port)
+                .PutString("CLOUD_STORE_USERNAME", FtpServer.User).PutString("CLOUD_STORE_PASSWORD", FtpServer.Password).Commit();
             await ActivityStack.Launch(ActivityStack.FindLauncher());
 
             // The first run is over when the main menu has built the index.
@@ -70,6 +78,13 @@ namespace TalriZa.Tests
             // The projects' and batches' first-visit help comes a moment late and would cover what a later test opens.
             var settings = Galtadex.Mobile.FreshIOC.Container.Resolve<TalriZa.Services.ISettingsService>();
             settings.ShowProjectsScreenHelp = settings.ShowBatchesScreenHelp = false;
+            // The cloud provider that the first run took over from the old app's settings; the tests start with none.
+            RestoredCloudProvider = settings.CloudProvider;
+            if (RestoredCloudProvider != null)
+                await Galtadex.Mobile.FreshIOC.Container.Resolve<TalriZa.Services.ICloudService>().Sync();
+            RestoredSyncReachedServer = Directory.Exists(Path.Combine(FtpServer.Instance.Root, "TalriZa 2.0", "Data"));
+            settings.CloudProvider = null;
+            legacy.Edit().Remove("CLOUD_STORE").Commit();
             await Until(() => !settings.ShowMainScreenHelp);
         }
 

@@ -80,6 +80,18 @@ namespace TalriZa.Tests
                 Assert.Equal(IndexedType.DryFilmThicknessBatchFile,
                     Service<IIndexingService>().GetIndexed(folder).Single(x => Path.GetFileName(x.FilePath) == "Remote.el3").IndexedType);
 
+                // A batch changed on the remote side replaces the local one.
+                var models = Service<IModelService>();
+                var other = models.GetBatch<DryFilmThicknessBatch>(models.GetProject(project + " other"), "Other");
+                other.AddReading(DateTime.Now, new[] { 130.0, double.NaN, double.NaN }, BatchReadingFlags.IncludeInStats);
+                other.AddReading(DateTime.Now, new[] { 140.0, double.NaN, double.NaN }, BatchReadingFlags.IncludeInStats);
+                models.SyncBatch(other);
+                File.Copy(other.SqliteFilePath, uploaded, true);
+                File.SetLastWriteTime(uploaded, DateTime.Now.AddMinutes(5));
+                await Service<ICloudService>().Sync();
+                Assert.Equal(File.ReadAllBytes(uploaded), File.ReadAllBytes(Path.Combine(Root, folder, "Deck.el3")));
+                Assert.Equal(2, models.GetBatch<DryFilmThicknessBatch>(models.GetProject(project), "Deck").RowCount);
+
                 // Deletes go both ways: a local one to the remote store, a remote one to the project.
                 File.Delete(Path.Combine(Root, folder, "Remote.el3"));
                 Service<IIndexingService>().UpdateFile(Path.Combine(folder, "Remote.el3"));
@@ -137,6 +149,48 @@ namespace TalriZa.Tests
 
                 await Service<ICloudService>().Load();
                 Assert.Equal(queued, Service<ICloudService>().CloudActions.Select(x => x.FileInfo.FileName).OrderBy(x => x));
+            }
+            finally
+            {
+                Service<ISettingsService>().CloudProvider = null;
+            }
+        });
+
+        /// <summary>
+        /// The first run took over the old app's FTP settings (AppHost sets them before the start):
+        /// FTP became the provider, and its first sync (AppHost's) reached the stored server as the
+        /// stored user.
+        /// </summary>
+        [Fact]
+        public Task FirstRunRestoresTheLegacyFtpSettings() => MainThread.Run(() =>
+        {
+            Assert.Equal(nameof(FtpCloudProvider), AppHost.RestoredCloudProvider);
+            Assert.True(AppHost.RestoredSyncReachedServer);
+        });
+
+        /// <summary>
+        /// A sync cancelled as it starts carries out none of its actions, which stay queued for the
+        /// next sync.
+        /// </summary>
+        [Fact]
+        public Task CancelledSyncLeavesItsActionsForTheNext() => MainThread.Run(async () =>
+        {
+            Android.StandIn.BrowserAnswer = url => Dropbox.Api.PKCEOAuthFlow.Approve(new Uri(url)).AbsoluteUri;
+            try
+            {
+                await SignIn<DropBoxCloudProvider>();
+                await Service<ICloudService>().Sync();
+                var folder = NewBatch("CloudCancelled", "Deck");
+                var uploaded = Path.Combine(Store("Dropbox"), folder, "Deck.el3");
+
+                var sync = Service<ICloudService>().Sync();
+                await Service<ICloudService>().CancelSync();
+                await sync;
+                Assert.False(File.Exists(uploaded));
+                Assert.False(Service<ICloudService>().Syncing);
+
+                await Service<ICloudService>().Sync();
+                Assert.True(File.Exists(uploaded));
             }
             finally
             {
