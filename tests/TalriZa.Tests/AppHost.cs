@@ -14,7 +14,7 @@ namespace TalriZa.Tests
 {
     /// <summary>
     /// Starts the app once, as the host does (the launcher activity through the Android stand-in),
-    /// on a fresh data folder, answering the first run's questions: no example data, storage
+    /// on a fresh data folder, answering the first run's questions: example data, storage
     /// allowed. Dialogs are answered from Answers, by the start of their title.
     /// </summary>
     public static class AppHost
@@ -23,7 +23,7 @@ namespace TalriZa.Tests
 
         public static Dictionary<string, string> Answers { get; } = new Dictionary<string, string>
         {
-            { "Example data", "No" },
+            { "Example data", "Yes" },
             { "Allow the app", "Allow" },
         };
 
@@ -78,6 +78,9 @@ namespace TalriZa.Tests
             // The projects' and batches' first-visit help comes a moment late and would cover what a later test opens.
             var settings = Galtadex.Mobile.FreshIOC.Container.Resolve<TalriZa.Services.ISettingsService>();
             settings.ShowProjectsScreenHelp = settings.ShowBatchesScreenHelp = false;
+            // The first run's setup (examples, index, cloud restore) is over when it clears its flag.
+            for (var i = 0; i < 6 && settings.FirstTimeRun; i++)
+                await Until(() => !settings.FirstTimeRun);
             // The cloud provider that the first run took over from the old app's settings; the tests start with none.
             RestoredCloudProvider = settings.CloudProvider;
             if (RestoredCloudProvider != null)

@@ -1,8 +1,10 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using Galtadex.Mobile;
+using TalriZa.Model;
 using TalriZa.PageModels;
 using TalriZa.Pages;
 using TalriZa.Services;
@@ -26,8 +28,12 @@ namespace TalriZa.Tests
             Assert.Same(FreshIOC.Container.Resolve<IIndexingService>(), FreshIOC.Container.Resolve<IIndexingService>());
         });
 
+        /// <summary>
+        /// AppHost answers Yes to the first run's example data: the example project (a batch of each generic
+        /// type and a message) and the example report design are unzipped and indexed.
+        /// </summary>
         [Fact]
-        public Task FirstRunCreatesTheDataFoldersAndTheIndex() => MainThread.Run(() =>
+        public Task FirstRunCreatesTheDataFoldersTheExamplesAndTheIndex() => MainThread.Run(() =>
         {
             var root = FreshIOC.Container.Resolve<IApplicationInfoService>().SyncDataRoot;
 
@@ -35,6 +41,17 @@ namespace TalriZa.Tests
             foreach (var folder in new[] { "Data", "Designs", "Collects", "Documents", "Batches" })
                 Assert.True(Directory.Exists(Path.Combine(root, folder)), folder);
             Assert.True(File.Exists(AppHost.IndexFile));
+
+            var indexing = FreshIOC.Container.Resolve<IIndexingService>();
+            var example = Path.Combine("Data", "Example Project");
+            Assert.Contains(indexing.GetIndexed("Data"), x => x.FilePath == example && x.IndexedType == IndexedType.Project);
+            var types = indexing.GetIndexed(example).Select(x => x.IndexedType).ToList();
+            Assert.Contains(IndexedType.DryFilmThicknessBatchFile, types);
+            Assert.Contains(IndexedType.MessageFile, types);
+            Assert.Equal(7, types.Count(t => t.ToString().EndsWith("BatchFile")));
+            var models = FreshIOC.Container.Resolve<IModelService>();
+            Assert.Equal(3, models.GetBatch<DryFilmThicknessBatch>(models.GetProject("Example Project"), "Example Dry film thickness").IncludedCount);
+            Assert.Contains(indexing.GetIndexed("Designs"), x => x.FilePath == Path.Combine("Designs", "Inspection.erd") && x.IndexedType == IndexedType.ReportTemplateFile);
         });
 
         /// <summary>

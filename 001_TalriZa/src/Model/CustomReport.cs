@@ -101,7 +101,7 @@ namespace TalriZa.Model
         /// <value>
         ///     The index of the batch used for links.
         /// </value>
-        public int BatchId { get; private set; }
+        public int BatchId { get; set; }
 
         /// <summary>
         /// Gets or sets the state of the calculate form tree.
@@ -175,7 +175,7 @@ namespace TalriZa.Model
         /// <value>
         ///     The index of the batch used for links.
         /// </value>
-        public int LinkId { get; private set; }
+        public int LinkId { get; set; }
 
         /// <summary>
         /// Indicates that there has been a change in the report. This is usually due to a change of report name.

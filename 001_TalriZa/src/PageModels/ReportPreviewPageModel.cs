@@ -243,7 +243,7 @@ namespace TalriZa.PageModels
             if (!string.IsNullOrEmpty(pdfPath) && File.Exists(pdfPath))
                 File.Delete(pdfPath);
 
-            await base.Deactivated();
+            await base.Closed();
         }
     }
 }
