@@ -45,7 +45,7 @@ namespace TalriZa.Tests
         /// <summary>
         /// New report from the batches page: the example design is offered, its batch slot takes the
         /// project's dry film batch, the preview shows that batch, the two fields are filled and the
-        /// report is saved in the project; opened again it has the same fields and batch.
+        /// report is saved in the project; opened again it has the same fields and batch, and e-mails them.
         /// </summary>
         [Fact]
         public Task ReportFromTheExampleDesignIsSavedAndReopenedWithItsFieldsAndBatch() => MainThread.Run(async () =>
@@ -117,6 +117,22 @@ namespace TalriZa.Tests
             Assert.Equal(21.5.ToString(CultureInfo.CurrentCulture), Field(reopenedPreview, ReportExamples.TemperatureField));
             await AppHost.Until(() => reopenedPreview.PdfFilePath != null && !reopenedPreview.ShowBusy);
             Assert.Contains("Deck", PdfText(reopenedPreview.PdfFilePath));
+
+            // E-mailed, it goes as a PDF with its fields filled in.
+            var outbox = Path.Combine(AppHost.DataFolder, "outbox");
+            var drafts = Directory.Exists(outbox) ? Directory.GetDirectories(outbox).Length : 0;
+            AppHost.Answers[AppResources.Close] = AppResources.Continue;
+            try
+            {
+                await AppHost.Run(((ReportTemplateViewerPageModel)AppHost.TopPage().Parent.BindingContext).EmailCommand);
+                await AppHost.Until(() => Directory.Exists(outbox) && Directory.GetDirectories(outbox).Length > drafts);
+            }
+            finally
+            {
+                AppHost.Answers.Remove(AppResources.Close);
+            }
+            var pdf = Assert.Single(Directory.GetFiles(Directory.GetDirectories(outbox).OrderBy(x => x).Last(), "*.pdf"));
+            Assert.Contains("A. Smith", PdfText(pdf));
             await AppHost.Home();
         });
     }
