@@ -55,7 +55,7 @@ namespace TalriZa.Services
         /// Adds the reading to a T batch and returns the reading number to save the next one
         /// against; other batches are left alone.
         /// </summary>
-        public int SaveToBatch(Batch batch, int readingNumber = -1)
+        public virtual int SaveToBatch(Batch batch, int readingNumber = -1)
         {
             if (!SupportsBatch(batch))
             {

@@ -1,104 +1,33 @@
 using System;
-using System.Collections.Generic;
 using TalriZa.Model;
-using TalriZa.PageModels;
 
 namespace TalriZa.Services
 {
     /// <summary>
-    /// One live reading of an STM456-family gauge for batches of type T: the values in the gauge's unit, in
-    /// the order of the batch's columns, and the probe side they were taken on. The values are
-    /// converted to each column's store unit when shown or saved. A calibration, when given, is
-    /// recorded on a thickness batch with its first reading.
+    /// One live reading of an STM456-family gauge for batches of type T: a 456MK3 live reading
+    /// whose calibration, when given, is recorded on a thickness batch with its first reading.
     /// </summary>
-    public class GaugeSTM456LiveReading<T> : ILiveReadingMessageParams
+    public class GaugeSTM456LiveReading<T> : Gauge456MK3LiveReading<T>
         where T : Batch
     {
         public GaugeSTM456LiveReading(DateTime measuredTime, double[] values, string side, BaseUnit unit, bool isPreview, ThicknessBatch.CalibrationInfo? calibration)
+            : base(measuredTime, values, side, unit, isPreview)
         {
             Calibration = calibration;
-            MeasuredTime = measuredTime;
-            Values = values ?? new double[0];
-            Side = side ?? "";
-            Unit = unit;
-            IsPreview = isPreview;
         }
 
         public ThicknessBatch.CalibrationInfo? Calibration { get; }
 
-        public bool IsPreview { get; }
-
-        public double Latitude { get; private set; } = double.NaN;
-
-        public double Longitude { get; private set; } = double.NaN;
-
-        public DateTime MeasuredTime { get; }
-
-        public string Side { get; }
-
-        public BaseUnit Unit { get; }
-
-        public double[] Values { get; }
-
-        public IList<LiveReadingItem> GetReadings(SystemUnits units, Batch batch)
+        public override int SaveToBatch(Batch batch, int readingNumber = -1)
         {
-            var stored = StoredValues(batch);
-            var readings = new LiveReadingItem[stored.Length];
+            var next = base.SaveToBatch(batch, readingNumber);
 
-            for (var i = 0; i < Math.Min(stored.Length, batch.ColumnCount); i++)
-            {
-                var column = batch.GetColumn(i);
-                var columnUnits = column.GetUnits();
-                readings[i] = new LiveReadingItem(i, column.Name, columnUnits.ToDisplayString(stored[i]), columnUnits.ToDisplayStringWithUnit(stored[i]), batch.OutsideLimitForHighlight(i, stored[i]).ToReadingStatus());
-            }
-
-            return readings;
-        }
-
-        /// <summary>
-        /// Adds the reading to a T batch and returns the reading number to save the next one
-        /// against; other batches are left alone.
-        /// </summary>
-        public int SaveToBatch(Batch batch, int readingNumber = -1)
-        {
-            if (!SupportsBatch(batch))
-            {
-                return 0;
-            }
-
-            var reading = batch.AddReading(MeasuredTime, StoredValues(batch), BatchReadingFlags.IncludeInStats, Longitude, Latitude, Side, readingNumber, true);
-            batch.UpdateColumnsForReading(reading);
-
-            if (Calibration.HasValue && batch is ThicknessBatch thicknessBatch && thicknessBatch.RowCount == 1)
+            if (SupportsBatch(batch) && Calibration.HasValue && batch is ThicknessBatch thicknessBatch && thicknessBatch.RowCount == 1)
             {
                 thicknessBatch.CalibrationInfoSide0 = Calibration.Value;
             }
 
-            return batch.NextReadingNumber(readingNumber);
-        }
-
-        public void SetPosition(double longitude, double latitude)
-        {
-            Longitude = longitude;
-            Latitude = latitude;
-        }
-
-        public bool SupportsBatch(Batch batch)
-        {
-            return batch is T;
-        }
-
-        private double[] StoredValues(Batch batch)
-        {
-            var stored = new double[Values.Length];
-
-            for (var i = 0; i < stored.Length; i++)
-            {
-                var units = i < batch.ColumnCount ? batch.GetColumn(i).GetUnits() : null;
-                stored[i] = GaugeUnitHelper.ToStoreValue(units, Unit, Values[i]);
-            }
-
-            return stored;
+            return next;
         }
     }
 }
