@@ -83,9 +83,11 @@ namespace TalriZa.Tests
                 await Until(() => !settings.FirstTimeRun);
             // The cloud provider that the first run took over from the old app's settings; the tests start with none.
             RestoredCloudProvider = settings.CloudProvider;
-            if (RestoredCloudProvider != null)
+            // A sync that finds the provider signing in at the same time (the main menu's cloud timer) does nothing; the next one goes.
+            bool Reached() => Directory.Exists(Path.Combine(FtpServer.Instance.Root, "TalriZa 2.0", "Data"));
+            for (var i = 0; i < 5 && RestoredCloudProvider != null && !Reached(); i++)
                 await Galtadex.Mobile.FreshIOC.Container.Resolve<TalriZa.Services.ICloudService>().Sync();
-            RestoredSyncReachedServer = Directory.Exists(Path.Combine(FtpServer.Instance.Root, "TalriZa 2.0", "Data"));
+            RestoredSyncReachedServer = Reached();
             settings.CloudProvider = null;
             legacy.Edit().Remove("CLOUD_STORE").Commit();
             await Until(() => !settings.ShowMainScreenHelp);

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.IO;
 using System.Threading.Tasks;
 using Galtadex.Mobile;
@@ -15,14 +14,12 @@ namespace TalriZa.PageModels
     /// filter and expand-all setting. In a copy, move or save the bar's "here" buttons act on the
     /// folder HerePath names.
     /// </summary>
-    public abstract class SectionsPageModel<TParameter> : FreshBasePageModel<TParameter>
+    public abstract class SectionsPageModel<TParameter> : SectionListPageModel<TParameter, SectionsPageModel<TParameter>.SectionItem>
     {
         private IFileOperationService _fileOperationService;
         private FileAction _fileAction;
         private bool _expandAll;
         private HashSet<IndexedType> _filteredTypes;
-        private ObservableCollection<SectionItem> _sections = new ObservableCollection<SectionItem>();
-        private SectionItem _selectedSectionItem;
 
         protected SectionsPageModel(IIndexingService indexingService, IFileOperationService fileOperationService)
         {
@@ -89,51 +86,10 @@ namespace TalriZa.PageModels
             }
         }, () => IsProcessingInput && ProjectSectionsPageModel.IsSaveToFilenameValid(_fileOperationService.SaveToFilename));
 
-        public IRelayCommand<SectionItem> SectionItemSelectedCommand => AddAsyncCommand<SectionItem>(async item =>
+        public override IRelayCommand<SectionItem> SectionItemSelectedCommand => AddAsyncCommand<SectionItem>(async item =>
         {
             await OpenSection(item.Section, _fileAction, _filteredTypes, _expandAll);
         }, item => IsProcessingInput && item != null);
-
-        public ObservableCollection<SectionItem> Sections
-        {
-            get => _sections;
-            set
-            {
-                if (Equals(_sections, value))
-                {
-                    return;
-                }
-
-                _sections = value;
-                RaisePropertyChanged();
-            }
-        }
-
-        /// <summary>
-        /// Bound to the list selection: picking a row opens its section, then the selection is
-        /// cleared so the same row can be picked again on return.
-        /// </summary>
-        public SectionItem SelectedSectionItem
-        {
-            get => _selectedSectionItem;
-            set
-            {
-                if (Equals(_selectedSectionItem, value))
-                {
-                    return;
-                }
-
-                _selectedSectionItem = value;
-                RaisePropertyChanged();
-                if (_selectedSectionItem != null)
-                {
-                    SectionItemSelectedCommand.Execute(value);
-                }
-
-                _selectedSectionItem = null;
-                RaisePropertyChanged();
-            }
-        }
 
         protected IIndexingService IndexingService { get; }
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using Galtadex.Mobile;
 using TalriZa.Model;
 using TalriZa.Portable;
@@ -13,16 +12,14 @@ namespace TalriZa.PageModels
     /// files page on its folder, listing folders and that section's files, and importing only
     /// those files.
     /// </summary>
-    public class TemplateSectionsPageModel : FreshBasePageModel<TemplateSectionsPageModelParameter>
+    public class TemplateSectionsPageModel : SectionListPageModel<TemplateSectionsPageModelParameter, TemplateSectionsPageModel.SectionItem>
     {
-        private ObservableCollection<SectionItem> _sections = new ObservableCollection<SectionItem>();
-        private SectionItem _selectedSectionItem;
 
         public TemplateSectionsPageModel()
         {
         }
 
-        public IRelayCommand<SectionItem> SectionItemSelectedCommand => AddAsyncCommand<SectionItem>(async item =>
+        public override IRelayCommand<SectionItem> SectionItemSelectedCommand => AddAsyncCommand<SectionItem>(async item =>
         {
             var filteredTypes = new HashSet<IndexedType>(item.FileTypes) { IndexedType.Folder };
             await CoreMethods.PushPageModel<FilesPageModel, FilesPageModelParameter>(
@@ -38,47 +35,6 @@ namespace TalriZa.PageModels
                 false,
                 true);
         }, item => IsProcessingInput && item != null);
-
-        public ObservableCollection<SectionItem> Sections
-        {
-            get => _sections;
-            set
-            {
-                if (Equals(_sections, value))
-                {
-                    return;
-                }
-
-                _sections = value;
-                RaisePropertyChanged();
-            }
-        }
-
-        /// <summary>
-        /// Bound to the list selection: picking a row opens its section, then the selection is
-        /// cleared so the same row can be picked again on return.
-        /// </summary>
-        public SectionItem SelectedSectionItem
-        {
-            get => _selectedSectionItem;
-            set
-            {
-                if (Equals(_selectedSectionItem, value))
-                {
-                    return;
-                }
-
-                _selectedSectionItem = value;
-                RaisePropertyChanged();
-                if (_selectedSectionItem != null)
-                {
-                    SectionItemSelectedCommand.Execute(value);
-                }
-
-                _selectedSectionItem = null;
-                RaisePropertyChanged();
-            }
-        }
 
         public override void Init(TemplateSectionsPageModelParameter parameter)
         {
