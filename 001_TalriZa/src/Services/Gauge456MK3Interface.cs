@@ -69,27 +69,7 @@ namespace TalriZa.Services
                     throw new InvalidDataException($"Gauge sent no header for batch {slot}");
                 }
 
-                var created = GaugeAsciiPacketLink.ParseTime(reply, 1);
-
-                if (created.HasValue)
-                {
-                    batch.CreatedDate = created.Value;
-                }
-
-                _batchUnit = GaugeUnitHelper.ThicknessUnitFromCode(GaugeAsciiPacketLink.ParseInt(reply, 2, -1)) ?? new MicronUnit();
-
-                var units = batch.GetColumn(0).GetUnits();
-                SetLimit(batch, "LowLimit", reply, 3, units);
-                SetLimit(batch, "HighLimit", reply, 5, units);
-                SetLimit(batch, "Nominal", reply, 7, units);
-
-                var method = GaugeAsciiPacketLink.ParseInt(reply, 9, -1);
-
-                if (Enum.IsDefined(typeof(ThicknessBatchCalibrationMethods), method))
-                {
-                    batch.CalibrationMethod = (ThicknessBatchCalibrationMethods)method;
-                }
-
+                _batchUnit = GaugeAsciiPacketLink.ReadHeader(reply, batch);
                 batch.ProbeId = reply.GetItemString(10);
                 batch.ProbeType = reply.GetItemString(11);
             }
@@ -279,18 +259,6 @@ namespace TalriZa.Services
             if (!_disposed)
             {
                 _disposed = true;
-            }
-        }
-
-        private void SetLimit(DryFilmThicknessBatch batch, string limit, Gauge456MK3PacketResponse reply, int index, BaseUnits units)
-        {
-            var value = GaugeUnitHelper.ToStoreValue(units, _batchUnit, GaugeAsciiPacketLink.ParseFloat(reply, index + 1));
-
-            batch.SetLimitEnabled(0, limit, GaugeAsciiPacketLink.ParseInt(reply, index) != 0 && !double.IsNaN(value));
-
-            if (!double.IsNaN(value))
-            {
-                batch.SetLimitValue(0, limit, value);
             }
         }
     }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Text;
+using TalriZa.Model;
 
 namespace TalriZa.Services
 {
@@ -281,6 +282,38 @@ namespace TalriZa.Services
         }
 
         /// <summary>
+        /// The items a batch header (BH) of both packet protocols begins with: name, created time,
+        /// unit code, then the low limit, high limit and nominal (each enabled 0/1 and a float in
+        /// the batch's unit) and the calibration method. Sets them on the batch and returns the
+        /// batch's unit, in which its readings come.
+        /// </summary>
+        public static BaseUnit ReadHeader(Gauge456MK3PacketResponse reply, ThicknessBatch batch)
+        {
+            var created = ParseTime(reply, 1);
+
+            if (created.HasValue)
+            {
+                batch.CreatedDate = created.Value;
+            }
+
+            var batchUnit = GaugeUnitHelper.ThicknessUnitFromCode(ParseInt(reply, 2, -1)) ?? new MicronUnit();
+
+            var units = batch.GetColumn(0).GetUnits();
+            SetLimit(batch, "LowLimit", reply, 3, units, batchUnit);
+            SetLimit(batch, "HighLimit", reply, 5, units, batchUnit);
+            SetLimit(batch, "Nominal", reply, 7, units, batchUnit);
+
+            var method = ParseInt(reply, 9, -1);
+
+            if (Enum.IsDefined(typeof(ThicknessBatchCalibrationMethods), method))
+            {
+                batch.CalibrationMethod = (ThicknessBatchCalibrationMethods)method;
+            }
+
+            return batchUnit;
+        }
+
+        /// <summary>
         /// Sends a command and waits for a single-byte ACK, sending it again after a timeout.
         /// </summary>
         public void Command(string command, params string[] parameters)
@@ -375,6 +408,18 @@ namespace TalriZa.Services
 
             _session.FlushReadBuffer();
             _session.WriteData(bytes.ToArray());
+        }
+
+        private static void SetLimit(ThicknessBatch batch, string limit, Gauge456MK3PacketResponse reply, int index, BaseUnits units, BaseUnit batchUnit)
+        {
+            var value = GaugeUnitHelper.ToStoreValue(units, batchUnit, ParseFloat(reply, index + 1));
+
+            batch.SetLimitEnabled(0, limit, ParseInt(reply, index) != 0 && !double.IsNaN(value));
+
+            if (!double.IsNaN(value))
+            {
+                batch.SetLimitValue(0, limit, value);
+            }
         }
 
         private class ReplyBuilder : GaugeAsciiPacketBuilder

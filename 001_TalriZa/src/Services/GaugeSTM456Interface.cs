@@ -357,26 +357,7 @@ namespace TalriZa.Services
                 throw new InvalidDataException($"Gauge sent no header for batch {slot}");
             }
 
-            var created = GaugeAsciiPacketLink.ParseTime(reply, 1);
-
-            if (created.HasValue)
-            {
-                batch.CreatedDate = created.Value;
-            }
-
-            _batchUnit = GaugeUnitHelper.ThicknessUnitFromCode(GaugeAsciiPacketLink.ParseInt(reply, 2, -1)) ?? new MicronUnit();
-
-            var units = batch.GetColumn(0).GetUnits();
-            SetLimit(batch, "LowLimit", reply, 3, units);
-            SetLimit(batch, "HighLimit", reply, 5, units);
-            SetLimit(batch, "Nominal", reply, 7, units);
-
-            var method = GaugeAsciiPacketLink.ParseInt(reply, 9, -1);
-
-            if (Enum.IsDefined(typeof(ThicknessBatchCalibrationMethods), method))
-            {
-                batch.CalibrationMethod = (ThicknessBatchCalibrationMethods)method;
-            }
+            _batchUnit = GaugeAsciiPacketLink.ReadHeader(reply, batch);
 
             // Both sides start enabled when fitted; the driver turns off a side no reading used.
             var side0 = reply.GetItemString(10);
@@ -428,18 +409,6 @@ namespace TalriZa.Services
                 }
 
                 return count > 0;
-            }
-        }
-
-        private void SetLimit(ThicknessBatch batch, string limit, Gauge456MK3PacketResponse reply, int index, BaseUnits units)
-        {
-            var value = GaugeUnitHelper.ToStoreValue(units, _batchUnit, GaugeAsciiPacketLink.ParseFloat(reply, index + 1));
-
-            batch.SetLimitEnabled(0, limit, GaugeAsciiPacketLink.ParseInt(reply, index) != 0 && !double.IsNaN(value));
-
-            if (!double.IsNaN(value))
-            {
-                batch.SetLimitValue(0, limit, value);
             }
         }
 
