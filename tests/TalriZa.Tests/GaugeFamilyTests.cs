@@ -20,7 +20,10 @@ namespace TalriZa.Tests
     {
         private static T Service<T>() where T : class => FreshIOC.Container.Resolve<T>();
 
-        private static async Task<IGauge> Connect(string name)
+        /// <summary>
+        /// The gauge of a device name, connected from the main menu through the Bluetooth picker unless it already is.
+        /// </summary>
+        internal static async Task<IGauge> Connect(string name)
         {
             var gauges = Service<IGaugeService>().Gauges;
             if (!gauges.Any(g => g.BluetoothDevice.Description == name))

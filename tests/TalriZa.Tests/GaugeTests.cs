@@ -21,14 +21,9 @@ namespace TalriZa.Tests
 
         private static async Task<T> Connect<T>(string name = "E-500-123456") where T : class, IGauge
         {
-            var gauges = Service<IGaugeService>().Gauges;
-            if (!gauges.OfType<T>().Any())
-            {
-                AppHost.Answers["Select a Bluetooth device"] = name;
-                ((MainMenuPageModel)AppHost.MainMenu).BluetoothClassicCommand.Execute(null);
-                await AppHost.Until(() => gauges.OfType<T>().Any(g => g.SupportsBatching));
-            }
-            return gauges.OfType<T>().Single();
+            var gauge = (T)await GaugeFamilyTests.Connect(name);
+            await AppHost.Until(() => gauge.SupportsBatching);
+            return gauge;
         }
 
         private static Task<Gauge500> Connect() => Connect<Gauge500>();
