@@ -119,19 +119,19 @@ namespace TalriZa.Tests
             Assert.Contains("Deck", PdfText(reopenedPreview.PdfFilePath));
 
             // E-mailed, it goes as a PDF with its fields filled in.
-            var outbox = Path.Combine(AppHost.DataFolder, "outbox");
-            var drafts = Directory.Exists(outbox) ? Directory.GetDirectories(outbox).Length : 0;
+            var drafts = EmailTests.DraftCount;
             AppHost.Answers[AppResources.Close] = AppResources.Continue;
+            string draft;
             try
             {
                 await AppHost.Run(((ReportTemplateViewerPageModel)AppHost.TopPage().Parent.BindingContext).EmailCommand);
-                await AppHost.Until(() => Directory.Exists(outbox) && Directory.GetDirectories(outbox).Length > drafts);
+                draft = await EmailTests.NewDraft(drafts);
             }
             finally
             {
                 AppHost.Answers.Remove(AppResources.Close);
             }
-            var pdf = Assert.Single(Directory.GetFiles(Directory.GetDirectories(outbox).OrderBy(x => x).Last(), "*.pdf"));
+            var pdf = Assert.Single(Directory.GetFiles(draft, "*.pdf"));
             Assert.Contains("A. Smith", PdfText(pdf));
             await AppHost.Home();
         });

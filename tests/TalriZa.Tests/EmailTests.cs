@@ -21,7 +21,10 @@ namespace TalriZa.Tests
 
         private static string Outbox => Path.Combine(AppHost.DataFolder, "outbox");
 
-        private static int DraftCount => Directory.Exists(Outbox) ? Directory.GetDirectories(Outbox).Length : 0;
+        /// <summary>
+        /// The e-mail drafts the app has left so far (the host's e-mail app keeps one folder a draft).
+        /// </summary>
+        internal static int DraftCount => Directory.Exists(Outbox) ? Directory.GetDirectories(Outbox).Length : 0;
 
         /// <summary>
         /// A project of its own holding the named batches, its batches page open with the first two batches chosen.
@@ -49,7 +52,10 @@ namespace TalriZa.Tests
             return (project, batches);
         }
 
-        private static async Task<string> NewDraft(int draftsBefore)
+        /// <summary>
+        /// The draft left after there were draftsBefore.
+        /// </summary>
+        internal static async Task<string> NewDraft(int draftsBefore)
         {
             await AppHost.Until(() => DraftCount > draftsBefore);
             Assert.True(DraftCount > draftsBefore, "no e-mail draft");

@@ -41,12 +41,10 @@ namespace TalriZa.Tests
             var batches = await AppHost.Top<BatchesPageModel>();
             await AppHost.Until(() => batches.FlatBatches.Count == 2);
 
+            var drafts = EmailTests.DraftCount;
             await AppHost.Run(batches.SelectAllCommand);
             await AppHost.Run(batches.EmailCommand);
-            var outbox = Path.Combine(AppHost.DataFolder, "outbox");
-            await AppHost.Until(() => Directory.Exists(outbox));
-
-            var draft = Directory.GetDirectories(outbox).OrderBy(x => x).Last();
+            var draft = await EmailTests.NewDraft(drafts);
             Assert.Equal(new[] { "Deck.el3", "Hull.el3", "message.txt" }, Directory.GetFiles(draft).Select(Path.GetFileName).OrderBy(x => x));
         });
 
@@ -67,14 +65,12 @@ namespace TalriZa.Tests
             var batches = await AppHost.Top<BatchesPageModel>();
             await AppHost.Until(() => batches.FlatBatches.Count == 1);
 
-            var outbox = Path.Combine(AppHost.DataFolder, "outbox");
-            var drafts = Directory.Exists(outbox) ? Directory.GetDirectories(outbox).Length : 0;
+            var drafts = EmailTests.DraftCount;
             await AppHost.Run(batches.SelectAllCommand);
             await AppHost.Run(batches.EmailExcelCommand);
-            await AppHost.Until(() => Directory.Exists(outbox) && Directory.GetDirectories(outbox).Length > drafts);
+            var draft = await EmailTests.NewDraft(drafts);
             await AppHost.Home();
 
-            var draft = Directory.GetDirectories(outbox).OrderBy(x => x).Last();
             using (var workbook = new NPOI.XSSF.UserModel.XSSFWorkbook(Path.Combine(draft, TalriZa.Portable.AppResources.TalriZaBatchesFile)))
             {
                 var sheet = workbook.GetSheetAt(0);
