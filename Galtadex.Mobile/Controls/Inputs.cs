@@ -189,14 +189,45 @@ namespace Galtadex.Mobile
         }
     }
 
-    public class ExtendedSwitchCell : SwitchCell
+    /// <summary>
+    /// A text and a switch, made as a view cell: the foldable list shows view cells only (its adapter
+    /// takes each row's ViewCell), and the statistics pages put this cell in one.
+    /// </summary>
+    public class ExtendedSwitchCell : ViewCell
     {
+        public static readonly BindableProperty TextProperty =
+            BindableProperty.Create(nameof(Text), typeof(string), typeof(ExtendedSwitchCell));
+
+        public static readonly BindableProperty OnProperty =
+            BindableProperty.Create(nameof(On), typeof(bool), typeof(ExtendedSwitchCell), false, BindingMode.TwoWay);
+
         /// <summary>
         /// The height the cell asks for (its Height), as a view's HeightRequest.
         /// </summary>
         public static readonly BindableProperty HeightRequestProperty =
             BindableProperty.Create(nameof(HeightRequest), typeof(double), typeof(ExtendedSwitchCell), -1d,
                 propertyChanged: (b, o, n) => ((ExtendedSwitchCell)b).Height = (double)n);
+
+        public ExtendedSwitchCell()
+        {
+            var label = new Label { VerticalTextAlignment = TextAlignment.Center };
+            label.SetBinding(Label.TextProperty, new Binding(nameof(Text), source: this));
+            var toggle = new Switch { HorizontalOptions = LayoutOptions.End, VerticalOptions = LayoutOptions.Center };
+            toggle.SetBinding(Switch.IsToggledProperty, new Binding(nameof(On), BindingMode.TwoWay, source: this));
+            View = new Grid { Padding = new Thickness(15, 0), Children = { label, toggle } };
+        }
+
+        public string Text
+        {
+            get => (string)GetValue(TextProperty);
+            set => SetValue(TextProperty, value);
+        }
+
+        public bool On
+        {
+            get => (bool)GetValue(OnProperty);
+            set => SetValue(OnProperty, value);
+        }
 
         public double HeightRequest
         {

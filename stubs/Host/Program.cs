@@ -1,29 +1,40 @@
 // Stand-in for the Android host's start of the app: the launcher starts the app's launcher activity
 // (SplashScreen), which starts MainActivity, which loads the App, all through the Android stand-in.
-// After each step the screen is printed as text: the page on top (its title, labels, entries, buttons,
-// toolbar items, cells and list rows) and any open dialog; when another activity is on top (the PDF
-// viewer, or a device app such as the camera), its title, its menu items (by title or icon name) and
-// its texts. Commands come from standard input, one a line: "tap TEXT" (a dialog choice, a menu item
-// of the activity on top, or a button, cell, toolbar item or row showing TEXT; an image button shows
-// its image's name), "enter TEXT VALUE" (the entry with that placeholder or text, or the open prompt),
-// "back" and "quit". When a device app asks (it prints its request), the next line answers it:
-// "pick PATH" (the file the camera, the gallery or the file picker gives back), "scan TEXT" (what the
-// barcode scanner read), "redirect URL" (where the browser goes next, such as the app's sign-in
-// redirect com.galtadex.talriza:/oauth?code=...&state=...), "code TEXT" (the code the Google Drive
-// sign-in gets back), or "cancel" (or "back"). The run ends at "quit" or at the end of the input.
+// After each step the screen is printed as text: the page on top (its title, its tabs, labels, entries,
+// editors, buttons, switches, toolbar items, cells, list rows and group headers, the rows of a foldable
+// list, the text of a web view, the current item of a carousel) and any open dialog; when another
+// activity is on top (the PDF viewer, or a device app such as the camera), its title, its menu items
+// (by title or icon name) and its texts. Commands come from standard input, one a line, and act as a
+// finger would: "tap TEXT" (a dialog choice, a menu item of the activity on top, a tab, or a button,
+// cell, toolbar item, switch or row showing TEXT; an image button shows its text or else its image's
+// name; a row is tapped where it shows TEXT, or on its first text; "tap ROW / PART" taps PART in the
+// row that shows ROW), "hold TEXT" and "hold ROW / PART" (a long press),
+// "enter TEXT VALUE" (the entry or editor with that placeholder or text, "entry" or "editor" for an
+// empty one without a placeholder, or the open prompt), "swipe left" and "swipe right" (a carousel's
+// next and previous item), "wait SECONDS" (the app goes on, then the screen is printed), "back" and
+// "quit". When a device app asks (it prints its request), the next line answers it: "pick PATH" (the
+// file the camera, the gallery or the file picker gives back), "scan TEXT" (what the barcode scanner
+// read), "redirect URL" (where the browser goes next, such as the app's sign-in redirect
+// com.galtadex.talriza:/oauth?code=...&state=...), "code TEXT" (the code the Google Drive sign-in gets
+// back), or "cancel" (or "back"). The run ends at "quit" or at the end of the input.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Android.App;
 using Android.OS;
+using Galtadex.Mobile;
+using Galtadex.Mobile.Droid;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
@@ -34,6 +45,18 @@ namespace Host
         private static readonly object _requestLock = new object();
         private static TaskCompletionSource<string> _request;
         private static string _requestVerb;
+        private static readonly ConditionalWeakTable<object, View> _carouselItems = new ConditionalWeakTable<object, View>();
+
+        /// <summary>
+        /// A row of a list: its cell (a group's header cell for a header), its group and its place.
+        /// </summary>
+        private sealed record Row(ListView List, Cell Cell, int Group, int Index);
+
+        /// <summary>
+        /// A row of a foldable list as its renderer shows it: a group header (its title view) or a
+        /// row of the group (its cell's container).
+        /// </summary>
+        private sealed record FoldedRow(Android.Views.View View, ViewCell Cell);
 
         public static async Task<int> Main(string[] args)
         {
@@ -57,7 +80,8 @@ namespace Host
             var screen = await Settle("");
 
             string line;
-            while ((line = Console.ReadLine()) != null)
+            // The lines are read off the main thread, which goes on running the app while the host waits.
+            while ((line = await Task.Run(Console.ReadLine)) != null)
             {
                 line = line.Trim();
                 if (line.Length == 0)
@@ -69,8 +93,11 @@ namespace Host
                 {
                     break;
                 }
-                var done = await OnMainThread(() => Run(line));
-                if (!done)
+                if (line.StartsWith("wait ") && double.TryParse(line.Substring(5), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var seconds))
+                {
+                    await Task.Delay(TimeSpan.FromSeconds(seconds));
+                }
+                else if (!await OnMainThread(() => Run(line)))
                 {
                     Console.WriteLine("(nothing to " + line + ")");
                 }
@@ -87,9 +114,17 @@ namespace Host
             switch (verb)
             {
                 case "back":
+                    // The back button closes the dialog on top first, as on Android.
                     if (!Answer(null, null))
                     {
-                        ActivityStack.Back();
+                        if (Dialog.Showing.LastOrDefault() is Dialog dialog)
+                        {
+                            dialog.Cancel();
+                        }
+                        else
+                        {
+                            ActivityStack.Back();
+                        }
                     }
                     return true;
                 case "pick":
@@ -102,8 +137,12 @@ namespace Host
                     return Answer(null, null);
                 case "tap":
                     return Tap(rest);
+                case "hold":
+                    return Hold(rest);
                 case "enter":
                     return Enter(rest);
+                case "swipe":
+                    return Swipe(rest);
                 default:
                     return false;
             }
@@ -156,9 +195,12 @@ namespace Host
             return true;
         }
 
+        /// <summary>
+        /// Runs the action on the main thread; the caller goes on off it.
+        /// </summary>
         private static Task<T> OnMainThread<T>(Func<T> action)
         {
-            var done = new TaskCompletionSource<T>();
+            var done = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
             new Handler(Looper.MainLooper).Post(() =>
             {
                 try
@@ -228,6 +270,37 @@ namespace Host
             }
         }
 
+        /// <summary>
+        /// The tabbed page whose tab the page is (inside its navigation page or not), or null.
+        /// </summary>
+        private static MultiPage<Page> Tabs(Page page)
+        {
+            return page.Parent as MultiPage<Page> ?? (page.Parent as NavigationPage)?.Parent as MultiPage<Page>;
+        }
+
+        /// <summary>
+        /// The toolbar items shown over the page: those of the page and of the tabbed page it is in.
+        /// </summary>
+        private static IEnumerable<ToolbarItem> ToolbarItems(Page page)
+        {
+            var tabs = Tabs(page);
+            return tabs == null ? page.ToolbarItems : tabs.ToolbarItems.Concat(page.ToolbarItems);
+        }
+
+        /// <summary>
+        /// A tab shows its title, or its icon's name when it has none, and both when an earlier tab
+        /// has the same title.
+        /// </summary>
+        private static string TabName(MultiPage<Page> tabs, Page tab)
+        {
+            var icon = ImageName(tab.IconImageSource);
+            if (string.IsNullOrEmpty(tab.Title) || icon == null)
+            {
+                return string.IsNullOrEmpty(tab.Title) ? icon : tab.Title;
+            }
+            return tabs.Children.TakeWhile(c => c != tab).Any(c => c.Title == tab.Title) ? tab.Title + " (" + icon + ")" : tab.Title;
+        }
+
         private static string Describe()
         {
             var text = new StringBuilder();
@@ -252,16 +325,20 @@ namespace Host
             else
             {
                 text.AppendLine("== " + (string.IsNullOrEmpty(page.Title) ? page.GetType().Name : page.Title) + " ==");
-                var tabs = page.Parent as MultiPage<Page> ?? (page.Parent as NavigationPage)?.Parent as MultiPage<Page>;
+                var tabs = Tabs(page);
                 if (tabs != null)
                 {
-                    text.AppendLine("tabs: " + string.Join(" | ", tabs.Children.Select(c => c.Title)));
+                    text.AppendLine("tabs: " + string.Join(" | ", tabs.Children.Select(c => c == tabs.CurrentPage ? "*" + TabName(tabs, c) + "*" : TabName(tabs, c))));
                 }
-                foreach (var item in page.ToolbarItems)
+                if (page.IsBusy || tabs?.IsBusy == true)
+                {
+                    text.AppendLine("(busy)");
+                }
+                foreach (var item in ToolbarItems(page))
                 {
                     text.AppendLine("[" + (item.Text ?? ImageName(item.IconImageSource)) + "]");
                 }
-                foreach (var (element, shown) in Visible(page))
+                foreach (var (target, shown) in Visible(page))
                 {
                     text.AppendLine(shown);
                 }
@@ -294,15 +371,19 @@ namespace Host
             }
         }
 
+        /// <summary>
+        /// An image shows the name of its file, or "image" when it is made from data (a photo).
+        /// </summary>
         private static string ImageName(ImageSource source)
         {
-            return source is FileImageSource file ? Path.GetFileNameWithoutExtension(file.File) : null;
+            return source is FileImageSource file ? Path.GetFileNameWithoutExtension(file.File) : source is StreamImageSource ? "image" : null;
         }
 
         /// <summary>
-        /// The visible elements of the page that show something, with what they show.
+        /// What the page shows, with what a command reaches through it: its visible elements that show
+        /// something, the rows of its lists (Row), the rows of its foldable lists (FoldedRow).
         /// </summary>
-        private static IEnumerable<(Element, string)> Visible(Element element)
+        private static IEnumerable<(object, string)> Visible(Element element)
         {
             if (element is VisualElement visual && !visual.IsVisible)
             {
@@ -313,31 +394,58 @@ namespace Host
             {
                 yield return (element, shown);
             }
-            if (element is ListView list && list.ItemsSource != null)
+            switch (element)
             {
-                foreach (var item in list.ItemsSource)
-                {
-                    foreach (var group in item is IEnumerable rows && !(item is string) ? rows.Cast<object>().Prepend(item) : new[] { item })
+                case ListView list:
+                    foreach (var row in Rows(list))
                     {
-                        yield return (list, "  - " + RowText(list, group));
+                        yield return (row, (row.Index < 0 ? "  " : "  - ") + RowText(row));
                     }
-                }
-                yield break;
-            }
-            if (element is TableView table)
-            {
-                foreach (var section in table.Root)
-                {
-                    foreach (var cell in section)
+                    yield break;
+                case FoldableListView foldable:
+                    foreach (var found in FoldedRows(foldable))
                     {
-                        var cellText = Shown(cell);
-                        if (cellText != null)
+                        yield return found;
+                    }
+                    yield break;
+                case TableView table:
+                    foreach (var section in table.Root)
+                    {
+                        if (!string.IsNullOrEmpty(section.Title))
                         {
-                            yield return (cell, cellText);
+                            yield return (section, "-- " + section.Title + " --");
+                        }
+                        foreach (var found in section.SelectMany(Visible))
+                        {
+                            yield return found;
                         }
                     }
-                }
-                yield break;
+                    yield break;
+                case Cell switchCell when SwitchOf(switchCell) != null:
+                    yield break;
+                case ViewCell viewCell when viewCell.View != null:
+                    foreach (var found in Visible(viewCell.View))
+                    {
+                        yield return found;
+                    }
+                    yield break;
+                case Xamarin.Forms.GoogleMaps.Map map:
+                    foreach (var pin in map.Pins.ToList())
+                    {
+                        yield return (pin, "[pin " + pin.Label + "]");
+                    }
+                    yield break;
+                case CarouselView carousel when carousel.ItemTemplate != null && carousel.ItemsSource != null:
+                    var items = carousel.ItemsSource.Cast<object>().ToList();
+                    if (carousel.Position >= 0 && carousel.Position < items.Count)
+                    {
+                        yield return (carousel, "(" + (carousel.Position + 1) + " of " + items.Count + ")");
+                        foreach (var found in Visible(CarouselItem(carousel, items[carousel.Position])))
+                        {
+                            yield return found;
+                        }
+                    }
+                    yield break;
             }
             foreach (var child in ((IElementController)element).LogicalChildren.ToList())
             {
@@ -353,54 +461,208 @@ namespace Host
             switch (element)
             {
                 case Button button:
-                    return "[" + button.Text + "]";
+                    return "[" + button.Text + "]" + (button.Parent is SegmentedButtonGroup group && group.Children.IndexOf(button) == group.SelectedIndex ? " (selected)" : "");
+                case FloatingLabelEntryEx choice when choice.ItemsSource != null:
+                    return (choice.Placeholder ?? "entry") + ": " + choice.Text + " (" + string.Join(" | ", choice.ItemsSource.Cast<object>()) + ")";
                 case Entry entry:
                     return (entry.Placeholder ?? "entry") + ": " + entry.Text;
                 case Editor editor:
-                    return "editor: " + editor.Text;
+                    return (string.IsNullOrEmpty(editor.Placeholder) ? "editor" : editor.Placeholder) + ": " + editor.Text;
                 case Label label when !string.IsNullOrEmpty(label.Text):
                     return IsTappable(label) ? "[" + label.Text + "]" : label.Text;
-                case SwitchCell switchCell:
-                    return switchCell.Text + ": " + (switchCell.On ? "on" : "off");
+                case Cell switchCell when SwitchOf(switchCell) is PropertyInfo on:
+                    return "[" + switchCell.GetType().GetProperty("Text")?.GetValue(switchCell) + "]: " + ((bool)on.GetValue(switchCell) ? "on" : "off");
+                case CheckCell checkCell:
+                    return "[" + checkCell.Text + "]" + (checkCell.Checked ? " (checked)" : "");
+                case Xamarin.Forms.Switch toggle:
+                    return "[switch]: " + (toggle.IsToggled ? "on" : "off");
                 case TextCell textCell:
                     return "[" + textCell.Text + "]" + (string.IsNullOrEmpty(textCell.Detail) ? "" : " " + textCell.Detail);
-                case View view when Command(view) != null && ImageName(view) != null:
-                    return "[" + ImageName(view) + "]";
+                case MycoCheckImage check when check.IsCheckable && check.IsSelected:
+                    return "(selected)";
+                case ActivityIndicator indicator when indicator.IsRunning:
+                    return "(busy)";
+                case MycoIndicatorView indicators when indicators.ItemsSource?.Cast<object>().Any() == true:
+                    // The texts it draws over its picture, one place each.
+                    return "(" + string.Join(" | ", indicators.ItemsSource.Cast<object>().Where(i => BoundValue(indicators.ItemVisibleBinding, i) as bool? != false)
+                        .Select(i => BoundValue(indicators.ItemTextBinding, i) is IEnumerable texts && !(texts is string) ? string.Join(" ", texts.Cast<object>()) : BoundValue(indicators.ItemTextBinding, i))) + ")";
+                case MycoRadialProgress progress:
+                    return "(progress " + progress.Progress.ToString("0.##") + (progress.SuffixText ?? "") + ")";
+                case OxyPlot.Xamarin.Forms.PlotView plot when plot.Model != null:
+                    return "(chart" + (string.IsNullOrEmpty(plot.Model.Title) ? "" : " " + plot.Model.Title) + ": "
+                        + string.Join(", ", plot.Model.Series.Select(series => (string.IsNullOrEmpty(series.Title) ? series.GetType().Name : series.Title) + " " + PointCount(series))) + ")";
+                case WebView web:
+                    return WebText(web.Source);
+                case View view when (Command(view) != null || HasMenu(view) || view.GestureRecognizers.OfType<TapGestureRecognizer>().Any(g => g.Command != null))
+                    && (ImageText(view) ?? ImageName(view)) != null:
+                    return "[" + (ImageText(view) ?? ImageName(view)) + "]";
                 default:
                     return null;
             }
         }
 
         /// <summary>
-        /// A row shows the texts of the cell that the list's template makes for it; a group, or a row
-        /// whose cell shows none, its first text property.
+        /// The text a web view shows of its page: the HTML's text, a line per block.
         /// </summary>
-        private static string RowText(ListView list, object item)
+        private static string WebText(WebViewSource source)
         {
-            var template = list.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, list) : list.ItemTemplate;
-            if (!(item is IEnumerable) && template?.CreateContent() is ViewCell cell)
+            switch (source)
             {
-                cell.BindingContext = item;
-                var texts = Visible(cell.View).Select(found => found.Item2.Trim('[', ']')).ToList();
-                if (texts.Count > 0)
-                {
-                    return string.Join(" ", texts);
-                }
+                case HtmlWebViewSource html when html.Html != null:
+                    var text = Regex.Replace(html.Html, @"<(head|script|style)[\s\S]*?</\1>", "", RegexOptions.IgnoreCase);
+                    text = Regex.Replace(text, @"<(br|p|div|li|tr|h\d)\b[^>]*>", "\n", RegexOptions.IgnoreCase);
+                    text = WebUtility.HtmlDecode(Regex.Replace(text, "<[^>]*>", ""));
+                    return string.Join(System.Environment.NewLine, text.Split('\n').Select(l => Regex.Replace(l, @"\s+", " ").Trim()).Where(l => l.Length > 0));
+                case UrlWebViewSource url:
+                    return "(web page " + url.Url + ")";
+                default:
+                    return null;
             }
+        }
+
+        /// <summary>
+        /// The view a carousel shows for an item, made once from its template, as its renderer makes it.
+        /// </summary>
+        private static View CarouselItem(CarouselView carousel, object item)
+        {
+            return _carouselItems.GetValue(item, i =>
+            {
+                var template = carousel.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(i, carousel) : carousel.ItemTemplate;
+                var view = (View)template.CreateContent();
+                view.BindingContext = i;
+                view.Parent = carousel;
+                return view;
+            });
+        }
+
+        /// <summary>
+        /// The rows of a list as its renderer shows them: the cells the list makes from its templates,
+        /// bound to its items; for a grouped list each group's header cell, then the group's cells.
+        /// </summary>
+        private static IEnumerable<Row> Rows(ListView list)
+        {
+            var cells = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+            if (!list.IsGroupingEnabled)
+            {
+                return Enumerable.Range(0, cells.Count).Select(i => new Row(list, cells[i], -1, i));
+            }
+            return Enumerable.Range(0, cells.Count).SelectMany(g =>
+            {
+                var group = cells.GetGroup(g);
+                return Enumerable.Range(0, group.Count).Select(i => new Row(list, group[i], g, i)).Prepend(new Row(list, group.HeaderContent, g, -1));
+            });
+        }
+
+        /// <summary>
+        /// A row shows the texts of its cell; a row whose cell shows none, its item's first text
+        /// property.
+        /// </summary>
+        private static string RowText(Row row)
+        {
+            var texts = Visible(row.Cell).Select(found => found.Item2).ToList();
+            if (texts.Count > 0)
+            {
+                return Joined(texts);
+            }
+            var item = row.Cell.BindingContext;
             foreach (var name in new[] { "Text", "Name", "Header", "Description", "Title" })
             {
-                var property = item.GetType().GetProperty(name);
+                var property = item?.GetType().GetProperty(name);
                 if (property?.GetValue(item) is string value && value.Length > 0)
                 {
                     return value;
                 }
             }
-            return item.ToString();
+            return item?.ToString() ?? "";
+        }
+
+        /// <summary>
+        /// The texts of a row on one line, a button's without its brackets.
+        /// </summary>
+        private static string Joined(IEnumerable<string> texts)
+        {
+            return string.Join(" ", texts.Select(t => t.StartsWith("[") && t.EndsWith("]") ? t.Substring(1, t.Length - 2) : t));
+        }
+
+        /// <summary>
+        /// The rows of a foldable list as its Android renderer lays them out: each group's header
+        /// and, under an unfolded one, the group's cells.
+        /// </summary>
+        private static IEnumerable<(object, string)> FoldedRows(FoldableListView list)
+        {
+            if (!(Xamarin.Forms.Platform.Android.Platform.GetRenderer(list) is FoldableListViewRenderer renderer) || renderer.Control == null)
+            {
+                yield break;
+            }
+            for (var i = 0; i < renderer.Control.ChildCount; i++)
+            {
+                var child = renderer.Control.GetChildAt(i);
+                if (child is FoldableListViewCellContainer container)
+                {
+                    var row = new FoldedRow(container, container.ViewCell);
+                    yield return (row, "  - " + Joined(Visible(container.ViewCell).Select(f => f.Item2)));
+                }
+                else if (child.FindViewById(Galtadex.Mobile.Droid.Resource.Id.header_title) is Android.Widget.TextView title)
+                {
+                    yield return (new FoldedRow(title, null), "  " + title.Text);
+                }
+            }
         }
 
         private static string ImageName(View view)
         {
             return ImageName(view.GetType().GetProperty("Source")?.GetValue(view) as ImageSource);
+        }
+
+        /// <summary>
+        /// The text an image button shows beside its image, or null.
+        /// </summary>
+        private static string ImageText(View view)
+        {
+            return view is MycoImageButton button && !string.IsNullOrEmpty(button.Text) ? button.Text : null;
+        }
+
+        /// <summary>
+        /// The value a binding of a view's item template (a path of one property, or the item) takes
+        /// from the item.
+        /// </summary>
+        private static object BoundValue(BindingBase binding, object item)
+        {
+            var path = (binding as Binding)?.Path;
+            return string.IsNullOrEmpty(path) || path == "." ? item : item?.GetType().GetProperty(path)?.GetValue(item);
+        }
+
+        /// <summary>
+        /// The On property of a switch cell (a SwitchCell, or a view cell of a text and a switch), or null.
+        /// </summary>
+        private static PropertyInfo SwitchOf(Cell cell)
+        {
+            var on = cell.GetType().GetProperty("On");
+            return on?.PropertyType == typeof(bool) ? on : null;
+        }
+
+        private static void Toggle(Cell cell)
+        {
+            var on = SwitchOf(cell);
+            on.SetValue(cell, !(bool)on.GetValue(cell));
+        }
+
+        /// <summary>
+        /// Whether the view offers a menu when tapped (a popup button, an action button with menu items).
+        /// </summary>
+        private static bool HasMenu(View view)
+        {
+            return view is MycoPopupButton || (view is ActionButton action && action.MenuItems.Count > 0);
+        }
+
+        /// <summary>
+        /// The number of points (or bars) a chart's series draws.
+        /// </summary>
+        private static int PointCount(OxyPlot.Series.Series series)
+        {
+            var points = series.GetType().GetProperty("Points")?.GetValue(series) as ICollection;
+            var items = series.GetType().GetProperty("Items")?.GetValue(series) as ICollection;
+            return points?.Count > 0 ? points.Count : items?.Count ?? (series is OxyPlot.Series.ItemsSeries source ? source.ItemsSource?.Cast<object>().Count() ?? 0 : 0);
         }
 
         private static ICommand Command(Element element)
@@ -413,11 +675,51 @@ namespace Host
             return view.GestureRecognizers.OfType<TapGestureRecognizer>().Any() || Command(view) != null;
         }
 
+        /// <summary>
+        /// Whether what is found acts on a tap of its own (a button, a tappable view, a cell, a row),
+        /// rather than a plain text, whose tap goes to what it lies in.
+        /// </summary>
+        private static bool ActsOnTap(object target)
+        {
+            return target is Row || target is FoldedRow || target is Cell || target is Button || target is Xamarin.Forms.Switch || target is Xamarin.Forms.GoogleMaps.Pin
+                || (target is View view && IsTappable(view));
+        }
+
         private static bool Matches(string shown, string text)
         {
-            // A cell with a detail shows "[Text] Detail" and is tapped by its text.
-            return shown != null && (string.Equals(shown.Trim('[', ']', ' ', '-'), text, StringComparison.CurrentCultureIgnoreCase)
-                || shown.StartsWith("[" + text + "] ", StringComparison.CurrentCultureIgnoreCase));
+            // A cell with a detail shows "[Text] Detail", a switch "[Text]: on", and is tapped by its text.
+            shown = shown?.Trim();
+            return shown != null && (string.Equals(shown.Trim('[', ']', ' ', '-', '+'), text, StringComparison.CurrentCultureIgnoreCase)
+                || shown.StartsWith("[" + text + "]", StringComparison.CurrentCultureIgnoreCase));
+        }
+
+        /// <summary>
+        /// What a row shows TEXT with: the whole row, or one of its texts.
+        /// </summary>
+        private static bool RowMatches(object target, string shown, string text)
+        {
+            return Matches(shown ?? (target is Row whole ? "  - " + RowText(whole) : null), text) || (target is Row row && Visible(row.Cell).Any(found => Matches(found.Item2, text)))
+                || (target is FoldedRow folded && folded.Cell != null && Visible(folded.Cell).Any(found => Matches(found.Item2, text)));
+        }
+
+        /// <summary>
+        /// What on the page shows TEXT: a tappable thing before a plain text of the same words.
+        /// </summary>
+        private static object Find(Page page, string text)
+        {
+            var found = Visible(page).Where(f => RowMatches(f.Item1, f.Item2, text)).ToList();
+            return (found.FirstOrDefault(f => ActsOnTap(f.Item1)).Item1) ?? found.FirstOrDefault().Item1;
+        }
+
+        /// <summary>
+        /// Where in a row's cell a finger showing TEXT lands: the tappable view that shows it, else the
+        /// view that shows it, else (for the row's whole text) its first text.
+        /// </summary>
+        private static object InCell(Cell cell, string text)
+        {
+            var parts = Visible(cell).ToList();
+            var found = parts.Where(f => Matches(f.Item2, text)).ToList();
+            return (found.FirstOrDefault(f => ActsOnTap(f.Item1)).Item1) ?? found.FirstOrDefault().Item1 ?? parts.FirstOrDefault().Item1;
         }
 
         private static bool Tap(string text)
@@ -438,63 +740,115 @@ namespace Host
             {
                 return false;
             }
-            var toolbarItem = page.ToolbarItems.FirstOrDefault(i => Matches(i.Text ?? ImageName(i.IconImageSource), text));
+            var toolbarItem = ToolbarItems(page).FirstOrDefault(i => Matches(i.Text ?? ImageName(i.IconImageSource), text));
             if (toolbarItem != null)
             {
                 ((IMenuItemController)toolbarItem).Activate();
                 return true;
             }
-            foreach (var (element, shown) in Visible(page).ToList())
+            var tabs = Tabs(page);
+            var tab = tabs?.Children.FirstOrDefault(c => string.Equals(TabName(tabs, c), text, StringComparison.CurrentCultureIgnoreCase))
+                ?? tabs?.Children.FirstOrDefault(c => string.Equals(c.Title, text, StringComparison.CurrentCultureIgnoreCase));
+            if (tab != null)
             {
-                if (!Matches(shown, text))
-                {
-                    continue;
-                }
-                switch (element)
-                {
-                    case Button button:
-                        ((IButtonController)button).SendClicked();
-                        return true;
-                    case ListView list:
-                        var item = list.ItemsSource.Cast<object>().SelectMany(i => i is IEnumerable rows && !(i is string) ? rows.Cast<object>().Prepend(i) : new[] { i })
-                            .First(i => Matches(RowText(list, i), text));
-                        list.SelectedItem = item;
-                        return true;
-                    case Cell cell:
-                        var cellCommand = (cell as TextCell)?.Command;
-                        if (cellCommand != null)
-                        {
-                            cellCommand.Execute((cell as TextCell).CommandParameter);
-                        }
-                        else if (cell is SwitchCell switchCell)
-                        {
-                            switchCell.On = !switchCell.On;
-                        }
-                        return true;
-                    case View view:
-                        return TapView(view);
-                }
+                tabs.CurrentPage = tab;
+                return true;
             }
-            return false;
+            var (target, part) = FindPart(page, text);
+            return target != null && TapOn(target, part);
         }
 
         /// <summary>
-        /// A tap lands on the view, or on a tappable view laid over it in the same grid cell (a
-        /// button without text over a label), or else on the nearest tappable view it is in.
+        /// What "ROW / PART" names: the row that shows ROW, and PART in it; else what shows TEXT.
+        /// </summary>
+        private static (object, string) FindPart(Page page, string text)
+        {
+            var slash = text.IndexOf(" / ", StringComparison.Ordinal);
+            if (slash < 0)
+            {
+                return (Find(page, text), text);
+            }
+            var row = Visible(page).Select(f => f.Item1).FirstOrDefault(t => (t is Row || t is FoldedRow) && RowMatches(t, null, text.Substring(0, slash)));
+            return (row, text.Substring(slash + 3));
+        }
+
+        private static bool TapOn(object target, string text)
+        {
+            switch (target)
+            {
+                case Button button:
+                    ((IButtonController)button).SendClicked();
+                    return true;
+                case Row row:
+                    if (row.Index >= 0 && InCell(row.Cell, text) is object part && !(part is Cell) && TapOn(part, text))
+                    {
+                        return true;
+                    }
+                    if (SwitchOf(row.Cell) != null)
+                    {
+                        Toggle(row.Cell);
+                    }
+                    else if (row.Index >= 0 && row.Group >= 0)
+                    {
+                        row.List.NotifyRowTapped(row.Group, row.Index, row.Cell);
+                    }
+                    else if (row.Index >= 0)
+                    {
+                        row.List.NotifyRowTapped(row.Index, row.Cell);
+                    }
+                    return row.Index >= 0;
+                case FoldedRow folded:
+                    var inRow = folded.Cell == null ? null : InCell(folded.Cell, text);
+                    if (inRow is Cell switchInRow && SwitchOf(switchInRow) != null)
+                    {
+                        Toggle(switchInRow);
+                        return true;
+                    }
+                    return (inRow is View viewInRow && TapView(viewInRow)) || folded.View.PerformClick();
+                case Cell switchCell when SwitchOf(switchCell) != null:
+                    Toggle(switchCell);
+                    return true;
+                case Xamarin.Forms.GoogleMaps.Pin pin:
+                    pin.SendClicked();
+                    return true;
+                case Xamarin.Forms.Switch toggle:
+                    toggle.IsToggled = !toggle.IsToggled;
+                    return true;
+                case Cell cell when cell.Parent is TableView table:
+                    // The table's model takes the tap of its row, as its renderer reports it.
+                    var section = table.Root.First(s => s.Contains(cell));
+                    ((ITableViewController)table).Model.RowSelected(table.Root.IndexOf(section), section.IndexOf(cell));
+                    return true;
+                case View tapped:
+                    return TapView(tapped);
+                default:
+                    return false;
+            }
+        }
+
+        /// <summary>
+        /// A tap lands on the view, or on a visible tappable view laid over it (or over what it is
+        /// in) in the same grid cell (a button without text over a label), or else on the nearest
+        /// tappable view it is in.
         /// </summary>
         private static bool TapView(View view)
         {
+            return Press(view, TapOne);
+        }
+
+        /// <summary>
+        /// A finger on the view: the first that takes it (one gives true) of the view, the visible
+        /// views laid over it in the same grid cell, then the same for what it is in.
+        /// </summary>
+        private static bool Press(View view, Func<View, bool> one)
+        {
             for (Element element = view; element is View current; element = element.Parent)
             {
-                var over = current == view && current.Parent is Grid grid
-                    ? grid.Children.FirstOrDefault(c => c != current && Grid.GetRow(c) == Grid.GetRow(current) && Grid.GetColumn(c) <= Grid.GetColumn(current)
-                        && Grid.GetColumn(c) + Grid.GetColumnSpan(c) > Grid.GetColumn(current) && (Command(c) != null || c.GestureRecognizers.Any()))
-                    : null;
-                if (over != null && TapOne(over))
-                {
-                    return true;
-                }
-                if (TapOne(current))
+                var over = current.Parent is Grid grid
+                    ? grid.Children.Where(c => c != current && c.IsVisible && Grid.GetRow(c) == Grid.GetRow(current) && Grid.GetColumn(c) <= Grid.GetColumn(current)
+                        && Grid.GetColumn(c) + Grid.GetColumnSpan(c) > Grid.GetColumn(current))
+                    : Enumerable.Empty<View>();
+                if (one(current) || over.ToList().Any(one))
                 {
                     return true;
                 }
@@ -523,6 +877,77 @@ namespace Host
             return false;
         }
 
+        /// <summary>
+        /// A long press on what shows TEXT: the long-press command of the view, or of the nearest view
+        /// it is in (in a row, where the row shows TEXT), as its renderer runs it.
+        /// </summary>
+        private static bool Hold(string text)
+        {
+            var page = TopPage();
+            var (target, part) = page == null ? (null, text) : FindPart(page, text);
+            target = target is Row row ? InCell(row.Cell, part) : target is FoldedRow folded && folded.Cell != null ? InCell(folded.Cell, part) : target;
+            return target is View view && Press(view, HoldOne);
+        }
+
+        private static bool HoldOne(View view)
+        {
+            if (!(view.GetType().GetProperty("LongPressCommand")?.GetValue(view) is ICommand command))
+            {
+                return false;
+            }
+            var parameter = view.GetType().GetProperty("LongPressCommandParameter")?.GetValue(view);
+            if (command.CanExecute(parameter))
+            {
+                command.Execute(parameter);
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// A swipe over the page's carousel or swiping paging view: "left" shows its next item,
+        /// "right" its previous one.
+        /// </summary>
+        private static bool Swipe(string direction)
+        {
+            var page = TopPage();
+            var step = direction == "left" ? 1 : direction == "right" ? -1 : 0;
+            var carousel = page == null ? null : Visible(page).Select(f => f.Item1).OfType<CarouselView>().FirstOrDefault();
+            if (carousel != null)
+            {
+                var position = carousel.Position + step;
+                if (step == 0 || position < 0 || position >= carousel.ItemsSource.Cast<object>().Count())
+                {
+                    return false;
+                }
+                carousel.Position = position;
+                return true;
+            }
+            var paging = page == null ? null : Swiping(page);
+            var index = (paging?.SelectedIndex ?? 0) + step;
+            if (paging == null || step == 0 || index < 0 || index >= paging.Children.Count)
+            {
+                return false;
+            }
+            paging.SelectedIndex = index;
+            return true;
+        }
+
+        /// <summary>
+        /// The first visible paging view that a swipe turns.
+        /// </summary>
+        private static MycoPagingView Swiping(Element element)
+        {
+            if (element is VisualElement visual && !visual.IsVisible)
+            {
+                return null;
+            }
+            if (element is MycoPagingView paging && paging.AllowSwipe)
+            {
+                return paging;
+            }
+            return ((IElementController)element).LogicalChildren.Select(Swiping).FirstOrDefault(p => p != null);
+        }
+
         private static bool Enter(string rest)
         {
             if (Dialog.Showing.LastOrDefault() is PopupDialog prompt)
@@ -535,11 +960,11 @@ namespace Host
             {
                 return false;
             }
-            foreach (var (element, shown) in Visible(page).ToList())
+            foreach (var (target, shown) in Visible(page).ToList())
             {
-                if (element is InputView input)
+                if (target is InputView input)
                 {
-                    var label = element is Entry entry ? entry.Placeholder : null;
+                    var label = string.IsNullOrEmpty(input.Placeholder) ? (input is Editor ? "editor" : "entry") : input.Placeholder;
                     foreach (var name in new[] { label, input.Text }.Where(n => !string.IsNullOrEmpty(n)))
                     {
                         if (rest.StartsWith(name + " ", StringComparison.CurrentCultureIgnoreCase))

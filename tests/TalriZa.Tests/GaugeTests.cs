@@ -72,6 +72,39 @@ namespace TalriZa.Tests
             Assert.Equal("123456", Service<IModelService>().GetBatch<DryFilmThicknessBatch>(project, "Deck 3").GaugeId);
         });
 
+        /// <summary>
+        /// A fixed batch of 3 keeps its layout with BinaryFormatter, which the runtime settings of the
+        /// programs that run the app (these tests', as the host's) allow: it is made, takes its live
+        /// readings and reads back with them.
+        /// </summary>
+        [Fact]
+        public Task FixedSizeLiveBatchIsSavedAndReadBack() => MainThread.Run(async () =>
+        {
+            var gauge = await Connect();
+            var models = Service<IModelService>();
+            var project = models.GetProject("Fixed");
+            await new DryFilmThicknessBatchGui().AppendCreator(AppHost.MainMenu, project, "", gauge);
+            var page = await AppHost.Top<DryFilmThicknessBatchNewBatchPageModel>();
+            await AppHost.Until(() => page.FixedNames.Count > 3);
+            page.BatchName = "Rail";
+            page.SubViewType = 2;
+            page.SelectedFixedIndex = 3;
+            await AppHost.Run(page.DoneCommand);
+            var viewer = await AppHost.Top<BatchDetailsPageModel<DryFilmThicknessBatch>>();
+            foreach (var value in new[] { 110.0, 130, 150 })
+            {
+                var count = viewer.Batch.IncludedCount;
+                GaugeSimulation.SimulatedGauges.Current["E-500-123456"].Take(value);
+                await AppHost.Until(() => viewer.Batch.IncludedCount == count + 1);
+            }
+            await Task.Delay(300);
+            await AppHost.Home();
+
+            var saved = models.GetBatch<DryFilmThicknessBatch>(project, "Rail");
+            Assert.Equal(3, saved.CollectState.ReadingCount);
+            Assert.Equal(new[] { 110.0, 130, 150 }, Enumerable.Range(0, saved.IncludedCount).Select(i => Math.Round(saved.GetIncludedReading(i)[0], 1)));
+        });
+
         [Fact]
         public Task StoredBatchesDownloadIntoBatchFilesWithTheirReadings() => MainThread.Run(async () =>
         {

@@ -80,8 +80,14 @@ namespace Android.App
         /// </summary>
         public void Cancel()
         {
+            Cancelled?.Invoke();
             Dismiss();
         }
+
+        /// <summary>
+        /// Told when the dialog is cancelled (the back button), not when a choice dismisses it.
+        /// </summary>
+        internal Action Cancelled { get; set; }
 
         /// <summary>
         /// Picks a row of the dialog's lists or a button, by its text; false when there is none.

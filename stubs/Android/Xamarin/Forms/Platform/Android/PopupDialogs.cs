@@ -1,6 +1,7 @@
 // Stand-in for the way Xamarin.Forms.Platform.Android shows a page's alerts, action sheets and prompts:
 // as Android dialogs (written to StandIn.Screen and answered like any other dialog). A prompt's text is
-// its Input, which a host sets before choosing the accept button.
+// its Input, which a host sets before choosing the accept button. Cancelled (the back button), an alert
+// answers false, an action sheet and a prompt null, as on Android.
 using System;
 using Android.App;
 using Android.Content;
@@ -30,6 +31,7 @@ namespace Xamarin.Forms.Platform.Android
                     dialog.Add(arguments.Accept, () => arguments.SetResult(true));
                 }
                 dialog.Add(arguments.Cancel, () => arguments.SetResult(false));
+                dialog.Cancelled = () => arguments.SetResult(false);
                 dialog.Show();
             });
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(context, Page.ActionSheetSignalName, (page, arguments) =>
@@ -47,6 +49,7 @@ namespace Xamarin.Forms.Platform.Android
                 {
                     dialog.Add(arguments.Cancel, () => arguments.SetResult(arguments.Cancel));
                 }
+                dialog.Cancelled = () => arguments.SetResult(null);
                 dialog.Show();
             });
             MessagingCenter.Subscribe<Page, PromptArguments>(context, Page.PromptSignalName, (page, arguments) =>
@@ -54,6 +57,7 @@ namespace Xamarin.Forms.Platform.Android
                 var dialog = new PopupDialog(context, arguments.Title + (string.IsNullOrEmpty(arguments.Message) ? "" : ": " + arguments.Message)) { Input = arguments.InitialValue ?? "" };
                 dialog.Add(arguments.Accept, () => arguments.SetResult(dialog.Input));
                 dialog.Add(arguments.Cancel, () => arguments.SetResult(null));
+                dialog.Cancelled = () => arguments.SetResult(null);
                 dialog.Show();
             });
         }
