@@ -47,7 +47,7 @@ namespace TalriZa.Model
 
 			if (Parent.ParentReport.ViewMode == ViewModes.Viewing)
 			{
-				// In prepare mode, the box is only shown as an editable area. The check mark is
+				// In viewing mode, the box is only shown as an editable area. The check mark is
 				// drawn in other modes.
 				gr.FillRectangle(r.ToOxyRect(), EditableColor);
 			}

@@ -24,7 +24,7 @@ namespace TalriZa.Services
         /// </summary>
         public static CollectState LoadDesign(Stream designStream)
         {
-            // KeepStreamsOpen leaves closing designStream to the caller, which owns it.
+            // LeaveStreamOpen leaves closing designStream to the caller, which owns it.
             var entry = ArchiveFactory.Open(designStream, new SharpCompress.Readers.ReaderOptions { LeaveStreamOpen = true }).Entries.FirstOrDefault(x => x.Key == "design");
 
             if (entry != null)

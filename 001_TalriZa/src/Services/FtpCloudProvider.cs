@@ -202,7 +202,7 @@ namespace TalriZa.Services
 
         protected override void TransferCloudFileToLocalAbsolute(ICloudFileInfo cloudInfo, string fullLocalPath, Action<int> progressCallback)
         {
-            // A false result from FluentFTP becomes an exception, so callers never mistake a
+            // A failed status from FluentFTP becomes an exception, so callers never mistake a
             // failed transfer for success.
             var result = _client.DownloadFile(fullLocalPath, Path.Combine(_root, cloudInfo.FileName));
             if (result == FtpStatus.Failed)

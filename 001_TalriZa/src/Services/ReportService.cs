@@ -290,7 +290,7 @@ namespace TalriZa.Services
         {
             CustomReportSettings settings = null;
 
-            // KeepStreamsOpen leaves closing the file to the caller.
+            // LeaveStreamOpen leaves closing the file to the caller.
             using (var archive = ArchiveFactory.Open(stream, new SharpCompress.Readers.ReaderOptions { LeaveStreamOpen = true }))
             {
                 var entry = archive.Entries.FirstOrDefault(x => x.Key == "info");

@@ -37,7 +37,7 @@ namespace TalriZa.Services
         {
             CustomReport report = null;
 
-            // KeepStreamsOpen leaves the caller's stream open, so the caller's using block stays
+            // LeaveStreamOpen leaves the caller's stream open, so the caller's using block stays
             // the only owner of the file handle.
             using (var zipFile = ArchiveFactory.Open(stream, new SharpCompress.Readers.ReaderOptions { LeaveStreamOpen = true }))
             {
