@@ -41,6 +41,26 @@ namespace TalriZa.Tests
             await AppHost.Home();
         });
 
+        /// <summary>
+        /// Projects help switched on in Settings: the projects page shows its guide, which a tap closes, and
+        /// Settings then shows the help off.
+        /// </summary>
+        [Fact]
+        public Task ProjectsHelpShowsItsGuideOnceOverTheProjectsPage() => MainThread.Run(async () =>
+        {
+            await AppHost.Run(((MainMenuPageModel)AppHost.MainMenu).SettingsCommand);
+            var settings = await AppHost.Top<SettingsPageModel>();
+            settings.ShowProjectsScreenHelp = true;
+            await AppHost.Home();
+            await AppHost.MainMenu.CoreMethods.PushPageModel<ProjectsPageModel, ProjectsPageModelParameter>(
+                new ProjectsPageModelParameter(FileAction.None, ProjectSections.All), true);
+
+            await AppHost.Run((await AppHost.Top<ProjectsGuidePageModel>()).ClosePopup);
+            await AppHost.Top<ProjectsPageModel>();
+            Assert.False(settings.ShowProjectsScreenHelp);
+            await AppHost.Home();
+        });
+
         [Fact]
         public Task NewFolderIsCreatedAndListedAndAnEmptyOrTakenNameIsRefused() => MainThread.Run(async () =>
         {

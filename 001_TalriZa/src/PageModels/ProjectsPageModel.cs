@@ -253,6 +253,16 @@ namespace TalriZa.PageModels
         {
             await base.Activated();
             await Reload();
+
+            // The help overlay is delayed so the page can finish appearing first. The setting is
+            // cleared so the overlay is shown only once.
+            await Task.Delay(500);
+            if (_settingsService.ShowProjectsScreenHelp)
+            {
+                CoreMethods.OverlayPageModel<ProjectsGuidePageModel, ProjectsGuidePageModelParameter>(
+                    new ProjectsGuidePageModelParameter());
+                _settingsService.ShowProjectsScreenHelp = false;
+            }
         }
 
         protected override async Task Closed()
