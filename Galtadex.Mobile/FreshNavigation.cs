@@ -14,6 +14,11 @@ namespace Galtadex.Mobile
     {
         private static Application _watched;
 
+        /// <summary>
+        /// Popups being closed that other pages still cover.
+        /// </summary>
+        private static readonly HashSet<Page> Closing = new HashSet<Page>();
+
         public static IReadOnlyList<Page> ModalStack => Application.Current?.MainPage?.Navigation.ModalStack ?? new List<Page>();
 
         /// <summary>
@@ -34,6 +39,28 @@ namespace Galtadex.Mobile
         {
             Watch();
             return Application.Current.MainPage.Navigation.PopModalAsync(animate);
+        }
+
+        /// <summary>
+        /// Closes a popup and the popups right under it, which it was opened over: now those on top,
+        /// the others as soon as the pages over them are closed.
+        /// </summary>
+        public static Task ClosePopup(Page popup)
+        {
+            var stack = ModalStack.ToList();
+            for (var i = stack.IndexOf(popup); i >= 0 && (stack[i] == popup || stack[i] is FreshBasePopupPage); i--)
+            {
+                Closing.Add(stack[i]);
+            }
+            return PopClosing();
+        }
+
+        private static async Task PopClosing()
+        {
+            while (ModalStack.LastOrDefault() is Page top && Closing.Remove(top))
+            {
+                await PopModal(true);
+            }
         }
 
         /// <summary>
@@ -72,9 +99,11 @@ namespace Galtadex.Mobile
             _watched = application;
             application.ModalPopped += async (s, e) =>
             {
+                Closing.Remove(e.Modal);
                 await Remove(e.Modal);
                 e.Modal.SendDisappearing();
                 TopPage?.SendAppearing();
+                await PopClosing();
             };
         }
     }

@@ -110,15 +110,11 @@ namespace Galtadex.Mobile
         }
 
         /// <summary>
-        /// Closes this page model's popup; nothing happens when it is not the one on top.
+        /// Closes this page model's popup, and the popups it was opened over, wherever they stand.
         /// </summary>
         public Task PopPopup()
         {
-            if (FreshNavigation.ModalStack.LastOrDefault() == _page)
-            {
-                return FreshNavigation.PopModal(true);
-            }
-            return Task.CompletedTask;
+            return FreshNavigation.ClosePopup(_page);
         }
 
         public Task PushNewNavigationServiceModal(IFreshNavigationService navigationService, bool animate = true)

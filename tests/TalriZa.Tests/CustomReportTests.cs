@@ -43,9 +43,10 @@ namespace TalriZa.Tests
         }
 
         /// <summary>
-        /// New report from the batches page: the example design is offered, its batch slot takes the
+        /// New report from the project's reports (+, new report): the example design is offered, its batch slot takes the
         /// project's dry film batch, the preview shows that batch, the two fields are filled and the
-        /// report is saved in the project; opened again it has the same fields and batch, and e-mails them.
+        /// report is saved in the project's reports, which then hold nothing else, with the add popup closed; opened again
+        /// it has the same fields and batch, and e-mails them.
         /// </summary>
         [Fact]
         public Task ReportFromTheExampleDesignIsSavedAndReopenedWithItsFieldsAndBatch() => MainThread.Run(async () =>
@@ -59,9 +60,8 @@ namespace TalriZa.Tests
             models.SyncBatch(batch);
             indexing.UpdateFolder("Data", true);
 
-            await AppHost.MainMenu.CoreMethods.PushPageModel<BatchesPageModel, BatchesPageModelParameter>(new BatchesPageModelParameter(project, ""), true);
+            await AppHost.MainMenu.CoreMethods.PushPageModel<BatchesPageModel, BatchesPageModelParameter>(new BatchesPageModelParameter(project, "Reports"), true);
             var batches = await AppHost.Top<BatchesPageModel>();
-            await AppHost.Until(() => batches.FlatBatches.Count == 1);
             await AppHost.Run(batches.NewCommand);
             await AppHost.Run((await AppHost.Top<GaugePopupPageModel>()).NewReportCommand);
             var templates = await AppHost.Top<SelectReportTemplatePageModel>();
@@ -98,9 +98,10 @@ namespace TalriZa.Tests
             try
             {
                 await AppHost.Run(((ReportTemplateViewerPageModel)AppHost.TopPage().Parent.BindingContext).SaveCommand);
-                var saved = Path.Combine(indexing.IndexedRoot, "Data", "Inspected", "Site visit.edf");
+                var saved = Path.Combine(indexing.IndexedRoot, "Data", "Inspected", "Reports", "Site visit.edf");
                 await AppHost.Until(() => File.Exists(saved) && !(AppHost.TopPage().Parent is TabbedPage));
-                Assert.True(File.Exists(saved));
+                Assert.Equal(new[] { saved }, Directory.GetFiles(Path.GetDirectoryName(saved)));
+                Assert.Same(batches, AppHost.TopPage().BindingContext);
             }
             finally
             {
@@ -108,7 +109,7 @@ namespace TalriZa.Tests
             }
             await AppHost.Home();
 
-            await indexing.OpenViewer(AppHost.MainMenu.CoreMethods, Path.Combine("Data", "Inspected", "Site visit.edf"));
+            await indexing.OpenViewer(AppHost.MainMenu.CoreMethods, Path.Combine("Data", "Inspected", "Reports", "Site visit.edf"));
             var reopened = await AppHost.Top<ReportDetailsPageModel>();
             await AppHost.Until(() => reopened.Batches.Count == 1);
             Assert.Equal(Path.Combine("Inspected", "Deck.el3"), reopened.Batches[0].FileName);

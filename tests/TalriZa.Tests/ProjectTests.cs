@@ -85,6 +85,34 @@ namespace TalriZa.Tests
             await AppHost.Home();
         });
 
+        /// <summary>
+        /// A library document attached in a project's documents (+, import document, the document picked) is copied
+        /// there, and the add popup is closed over the project's documents.
+        /// </summary>
+        [Fact]
+        public Task DocumentAttachedThroughTheAddPopupEndsWithThePopupClosed() => MainThread.Run(async () =>
+        {
+            var project = Project("Attached");
+            var root = Service<IIndexingService>().IndexedRoot;
+            var pdf = new PdfSharp.Pdf.PdfDocument();
+            pdf.AddPage();
+            pdf.Save(Path.Combine(root, "Documents", "Guide.pdf"));
+            Service<IIndexingService>().UpdateFolder("Documents", true);
+            await AppHost.MainMenu.CoreMethods.PushPageModel<BatchesPageModel, BatchesPageModelParameter>(
+                new BatchesPageModelParameter(project, "Documents"), true);
+            var documents = await AppHost.Top<BatchesPageModel>();
+
+            await AppHost.Run(documents.NewCommand);
+            await AppHost.Run((await AppHost.Top<GaugePopupPageModel>()).ImportDocumentCommand);
+            var files = await AppHost.Top<FilesPageModel>();
+            await AppHost.Until(() => files.FlatFiles.Any(x => x.IndexedRelativePath.EndsWith("Guide.pdf")));
+            await AppHost.Run(files.FileItemSelectedCommand, files.FlatFiles.Single(x => x.IndexedRelativePath.EndsWith("Guide.pdf")));
+
+            Assert.True(File.Exists(Path.Combine(root, "Data", "Attached", "Documents", "Guide.pdf")));
+            Assert.Same(documents, await AppHost.Top<BatchesPageModel>());
+            await AppHost.Home();
+        });
+
         [Fact]
         public Task MessageWrittenOnItsPageReadsBackFromTheProject() => MainThread.Run(async () =>
         {
