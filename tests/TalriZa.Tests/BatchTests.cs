@@ -39,12 +39,12 @@ namespace TalriZa.Tests
             var batch = NewBatch(50, 120, 300);
             batch.SetLimitEnabled(0, Batch.LowLimit, true);
             batch.SetLimitValue(0, Batch.LowLimit, 100);
-            Assert.Equal(LimitStatus.InSpecification, batch.OutsideLimitForHighlight(0, 300));
+            Assert.Equal(LimitStatus.WithinSpecification, batch.OutsideLimitForHighlight(0, 300));
             batch.SetLimitEnabled(0, Batch.HighLimit, true);
             batch.SetLimitValue(0, Batch.HighLimit, 200);
 
             Assert.Equal(LimitStatus.BelowSpecification, batch.OutsideLimitForHighlight(0, 50));
-            Assert.Equal(LimitStatus.InSpecification, batch.OutsideLimitForHighlight(0, 200));
+            Assert.Equal(LimitStatus.WithinSpecification, batch.OutsideLimitForHighlight(0, 200));
             Assert.Equal(LimitStatus.AboveSpecification, batch.OutsideLimitForHighlight(0, 300));
 
             var statistics = new BaseBatchStatistics(batch);

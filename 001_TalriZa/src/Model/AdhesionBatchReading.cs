@@ -248,8 +248,8 @@ namespace TalriZa.Model {
 		/// </summary>
 		public static string MakeAttributeString (AdhesionBatchLayer0 layer0, AdhesionBatchLayer1 layer1, AdhesionBatchLayers layers, int layer0Percent, int layer1Percent) {
 			var attrString = "";
-			if (layer0 == AdhesionBatchLayer0.None || layer0 == AdhesionBatchLayer0.CohesiveNone) {
-				if (layer1 == AdhesionBatchLayer1.AdhesiveNone || layer1 == AdhesionBatchLayer1.None) {
+			if (layer0 == AdhesionBatchLayer0.AdhesiveNone || layer0 == AdhesionBatchLayer0.CohesiveNone) {
+				if (layer1 == AdhesionBatchLayer1.AdhesiveNone || layer1 == AdhesionBatchLayer1.CohesiveNone) {
 					attrString = AppResources.NoneSet;
 					goto CloseFunc;
 				}

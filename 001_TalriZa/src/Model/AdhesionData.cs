@@ -71,8 +71,7 @@ public enum AdhesionBatchSkirtType : byte { [Description ( "SkirtTypeThin14Point
     /// Enum for layer 0 types
     /// </summary>
     public enum AdhesionBatchLayer0 : byte { 
-        None = 0,
-        AdhesiveNone = 0, 
+        AdhesiveNone, 
         AdhesiveAB, AdhesiveBC, AdhesiveCD, AdhesiveDE, AdhesiveEF, AdhesiveY, AdhesiveYZ, 
         CohesiveNone, 
         CohesiveA, CohesiveB, CohesiveC, CohesiveD, CohesiveE, CohesiveF, CohesiveY 
@@ -83,8 +82,7 @@ public enum AdhesionBatchSkirtType : byte { [Description ( "SkirtTypeThin14Point
     /// </summary>
     public enum AdhesionBatchLayer1 : byte
     {
-        None = 0,
-        CohesiveNone = 0,
+        CohesiveNone,
         CohesiveA, CohesiveB, CohesiveC, CohesiveD, CohesiveE, CohesiveF, CohesiveY,
         AdhesiveNone,
         AdhesiveAB, AdhesiveBC, AdhesiveCD, AdhesiveDE, AdhesiveEF, AdhesiveY, AdhesiveYZ

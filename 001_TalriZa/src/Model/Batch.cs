@@ -1684,14 +1684,14 @@ namespace TalriZa.Model
          }
 
       /// <summary>
-      /// With neither a high nor a low limit enabled, the result is NotSet. Otherwise the value
+      /// With neither a high nor a low limit enabled, the result is Default. Otherwise the value
       /// counts as in specification unless a check below moves it out.
       /// </summary>
       public virtual LimitStatus OutsideLimitForHighlight(int column, double value)
          {
          var units = GetColumn(column).GetUnits();
          // Assume in spec unless there are high and low limits
-         var status = GetLimitEnabled(column, Batch.HighLimit) || GetLimitEnabled(column, Batch.LowLimit) ? LimitStatus.InSpecification : LimitStatus.NotSet;
+         var status = GetLimitEnabled(column, Batch.HighLimit) || GetLimitEnabled(column, Batch.LowLimit) ? LimitStatus.WithinSpecification : LimitStatus.Default;
 
          // Above high limit
          if (GetLimitEnabled(column, HighLimit) && units.CompareStored(value, GetLimitValue(column, HighLimit)) > 0)
@@ -2547,11 +2547,11 @@ namespace TalriZa.Model
          } // struct
 
 		/// <summary>
-		/// A half-open range: StartBatchInformation is supported and EndBatchInformation is not.
+		/// A half-open range: ProjectName is supported and EndBatchInformation is not.
 		/// </summary>
 		public virtual bool SupportsDetail(DetailRows detail)
 			{
-			return (int)detail >= (int)DetailRows.StartBatchInformation && (int)detail < (int)DetailRows.EndBatchInformation;
+			return (int)detail >= (int)DetailRows.ProjectName && (int)detail < (int)DetailRows.EndBatchInformation;
 			}
 
 		public virtual string GetDetailName(DetailRows detail)

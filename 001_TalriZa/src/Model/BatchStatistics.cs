@@ -154,7 +154,7 @@ namespace TalriZa.Model
 				// Values are rounded according to StatisticFormatType before use. This pass and
 				// the deviation pass below must round the same way, or the mean and deviation will
 				// not match.
-				if (_batch.StatisticFormatType == StatisticFormatType.FormattedDisplay)
+				if (_batch.StatisticFormatType == StatisticFormatType.FormattedDisplayValue)
 				{
 					value = units.ToStoreValue(units.ToDisplayValue(row[column]));
 				}
@@ -218,7 +218,7 @@ namespace TalriZa.Model
 				{
 					foreach (var row in dataRows.Values)
 					{
-						if (_batch.StatisticFormatType == StatisticFormatType.FormattedDisplay)
+						if (_batch.StatisticFormatType == StatisticFormatType.FormattedDisplayValue)
 						{
 							value = units.ToStoreValue(units.ToDisplayValue(row[column]));
 						}

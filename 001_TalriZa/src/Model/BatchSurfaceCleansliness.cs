@@ -23,7 +23,6 @@ namespace TalriZa.Model
         /// </summary>
         [Description(nameof(Bresle))]
         Bresle = 1,
-        BlastCleanliness = Normal,
         #endregion
     }
     #endregion
@@ -46,7 +45,6 @@ namespace TalriZa.Model
         /// </summary>
         [Description(nameof(Rough))]
         Rough = 1,
-        ADD_3_MICRONS = Rough,
         #endregion
     }
     #endregion

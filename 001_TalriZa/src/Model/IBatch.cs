@@ -7,7 +7,6 @@ namespace TalriZa.Model
     /// </summary>
     public enum DetailRows : int
     {
-        StartBatchInformation = 100,
         ProjectName = 100,
         BatchName = 101,
         ProjectPath = 102,

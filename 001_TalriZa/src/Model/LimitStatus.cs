@@ -10,11 +10,5 @@ namespace TalriZa.Model
         WithinSpecification,
         AboveSpecification,
         BelowSpecification,
-        NotSet = Default,
-        InSpecification = WithinSpecification,
-        UpperLimitReached = AboveSpecification,
-        LowerLimitReached = BelowSpecification,
-        High = AboveSpecification,
-        Low = BelowSpecification,
     }
 }

@@ -17,7 +17,5 @@ namespace TalriZa.Model
         /// The combined
         /// </summary>
         Combined,
-        TextValueList = DropDown,
-        TextTripleZone = Combined,
     }
 }

@@ -188,8 +188,8 @@ namespace TalriZa.Model
                                 LimitStatus l = Batch.OutsideLimitForHighlight(c.ReadingColumns[i], rd[c.ReadingColumns[i]]);
                                 switch (l)
                                 {
-                                    case LimitStatus.LowerLimitReached:
-                                    case LimitStatus.UpperLimitReached:
+                                    case LimitStatus.BelowSpecification:
+                                    case LimitStatus.AboveSpecification:
                                         oc = OxyPlot.OxyColors.Red;
                                         break;
                                     default:

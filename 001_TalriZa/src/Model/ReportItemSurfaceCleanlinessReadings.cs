@@ -368,7 +368,7 @@ namespace TalriZa.Model
                                         new XmlColor(LineColor),
                                         new XmlColor(XmlColor.FromRgb(0, 0, 0))));
 
-                                    if ((SubBatchRowTypes)subBatchRowType == SubBatchRowTypes.SubBatchName)
+                                    if ((SubBatchRowTypes)subBatchRowType == SubBatchRowTypes.Name)
                                     {
                                         tablePainter.Cells.Add(new CellLocation(fillCells, columnSampleText),
                                                 new CellDetails(

@@ -17,6 +17,5 @@ namespace TalriZa.Model
         /// The raw store value
         /// </summary>
         RawStoreValue,
-        FormattedDisplay = FormattedDisplayValue,
     }
 }

@@ -32,7 +32,6 @@ namespace TalriZa.Model
         /// The maximum
         /// </summary>
         Maximum,
-        SubBatchName = Name,
     }
     #endregion
 }

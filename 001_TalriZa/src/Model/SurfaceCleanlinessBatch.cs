@@ -47,14 +47,14 @@ namespace TalriZa.Model
 		public SurfaceCleanlinessBatchMode CleanlinessMode
 		{
 			// Stored as a Byte. A missing header means blast cleanliness mode.
-			get{ return (SurfaceCleanlinessBatchMode) (Byte) GetHeader ("CLEANLINESS_MODE", (Byte) SurfaceCleanlinessBatchMode.BlastCleanliness); }
+			get{ return (SurfaceCleanlinessBatchMode) (Byte) GetHeader ("CLEANLINESS_MODE", (Byte) SurfaceCleanlinessBatchMode.Normal); }
 			set { SetHeader ("CLEANLINESS_MODE", (Byte) value); }
 		}
 
 		public SurfaceCleanlinessBatchProfileCorrection ProfileCorrection
 		{
 			// A missing header means the add-3-microns correction.
-			get{ return (SurfaceCleanlinessBatchProfileCorrection) (Byte) GetHeader ("PROFILE_CORRECTION", (Byte) SurfaceCleanlinessBatchProfileCorrection.ADD_3_MICRONS); }
+			get{ return (SurfaceCleanlinessBatchProfileCorrection) (Byte) GetHeader ("PROFILE_CORRECTION", (Byte) SurfaceCleanlinessBatchProfileCorrection.Rough); }
 			set { SetHeader ("PROFILE_CORRECTION", (Byte) value); }
 		}
 

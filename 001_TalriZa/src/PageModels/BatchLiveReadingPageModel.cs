@@ -833,9 +833,9 @@ namespace TalriZa.PageModels
                             {
                                 var reading = Batch.GetIncludedReading(pageOffset + j);
                                 var status = Batch.OutsideLimitForHighlight(index, reading[index]);
-                                // Only High or Low count as out of limits. Every other status
+                                // Only above or below the limits counts as out of limits. Every other status
                                 // shows as green.
-                                if (status == LimitStatus.High || status == LimitStatus.Low)
+                                if (status == LimitStatus.AboveSpecification || status == LimitStatus.BelowSpecification)
                                 {
                                     colors.Add(Color.Red);
                                 }

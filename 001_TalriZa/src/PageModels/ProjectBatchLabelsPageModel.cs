@@ -374,7 +374,7 @@ namespace TalriZa.PageModels
 			/// </summary>
 			public bool HasOptions => LabelType switch
 			{
-				ProjectBatchLabelType.TextValueList or ProjectBatchLabelType.TextTripleZone => true,
+				ProjectBatchLabelType.DropDown or ProjectBatchLabelType.Combined => true,
 				_ => false,
 			};
 
