@@ -42,10 +42,10 @@ namespace TalriZa.Tests
             { ""name"": ""E-510-444444"", ""kind"": ""510"", ""live"": { ""readings"": [ { ""value"": 3.5, ""duration"": 1 } ] } },
             { ""name"": ""E-130-777777"", ""kind"": ""130MK2"", ""mode"": ""CD"" },
             { ""name"": ""E-224/2-100003"", ""kind"": ""STM456"", ""batches"": [ { ""name"": ""BEAM"", ""limits"": { ""low"": 100, ""high"": 150 }, ""readings"": [ [110, 105, 115], 130, { ""values"": [99], ""deleted"": true } ] } ] },
-            { ""name"": ""Galtadex 456 200001"", ""kind"": ""456MK3"", ""batches"": [ { ""name"": ""LID"", ""readings"": [ 75, 76, 77 ] } ] },
+            { ""name"": ""Galtadex 456B 200001"", ""kind"": ""456MK3"", ""batches"": [ { ""name"": ""LID"", ""readings"": [ 75, 76, 77 ] } ] },
             { ""name"": ""E-460-300001"", ""kind"": ""460"", ""batches"": [ { ""name"": ""CAR"", ""limits"": { ""low"": 85, ""high"": 95 }, ""readings"": [ [85, 90, 11], 91 ] } ] },
             { ""name"": ""E-MTG-333333"", ""kind"": ""MTG"", ""batches"": [ { ""name"": ""PIPE"", ""readings"": [ 12.1, 12.2, 11.9 ] } ] },
-            { ""name"": ""GALTADEX-130-100002"", ""kind"": ""130MK1"" }, { ""name"": ""E-311-100001"", ""kind"": ""STM456"" },
+            { ""name"": ""GALTADEX-130B-100002"", ""kind"": ""130MK1"" }, { ""name"": ""E-311-100001"", ""kind"": ""STM456"" },
             { ""name"": ""E-304-100004"", ""kind"": ""MTG"" }, { ""name"": ""E-307-100005"", ""kind"": ""MTG"" },
             { ""name"": ""E-324-100006"", ""kind"": ""STM456"" }, { ""name"": ""E-415-100007"", ""kind"": ""STM456"" },
             { ""name"": ""E-480-100008"", ""kind"": ""480"" }, { ""name"": ""E-PTG-100009"", ""kind"": ""MTG"" } ] }";

@@ -79,7 +79,7 @@ namespace TalriZa.Tests
 
         [Theory]
         [InlineData("E-224/2-100003", "BEAM", 120.5)]
-        [InlineData("Galtadex 456 200001", "LID", 80.0)]
+        [InlineData("Galtadex 456B 200001", "LID", 80.0)]
         [InlineData("E-460-300001", "CAR", 92.5)]
         [InlineData("E-MTG-333333", "PIPE", 12.5)]
         public Task StoredBatchDownloadsAndALiveReadingReachesTheOpenBatch(string name, string batchName, double live) => MainThread.Run(async () =>

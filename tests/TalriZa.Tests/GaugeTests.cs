@@ -91,6 +91,7 @@ namespace TalriZa.Tests
             Assert.Equal(2, deck.IncludedCount);
             Assert.Equal(new[] { 120.0, 140 }, Enumerable.Range(0, deck.IncludedCount).Select(i => Math.Round(deck.GetIncludedReading(i)[0], 1)));
             Assert.True(deck.GetLimitEnabled(0, Batch.HighLimit));
+            Assert.False(deck.GetLimitEnabled(0, Batch.Nominal));
             Assert.Equal(1, Service<IModelService>().GetBatch<DryFilmThicknessBatch>(project, "HULL").RowCount);
         });
 

@@ -1,4 +1,4 @@
-// Stands in for the first 130 surface cleanliness gauge ("GALTADEX-130-..."), written from the app's
+// Stands in for the first 130 surface cleanliness gauge ("GALTADEX-130B-..."), written from the app's
 // Gauge130MK1Interface and Gauge130MK1 (link, PC_COMMS read and cleared, C_BUILD_TYPE, then LIVE_READING and
 // CURR_UNITS polled every half second; for batches the batch list, and per batch open, first and next entries).
 //   LIVE_READING  text: the last reading taken, as the gauge shows it ("12.5"), given once; empty while no new

@@ -85,15 +85,23 @@ namespace GaugeSimulation
             return double.IsNaN(microns) ? NoValue : (float)(microns / 1000);
         }
 
+        /// <summary>
+        /// A limit in mm; one the gauge does not hold is NaN, which the app reads as absent.
+        /// </summary>
+        private static float Limit(double? microns)
+        {
+            return microns == null ? float.NaN : (float)(microns.Value / 1000);
+        }
+
         private byte[] CalibrationEntry(ushort index, DateTime time, BatchConfig whole)
         {
             var limits = whole.Limits;
             var stream = new MemoryStream();
             var writer = new BinaryWriter(stream);
             writer.Write(Header(EntryActive, EntryCalibrationBit, index, GaugeTime(time)));
-            writer.Write(Millimetres(limits?.High ?? double.NaN));
-            writer.Write(Millimetres(limits?.Low ?? double.NaN));
-            writer.Write(Millimetres(limits?.Nominal ?? double.NaN));
+            writer.Write(Limit(limits?.High));
+            writer.Write(Limit(limits?.Low));
+            writer.Write(Limit(limits?.Nominal));
             writer.Write((byte)(limits != null ? 1 : 0));
             writer.Write((byte)0);
             writer.Write((byte)0);

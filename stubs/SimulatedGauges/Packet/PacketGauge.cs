@@ -1,5 +1,5 @@
 // Stands in for the packet gauges: the STM456 family of coating and surface profile gauges ("E-456/4-...", "E-224/2-...",
-// "E-311-...", "E-324-...", "E-415-...", kind "STM456") and the 456MK3 ("Galtadex 456 ...", kind "456MK3"), written from
+// "E-311-...", "E-324-...", "E-415-...", kind "STM456") and the 456MK3 ("Galtadex 456B ...", kind "456MK3"), written from
 // the app's GaugeSTM456Interface and Gauge456MK3Interface and their drivers (Gauge456C, Gauge224C, Gauge324C,
 // Gauge456MK3): MR puts the gauge in reading mode, MB in batch mode, LR gives the reading taken since the last LR,
 // BL the batch list, BH a batch's header and BR its readings. Items: decimal numbers; floats as the IEEE single's
