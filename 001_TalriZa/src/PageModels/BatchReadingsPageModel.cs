@@ -426,7 +426,8 @@ namespace TalriZa.PageModels
                 }
 
                 // The command properties are raised so bindings pick up commands whose CanExecute
-                // reflects the new column count.
+                // reflects the new column count; the index is raised so the shown column follows it.
+                RaisePropertyChanged(nameof(VisibleColumnIndex));
                 RaisePropertyChanged(nameof(NextColumnCommand));
                 RaisePropertyChanged(nameof(PreviousColumnCommand));
                 RaisePropertyChanged(nameof(HasMultipleColumns));
