@@ -60,10 +60,6 @@ namespace Galtadex.Mobile
                 }
                 _isProcessingInput = value;
                 RaisePropertyChanged();
-                foreach (var command in new List<IRelayCommand>(_commands.Values))
-                {
-                    command.RaiseCanExecuteChanged();
-                }
             }
         }
 
@@ -130,9 +126,17 @@ namespace Galtadex.Mobile
             RaisePropertyChanged(member?.Member.Name);
         }
 
+        /// <summary>
+        /// A command's can-execute may read any of the page model's state, so every change asks
+        /// the commands again.
+        /// </summary>
         protected virtual void OnPropertyChanged(PropertyChangedEventArgs e)
         {
             PropertyChanged?.Invoke(this, e);
+            foreach (var command in new List<IRelayCommand>(_commands.Values))
+            {
+                command.RaiseCanExecuteChanged();
+            }
         }
 
         /// <summary>

@@ -40,7 +40,7 @@ namespace Galtadex.Mobile
 
         public void CancelAlert()
         {
-            _openAlert?.Result.TrySetResult(false);
+            _openAlert?.Result.TrySetCanceled();
         }
 
         public async Task<PromptResult> DisplayPrompt(string title, string message, string accept, string cancel, string initialValue)

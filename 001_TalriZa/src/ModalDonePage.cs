@@ -1,4 +1,5 @@
 using System.Windows.Input;
+using TalriZa.Portable.Extensions;
 using Xamarin.Forms;
 
 namespace TalriZa
@@ -13,6 +14,9 @@ namespace TalriZa
 
         public ModalDonePage()
         {
+            var doneItem = new ToolbarItem { Priority = 1, Text = "Done".Translate() };
+            doneItem.SetBinding(MenuItem.CommandProperty, new Binding(nameof(DoneCommand), source: this));
+            ToolbarItems.Add(doneItem);
         }
 
         public ICommand DoneCommand

@@ -22,13 +22,19 @@ namespace TalriZa.Tests
         /// <summary>
         /// Saves a batch with the readings in a project of its own and opens it as the batches page does.
         /// </summary>
-        private static async Task<TabbedPage> Open(string name, params double[] readings)
+        private static Task<TabbedPage> Open(string name, params double[] readings) =>
+            Open(name, readings.Select(value => new[] { value, double.NaN, double.NaN }).ToArray());
+
+        /// <summary>
+        /// The same with readings of each column: thickness, minimum and maximum.
+        /// </summary>
+        private static async Task<TabbedPage> Open(string name, double[][] readings)
         {
             var models = Service<IModelService>();
             var project = models.GetProject(name);
             var batch = models.GetBatch<DryFilmThicknessBatch>(project, "Deck");
-            foreach (var value in readings)
-                batch.AddReading(DateTime.Now, new[] { value, double.NaN, double.NaN }, BatchReadingFlags.IncludeInStats);
+            foreach (var row in readings)
+                batch.AddReading(DateTime.Now, row, BatchReadingFlags.IncludeInStats);
             models.SyncBatch(batch);
             Service<IIndexingService>().UpdateFolder("Data", true);
 
@@ -136,6 +142,63 @@ namespace TalriZa.Tests
             await Task.Delay(300);
 
             Assert.Equal("Bay 4\r\nDECK-0042", Reload("Scanned").GetReading(0).Comment);
+        });
+
+        /// <summary>
+        /// A batch name emptied on the details page is not taken when the viewer closes: the batch keeps its
+        /// name and readings.
+        /// </summary>
+        [Fact]
+        public Task EmptiedNameLeavesTheBatchAsItWas() => MainThread.Run(async () =>
+        {
+            var viewer = await Open("Unnamed", 100, 120);
+
+            Tab<DryFilmThicknessBatchDetailsPageModel>(viewer).BatchName = "";
+            await AppHost.Home();
+            await Task.Delay(300);
+
+            Assert.Equal(2, Reload("Unnamed").RowCount);
+        });
+
+        /// <summary>
+        /// The primary reading chosen on the live tab's setup page is the one the live tab then shows.
+        /// </summary>
+        [Fact]
+        public Task ChosenPrimaryReadingShowsOnTheLiveTab() => MainThread.Run(async () =>
+        {
+            var viewer = await Open("Primary", new[] { new[] { 110.0, 100, 120 } });
+            var live = Tab<DryFilmThicknessBatchLiveReadingPageModel>(viewer);
+            await AppHost.Run(live.SelectReadingCommand);
+            var setup = await AppHost.Top<BatchSecondaryReadingsPageModel>();
+            var cell = (ViewCell)((TableView)((ContentPage)AppHost.TopPage()).Content).Root[0][1];
+            ((StackLayout)cell.View).Children.OfType<FloatingLabelEntryEx>().Single().Text = TalriZa.Portable.AppResources.Minimum;
+            await setup.CoreMethods.PopPageModel();
+            await AppHost.Until(() => live.ReadingColumn == TalriZa.Portable.AppResources.Minimum);
+
+            Assert.Equal(TalriZa.Portable.AppResources.Minimum, live.ReadingColumn);
+            Assert.Equal(live.Batch.GetReading(0).ToDisplayString(1), live.Reading);
+            // The choice holds for every dry film thickness batch: back to the thickness.
+            setup.SelectedPrimaryReading = 1;
+            await AppHost.Home();
+        });
+
+        /// <summary>
+        /// A reading excluded on its own details page is left out of the individuals chart, which keeps the others.
+        /// </summary>
+        [Fact]
+        public Task ReadingExcludedOnItsPageIsLeftOutOfTheChart() => MainThread.Run(async () =>
+        {
+            var viewer = await Open("Excluding", 100, 120, 140);
+            var readings = Tab<DryFilmThicknessBatchReadingsPageModel>(viewer);
+            await AppHost.Until(() => readings.Readings?.Count == 3);
+            await AppHost.Run(readings.ReadingInfoCommand, readings.Readings.Cast<BatchReadingItem>().Single(r => r.Row == 1));
+            (await AppHost.Top<BatchReadingDetailsPageModel>()).IncludeReading = false;
+            await AppHost.Run(((BatchReadingViewerPageModel)AppHost.TopPage().Parent.BindingContext).DoneCommand);
+
+            var chart = Tab<BatchIndividualsChartPageModel>(viewer);
+            await AppHost.Until(() => chart.IndividualsModel?.Series.OfType<LineSeries>().First().Points.Count == 2);
+            Assert.Equal(new[] { 100.0, 140 }, chart.IndividualsModel.Series.OfType<LineSeries>().First().Points.Select(p => p.Y));
+            await AppHost.Home();
         });
 
         [Fact]

@@ -86,10 +86,11 @@ namespace TalriZa.Tests
             await AppHost.Until(() => !string.IsNullOrEmpty(live.Reading));
             Assert.Equal(expected, double.Parse(live.Reading, System.Globalization.CultureInfo.CurrentCulture), 3);
 
-            Assert.True(live.ManualLogCommand.CanExecute(null));
-            await AppHost.Run(live.ManualLogCommand);
-            await AppHost.Until(() => live.Batch.IncludedCount == 1);
+            // Tapped at once in the live tab's menu; the statistics count the saved reading.
+            ((IMenuItemController)((Page)live.CurrentPage).ToolbarItems.Single(i => i.Text == TalriZa.Portable.AppResources.SaveReading)).Activate();
+            await AppHost.Until(() => live.BatchStatistics.GetBatchColumnStatistics(0).IncludedCount == 1);
             Assert.Equal(expected, live.Batch.GetIncludedReading(0)[0], 3);
+            Assert.Equal(1, live.BatchStatistics.GetBatchColumnStatistics(0).IncludedCount);
         });
 
         [Fact]

@@ -13,7 +13,7 @@ namespace TalriZa.Tests
 {
     /// <summary>
     /// The batches page's e-mails that send something made from the chosen batches: a data archive and the
-    /// standard report. (E-mailing the batch files themselves is in HostServiceTests.)
+    /// standard report.
     /// </summary>
     public class EmailTests
     {

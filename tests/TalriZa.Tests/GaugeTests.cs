@@ -28,6 +28,36 @@ namespace TalriZa.Tests
 
         private static Task<Gauge500> Connect() => Connect<Gauge500>();
 
+        /// <summary>
+        /// A new batch of the gauge in the project, opened as the batches page does, on its tab of T.
+        /// </summary>
+        private static async Task<T> OpenTab<TBatch, T>(string project, string name, string gaugeId) where TBatch : Batch where T : class
+        {
+            var models = Service<IModelService>();
+            var batch = models.GetBatch<TBatch>(models.GetProject(project), name);
+            batch.GaugeId = gaugeId;
+            models.SyncBatch(batch);
+            Service<IIndexingService>().UpdateFolder("Data", true);
+            await Service<IIndexingService>().OpenViewer(AppHost.MainMenu.CoreMethods, Path.GetRelativePath(Service<IIndexingService>().IndexedRoot, batch.SqliteFilePath));
+            await AppHost.Until(() => AppHost.TopPage().Parent is TabbedPage);
+            var tabs = (TabbedPage)AppHost.TopPage().Parent;
+            tabs.CurrentPage = tabs.Children.First(p => p.BindingContext is T);
+            return (T)tabs.CurrentPage.BindingContext;
+        }
+
+        /// <summary>
+        /// The gauge takes the live readings one by one, each once the batch holds the one before.
+        /// </summary>
+        private static async Task Take(string gauge, Batch batch, params double[] values)
+        {
+            foreach (var value in values)
+            {
+                var count = batch.IncludedCount;
+                GaugeSimulation.SimulatedGauges.Current[gauge].Take(value);
+                await AppHost.Until(() => batch.IncludedCount == count + 1);
+            }
+        }
+
         [Fact]
         public Task ConnectedGaugeIsListedAndLeavesWhenItGoesAway() => MainThread.Run(async () =>
         {
@@ -99,21 +129,9 @@ namespace TalriZa.Tests
         public Task LiveReadingsLandInTheOpenBatchWithItsStatistics() => MainThread.Run(async () =>
         {
             await Connect();
-            var models = Service<IModelService>();
-            var project = models.GetProject("Live");
-            var batch = models.GetBatch<DryFilmThicknessBatch>(project, "Deck");
-            batch.GaugeId = "123456";
-            models.SyncBatch(batch);
-            Service<IIndexingService>().UpdateFolder("Data", true);
-            await Service<IIndexingService>().OpenViewer(AppHost.MainMenu.CoreMethods, Path.Combine("Data", "Live", "Deck.el3"));
-            var viewer = await AppHost.Top<BatchDetailsPageModel<DryFilmThicknessBatch>>();
+            var viewer = await OpenTab<DryFilmThicknessBatch, BatchDetailsPageModel<DryFilmThicknessBatch>>("Live", "Deck", "123456");
 
-            foreach (var value in new[] { 110.0, 130, 150 })
-            {
-                var count = viewer.Batch.IncludedCount;
-                GaugeSimulation.SimulatedGauges.Current["E-500-123456"].Take(value);
-                await AppHost.Until(() => viewer.Batch.IncludedCount == count + 1);
-            }
+            await Take("E-500-123456", viewer.Batch, 110, 130, 150);
             await Task.Delay(300);
 
             var statistics = viewer.BatchStatistics.GetBatchColumnStatistics(0);
@@ -121,39 +139,24 @@ namespace TalriZa.Tests
             Assert.Equal(130, statistics.Mean, 3);
             Assert.Equal(150, statistics.Maximum, 3);
             await AppHost.Home();
-            Assert.Equal(3, models.GetBatch<DryFilmThicknessBatch>(project, "Deck").IncludedCount);
+            Assert.Equal(3, Service<IModelService>().GetBatch<DryFilmThicknessBatch>(viewer.Batch.Project, "Deck").IncludedCount);
         });
 
         [Fact]
         public Task DeletingTheLastLiveReadingRemovesItFromTheBatch() => MainThread.Run(async () =>
         {
             await Connect();
-            var models = Service<IModelService>();
-            var project = models.GetProject("Live");
-            var batch = models.GetBatch<DryFilmThicknessBatch>(project, "Trim");
-            batch.GaugeId = "123456";
-            models.SyncBatch(batch);
-            Service<IIndexingService>().UpdateFolder("Data", true);
-            await Service<IIndexingService>().OpenViewer(AppHost.MainMenu.CoreMethods, Path.Combine("Data", "Live", "Trim.el3"));
-            await AppHost.Until(() => AppHost.TopPage().Parent is TabbedPage);
-            var tabs = (TabbedPage)AppHost.TopPage().Parent;
-            tabs.CurrentPage = tabs.Children.First(p => p.BindingContext is DryFilmThicknessBatchLiveReadingPageModel);
-            var live = (DryFilmThicknessBatchLiveReadingPageModel)tabs.CurrentPage.BindingContext;
+            var live = await OpenTab<DryFilmThicknessBatch, DryFilmThicknessBatchLiveReadingPageModel>("Live", "Trim", "123456");
 
-            foreach (var value in new[] { 110.0, 130, 150 })
-            {
-                var count = live.Batch.IncludedCount;
-                GaugeSimulation.SimulatedGauges.Current["E-500-123456"].Take(value);
-                await AppHost.Until(() => live.Batch.IncludedCount == count + 1);
-            }
+            await Take("E-500-123456", live.Batch, 110, 130, 150);
             await Task.Delay(300);
             Assert.Equal(3, live.Batch.RowCount);
 
             AppHost.Answers[AppResources.Delete] = AppResources.Yes;
             try
             {
-                await AppHost.Until(() => live.DeleteLastReadingCommand.CanExecute(null));
-                live.DeleteLastReadingCommand.Execute(null);
+                // Tapped at once in the live tab's menu, as the readings have arrived.
+                ((IMenuItemController)((Page)live.CurrentPage).ToolbarItems.Single(i => i.Text == AppResources.DeleteLastReading)).Activate();
                 await AppHost.Until(() => live.Batch.RowCount == 2);
                 await Task.Delay(300);
             }
@@ -169,7 +172,26 @@ namespace TalriZa.Tests
             Assert.Equal(120, statistics.Mean, 3);
             Assert.Equal(130, statistics.Maximum, 3);
             await AppHost.Home();
-            Assert.Equal(2, models.GetBatch<DryFilmThicknessBatch>(project, "Trim").IncludedCount);
+            Assert.Equal(2, Service<IModelService>().GetBatch<DryFilmThicknessBatch>(live.Batch.Project, "Trim").IncludedCount);
+        });
+
+        /// <summary>
+        /// The live tab of a batch whose viewer is of its own batch type (conductivity) shows the statistics of the
+        /// readings as they arrive.
+        /// </summary>
+        [Fact]
+        public Task LiveReadingsRefreshTheStatisticsOfAConductivityBatch() => MainThread.Run(async () =>
+        {
+            var gauge = await Connect<Gauge130MK2>("E-130-777777");
+            var live = await OpenTab<ConductivityBatch, ConductivityBatchLiveReadingPageModel>("Conductivity", "Tank", gauge.SerialNumber);
+
+            await Take("E-130-777777", live.Batch, 20, 40);
+            string Count() => live.Statistics[0].Single(s => s.Id == BatchColumnStatistics.ReadingCountId).Value;
+            await AppHost.Until(() => Count() == "2");
+
+            Assert.Equal("2", Count());
+            Assert.Equal(2, live.BatchStatistics.GetBatchColumnStatistics(0).IncludedCount);
+            await AppHost.Home();
         });
 
         /// <summary>
@@ -186,14 +208,8 @@ namespace TalriZa.Tests
             TalriZa.Helpers.MessagingCenterHelper.Subscribe<Gauge130MK2GaugeStatus>(subscriber, "GaugeStatusMessage", (s, status) => statuses.Add(status));
             try
             {
-                var models = Service<IModelService>();
-                var batch = models.GetBatch<SurfaceCleanlinessBatch>(models.GetProject("Cleanliness"), "Plate");
-                batch.GaugeId = gauge.SerialNumber;
-                models.SyncBatch(batch);
-                Service<IIndexingService>().UpdateFolder("Data", true);
                 AppHost.Answers["Change gauge settings"] = "Yes";
-                await Service<IIndexingService>().OpenViewer(AppHost.MainMenu.CoreMethods, Path.Combine("Data", "Cleanliness", "Plate.el11"));
-                await AppHost.Until(() => AppHost.TopPage().Parent is TabbedPage);
+                await OpenTab<SurfaceCleanlinessBatch, SurfaceCleanlinessBatchLiveReadingPageModel>("Cleanliness", "Plate", gauge.SerialNumber);
 
                 await AppHost.Until(() => statuses.Any(s => s.MeasurementMode == Gauge130MK2MeasurementMode.CD));
                 await AppHost.Until(() => statuses.Any(s => s.MeasurementMode == Gauge130MK2MeasurementMode.SC));
@@ -244,32 +260,42 @@ namespace TalriZa.Tests
         }
 
         /// <summary>
+        /// The simulated 510's adhesion batch open on its live tab, whose Measure item is tapped once the gauge's
+        /// status has come; the settings the gauge is asked to take are taken.
+        /// </summary>
+        private static async Task<AdhesionBatchLiveReadingPageModel> Measure(string name)
+        {
+            var gauge = await Connect<Gauge510>("E-510-444444");
+            Assert.Equal("444444", gauge.SerialNumber);
+            var live = await OpenTab<AdhesionBatch, AdhesionBatchLiveReadingPageModel>("Adhesion", name, gauge.SerialNumber);
+            var measure = ((Page)live.CurrentPage).ToolbarItems.Single(i => i.Text == "Measure");
+            await AppHost.Until(() => measure.IsEnabled);
+            AppHost.Answers["Change gauge settings"] = "Yes";
+            ((IMenuItemController)measure).Activate();
+            return live;
+        }
+
+        /// <summary>
+        /// Waits (at most twenty seconds) for the pull's reading in the batch.
+        /// </summary>
+        private static async Task PullSaved(Batch batch)
+        {
+            for (var i = 0; i < 4 && batch.IncludedCount == 0; i++)
+                await AppHost.Until(() => batch.IncludedCount == 1);
+        }
+
+        /// <summary>
         /// A pull-off measurement of the simulated 510 from the adhesion batch's live tab saves its pressure and plot points.
         /// </summary>
         [Fact]
         public Task Gauge510MeasurementSavesAnAdhesionReadingWithPressureAndPlotPoints() => MainThread.Run(async () =>
         {
-            var gauge = await Connect<Gauge510>("E-510-444444");
-            Assert.Equal("444444", gauge.SerialNumber);
-            var models = Service<IModelService>();
-            var batch = models.GetBatch<AdhesionBatch>(models.GetProject("Adhesion"), "Pulls");
-            batch.GaugeId = "444444";
-            models.SyncBatch(batch);
-            Service<IIndexingService>().UpdateFolder("Data", true);
-            await Service<IIndexingService>().OpenViewer(AppHost.MainMenu.CoreMethods, Path.Combine("Data", "Adhesion", "Pulls.el13"));
-            await AppHost.Until(() => AppHost.TopPage().Parent is TabbedPage);
-            var tabs = (TabbedPage)AppHost.TopPage().Parent;
-            tabs.CurrentPage = tabs.Children.First(p => p.BindingContext is AdhesionBatchLiveReadingPageModel);
-            var live = (AdhesionBatchLiveReadingPageModel)tabs.CurrentPage.BindingContext;
-            await AppHost.Until(() => live.MeasureCommand.CanExecute(null));
-
-            AppHost.Answers["Change gauge settings"] = "Yes";
             AppHost.Answers["Save"] = "Yes";
+            AdhesionBatchLiveReadingPageModel live;
             try
             {
-                live.MeasureCommand.Execute(null);
-                for (var i = 0; i < 4 && live.Batch.IncludedCount == 0; i++)
-                    await AppHost.Until(() => live.Batch.IncludedCount == 1);
+                live = await Measure("Pulls");
+                await PullSaved(live.Batch);
             }
             finally
             {
@@ -281,6 +307,21 @@ namespace TalriZa.Tests
             Assert.Equal(20, reading.NumberOfPoints);
             Assert.Equal(3.5, reading.GetPlotPoint(reading.NumberOfPoints - 1), 3);
             Assert.Equal(3.5 / 20, reading.GetPlotPoint(0), 3);
+            await AppHost.Home();
+        });
+
+        /// <summary>
+        /// A pull that the 510 accepts on its own keys while the app asks whether to save it is saved, and the
+        /// app's question goes.
+        /// </summary>
+        [Fact]
+        public Task Gauge510PullAcceptedOnTheGaugeIsSaved() => MainThread.Run(async () =>
+        {
+            var live = await Measure("Accepted");
+            await PullSaved(live.Batch);
+
+            Assert.Equal(1, live.Batch.IncludedCount);
+            Assert.DoesNotContain(Android.App.Dialog.Showing, d => d.Title.StartsWith(AppResources.Save));
             await AppHost.Home();
         });
     }

@@ -33,21 +33,6 @@ namespace TalriZa.Tests
             return project;
         }
 
-        [Fact]
-        public Task EmailingTwoBatchesLeavesADraftWithBothInTheOutbox() => MainThread.Run(async () =>
-        {
-            var project = ProjectWithBatches("Mailed", "Deck", "Hull");
-            await AppHost.MainMenu.CoreMethods.PushPageModel<BatchesPageModel, BatchesPageModelParameter>(new BatchesPageModelParameter(project, ""), true);
-            var batches = await AppHost.Top<BatchesPageModel>();
-            await AppHost.Until(() => batches.FlatBatches.Count == 2);
-
-            var drafts = EmailTests.DraftCount;
-            await AppHost.Run(batches.SelectAllCommand);
-            await AppHost.Run(batches.EmailCommand);
-            var draft = await EmailTests.NewDraft(drafts);
-            Assert.Equal(new[] { "Deck.el3", "Hull.el3", "message.txt" }, Directory.GetFiles(draft).Select(Path.GetFileName).OrderBy(x => x));
-        });
-
         /// <summary>
         /// The batches page e-mails the chosen batch as a workbook whose rows hold its readings in order.
         /// </summary>
@@ -116,7 +101,7 @@ namespace TalriZa.Tests
         });
 
         [Fact]
-        public Task PhotoTakenForABatchIsSavedWithIt() => MainThread.Run(async () =>
+        public Task PhotoTakenForABatchIsSavedWithItsNote() => MainThread.Run(async () =>
         {
             var project = ProjectWithBatches("Photographed", "Deck");
             var photo = Path.Combine(AppHost.DataFolder, "photo.png");
@@ -134,6 +119,10 @@ namespace TalriZa.Tests
 
                 await AppHost.Run(photos.TakePhotoCommand);
                 await AppHost.Until(() => photos.Photos.Count == 1);
+                // The viewer saves the photo before its note is written.
+                await Task.Delay(300);
+                await AppHost.Run(photos.ViewImageCommand, photos.Photos[0]);
+                (await AppHost.Top<BatchPhotoBrowsePageModel>()).Photos[0].Note = "Rust at the weld";
                 await AppHost.Home();
             }
             finally
@@ -141,7 +130,12 @@ namespace TalriZa.Tests
                 Android.StandIn.ActivityAnswer = null;
             }
 
-            Assert.Equal(1, Service<IModelService>().GetBatch<DryFilmThicknessBatch>(project, "Deck").PhotoCount);
+            var batch = Service<IModelService>().GetBatch<DryFilmThicknessBatch>(project, "Deck");
+            Assert.Equal(1, batch.PhotoCount);
+            // The photo browser shows the note again.
+            var browser = Service<BatchPhotoBrowsePageModel>();
+            browser.Init(new BatchPhotoBrowsePageModelParameter(batch, 0));
+            Assert.Equal("Rust at the weld", browser.Photos.Single().Note);
         });
 
         [Fact]

@@ -64,7 +64,7 @@ namespace TalriZa.PageModels
             if (!state.Equals(_checkedState))
             {
                 _checkedState = state;
-                MessagingCenterHelper.Send(this, BatchUpdatedMessage, Batch);
+                MessagingCenterHelper.Send<Batch>(this, BatchUpdatedMessage, Batch);
             }
             return Task.CompletedTask;
         }

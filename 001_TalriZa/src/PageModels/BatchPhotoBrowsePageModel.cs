@@ -21,8 +21,8 @@ namespace TalriZa.PageModels
     }
 
     /// <summary>
-    /// Shows a batch's photos one at a time with their notes, starting at the tapped one; the
-    /// shown photo can be deleted from the batch.
+    /// Shows a batch's photos one at a time with their notes, which can be edited, starting at
+    /// the tapped one; the shown photo can be deleted from the batch.
     /// </summary>
     public class BatchPhotoBrowsePageModel : FreshBasePageModel<BatchPhotoBrowsePageModelParameter>
     {
@@ -57,16 +57,20 @@ namespace TalriZa.PageModels
             base.Init(parameter);
             _batch = parameter.Batch;
             foreach (var photo in _batch.GetPhotos().OrderBy(x => x.Value.Position))
-                Photos.Add(new PhotoItem(photo.Key, photo.Value));
+                Photos.Add(new PhotoItem(photo.Key, photo.Value, _batch));
             _position = parameter.Position;
         }
 
         public class PhotoItem
         {
-            public PhotoItem(int id, BatchPhoto photo)
+            private readonly BatchPhoto _photo;
+            private readonly Batch _batch;
+
+            public PhotoItem(int id, BatchPhoto photo, Batch batch)
             {
                 Id = id;
-                Note = photo.Comment;
+                _photo = photo;
+                _batch = batch;
                 var data = photo.Image;
                 Image = ImageSource.FromStream(() => new MemoryStream(data));
             }
@@ -75,7 +79,21 @@ namespace TalriZa.PageModels
 
             public ImageSource Image { get; }
 
-            public string Note { get; }
+            /// <summary>
+            /// The photo's comment; a change is numbered so the batch saves it.
+            /// </summary>
+            public string Note
+            {
+                get => _photo.Comment;
+                set
+                {
+                    if (_photo.Comment == value)
+                        return;
+
+                    _photo.Comment = value;
+                    _photo.Modified = _batch.GetNextPhotoModified();
+                }
+            }
         }
     }
 }

@@ -26,6 +26,9 @@ namespace TalriZa.PageModels
 
                 Reading.Flags = value ? Reading.Flags | BatchReadingFlags.IncludeInStats : Reading.Flags & ~BatchReadingFlags.IncludeInStats;
                 Reading.UpdateModified();
+                // The batch keeps its own list of the excluded rows, which the included readings are counted by.
+                var row = Reading.Batch.GetReadings().First(r => r.Value == Reading).Key;
+                Reading.Batch.SetUpdatedReadings(new Dictionary<int, IBatchReading> { { row, Reading } }, false);
                 RaisePropertyChanged();
                 RaisePropertyChanged(nameof(Values));
             }

@@ -3,6 +3,7 @@ using Xamarin.Forms.Xaml;
 
 
 using Galtadex.Mobile;
+using TalriZa.Portable.Extensions;
 
 
 using Acr.UserDialogs;
@@ -23,6 +24,12 @@ namespace TalriZa.Pages
 			// Builds the XAML layout; named elements are null until this call returns, so access
 			// them only after it.
 			InitializeComponent ();
+			LiveReadingLayout.Apply(this, (DataTemplate)Resources["resultHeadingTemplate"], (DataTemplate)Resources["resultHeadingTemplateNoButton"], (DataTemplate)Resources["resultTemplate"]);
+
+			// The pull-off test starts from here (MeasureCommand).
+			var measureItem = new ToolbarItem { Order = ToolbarItemOrder.Primary, Priority = 0, Text = "Measure".Translate() };
+			measureItem.SetBinding(MenuItem.CommandProperty, new Binding("MeasureCommand"));
+			MenuItems.Add(measureItem);
 		}
 	}
 }

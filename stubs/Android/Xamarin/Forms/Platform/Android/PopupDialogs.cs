@@ -2,6 +2,7 @@
 // as Android dialogs (written to StandIn.Screen and answered like any other dialog). A prompt's text is
 // its Input, which a host sets before choosing the accept button.
 using System;
+using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
 using Xamarin.Forms.Internals;
@@ -30,6 +31,8 @@ namespace Xamarin.Forms.Platform.Android
                     dialog.Add(arguments.Accept, () => arguments.SetResult(true));
                 }
                 dialog.Add(arguments.Cancel, () => arguments.SetResult(false));
+                // An alert its page cancels goes off the screen.
+                arguments.Result.Task.ContinueWith(t => dialog.Dismiss(), TaskContinuationOptions.OnlyOnCanceled | TaskContinuationOptions.ExecuteSynchronously);
                 dialog.Show();
             });
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(context, Page.ActionSheetSignalName, (page, arguments) =>
