@@ -3,6 +3,7 @@
 // its Input, which a host sets before choosing the accept button. Cancelled (the back button), an alert
 // answers false, an action sheet and a prompt null, as on Android.
 using System;
+using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
 using Xamarin.Forms.Internals;
@@ -32,6 +33,8 @@ namespace Xamarin.Forms.Platform.Android
                 }
                 dialog.Add(arguments.Cancel, () => arguments.SetResult(false));
                 dialog.Cancelled = () => arguments.SetResult(false);
+                // An alert its page cancels goes off the screen.
+                arguments.Result.Task.ContinueWith(t => dialog.Dismiss(), TaskContinuationOptions.OnlyOnCanceled | TaskContinuationOptions.ExecuteSynchronously);
                 dialog.Show();
             });
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(context, Page.ActionSheetSignalName, (page, arguments) =>
