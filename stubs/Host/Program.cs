@@ -10,7 +10,7 @@
 // name; a row is tapped where it shows TEXT, or on its first text; "tap ROW / PART" taps PART in the
 // row that shows ROW), "hold TEXT" and "hold ROW / PART" (a long press),
 // "enter TEXT VALUE" (the entry or editor with that placeholder or text, "entry" or "editor" for an
-// empty one without a placeholder, or the open prompt), "swipe left" and "swipe right" (a carousel's
+// empty one without a placeholder, or the open prompt; without VALUE it is emptied), "swipe left" and "swipe right" (a carousel's
 // next and previous item), "wait SECONDS" (the app goes on, then the screen is printed), "back" and
 // "quit". When a device app asks (it prints its request), the next line answers it: "pick PATH" (the
 // file the camera, the gallery or the file picker gives back), "scan TEXT" (what the barcode scanner
@@ -57,6 +57,11 @@ namespace Host
         /// row of the group (its cell's container).
         /// </summary>
         private sealed record FoldedRow(Android.Views.View View, ViewCell Cell);
+
+        /// <summary>
+        /// A field that a report preview draws on its page, which a tap edits.
+        /// </summary>
+        private sealed record Field(TalriZa.Controls.PdfView View, TalriZa.Model.Editable Editable);
 
         public static async Task<int> Main(string[] args)
         {
@@ -429,6 +434,13 @@ namespace Host
                         yield return found;
                     }
                     yield break;
+                case TalriZa.Controls.PdfView pdf when pdf.Editables != null:
+                    foreach (var editable in pdf.Editables.Cast<TalriZa.Model.Editable>().Where(e => e.PageIndex == pdf.SelectedPage - 1).ToList())
+                    {
+                        yield return (new Field(pdf, editable), "[" + editable.Name + "]: " + ((editable as TalriZa.Model.EditableValue)?.Value
+                            ?? editable.GetType().GetProperty("Checked")?.GetValue(editable)));
+                    }
+                    yield break;
                 case Xamarin.Forms.GoogleMaps.Map map:
                     foreach (var pin in map.Pins.ToList())
                     {
@@ -463,7 +475,10 @@ namespace Host
                 case Button button:
                     return "[" + button.Text + "]" + (button.Parent is SegmentedButtonGroup group && group.Children.IndexOf(button) == group.SelectedIndex ? " (selected)" : "");
                 case FloatingLabelEntryEx choice when choice.ItemsSource != null:
-                    return (choice.Placeholder ?? "entry") + ": " + choice.Text + " (" + string.Join(" | ", choice.ItemsSource.Cast<object>()) + ")";
+                    // Its choices, the first ones and the last of a long list.
+                    var choices = choice.ItemsSource.Cast<object>().ToList();
+                    var some = choices.Count > 10 ? choices.Take(6).Append("... " + (choices.Count - 7) + " more").Append(choices.Last()) : choices;
+                    return (choice.Placeholder ?? "entry") + ": " + choice.Text + " (" + string.Join(" | ", some) + ")";
                 case Entry entry:
                     return (entry.Placeholder ?? "entry") + ": " + entry.Text;
                 case Editor editor:
@@ -681,7 +696,7 @@ namespace Host
         /// </summary>
         private static bool ActsOnTap(object target)
         {
-            return target is Row || target is FoldedRow || target is Cell || target is Button || target is Xamarin.Forms.Switch || target is Xamarin.Forms.GoogleMaps.Pin
+            return target is Row || target is FoldedRow || target is Field || target is Cell || target is Button || target is Xamarin.Forms.Switch || target is Xamarin.Forms.GoogleMaps.Pin
                 || (target is View view && IsTappable(view));
         }
 
@@ -811,6 +826,10 @@ namespace Host
                 case Xamarin.Forms.GoogleMaps.Pin pin:
                     pin.SendClicked();
                     return true;
+                case Field field:
+                    // As its renderer does on a tap in the field's area.
+                    _ = field.View.EditableTapped(field.Editable);
+                    return true;
                 case Xamarin.Forms.Switch toggle:
                     toggle.IsToggled = !toggle.IsToggled;
                     return true;
@@ -845,8 +864,8 @@ namespace Host
             for (Element element = view; element is View current; element = element.Parent)
             {
                 var over = current.Parent is Grid grid
-                    ? grid.Children.Where(c => c != current && c.IsVisible && Grid.GetRow(c) == Grid.GetRow(current) && Grid.GetColumn(c) <= Grid.GetColumn(current)
-                        && Grid.GetColumn(c) + Grid.GetColumnSpan(c) > Grid.GetColumn(current))
+                    ? grid.Children.Where(c => c != current && c.IsVisible && Grid.GetRow(c) <= Grid.GetRow(current) && Grid.GetRow(c) + Grid.GetRowSpan(c) > Grid.GetRow(current)
+                        && Grid.GetColumn(c) <= Grid.GetColumn(current) && Grid.GetColumn(c) + Grid.GetColumnSpan(c) > Grid.GetColumn(current))
                     : Enumerable.Empty<View>();
                 if (one(current) || over.ToList().Any(one))
                 {
@@ -960,22 +979,19 @@ namespace Host
             {
                 return false;
             }
-            foreach (var (target, shown) in Visible(page).ToList())
+            // The entry named by the longest placeholder or text that the line starts with; a
+            // placeholder before a text of the same length.
+            var named = Visible(page).Select(f => f.Item1).OfType<InputView>()
+                .SelectMany(input => new[] { (input, name: string.IsNullOrEmpty(input.Placeholder) ? (input is Editor ? "editor" : "entry") : input.Placeholder, order: 0), (input, name: input.Text, order: 1) })
+                .Where(c => !string.IsNullOrEmpty(c.name) && (rest + " ").StartsWith(c.name + " ", StringComparison.CurrentCultureIgnoreCase))
+                .OrderByDescending(c => c.name.Length).ThenBy(c => c.order).FirstOrDefault();
+            if (named.input == null)
             {
-                if (target is InputView input)
-                {
-                    var label = string.IsNullOrEmpty(input.Placeholder) ? (input is Editor ? "editor" : "entry") : input.Placeholder;
-                    foreach (var name in new[] { label, input.Text }.Where(n => !string.IsNullOrEmpty(n)))
-                    {
-                        if (rest.StartsWith(name + " ", StringComparison.CurrentCultureIgnoreCase))
-                        {
-                            input.Text = rest.Substring(name.Length + 1);
-                            return true;
-                        }
-                    }
-                }
+                return false;
             }
-            return false;
+            // "enter NAME" alone empties it.
+            named.input.Text = rest.Length > named.name.Length ? rest.Substring(named.name.Length + 1) : "";
+            return true;
         }
     }
 }
