@@ -2,21 +2,22 @@
 // (SplashScreen), which starts MainActivity, which loads the App, all through the Android stand-in.
 // After each step the screen is printed as text: the page on top (its title, its tabs, labels, entries,
 // editors, buttons, switches, toolbar items, cells, list rows and group headers, the rows of a foldable
-// list, the text of a web view, the current item of a carousel) and any open dialog; when another
-// activity is on top (the PDF viewer, or a device app such as the camera), its title, its menu items
-// (by title or icon name) and its texts. Commands come from standard input, one a line, and act as a
-// finger would: "tap TEXT" (a dialog choice, a menu item of the activity on top, a tab, or a button,
-// cell, toolbar item, switch or row showing TEXT; an image button shows its text or else its image's
-// name; a row is tapped where it shows TEXT, or on its first text; "tap ROW / PART" taps PART in the
-// row that shows ROW), "hold TEXT" and "hold ROW / PART" (a long press),
-// "enter TEXT VALUE" (the entry or editor with that placeholder or text, "entry" or "editor" for an
-// empty one without a placeholder, or the open prompt; without VALUE it is emptied), "swipe left" and "swipe right" (a carousel's
-// next and previous item), "wait SECONDS" (the app goes on, then the screen is printed), "back" and
-// "quit". When a device app asks (it prints its request), the next line answers it: "pick PATH" (the
-// file the camera, the gallery or the file picker gives back), "scan TEXT" (what the barcode scanner
-// read), "redirect URL" (where the browser goes next, such as the app's sign-in redirect
-// com.galtadex.talriza:/oauth?code=...&state=...), "code TEXT" (the code the Google Drive sign-in gets
-// back), or "cancel" (or "back"). The run ends at "quit" or at the end of the input.
+// list, the text of a web view, a chart's series, a map's pins, a report preview's fields, the current
+// item of a carousel) and any open dialog; when another activity is on top (the PDF viewer, or a device
+// app such as the camera), its title, its menu items (by title or icon name) and its texts. Commands
+// come from standard input, one a line, and act as a finger would: "tap TEXT" (a dialog choice, a menu
+// item of the activity on top, a tab, or a button, cell, toolbar item, switch or row showing TEXT; an
+// image button shows its text or else its image's name; a row is tapped where it shows TEXT, or on its
+// first text; "tap ROW / PART" taps PART in the row that shows ROW), "hold TEXT" and "hold ROW / PART"
+// (a long press), "enter TEXT VALUE" (the entry or editor with that placeholder or text, "entry" or
+// "editor" for an empty one without a placeholder, or the open prompt; without VALUE it is emptied),
+// "swipe left" and "swipe right" (a carousel's next and previous item), "wait SECONDS" (the app goes
+// on, then the screen is printed), "back" and "quit". When a device app asks (it prints its request),
+// the next line answers it: "pick PATH" (the file the camera, the gallery or the file picker gives
+// back), "scan TEXT" (what the barcode scanner read), "redirect URL" (where the browser goes next, such
+// as the app's sign-in redirect com.galtadex.talriza:/oauth?code=...&state=...), "code TEXT" (the code
+// the Google Drive sign-in gets back), or "cancel" (or "back"). The run ends at "quit" or at the end of
+// the input.
 using System;
 using System.Collections;
 using System.Collections.Generic;
