@@ -501,7 +501,7 @@ namespace Host
                 case MycoIndicatorView indicators when indicators.ItemsSource?.Cast<object>().Any() == true:
                     // The texts it draws over its picture, one place each.
                     return "(" + string.Join(" | ", indicators.ItemsSource.Cast<object>().Where(i => BoundValue(indicators.ItemVisibleBinding, i) as bool? != false)
-                        .Select(i => BoundValue(indicators.ItemTextBinding, i) is IEnumerable texts && !(texts is string) ? string.Join(" ", texts.Cast<object>()) : BoundValue(indicators.ItemTextBinding, i))) + ")";
+                        .Select(i => BoundValue(indicators.ItemTextBinding, i)).Select(t => t is IEnumerable texts && !(t is string) ? string.Join(" ", texts.Cast<object>()) : t)) + ")";
                 case MycoRadialProgress progress:
                     return "(progress " + progress.Progress.ToString("0.##") + (progress.SuffixText ?? "") + ")";
                 case OxyPlot.Xamarin.Forms.PlotView plot when plot.Model != null:
