@@ -814,13 +814,10 @@ namespace Host
                     }
                     return row.Index >= 0;
                 case FoldedRow folded:
+                    // The row's switch, or the view in it that shows TEXT, takes the tap as it does
+                    // anywhere; else the row itself is clicked.
                     var inRow = folded.Cell == null ? null : InCell(folded.Cell, text);
-                    if (inRow is Cell switchInRow && SwitchOf(switchInRow) != null)
-                    {
-                        Toggle(switchInRow);
-                        return true;
-                    }
-                    return (inRow is View viewInRow && TapView(viewInRow)) || folded.View.PerformClick();
+                    return ((inRow is View || (inRow is Cell switchInRow && SwitchOf(switchInRow) != null)) && TapOn(inRow, text)) || folded.View.PerformClick();
                 case Cell switchCell when SwitchOf(switchCell) != null:
                     Toggle(switchCell);
                     return true;
