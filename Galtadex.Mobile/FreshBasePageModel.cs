@@ -239,6 +239,11 @@ namespace Galtadex.Mobile
                 _appeared = false;
                 if (_removed)
                 {
+                    // A page that disappears is deactivated, also when it leaves for good.
+                    if (!_closed)
+                    {
+                        await Deactivated();
+                    }
                     await Close();
                 }
                 else if (!_closed)

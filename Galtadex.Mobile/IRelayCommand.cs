@@ -23,9 +23,9 @@ namespace Galtadex.Mobile
 
     /// <summary>
     /// A command made by a page model's AddCommand or AddAsyncCommand. Can-execute is the function it
-    /// was given (true when there is none); the command does nothing while it is false. An asynchronous
-    /// command runs only while its page model is processing input, and keeps the page model from
-    /// processing other input until it completes.
+    /// was given (true when there is none); a control bound to the command takes no tap while it is
+    /// false, but a call from code runs it. An asynchronous command runs only while its page model is
+    /// processing input, and keeps the page model from processing other input until it completes.
     /// </summary>
     internal class RelayCommand : IRelayCommand
     {
@@ -47,10 +47,6 @@ namespace Galtadex.Mobile
 
         public void Execute(object parameter)
         {
-            if (!CanExecute(parameter))
-            {
-                return;
-            }
             if (_pageModel == null)
             {
                 _execute(parameter);

@@ -170,17 +170,12 @@ namespace Galtadex.Mobile
     }
 
     /// <summary>
-    /// A text cell with a check mark that a tap turns on and off.
+    /// A text cell with a check mark; the list's selection sets it.
     /// </summary>
     public class CheckCell : TextCell
     {
         public static readonly BindableProperty CheckedProperty =
             BindableProperty.Create(nameof(Checked), typeof(bool), typeof(CheckCell), false, BindingMode.TwoWay);
-
-        public CheckCell()
-        {
-            Tapped += (s, e) => Checked = !Checked;
-        }
 
         public bool Checked
         {

@@ -161,6 +161,26 @@ namespace TalriZa.Tests
         });
 
         /// <summary>
+        /// A label set on the Labels tab is kept when the viewer is closed from that tab.
+        /// </summary>
+        [Fact]
+        public Task LabelSetOnItsTabIsKeptWhenTheViewerClosesThere() => MainThread.Run(async () =>
+        {
+            var project = Service<IModelService>().GetProject("Labelled");
+            project.SetBatchLabel(0, new ProjectBatchLabel("Coat", ProjectBatchLabelType.Combined, new[] { "Primer" }));
+            Service<IModelService>().SyncProject(project);
+            var viewer = await Open("Labelled", 100);
+            var labels = Tab<BatchLabelsPageModel>(viewer);
+            await AppHost.Until(() => labels.Labels.Count == 1);
+
+            labels.Labels[0].Value = "Zinc rich";
+            await AppHost.Home();
+            await Task.Delay(300);
+
+            Assert.Equal("Zinc rich", Reload("Labelled").GetLabel("Coat"));
+        });
+
+        /// <summary>
         /// The primary reading chosen on the live tab's setup page is the one the live tab then shows.
         /// </summary>
         [Fact]

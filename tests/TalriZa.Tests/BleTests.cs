@@ -87,7 +87,7 @@ namespace TalriZa.Tests
             Assert.Equal(expected, double.Parse(live.Reading, System.Globalization.CultureInfo.CurrentCulture), 3);
 
             // Tapped at once in the live tab's menu; the statistics count the saved reading.
-            ((IMenuItemController)((Page)live.CurrentPage).ToolbarItems.Single(i => i.Text == TalriZa.Portable.AppResources.SaveReading)).Activate();
+            ((IMenuItemController)((Page)live.CurrentPage).ToolbarItems.Single(i => i.Text == TalriZa.Portable.AppResources.ManualLog)).Activate();
             await AppHost.Until(() => live.BatchStatistics.GetBatchColumnStatistics(0).IncludedCount == 1);
             Assert.Equal(expected, live.Batch.GetIncludedReading(0)[0], 3);
             Assert.Equal(1, live.BatchStatistics.GetBatchColumnStatistics(0).IncludedCount);

@@ -73,6 +73,7 @@ namespace TalriZa.Tests
 
             await AppHost.Run(batches.EmailDataCommand);
             var draft = await NewDraft(drafts);
+            Assert.Empty(batches.SelectedBatches);
             await AppHost.Home();
 
             Assert.Contains("Subject: " + TalriZa.Portable.AppResources.TalriZaArchive, File.ReadAllText(Path.Combine(draft, "message.txt")));

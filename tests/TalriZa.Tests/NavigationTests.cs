@@ -131,7 +131,7 @@ namespace TalriZa.Tests
 
             pushed.KeepOnBack = false;
             Assert.True(Application.Current.MainPage.SendBackButtonPressed());
-            Assert.Equal(new[] { "Init details", "Opened", "Activated", "Closed" }, pushed.Log);
+            Assert.Equal(new[] { "Init details", "Opened", "Activated", "Deactivated", "Closed" }, pushed.Log);
             Assert.Equal(new[] { "Init root", "Opened", "Activated", "Deactivated", "Activated" }, root.Log);
         });
 
@@ -150,7 +150,7 @@ namespace TalriZa.Tests
 
             Assert.Empty(Application.Current.MainPage.Navigation.ModalStack);
             Assert.Equal(new[] { "Init first", "Opened", "Activated", "Deactivated", "Closed" }, first.Log);
-            Assert.Equal(new[] { "Init second", "Opened", "Activated", "Closed" }, second.Log);
+            Assert.Equal(new[] { "Init second", "Opened", "Activated", "Deactivated", "Closed" }, second.Log);
             Assert.Equal(new[] { "Init root", "Opened", "Activated", "Deactivated", "Activated" }, root.Log);
             Assert.True(root.IsAtNavigationTop);
         });

@@ -87,7 +87,8 @@ namespace TalriZa.Tests
 
         /// <summary>
         /// A library document attached in a project's documents (+, import document, the document picked) is copied
-        /// there, and the add popup is closed over the project's documents.
+        /// there, and the add popup is closed over the project's documents; attached again, it is copied under the
+        /// next numbered name.
         /// </summary>
         [Fact]
         public Task DocumentAttachedThroughTheAddPopupEndsWithThePopupClosed() => MainThread.Run(async () =>
@@ -102,14 +103,18 @@ namespace TalriZa.Tests
                 new BatchesPageModelParameter(project, "Documents"), true);
             var documents = await AppHost.Top<BatchesPageModel>();
 
-            await AppHost.Run(documents.NewCommand);
-            await AppHost.Run((await AppHost.Top<GaugePopupPageModel>()).ImportDocumentCommand);
-            var files = await AppHost.Top<FilesPageModel>();
-            await AppHost.Until(() => files.FlatFiles.Any(x => x.IndexedRelativePath.EndsWith("Guide.pdf")));
-            await AppHost.Run(files.FileItemSelectedCommand, files.FlatFiles.Single(x => x.IndexedRelativePath.EndsWith("Guide.pdf")));
+            for (var i = 0; i < 2; i++)
+            {
+                await AppHost.Run(documents.NewCommand);
+                await AppHost.Run((await AppHost.Top<GaugePopupPageModel>()).ImportDocumentCommand);
+                var files = await AppHost.Top<FilesPageModel>();
+                await AppHost.Until(() => files.FlatFiles.Any(x => x.IndexedRelativePath.EndsWith("Guide.pdf")));
+                await AppHost.Run(files.FileItemSelectedCommand, files.FlatFiles.Single(x => x.IndexedRelativePath.EndsWith("Guide.pdf")));
+                Assert.Same(documents, await AppHost.Top<BatchesPageModel>());
+            }
 
             Assert.True(File.Exists(Path.Combine(root, "Data", "Attached", "Documents", "Guide.pdf")));
-            Assert.Same(documents, await AppHost.Top<BatchesPageModel>());
+            Assert.True(File.Exists(Path.Combine(root, "Data", "Attached", "Documents", "Guide (2).pdf")));
             await AppHost.Home();
         });
 

@@ -53,7 +53,7 @@ namespace TalriZa.PageModels
         protected override async Task Closed()
         {
             // if _batchName still doesn't match, then we should try to rename it
-            if(Batch != null && Batch.Name != BatchName && !_renaming)
+            if(Batch != null && Batch.Name != BatchName && !_renaming && !BatchNameInvalid)
             {
                 // Execute is not awaited, so the rename finishes in the background after the page
                 // has closed.

@@ -385,9 +385,9 @@ namespace TalriZa.PageModels
         {
             await base.Activated();
 
-            // Statistics can change while the page is hidden, so they are refreshed whenever it is
-            // shown again.
-            UpdateStatistics();
+            // Statistics and visible columns can change while the page is hidden, so they are refreshed
+            // whenever it is shown again.
+            await OnStatsiticsUpdated();
         }
 
         /// <summary>

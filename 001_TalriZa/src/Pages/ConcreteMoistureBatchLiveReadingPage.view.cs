@@ -16,7 +16,7 @@ namespace TalriZa.Pages
         {
             LiveReadingLayout.Apply(this, CreateTitleTemplate(), CreateColumnTemplate(), CreateReadingTemplate());
 
-            var saveReadingItem = new ToolbarItem { Order = ToolbarItemOrder.Primary, Priority = 0, Text = "SaveReading".Translate() };
+            var saveReadingItem = new ToolbarItem { Order = ToolbarItemOrder.Primary, Priority = 0, Text = "ManualLog".Translate() };
             saveReadingItem.SetBinding(MenuItem.CommandProperty, new Binding("ManualLogCommand"));
             MenuItems.Add(saveReadingItem);
         }

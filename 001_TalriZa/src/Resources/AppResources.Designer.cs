@@ -2154,6 +2154,15 @@ namespace TalriZa.Portable {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Manual log.
+        /// </summary>
+        public static string ManualLog {
+            get {
+                return ResourceManager.GetString("ManualLog", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Map.
         /// </summary>
         public static string Map {

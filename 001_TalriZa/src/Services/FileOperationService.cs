@@ -127,6 +127,7 @@ namespace TalriZa.Services
 
         public void Copy(string fromIndexedRelativeFileName, string toIndexedRelativeFileName)
         {
+            toIndexedRelativeFileName = PathHelper.RelativePathTo(_indexingService.IndexedRoot, FileSystemHelper.NextAvailableFilename(FullPath(toIndexedRelativeFileName)));
             CopyItem(fromIndexedRelativeFileName, toIndexedRelativeFileName);
             _indexingService.UpdateFolder(Path.GetDirectoryName(toIndexedRelativeFileName), true);
         }
