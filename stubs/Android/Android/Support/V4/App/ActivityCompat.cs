@@ -1,7 +1,8 @@
 // Stand-in for the Support library's ActivityCompat permission request: the request is shown as a
-// dialog with Allow and Deny, answered by the host (StandIn.DialogAnswer or Dialog.Choose); the answer
-// goes to the activity's OnRequestPermissionsResult, and an allowed permission stays granted, as
-// Android keeps it: in system/runtime-permissions.txt of the data folder, one a line, across starts.
+// dialog with Allow and Deny, answered by the host (StandIn.DialogAnswer or Dialog.Choose; the back
+// button denies); the answer goes to the activity's OnRequestPermissionsResult, and an allowed
+// permission stays granted, as Android keeps it: in system/runtime-permissions.txt of the data
+// folder, one a line, across starts.
 // A request for permissions that are all granted is answered at once.
 using System.Collections.Generic;
 using System.IO;
@@ -61,8 +62,11 @@ namespace Android.Support.V4.App
                 }
                 activity.PerformRequestPermissionsResult(requestCode, permissions, permissions.Select(p => Permission.Granted).ToArray());
             });
-            dialog.AddButton("Deny", () =>
-                activity.PerformRequestPermissionsResult(requestCode, permissions, permissions.Select(p => IsGranted(p) ? Permission.Granted : Permission.Denied).ToArray()));
+            System.Action deny = () =>
+                activity.PerformRequestPermissionsResult(requestCode, permissions, permissions.Select(p => IsGranted(p) ? Permission.Granted : Permission.Denied).ToArray());
+            dialog.AddButton("Deny", deny);
+            // The back button denies, as on Android.
+            dialog.Cancelled = deny;
             dialog.Show();
         }
 
