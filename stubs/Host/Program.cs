@@ -3,21 +3,24 @@
 // After each step the screen is printed as text: the page on top (its title, its tabs, labels, entries,
 // editors, buttons, switches, toolbar items, cells, list rows and group headers, the rows of a foldable
 // list, the text of a web view, a chart's series, a map's pins, a report preview's fields, the current
-// item of a carousel) and any open dialog; when another activity is on top (the PDF viewer, or a device
-// app such as the camera), its title, its menu items (by title or icon name) and its texts. Commands
-// come from standard input, one a line, and act as a finger would: "tap TEXT" (a dialog choice, a menu
-// item of the activity on top, a tab, or a button, cell, toolbar item, switch or row showing TEXT; an
-// image button shows its text or else its image's name; a row is tapped where it shows TEXT, or on its
-// first text; "tap ROW / PART" taps PART in the row that shows ROW), "hold TEXT" and "hold ROW / PART"
-// (a long press), "enter TEXT VALUE" (the entry or editor with that placeholder or text, "entry" or
-// "editor" for an empty one without a placeholder, or the open prompt; without VALUE it is emptied),
-// "swipe left" and "swipe right" (a carousel's next and previous item), "wait SECONDS" (the app goes
-// on, then the screen is printed), "back" and "quit". When a device app asks (it prints its request),
+// item of a carousel; what is disabled or invalid, and a badge's count) and any open dialog, which holds
+// the screen; when another activity is on top (the PDF viewer, or a device app such as the camera), its
+// title, its menu items (by title or icon name), its texts and the numbers of its grid's pictures.
+// Commands come from standard input, one a line, and act as a finger would: "tap TEXT" (a dialog
+// choice, a menu item or grid item N of the activity on top, a tab, or a button, cell, toolbar item,
+// switch or row showing TEXT; an image button shows its text or else its image's name; a row is tapped
+// where it shows TEXT, or on its first text; "tap ROW / PART" taps PART in the row that shows ROW, or
+// has it typed, or else row number ROW, of a list or of a repeater's items), "hold TEXT" and "hold ROW
+// / PART" (a long press), "enter TEXT VALUE" and "enter ROW / TEXT VALUE" (the entry or editor with
+// that placeholder or text, "entry" or "editor" for an empty one without a placeholder, or the open
+// prompt; without VALUE it is emptied), "swipe left" and "swipe right" (a carousel's or the PDF
+// viewer's next and previous item), "wait SECONDS" (the app goes on), "back" and "quit"; the screen is
+// printed after each. When a device app asks (it prints its request),
 // the next line answers it: "pick PATH" (the file the camera, the gallery or the file picker gives
 // back), "scan TEXT" (what the barcode scanner read), "redirect URL" (where the browser goes next, such
 // as the app's sign-in redirect com.galtadex.talriza:/oauth?code=...&state=...), "code TEXT" (the code
-// the Google Drive sign-in gets back), or "cancel" (or "back"). The run ends at "quit" or at the end of
-// the input.
+// the Google Drive sign-in gets back), or "cancel" (or "back"). The run ends at "quit", at the end of
+// the input, or when the app ends.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -83,7 +86,7 @@ namespace Host
                 return 1;
             }
             await ActivityStack.Launch(launcher);
-            var screen = await Settle("");
+            await Settle();
 
             string line;
             // The lines are read off the main thread, which goes on running the app while the host waits.
@@ -107,7 +110,11 @@ namespace Host
                 {
                     Console.WriteLine("(nothing to " + line + ")");
                 }
-                screen = await Settle(screen);
+                await Settle();
+                if (ActivityStack.Top == null)
+                {
+                    break;
+                }
             }
             return 0;
         }
@@ -222,10 +229,9 @@ namespace Host
         }
 
         /// <summary>
-        /// Waits until the screen has stopped changing (at most ten seconds), then prints it when it
-        /// differs from what was printed last.
+        /// Waits until the screen has stopped changing (at most ten seconds), then prints it.
         /// </summary>
-        private static async Task<string> Settle(string last)
+        private static async Task Settle()
         {
             var watch = Stopwatch.StartNew();
             var text = await OnMainThread(Describe);
@@ -240,11 +246,7 @@ namespace Host
                     stableSince = watch.ElapsedMilliseconds;
                 }
             }
-            if (text != last)
-            {
-                Console.Write(text);
-            }
-            return text;
+            Console.Write(text);
         }
 
         private static Page TopPage()
@@ -312,7 +314,11 @@ namespace Host
             var text = new StringBuilder();
             var page = TopPage();
             var activity = ActivityStack.Top;
-            if (activity != null && !(activity is FormsAppCompatActivity))
+            if (activity == null)
+            {
+                text.AppendLine("(the app has ended)");
+            }
+            else if (!(activity is FormsAppCompatActivity))
             {
                 text.AppendLine("== " + (string.IsNullOrEmpty(activity.Title) ? activity.GetType().Name : activity.Title) + " ==");
                 foreach (var item in ActivityStack.MenuItems)
@@ -342,7 +348,7 @@ namespace Host
                 }
                 foreach (var item in ToolbarItems(page))
                 {
-                    text.AppendLine("[" + (item.Text ?? ImageName(item.IconImageSource)) + "]");
+                    text.AppendLine("[" + (item.Text ?? ImageName(item.IconImageSource)) + "]" + Disabled(item));
                 }
                 foreach (var (target, shown) in Visible(page))
                 {
@@ -357,7 +363,8 @@ namespace Host
         }
 
         /// <summary>
-        /// The texts of an Android view and its children.
+        /// The texts of an Android view and its children; an item of an adapter view (a grid of
+        /// thumbnails) that shows a picture, its number, and whether it is faded.
         /// </summary>
         private static IEnumerable<string> Texts(Android.Views.View view)
         {
@@ -369,12 +376,25 @@ namespace Host
             {
                 for (var i = 0; i < group.ChildCount; i++)
                 {
+                    if (group is Android.Widget.AdapterView && group.GetChildAt(i) is Android.Widget.ImageView picture)
+                    {
+                        yield return "[" + (i + 1) + "]" + (picture.Alpha < 1 ? " (faded)" : "");
+                    }
                     foreach (var text in Texts(group.GetChildAt(i)))
                     {
                         yield return text;
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// An Android view and the views in it.
+        /// </summary>
+        private static IEnumerable<Android.Views.View> Descendants(Android.Views.View view)
+        {
+            var group = view as Android.Views.ViewGroup;
+            return Enumerable.Range(0, group?.ChildCount ?? 0).SelectMany(i => Descendants(group.GetChildAt(i))).Prepend(view);
         }
 
         /// <summary>
@@ -474,14 +494,14 @@ namespace Host
             switch (element)
             {
                 case Button button:
-                    return "[" + button.Text + "]" + (button.Parent is SegmentedButtonGroup group && group.Children.IndexOf(button) == group.SelectedIndex ? " (selected)" : "");
+                    return "[" + button.Text + "]" + (button.Parent is SegmentedButtonGroup group && group.Children.IndexOf(button) == group.SelectedIndex ? " (selected)" : "") + Disabled(button);
                 case FloatingLabelEntryEx choice when choice.ItemsSource != null:
                     // Its choices, the first ones and the last of a long list.
                     var choices = choice.ItemsSource.Cast<object>().ToList();
                     var some = choices.Count > 10 ? choices.Take(6).Append("... " + (choices.Count - 7) + " more").Append(choices.Last()) : choices;
-                    return (choice.Placeholder ?? "entry") + ": " + choice.Text + " (" + string.Join(" | ", some) + ")";
+                    return (choice.Placeholder ?? "entry") + ": " + choice.Text + " (" + string.Join(" | ", some) + ")" + Invalid(choice);
                 case Entry entry:
-                    return (entry.Placeholder ?? "entry") + ": " + entry.Text;
+                    return (entry.Placeholder ?? "entry") + ": " + entry.Text + Invalid(entry);
                 case Editor editor:
                     return (string.IsNullOrEmpty(editor.Placeholder) ? "editor" : editor.Placeholder) + ": " + editor.Text;
                 case Label label when !string.IsNullOrEmpty(label.Text):
@@ -511,10 +531,28 @@ namespace Host
                     return WebText(web.Source);
                 case View view when (Command(view) != null || HasMenu(view) || view.GestureRecognizers.OfType<TapGestureRecognizer>().Any(g => g.Command != null))
                     && (ImageText(view) ?? ImageName(view)) != null:
-                    return "[" + (ImageText(view) ?? ImageName(view)) + "]";
+                    // An action button's badge shows its text.
+                    var badge = (view as ActionButton)?.IndicatorText;
+                    return "[" + (ImageText(view) ?? ImageName(view)) + "]" + (string.IsNullOrEmpty(badge) ? "" : " (" + badge + ")") + Disabled(view);
                 default:
                     return null;
             }
+        }
+
+        /// <summary>
+        /// How a button, toolbar item or tappable view that takes no tap shows.
+        /// </summary>
+        private static string Disabled(object element)
+        {
+            return (element as VisualElement)?.IsEnabled == false || (element as MenuItem)?.IsEnabled == false ? " (disabled)" : "";
+        }
+
+        /// <summary>
+        /// How an entry marked invalid shows.
+        /// </summary>
+        private static string Invalid(Entry entry)
+        {
+            return (entry as FloatingLabelEntry)?.IsInvalid == true ? " (invalid)" : "";
         }
 
         /// <summary>
@@ -731,7 +769,7 @@ namespace Host
         /// Where in a row's cell a finger showing TEXT lands: the tappable view that shows it, else the
         /// view that shows it, else (for the row's whole text) its first text.
         /// </summary>
-        private static object InCell(Cell cell, string text)
+        private static object InCell(Element cell, string text)
         {
             var parts = Visible(cell).ToList();
             var found = parts.Where(f => Matches(f.Item2, text)).ToList();
@@ -741,15 +779,20 @@ namespace Host
         private static bool Tap(string text)
         {
             var dialog = Dialog.Showing.LastOrDefault();
-            if (dialog != null && dialog.Choices.Any(c => string.Equals(c, text, StringComparison.CurrentCultureIgnoreCase)))
+            if (dialog != null)
             {
-                return dialog.Choose(dialog.Choices.First(c => string.Equals(c, text, StringComparison.CurrentCultureIgnoreCase)));
+                // An open dialog holds the screen: a tap reaches only its choices.
+                var choice = dialog.Choices.FirstOrDefault(c => string.Equals(c, text, StringComparison.CurrentCultureIgnoreCase));
+                return choice != null && dialog.Choose(choice);
             }
 
             var activity = ActivityStack.Top;
             if (activity != null && !(activity is FormsAppCompatActivity))
             {
-                return ActivityStack.SelectMenuItem(text);
+                // A menu item, or the item of that number in a grid (a thumbnail).
+                var grid = Descendants(activity.ContentView).OfType<Android.Widget.AdapterView>().FirstOrDefault();
+                return ActivityStack.SelectMenuItem(text) || (int.TryParse(text, out var number) && grid?.GetChildAt(number - 1) is Android.Views.View item
+                    && grid.PerformItemClick(item, number - 1, number - 1));
             }
             var page = TopPage();
             if (page == null)
@@ -759,8 +802,13 @@ namespace Host
             var toolbarItem = ToolbarItems(page).FirstOrDefault(i => Matches(i.Text ?? ImageName(i.IconImageSource), text));
             if (toolbarItem != null)
             {
-                ((IMenuItemController)toolbarItem).Activate();
-                return true;
+                // A disabled item takes no tap.
+                var enabled = toolbarItem.IsEnabled;
+                if (enabled)
+                {
+                    ((IMenuItemController)toolbarItem).Activate();
+                }
+                return enabled;
             }
             var tabs = Tabs(page);
             var tab = tabs?.Children.FirstOrDefault(c => string.Equals(TabName(tabs, c), text, StringComparison.CurrentCultureIgnoreCase))
@@ -775,7 +823,8 @@ namespace Host
         }
 
         /// <summary>
-        /// What "ROW / PART" names: the row that shows ROW, and PART in it; else what shows TEXT.
+        /// What "ROW / PART" names: the row that shows ROW, and PART in it (an item of a repeated
+        /// layout, where it shows PART); else what shows TEXT.
         /// </summary>
         private static (object, string) FindPart(Page page, string text)
         {
@@ -784,14 +833,51 @@ namespace Host
             {
                 return (Find(page, text), text);
             }
-            var row = Visible(page).Select(f => f.Item1).FirstOrDefault(t => (t is Row || t is FoldedRow) && RowMatches(t, null, text.Substring(0, slash)));
-            return (row, text.Substring(slash + 3));
+            var row = FindRow(page, text.Substring(0, slash));
+            var part = text.Substring(slash + 3);
+            return (row is View tile ? InCell(tile, part) : row, part);
+        }
+
+        /// <summary>
+        /// The row that shows ROW (or has it typed in an entry), or else the row of that number (from
+        /// 1): a row of a list or of a foldable list, or an item of a repeated layout (a gauge's tile,
+        /// a label's row).
+        /// </summary>
+        private static object FindRow(Page page, string text)
+        {
+            var rows = Visible(page).Select(f => f.Item1 is Element element ? Tile(element) : f.Item1)
+                .Where(t => t is Row || t is FoldedRow || t is View).Distinct().ToList();
+            return rows.FirstOrDefault(t => RowMatches(t, null, text) || (InRow(t) is Element inRow
+                    && Visible(inRow).Any(f => Matches(f.Item2, text) || string.Equals((f.Item1 as InputView)?.Text, text, StringComparison.CurrentCultureIgnoreCase))))
+                ?? (int.TryParse(text, out var number) ? rows.Where(t => InRow(t) != null && (t as Row)?.Index != -1).ElementAtOrDefault(number - 1) : null);
+        }
+
+        /// <summary>
+        /// What a row holds: its cell, or the repeated item itself.
+        /// </summary>
+        private static Element InRow(object row)
+        {
+            return row is Row inList ? inList.Cell : row is FoldedRow folded ? folded.Cell : row as Element;
+        }
+
+        /// <summary>
+        /// The item of a repeated layout that the element is in, or null.
+        /// </summary>
+        private static View Tile(Element element)
+        {
+            while (element != null && !(element.Parent is RepeaterView))
+            {
+                element = element.Parent;
+            }
+            return element as View;
         }
 
         private static bool TapOn(object target, string text)
         {
             switch (target)
             {
+                case Button button when !button.IsEnabled:
+                    return false;
                 case Button button:
                     ((IButtonController)button).SendClicked();
                     return true;
@@ -900,7 +986,7 @@ namespace Host
         /// </summary>
         private static bool Hold(string text)
         {
-            var page = TopPage();
+            var page = Dialog.Showing.Count > 0 ? null : TopPage();
             var (target, part) = page == null ? (null, text) : FindPart(page, text);
             target = target is Row row ? InCell(row.Cell, part) : target is FoldedRow folded && folded.Cell != null ? InCell(folded.Cell, part) : target;
             return target is View view && Press(view, HoldOne);
@@ -928,6 +1014,23 @@ namespace Host
         {
             var page = TopPage();
             var step = direction == "left" ? 1 : direction == "right" ? -1 : 0;
+            var activity = ActivityStack.Top;
+            if (Dialog.Showing.Count > 0 || activity == null)
+            {
+                return false;
+            }
+            if (!(activity is FormsAppCompatActivity))
+            {
+                // The activity's pager (the PDF viewer's pages).
+                var pager = Descendants(activity.ContentView).OfType<Android.Support.V4.View.ViewPager>().FirstOrDefault();
+                var item = (pager?.CurrentItem ?? 0) + step;
+                if (pager == null || step == 0 || item < 0 || item >= pager.Adapter.Count)
+                {
+                    return false;
+                }
+                pager.CurrentItem = item;
+                return true;
+            }
             var carousel = page == null ? null : Visible(page).Select(f => f.Item1).OfType<CarouselView>().FirstOrDefault();
             if (carousel != null)
             {
@@ -967,19 +1070,27 @@ namespace Host
 
         private static bool Enter(string rest)
         {
-            if (Dialog.Showing.LastOrDefault() is PopupDialog prompt)
+            if (Dialog.Showing.LastOrDefault() is Dialog dialog)
             {
-                prompt.Input = rest;
-                return true;
+                // An open dialog holds the screen: only a prompt takes the text.
+                if (dialog is PopupDialog prompt)
+                {
+                    prompt.Input = rest;
+                }
+                return dialog is PopupDialog;
             }
             var page = TopPage();
             if (page == null)
             {
                 return false;
             }
+            // "ROW / NAME VALUE": in the row that ROW names.
+            var slash = rest.IndexOf(" / ", StringComparison.Ordinal);
+            var row = slash < 0 ? null : FindRow(page, rest.Substring(0, slash));
+            rest = row == null ? rest : rest.Substring(slash + 3);
             // The entry named by the longest placeholder or text that the line starts with; a
             // placeholder before a text of the same length.
-            var named = Visible(page).Select(f => f.Item1).OfType<InputView>()
+            var named = Visible(InRow(row) ?? page).Select(f => f.Item1).OfType<InputView>()
                 .SelectMany(input => new[] { (input, name: string.IsNullOrEmpty(input.Placeholder) ? (input is Editor ? "editor" : "entry") : input.Placeholder, order: 0), (input, name: input.Text, order: 1) })
                 .Where(c => !string.IsNullOrEmpty(c.name) && (rest + " ").StartsWith(c.name + " ", StringComparison.CurrentCultureIgnoreCase))
                 .OrderByDescending(c => c.name.Length).ThenBy(c => c.order).FirstOrDefault();
