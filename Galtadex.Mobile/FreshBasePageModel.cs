@@ -237,18 +237,14 @@ namespace Galtadex.Mobile
             page.Disappearing += async (s, e) =>
             {
                 _appeared = false;
-                if (_removed)
-                {
-                    // A page that disappears is deactivated, also when it leaves for good.
-                    if (!_closed)
-                    {
-                        await Deactivated();
-                    }
-                    await Close();
-                }
-                else if (!_closed)
+                // A page that disappears is deactivated, also when it leaves for good.
+                if (!_closed)
                 {
                     await Deactivated();
+                }
+                if (_removed)
+                {
+                    await Close();
                 }
             };
         }

@@ -151,11 +151,12 @@ namespace Host
                 case "tap":
                     return Tap(rest);
                 case "hold":
-                    return Hold(rest);
+                    // An open dialog holds the screen: no gesture reaches what is under it.
+                    return Dialog.Showing.Count == 0 && Hold(rest);
                 case "enter":
                     return Enter(rest);
                 case "swipe":
-                    return Swipe(rest);
+                    return Dialog.Showing.Count == 0 && Swipe(rest);
                 default:
                     return false;
             }
@@ -986,7 +987,7 @@ namespace Host
         /// </summary>
         private static bool Hold(string text)
         {
-            var page = Dialog.Showing.Count > 0 ? null : TopPage();
+            var page = TopPage();
             var (target, part) = page == null ? (null, text) : FindPart(page, text);
             target = target is Row row ? InCell(row.Cell, part) : target is FoldedRow folded && folded.Cell != null ? InCell(folded.Cell, part) : target;
             return target is View view && Press(view, HoldOne);
@@ -1015,7 +1016,7 @@ namespace Host
             var page = TopPage();
             var step = direction == "left" ? 1 : direction == "right" ? -1 : 0;
             var activity = ActivityStack.Top;
-            if (Dialog.Showing.Count > 0 || activity == null)
+            if (activity == null)
             {
                 return false;
             }

@@ -45,6 +45,12 @@ namespace TalriZa.Services
 
         private string FullPath(string indexedRelativePath) => Path.Combine(_indexingService.IndexedRoot, indexedRelativePath);
 
+        /// <summary>
+        /// The path itself when it is free, else the next numbered name beside it.
+        /// </summary>
+        private string NextAvailable(string indexedRelativePath) =>
+            PathHelper.RelativePathTo(_indexingService.IndexedRoot, FileSystemHelper.NextAvailableFilename(FullPath(indexedRelativePath)));
+
         public Task ExecuteAction(FileAction action)
         {
             return Task.Run(() =>
@@ -56,7 +62,7 @@ namespace TalriZa.Services
                     case FileAction.Move:
                         foreach (var path in Paths)
                         {
-                            var target = PathHelper.RelativePathTo(_indexingService.IndexedRoot, FileSystemHelper.NextAvailableFilename(FullPath(Path.Combine(CurrentPath, Path.GetFileName(path)))));
+                            var target = NextAvailable(Path.Combine(CurrentPath, Path.GetFileName(path)));
                             if (action == FileAction.Copy)
                             {
                                 CopyItem(path, target);
@@ -127,7 +133,7 @@ namespace TalriZa.Services
 
         public void Copy(string fromIndexedRelativeFileName, string toIndexedRelativeFileName)
         {
-            toIndexedRelativeFileName = PathHelper.RelativePathTo(_indexingService.IndexedRoot, FileSystemHelper.NextAvailableFilename(FullPath(toIndexedRelativeFileName)));
+            toIndexedRelativeFileName = NextAvailable(toIndexedRelativeFileName);
             CopyItem(fromIndexedRelativeFileName, toIndexedRelativeFileName);
             _indexingService.UpdateFolder(Path.GetDirectoryName(toIndexedRelativeFileName), true);
         }
