@@ -132,9 +132,9 @@ namespace TalriZa.Behaviors
             var pin = sender as Pin;
             if (pin != null && ItemsSource != null)
             {
-                // The location is matched by title, not by Tag, so when two locations share a
-                // title the first one's command runs.
-                var market = ItemsSource.FirstOrDefault(x => x.Title == pin.Label);
+                // The location is taken from the pin's Tag, so the tapped location's command runs
+                // even when two locations share a title.
+                var market = pin.Tag as ILocationViewModel;
                 if (market != null && market.Command != null)
                     market.Command.Execute(null);
             }
