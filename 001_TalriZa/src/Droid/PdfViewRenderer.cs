@@ -69,9 +69,9 @@ namespace TalriZa.Droid
                 adapter.PageDrawn += Adapter_PageDrawn;
                 Control.Adapter = adapter;
 
-                // Keeps the prior page on reload, clamped at zero; e.g. lastPos 7 with a 5-page
-                // file gives 5, which is not below Count.
-                var pageIndex = previousAdapter != null ? System.Math.Min(adapter.Count, System.Math.Max(0, lastPos)) : 0;
+                // Keeps the prior page on reload, clamped between zero and the last page; e.g.
+                // lastPos 7 with a 5-page file gives 4.
+                var pageIndex = previousAdapter != null ? System.Math.Max(0, System.Math.Min(adapter.Count - 1, lastPos)) : 0;
 
                 Control.CurrentItem = pageIndex;
                 // SelectedPage is one-based while the pager index is zero-based.
