@@ -669,7 +669,17 @@ namespace TalriZa.Droid.Services
             {
                 // Polls Available so the loop can notice IsConnected turning false without
                 // blocking in Read.
-                if (_inStream.BaseInputStream.Available() > 0)
+                int available;
+                try
+                {
+                    available = _inStream.BaseInputStream.Available();
+                }
+                catch (Java.IO.IOException ex)
+                {
+                    Galtadex.Mobile.LogHelper.Log($"Bluetooth Read: {ex.Message}");
+                    break;
+                }
+                if (available > 0)
                 {
                     try
                     {
@@ -745,9 +755,11 @@ namespace TalriZa.Droid.Services
 
         public void FlushReadBuffer()
         {
-            // Unlike ReadData, this does not take the lock while the reader thread may be adding
-            // bytes.
-            _readDataBuffer.Clear();
+            // Like ReadData, this takes the lock because the reader thread may be adding bytes.
+            lock (this)
+            {
+                _readDataBuffer.Clear();
+            }
         }
 
         public byte[] ReadPacket()
