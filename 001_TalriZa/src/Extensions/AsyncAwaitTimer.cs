@@ -15,8 +15,8 @@ namespace TalriZa.Extensions
 		{
 			_cancel = new TaskCompletionSource<bool>();
 
-			// The continuation runs only if the delay completes, so cancelling before dueTime
-			// means the callback never runs. FromCurrentSynchronizationContext throws when the
+			// The loop is skipped when the token is cancelled before dueTime, so the callback
+			// never runs. FromCurrentSynchronizationContext throws when the
 			// constructing thread has no synchronization context.
 			Task.Delay(dueTime, this.Token)
 							 .ContinueWith(async (t, s) =>
@@ -25,7 +25,15 @@ namespace TalriZa.Extensions
 
 								 while (!this.IsCancellationRequested)
 								 {
-									 await tuple.Item1(tuple.Item2);
+									 try
+									 {
+										 await tuple.Item1(tuple.Item2);
+									 }
+									 catch (Exception ex)
+									 {
+										 Galtadex.Mobile.LogHelper.Log(ex.ToString());
+										 break;
+									 }
 
 									 // Periods under 100 ms use one delay. Longer ones poll every
 									 // 10 ms so cancellation is noticed within about 10 ms.
@@ -51,7 +59,7 @@ namespace TalriZa.Extensions
 
 							 }, Tuple.Create(callback, state),
 							 CancellationToken.None,
-							 TaskContinuationOptions.OnlyOnRanToCompletion | TaskContinuationOptions.ExecuteSynchronously,
+							 TaskContinuationOptions.ExecuteSynchronously,
 							 TaskScheduler.FromCurrentSynchronizationContext()
 							 );
 		}
