@@ -10,9 +10,9 @@ namespace TalriZa.Helpers
             double d = Math.Pow(10.0, -decimalPoints);
             // Both values are rounded to decimalPoints before comparing. With 2, 1.234 and 1.2349
             // both become 123 and compare equal.
-            int i = (int)Math.Round(a / d, MidpointRounding.AwayFromZero);
-            int j = (int)Math.Round(b / d, MidpointRounding.AwayFromZero);
-            return ((IComparer<int>)Comparer<int>.Default).Compare(i, j);
+            double i = Math.Round(a / d, MidpointRounding.AwayFromZero);
+            double j = Math.Round(b / d, MidpointRounding.AwayFromZero);
+            return ((IComparer<double>)Comparer<double>.Default).Compare(i, j);
 		}
 	}
 }
