@@ -529,9 +529,9 @@ namespace TalriZa.Model {
 		/// </summary>
 		public override bool StoreEnteredValue (int column, string valueString) {
 			var gtPos = valueString.IndexOf ('>');
-			// Switching a popped reading to '>' counts as a change even when the number itself is
-			// the same.
-			var willReachLimit = ((gtPos != -1) && IsPopped);
+			// Switching a reading between popped and '>' counts as a change even when the number
+			// itself is the same.
+			var willReachLimit = ((gtPos != -1) == IsPopped);
 			string subString;
 			if (gtPos != -1) {
 				subString = valueString.SafeSubstring (gtPos + 1).Trim ();
