@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Linq;
 using TalriZa.Model;
 using Xunit;
 
@@ -51,6 +52,22 @@ namespace TalriZa.Tests
             statistics.Update(true);
             Assert.Equal(1, statistics.GetBatchColumnStatistics(0).AboveHighLimitCount);
             Assert.Equal(1, statistics.GetBatchColumnStatistics(0).BelowLowLimitCount);
+        }
+
+        [Fact]
+        public void ReadingTakenAheadInAFixedBatchFillsItsSetsOnce()
+        {
+            var batch = NewBatch();
+            batch.AddFixedBatchCollect(new byte[] { 1, 2, 3 }, 3);
+
+            // Reading 5 of sets of 3: readings 1 to 4 are left empty, the fifth holds the value.
+            batch.AddReading(DateTime.Now, new[] { 120.0, double.NaN, double.NaN }, BatchReadingFlags.IncludeInStats, double.NaN, double.NaN, "", 5);
+
+            Assert.Equal(5, batch.RowCount);
+            Assert.Equal(new[] { 3, 2 }, batch.GetSubBatches().Select(s => s.Batch.RowCount));
+            batch.GetSubBatchInfo(4, out var set, out var place);
+            Assert.Equal((1, 1), (set, place));
+            Assert.Equal(120, batch.GetSubBatch(1).Batch.GetReading(1)[0]);
         }
 
         [Fact]

@@ -1059,7 +1059,7 @@ namespace TalriZa.Model
 						{
 						// Each placeholder is a fully included reading with no values, so
 						// IncludedCount goes up by one per loop.
-						var r = AddReading(DateTime.Now, unset, BatchReadingFlags.IncludeInStats, Double.NaN, Double.NaN, "", -1);
+						var r = AddReading(DateTime.Now, unset, BatchReadingFlags.IncludeInStats, Double.NaN, Double.NaN, "", -1, false);
 						UpdateSubBatchesWithReading(r);
 						}
 					reading = GetReading(RowOfReadingNumber(readingNumber));
@@ -1113,7 +1113,8 @@ namespace TalriZa.Model
 						}
 					_state.RowCount++;
 					}
-				if (generateSubBatch)
+				// A numbered reading is already in its sub-batch, as a placeholder or as before.
+				if (generateSubBatch && readingNumber <= 0)
 					UpdateSubBatchesWithReading(reading);
 
 				return reading;
@@ -1566,10 +1567,10 @@ namespace TalriZa.Model
 				relativeIndex = -1;
 				for (int i = 0; i < _subBatches.Count; i++)
 					{
-					if (currentIndex >= readingRow)
+					if (readingRow >= currentIndex && readingRow < currentIndex + _subBatches[i].Batch.RowCount)
 						{
 						subBatchIndex = i;
-						relativeIndex = currentIndex - readingRow;
+						relativeIndex = readingRow - currentIndex;
 						return;
 						}
 					currentIndex += _subBatches[i].Batch.RowCount;
@@ -1746,7 +1747,7 @@ namespace TalriZa.Model
 		// Create empty readings
 		public void FillBatchUpToIncluded(Int32 readingNumber)
 			{
-			lock (_padlock)
+			lock (this)
 				{
 				var unset = new double[ColumnCount];
 				for (int i = 0; i < ColumnCount; i++)
@@ -2649,7 +2650,7 @@ namespace TalriZa.Model
 				case DetailRows.BatchLabelFive:
 					return Project.GetBatchLabel(4) == null ? "" : GetLabel(Project.GetBatchLabel(4).Description);
 				case DetailRows.UpdateDate:
-					return AppResources.UpdatedDate;
+					return justDate ? DateTimeHelper.SafeToShortDateString(UpdatedDate) : DateTimeHelper.SafeToString(UpdatedDate);
 				}
 			return "";
 			}
