@@ -597,11 +597,11 @@ namespace TalriZa.Model
 			notesTable.VerticalAnchor = VerticalAnchors.Stretch;
 			notesTable.X = 10;
 			// The note starts at the lower of y 201 (just under the histogram) and the end of the
-			// details stack, plus 0.5. It stretches to 30 units above the page bottom. For
+			// details stack or full-width tables, plus 0.5. It stretches to 30 units above the page bottom. For
 			// example, with a page height of 297 and DetailsY 180, the note starts at 201 with
 			// height 66.
-			notesTable.Y = Math.Max(201, this.DetailsY + 0.5f);
-			notesTable.Height = CurrentPage.Size.Height - Math.Max(201, this.DetailsY + 0.5f) - 30;
+			notesTable.Y = Math.Max(201, Math.Max(this.DetailsY, this.BottomY) + 0.5f);
+			notesTable.Height = CurrentPage.Size.Height - Math.Max(201, Math.Max(this.DetailsY, this.BottomY) + 0.5f) - 30;
 			notesTable.Width = CurrentPage.Size.Width - 20;
 			notesTable.Columns = 1;
 			notesTable.Rows = 2;
@@ -618,8 +618,8 @@ namespace TalriZa.Model
 			// than the frame and stops 34 units above the page bottom, which keeps it inside the
 			// frame.
 			text.X = 12;
-			text.Y = Math.Max(201, this.DetailsY + 0.5f) + 5;
-			text.Height = CurrentPage.Size.Height - (Math.Max(201, this.DetailsY + 0.5f) + 5) - 34;
+			text.Y = Math.Max(201, Math.Max(this.DetailsY, this.BottomY) + 0.5f) + 5;
+			text.Height = CurrentPage.Size.Height - (Math.Max(201, Math.Max(this.DetailsY, this.BottomY) + 0.5f) + 5) - 34;
 			text.Width = CurrentPage.Size.Width - 24;
 			text.BatchIndex = 0;
 		}
