@@ -197,10 +197,9 @@ namespace TalriZa.Model
                     result.Minimum = Math.Min(result.Minimum, doubleOut);
                     result.Mean += doubleOut;
 
-                    // Difference and Division start from the link at index 0, so inputs are taken
-                    // in order: a−b−c and a/b/c. With a start index above zero, i is never 0 and
-                    // Product stays 0.
-                    if (i == 0)
+                    // Product, Difference and Division start from the first reading that has a
+                    // value, so inputs are taken in order: a−b−c and a/b/c.
+                    if (result.ValidCount == startLink)
                     {
                         result.Product = doubleOut;
                         result.Difference = doubleOut;
