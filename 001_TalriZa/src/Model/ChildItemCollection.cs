@@ -45,7 +45,7 @@ namespace TalriZa.Model
                     value.Parent = _parent;
                 _collection[index] = value;
 
-                if (oldValue != null)
+                if (oldValue != null && !ReferenceEquals(oldValue, value))
                     oldValue.Parent = null;
             }
         }
