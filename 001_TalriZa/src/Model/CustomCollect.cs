@@ -158,9 +158,9 @@ namespace TalriZa.Model
 			{
 				int n = 0;
 
-				foreach (CollectItemReading ir in items)
+				foreach (CollectItemBase item in items)
 				{
-					if (ir.Reading >= 0 && ir.Reading < ReadingCount)
+					if (item is CollectItemReading ir && ir.Reading >= 0 && ir.Reading < ReadingCount)
 						n++;
 				}
 
@@ -378,9 +378,9 @@ namespace TalriZa.Model
 
 		private CollectItemReading GetReadingItem(int index)
 		{
-			foreach (CollectItemReading rd in items)
+			foreach (CollectItemBase item in items)
 			{
-				if (rd.Reading == index)
+				if (item is CollectItemReading rd && rd.Reading == index)
 					return rd;
 			}
 
