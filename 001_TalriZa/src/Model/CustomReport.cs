@@ -336,7 +336,8 @@ namespace TalriZa.Model
                         return pair.Key;
                 }
 
-                // New ids come from the LinkId counter, not from the keys already in Links.
+                // New ids come from the LinkId counter, kept above the keys already in Links.
+                LinkId = Math.Max(LinkId, GetHighestLinkId());
                 existing = GetNextLinkId();
                 Links.Add(existing, link);
             }
