@@ -51,7 +51,7 @@ public class ReportItemCollectReadingTable : ReportItemBase
         /// Check if item has to be deleted with batch
         /// </summary>
         /// <param name="batchIndex">deleted batch index</param>
-        /// <returns>True if the item has to be deleted</returns>
+        /// <returns>False if the item has to be deleted</returns>
         public override bool DeleteBatch(int batchIndex)
         {
             if (batchIndex == BatchIndex)
@@ -76,7 +76,7 @@ public class ReportItemCollectReadingTable : ReportItemBase
             System.Drawing.RectangleF draw_bounds = ReportItemBase.GetNormalizedRectangle(Rectangle);
 
             // If there are reading and visible elements
-            if (draw_bounds.Width > 0 && draw_bounds.Height > 0 && Batch.HasMultiCollect)
+            if (draw_bounds.Width > 0 && draw_bounds.Height > 0 && Batch != null && Batch.HasMultiCollect)
             {
                 // Get multi collect object with reading info
                 MultiCollect MultiCollect = Batch.MultiCollect;
