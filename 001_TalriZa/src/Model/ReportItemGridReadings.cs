@@ -181,8 +181,10 @@ namespace TalriZa.Model
                     if (!limitReached)
                     {
                         int readingN = batch.RowColumnToReadingNumber(batchGridStartRow, batchGridStartColumn);
-                        // The next page's first reading, minus one, is the last row of this page.
-                        endRow = batch.RowOfReadingNumber(readingN) - 1; //-1 as index of next row
+                        // The next page's first reading, minus one, is the last row of this page. An
+                        // empty cell there means the readings end before it, as at the grid's end.
+                        int nextRow = batch.RowOfReadingNumber(readingN);
+                        endRow = nextRow != -1 ? nextRow - 1 : batch.RowCount; //-1 as index of next row
                     }
                     else
                         endRow = batch.RowCount;
