@@ -52,10 +52,10 @@ namespace TalriZa.Model
 		{
 			base.Draw(gr);
 
-            // The end point adds both Width and Height, so the line stays horizontal only while
-            // Height is 0. Any other Height draws a slanted line. The default pen is black at 0.1
+            // The end point adds only Width, so the line stays horizontal whatever the Height.
+            // The default pen is black at 0.1
             // thickness.
-            gr.DrawLine(X, Y, X + Width, Y + Height, new OxyPen(LineColor.OxyColor, LineThickness), false);
+            gr.DrawLine(X, Y, X + Width, Y, new OxyPen(LineColor.OxyColor, LineThickness), false);
         }
 
         #endregion Public Methods
