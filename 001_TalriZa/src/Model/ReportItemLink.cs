@@ -78,8 +78,8 @@ namespace TalriZa.Model
                     }
                     else
                     {
-                        // Grows the size until the text would overflow and stops there. The size
-                        // that overflowed is kept, and 128 is used if nothing overflows. Six "M"
+                        // Grows the size until the text would overflow and stops there. The last
+                        // size that fitted is kept, and 128 is used if nothing overflows. Six "M"
                         // characters set a minimum width, so short texts do not grow too large.
                         for (fs = 1; fs < 128; fs++)
                         {
@@ -98,6 +98,7 @@ namespace TalriZa.Model
                                 (fh > dr.Height) ||
                                 (ShowHeader && (hw + vw + ss.Width * 2) > dr.Width))
                             {
+                                fs = Math.Max(1, fs - 1);
                                 break;
                             }
                         }
