@@ -69,8 +69,8 @@ namespace TalriZa.Model
             bool firstItem = true;
             MeasureText(gr, ref curx, ref cury, ref maxX, ref maxHeight, RTFAlignment.Left, doc, ref firstItem);
             // Size is the extent from the item origin: the widest line reached and the total
-            // height of the lines completed.
-            return new SizeF(maxX - X, cury - Y);
+            // height of the lines, including the last one still open.
+            return new SizeF(maxX - X, cury - Y + maxHeight);
         }
 
         /// <inheritdoc/>
