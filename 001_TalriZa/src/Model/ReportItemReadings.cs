@@ -199,7 +199,7 @@ namespace TalriZa.Model
 
                                 if (subRow == 0)
                                 {
-                                    painter.Cells.Add(new CellLocation(currentRow, colIndex1), new CellDetails(sb.Name, StringAlignment.Near, StringAlignment.Center, 1, batch.ColumnCount, null, Borders.Left | Borders.Right | Borders.Top | Borders.Bottom, true, LineColor, XmlColor.FromRgb(0, 0, 0)));
+                                    painter.Cells.Add(new CellLocation(currentRow, colIndex1), new CellDetails(sb.Name, StringAlignment.Near, StringAlignment.Center, 1, ValidColumns.Count + (ShowType ? 1 : 0), null, Borders.Left | Borders.Right | Borders.Top | Borders.Bottom, true, LineColor, XmlColor.FromRgb(0, 0, 0)));
                                 }
                                 else
                                 {
@@ -283,7 +283,7 @@ namespace TalriZa.Model
 
                         // The date/time and "#" cells span all rows of the reading, including
                         // comment and position.
-                        if (batch.HasDateTime && ShowDateTime)
+                        if ((batch.HasDateTime || batch.HasRelativeTime) && ShowDateTime)
                             painter.Cells.Add(new CellLocation(currentRow, 0), new CellDetails(dtString, StringAlignment.Center, StringAlignment.Near, readingRows, 1, null, Borders.Left | Borders.Right | Borders.Top | Borders.Bottom, false, null, null, false, null) { NoWrap = true });
                         painter.Cells.Add(new CellLocation(currentRow, colIndex), new CellDetails(rowCounterString, StringAlignment.Center, StringAlignment.Near, readingRows, 1, null, Borders.Left | Borders.Right | Borders.Top | Borders.Bottom, false, null, null, false, null));
 
