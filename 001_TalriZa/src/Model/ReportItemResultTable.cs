@@ -74,9 +74,9 @@ namespace TalriZa.Model
             {
                 if (values[i] != null)
                 {
-                    // Cells start at column 2 + i but span columnSpan. With 4 columns and 2 values
-                    // they sit at columns 2 and 3, each spanning 2, so they overlap.
-                    Painter.Cells.Add(new CellLocation(rowIndex, 2 + i), new CellDetails(values[i], _valueAlignment, StringAlignment.Center, columnSpan: columnSpan));
+                    // Cells start at column 2 + i * columnSpan and span columnSpan. With 4 columns and 2 values
+                    // they sit at columns 2 and 4, each spanning 2.
+                    Painter.Cells.Add(new CellLocation(rowIndex, 2 + i * columnSpan), new CellDetails(values[i], _valueAlignment, StringAlignment.Center, columnSpan: columnSpan));
                 }
             }
             Painter.Rows++;
