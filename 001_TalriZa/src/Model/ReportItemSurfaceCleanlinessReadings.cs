@@ -376,7 +376,7 @@ namespace TalriZa.Model
                                                     StringAlignment.Near,
                                                     StringAlignment.Center,
                                                     1,
-                                                    batch.ColumnCount,
+                                                    ValidColumns.Count,
                                                     null,
                                                     Borders.Left | Borders.Right | Borders.Top | Borders.Bottom,
                                                     true,
@@ -428,8 +428,7 @@ namespace TalriZa.Model
                             }
 
                             // Rows that are not SurfaceCleanlinessBatchReading are skipped without
-                            // taking up any space. GetRowCount, by contrast, reads such a row's
-                            // Comment directly.
+                            // taking up any space, here and in GetRowCount.
                             SurfaceCleanlinessBatchReading nextReading = batch.GetReading(currentBatchRow) as SurfaceCleanlinessBatchReading;
                             if (nextReading != null)
                             {
@@ -884,6 +883,10 @@ namespace TalriZa.Model
                             }
 
                             SurfaceCleanlinessBatchReading nextReading = batch.GetReading(results) as SurfaceCleanlinessBatchReading;
+                            if (nextReading == null)
+                            {
+                                continue;
+                            }
                             bool hasComment = nextReading.Comment != "";
 
                             // add the comment onto the main part
