@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -135,6 +136,38 @@ namespace TalriZa.Tests
             var pdf = Assert.Single(Directory.GetFiles(draft, "*.pdf"));
             Assert.Contains("A. Smith", PdfText(pdf));
             await AppHost.Home();
+        });
+
+        /// <summary>
+        /// A report whose first calculation input (a field) is left empty: the product is that of
+        /// the values given; the batch's updated date shows as a date, and a wrapped text box that
+        /// holds no text is drawn empty.
+        /// </summary>
+        [Fact]
+        public Task CalculationsAndDetailsShowTheBatchsValues() => MainThread.Run(async () =>
+        {
+            var models = Service<IModelService>();
+            var batch = models.GetBatch<DryFilmThicknessBatch>(models.GetProject("Calculated"), "Hull");
+            foreach (var value in new[] { 100.0, 120.0 })
+                batch.AddReading(DateTime.Now, new[] { value, double.NaN, double.NaN }, BatchReadingFlags.IncludeInStats);
+            batch.UpdatedDate = new DateTime(2024, 3, 5, 10, 0, 0);
+
+            var report = new CustomReport { ShowDateOnly = true };
+            var index = report.GetNextBatchId();
+            report.Batches.Add(index, new ReportBatchInfo(0, batch, "Hull", Service<IUnitService>().UnitViaReportId));
+            var page = new ReportPage(report);
+            var product = new CalculationLink("Product", LinkCalculations.ProductOf, 0, false, false);
+            product.Links.AddRange(new[] { report.AddLink(new FieldLink("Coats")), report.AddLink(new StatisticLink(index, 0, StatisticsRows.Minimum)), report.AddLink(new StatisticLink(index, 0, StatisticsRows.Maximum)) });
+            new ReportItemLink(page) { Rectangle = new RectangleF(20, 20, 80, 10), Link = report.AddLink(product), ShowValue = true, FontSize = 10, FontColor = XmlColor.FromRgb(0, 0, 0) };
+            new ReportItemLink(page) { Rectangle = new RectangleF(20, 40, 80, 10), Link = report.AddLink(new DetailLink(index, DetailRows.UpdateDate)), ShowValue = true, FontSize = 10, FontColor = XmlColor.FromRgb(0, 0, 0) };
+            new ReportItemText(page) { Rectangle = new RectangleF(20, 60, 80, 10), WordWrap = true };
+            var pdf = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".pdf");
+
+            await Service<IReportService>().GenerateCustomReport(report, pdf);
+
+            var text = PdfText(pdf);
+            Assert.Contains("12000", text);
+            Assert.Contains(batch.UpdatedDate.SafeToShortDateString(), text);
         });
     }
 }

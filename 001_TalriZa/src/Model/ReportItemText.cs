@@ -45,7 +45,7 @@ namespace TalriZa.Model
             // edge and stacks down from the top.
             if (this.WordWrap)
             {
-                var lines = WrapText(gr, this.Text, this.Width, null, FontSize);
+                var lines = WrapText(gr, this.Text ?? string.Empty, this.Width, null, FontSize);
 
                 // Absolute start of the string
                 double x = this.Rectangle.X;
