@@ -419,7 +419,7 @@ namespace TalriZa.PageModels
 			
 			// Relies on CanCreateBatch having rejected a missing target rate; a null here would
 			// throw.
-			Batch.TargetRate = TargetRate.Value;
+			Batch.TargetRate = ModelService.Units.AdhesionUnits.ToStoreValue(TargetRate.Value);
 
 			AdhesionUnits units = ModelService.Units.AdhesionUnits;
 
