@@ -221,6 +221,33 @@ namespace TalriZa.Tests
             await AppHost.Home();
         });
 
+        /// <summary>
+        /// A batch on a multi-collect, with no readings and no gauge of its own, shows the collect's
+        /// first page on the live tab.
+        /// </summary>
+        [Fact]
+        public Task CollectOfABatchWithoutReadingsShowsItsFirstPage() => MainThread.Run(async () =>
+        {
+            var models = Service<IModelService>();
+            var batch = models.GetBatch<DryFilmThicknessBatch>(models.GetProject("Collected"), "Deck");
+            var area = new MultiCollectArea { Description = "Web", Width = 1, Height = 1 };
+            area.Readings.AddRange(Enumerable.Range(0, 4).Select(i => new MultiCollectReading { Placed = true, X = 0.2f * (i + 1), Y = 0.5f }));
+            using (var bitmap = new SkiaSharp.SKBitmap(40, 30))
+            using (var png = bitmap.Encode(SkiaSharp.SKEncodedImageFormat.Png, 100))
+                batch.MultiCollect = new MultiCollect { Guid = Guid.NewGuid().ToString(), Name = "Beam", Image = png.ToArray(), Areas = { area } };
+            batch.ShowCollect = true;
+            models.SyncBatch(batch);
+            Service<IIndexingService>().UpdateFolder("Data", true);
+            await Service<IIndexingService>().OpenViewer(AppHost.MainMenu.CoreMethods, Path.Combine("Data", "Collected", "Deck.el3"));
+            await AppHost.Until(() => AppHost.TopPage().Parent is TabbedPage);
+            var live = Tab<DryFilmThicknessBatchLiveReadingPageModel>((TabbedPage)AppHost.TopPage().Parent);
+            await AppHost.Until(() => live.CollectPages.Count == 1);
+
+            Assert.Equal("1 - 4", Assert.Single(live.CollectPages).Text);
+            Assert.Equal(0, live.SelectedCollectPage);
+            await AppHost.Home();
+        });
+
         [Fact]
         public Task IndividualsChartHasAPointPerReading() => MainThread.Run(async () =>
         {

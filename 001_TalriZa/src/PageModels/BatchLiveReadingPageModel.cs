@@ -762,7 +762,7 @@ namespace TalriZa.PageModels
 
         private void UpdateCollectReadings()
         {
-            if (_collect != null && SelectedCollectPage != -1)
+            if (_collect != null)
             {
                 // This is the page count: the included readings plus the one pending on the gauge,
                 // rounded up to whole pages. For example, with 10 readings per page, 20 included
