@@ -431,6 +431,8 @@ namespace TalriZa.PageModels
                 RaisePropertyChanged(nameof(NextColumnCommand));
                 RaisePropertyChanged(nameof(PreviousColumnCommand));
                 RaisePropertyChanged(nameof(HasMultipleColumns));
+                RaisePropertyChanged(nameof(DataColumnIndex));
+                RaisePropertyChanged(nameof(CurrentColumnDescription));
                 SetupForBatchColumn();
             }
 
