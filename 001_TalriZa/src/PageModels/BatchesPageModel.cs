@@ -1082,7 +1082,7 @@ namespace TalriZa.PageModels
         /// </summary>
         protected override async Task Closed()
         {
-            MessagingCenterHelper.Unsubscribe(this, "BatchesDownloadedMessage");
+            MessagingCenterHelper.Unsubscribe<DownloadBatchesDetails>(this, "BatchesDownloadedMessage");
             MessagingCenterHelper.Unsubscribe(this, "CopyMoveCompleteMessage");
             MessagingCenterHelper.Unsubscribe<OpenItemMessageParams>(this, "OpenItemMessage");
             MessagingCenterHelper.Unsubscribe<bool>(this, "SelectedReportOutputsMessage");
