@@ -250,7 +250,7 @@ namespace TalriZa.PageModels
                     execute: async () =>
                     {
                         await CoreMethods.PopPopup();
-                        await CoreMethods.PopupPageModel<BluetoothLEPickerPageModel, BluetoothLEPickerPageModelParameter>(new BluetoothLEPickerPageModelParameter());
+                        await CoreMethods.PopupPageModel<BluetoothLEPickerPageModel, BluetoothLEPickerPageModelParameter>(new BluetoothLEPickerPageModelParameter(GaugeId));
                     },
                     canExecute: () =>
                     {
