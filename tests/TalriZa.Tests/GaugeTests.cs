@@ -103,6 +103,28 @@ namespace TalriZa.Tests
         });
 
         /// <summary>
+        /// The new-batch page takes no blank name, nor one of spaces only: its save item is off.
+        /// </summary>
+        [Fact]
+        public Task NewBatchPageRefusesABlankName() => MainThread.Run(async () =>
+        {
+            var gauge = await Connect();
+            await new DryFilmThicknessBatchGui().AppendCreator(AppHost.MainMenu, Service<IModelService>().GetProject("NewBatches"), "", gauge);
+            var page = await AppHost.Top<DryFilmThicknessBatchNewBatchPageModel>();
+            await AppHost.Until(() => page.CollectNames.Count > 0);
+            var save = AppHost.TopPage().ToolbarItems.Single(t => t.Command == page.DoneCommand);
+            page.BatchName = "Deck 4";
+            Assert.True(save.IsEnabled);
+            foreach (var name in new[] { "", "   " })
+            {
+                page.BatchName = name;
+                Assert.False(save.IsEnabled);
+                Assert.True(page.BatchNameInvalid);
+            }
+            await AppHost.Home();
+        });
+
+        /// <summary>
         /// A fixed batch of 3 keeps its layout with BinaryFormatter, which the runtime settings of the
         /// programs that run the app (these tests', as the host's) allow: it is made, takes its live
         /// readings and reads back with them.

@@ -67,7 +67,7 @@ namespace TalriZa.PageModels
         }
 
         /// <summary>
-        /// True when the trimmed name contains characters MakeValidFileName would change, or when
+        /// True when the trimmed name is empty or contains characters MakeValidFileName would change, or when
         /// input is being processed and a batch with that name already exists in the target folder.
         /// </summary>
         public bool BatchNameInvalid
@@ -75,7 +75,8 @@ namespace TalriZa.PageModels
             get
             {
                 var x = BatchName.Trim();
-                return IsProcessingInput && ModelService.BatchExists<T>(_project, Path.Combine(_saveInto, x)) ||
+                return x.Length == 0 ||
+                       IsProcessingInput && ModelService.BatchExists<T>(_project, Path.Combine(_saveInto, x)) ||
                        PathHelper.MakeValidFileName(x) != x;
             }
         }
