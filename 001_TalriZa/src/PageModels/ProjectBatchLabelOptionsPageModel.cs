@@ -330,6 +330,7 @@ namespace TalriZa.PageModels
             ClearSelectionCommand.RaiseCanExecuteChanged();
             SelectCommand.RaiseCanExecuteChanged();
             NewOptionCommand.RaiseCanExecuteChanged();
+            DeleteCommand.RaiseCanExecuteChanged();
 
             RaisePropertyChanged(nameof(SelectedLabels));
             RaisePropertyChanged(nameof(SelectedCount));
