@@ -343,6 +343,7 @@ namespace TalriZa.PageModels
 			SelectCommand.RaiseCanExecuteChanged();
 			NewLabelCommand.RaiseCanExecuteChanged();
 			LabelInfoCommand.RaiseCanExecuteChanged();
+			DeleteCommand.RaiseCanExecuteChanged();
 			RaisePropertyChanged(nameof(SelectedLabels));
 			RaisePropertyChanged(nameof(SelectedCount));
 			RaisePropertyChanged(nameof(SelectedItems));
