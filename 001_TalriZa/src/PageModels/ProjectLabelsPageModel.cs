@@ -366,12 +366,13 @@ public class ProjectLabelsPageModel : FreshBasePageModel<ProjectLabelsPageModelP
     }
 
     /// <summary>
-    /// CanExecute is re-queried only for commands whose predicates depend on the list or the mode.
-    /// DeleteCommand is not re-queried here.
+    /// CanExecute is re-queried only for commands whose predicates depend on the list, the mode or
+    /// the selection. DeleteCommand is re-queried here as well.
     /// </summary>
     private void UpdateSelected()
     {
         ClearSelectionCommand.RaiseCanExecuteChanged();
+        DeleteCommand.RaiseCanExecuteChanged();
         SelectCommand.RaiseCanExecuteChanged();
         NewLabelCommand.RaiseCanExecuteChanged();
 
