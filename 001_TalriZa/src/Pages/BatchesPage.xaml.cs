@@ -44,8 +44,8 @@ namespace TalriZa.Pages
 				MessageReceived += OnActionComplete;
 			}
 			
-			// This handler is added on every appearance and never removed here, so repeated visits
-			// run RefreshListAsync more than once per settings change.
+			// This handler is added on every appearance and removed in OnDisappearing, so each
+			// settings change runs RefreshListAsync once.
 			AppSettings.Instance.PropertyChanged += OnPropertyChanged;
 			await _viewModel.InitializeDeviceTypes();
 			// A zero Projects bit means defaults were never applied; setting the bit afterwards
@@ -118,6 +118,12 @@ namespace TalriZa.Pages
 			// OrderBy sorts by the enum value, so the declaration order of ProjectTypes decides
 			// the section order, not the order of the array above.
 			ListView.ItemsSource = await Task.Run(() => headers.OrderBy(h => h.Type).ToList()); //Needed to wrap it in run, so sorting will execute in another thread
+		}
+
+		protected override void OnDisappearing()
+		{
+			AppSettings.Instance.PropertyChanged -= OnPropertyChanged;
+			base.OnDisappearing();
 		}
 
 		private async void OnPropertyChanged(object sender, PropertyChangedEventArgs e)
