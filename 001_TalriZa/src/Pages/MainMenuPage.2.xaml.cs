@@ -34,11 +34,12 @@ namespace TalriZa.Pages
         }
 
 		/// <summary>
-		/// Base is not called here; the view model takes the size to recompute its layout on each
+		/// Base is called first; the view model then takes the size to recompute its layout on each
 		/// allocation.
 		/// </summary>
 		protected override void OnSizeAllocated(double width, double height)
 		{
+			base.OnSizeAllocated(width, height);
 			((MainMenuViewModel)this.BindingContext).CalculateViewSize(width, height);
 		}
 
