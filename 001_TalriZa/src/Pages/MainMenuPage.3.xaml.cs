@@ -101,7 +101,7 @@ namespace TalriZa.Pages
 
 					container.Content = rootGrid;
 
-					return new ViewCell() { View = container };
+					return container;
 				});
 
 			Content = new MycoContainer()
@@ -118,7 +118,7 @@ namespace TalriZa.Pages
 
 
 					IsArrowNavigationEnabled = false,
-					IsSwipingEnabled = false
+					IsSwipingEnabled = true
 				},
 			};
 		}
