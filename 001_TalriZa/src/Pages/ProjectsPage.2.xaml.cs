@@ -71,10 +71,10 @@ namespace TalriZa.Pages
             // text is shown to the user as the alert message.
             var res = await vm.ProjectsUpdate();
 
-            // On failure EndRefresh is never called, so the pull-to-refresh indicator stays active
-            // after the alert closes.
-            if (res == "OK") lv.EndRefresh();
-            else await page.DisplayAlert("error".Translate(), res, "button_ok".Translate());
+            // EndRefresh is called in both cases, so the pull-to-refresh indicator stops before
+            // any alert is shown.
+            lv.EndRefresh();
+            if (res != "OK") await page.DisplayAlert("error".Translate(), res, "button_ok".Translate());
         }
 
         #endregion
