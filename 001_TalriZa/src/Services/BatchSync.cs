@@ -20,13 +20,13 @@ namespace TalriZa.Services
             Header = 0x04,
             ColumnHeader = 0x08,
             Label = 0x10,
-            Photos = 0x11,
-            Readings = 0x12,
-            SubBatches = 0x14,
+            Photos = 0x20,
+            Readings = 0x40,
+            SubBatches = 0x80,
 
             All = 0xFF,
-            AllLoad = 0x1F,
-            AllSave = 0x1F
+            AllLoad = All & ~Save,
+            AllSave = All & ~Load
         }
 
         public enum SaveStatus
@@ -185,7 +185,7 @@ namespace TalriZa.Services
                 reading.HasTime = row[2].ToBool();
                 // These formats must match the one SaveReadings writes. A time that fails to parse
                 // keeps the reading's default Time but still keeps HasTime.
-                if (reading.HasTime && DateTime.TryParseExact(row[1].ToString(), new[] { "yyyy-MM-dd HH:mm:ss.fffffff", "yyyy-MM-dd HH:mm:ss" }, CultureInfo.CurrentCulture, DateTimeStyles.None, out DateTime dt))
+                if (reading.HasTime && DateTime.TryParseExact(row[1].ToString(), new[] { "yyyy-MM-dd HH:mm:ss.fffffff", "yyyy-MM-dd HH:mm:ss" }, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime dt))
                 {
                     reading.Time = dt;
                 }
