@@ -71,6 +71,8 @@ namespace TalriZa.Services
                 if (!string.IsNullOrEmpty(refreshToken))
                 {
                     await UpdateDropBoxCredentials(new DropBoxCredentials { AccessToken = refreshToken });
+                    _client?.Dispose();
+                    _client = null;
                 }
             }
 
