@@ -292,8 +292,11 @@ namespace TalriZa.Services
 		public void StartBatching ()
 		{
 			// Live reading must stop before relinking, since it shares the same interface and
-			// link.
+			// link, which it closes when it ends.
+			var liveReadingTask = _liveReadingTask;
 			EndLiveReading ();
+			try { liveReadingTask?.Wait (); }
+			catch { }
 			_interface.Link ();
 			_interface.EnableBatching ();
 		}
@@ -381,7 +384,7 @@ namespace TalriZa.Services
 							RaisePropertyChanged ("SupportsLiveReading");
 						});
 
-						while (!_ts.IsCancellationRequested)
+						while (!ct.IsCancellationRequested)
 						{
 							double[] newValue;
 
