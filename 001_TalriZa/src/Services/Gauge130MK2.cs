@@ -330,7 +330,10 @@ namespace TalriZa.Services
         public void StartBatching()
         {
             // The live loop must stop first, since it holds the link and closes it when it exits.
+            var liveReadingTask = _liveReadingTask;
             EndLiveReading();
+            try { liveReadingTask?.Wait(); }
+            catch { }
             _interface.Link();
             _interface.EnableBatching();
         }
@@ -412,7 +415,7 @@ namespace TalriZa.Services
                         });
 
                         Gauge130MK2Interface.Calibration? lastCalibration = null;
-                        while (!_ts.IsCancellationRequested)
+                        while (!ct.IsCancellationRequested)
                         {
                             Gauge130MK2Interface.Calibration calib = _interface.GetCurrentCalibration();
                             // Status is sent on the first pass, when requested, or when the
