@@ -373,7 +373,7 @@ namespace TalriZa.Services
             // for its whole life.
             _liveReadingTask = Task.Factory.StartNew(() =>
             {
-                while (!_ts.IsCancellationRequested)
+                while (!ct.IsCancellationRequested)
                 {
                     try
                     {
