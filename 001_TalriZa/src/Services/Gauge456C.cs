@@ -412,7 +412,7 @@ namespace TalriZa.Services
             this._liveReadingTask = Task.Factory.StartNew(
                 () =>
                     {
-                        while (this._ts != null && !this._ts.IsCancellationRequested)
+                        while (!ct.IsCancellationRequested)
                         {
                             try
                             {
