@@ -272,7 +272,7 @@ namespace TalriZa.Services
             // LongRunning gives the polling loop its own thread.
             _liveReadingTask = Task.Factory.StartNew(() =>
             {
-                while (!_ts.IsCancellationRequested)
+                while (!ct.IsCancellationRequested)
                 {
                     try
                     {
@@ -285,7 +285,7 @@ namespace TalriZa.Services
                             RaisePropertyChanged("SupportsBatching");
                             RaisePropertyChanged("SupportsLiveReading");
                         });
-                        while (!_ts.IsCancellationRequested)
+                        while (!ct.IsCancellationRequested)
                         {
 
                             var lr = _interface.GetLiveReading();
