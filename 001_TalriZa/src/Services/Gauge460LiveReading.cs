@@ -65,10 +65,10 @@ namespace TalriZa.Services
 
         public IList<LiveReadingItem> GetReadings(SystemUnits units, Batch batch)
         {
-            // The array is sized by Values, not by the column count, so slots past ColumnCount
-            // stay null, and a batch with more columns than Values would index out of range.
-            var readings = new LiveReadingItem[Values.Length];
-            for (var column = 0; column < batch.ColumnCount; column++)
+            // Only columns present in both the batch and Values are returned.
+            var count = Math.Min(Values.Length, batch.ColumnCount);
+            var readings = new LiveReadingItem[count];
+            for (var column = 0; column < count; column++)
             {
                 var batchColumn = batch.GetColumn(column);
                 var columnUnits = batchColumn.GetUnits();
