@@ -232,6 +232,8 @@ namespace TalriZa.Services
                         Icon = new_batches[i].Icon,
                         IndexedType = new_batches[i].IndexedType,
                         Slot = -1,
+                        CreatedDate = new_batches[i].CreatedDate,
+                        UpdatedDate = new_batches[i].UpdatedDate,
                         Name = new_batches[i].Name.SafeSubstring(0, new_batches[i].Name.Length - 2)
                     };
 
@@ -266,7 +268,10 @@ namespace TalriZa.Services
         {
             // The live-reading task holds the link and closes it when it ends, so it must stop
             // before the link is opened for batching.
+            var liveReadingTask = _liveReadingTask;
             EndLiveReading();
+            try { liveReadingTask?.Wait(); }
+            catch { }
             _interface.Link();
             _interface.EnableBatching();
         }
