@@ -24,6 +24,7 @@ namespace TalriZa.Services
         /// so that a stale signal from an earlier reply cannot satisfy the new wait.
         /// </summary>
         private AutoResetEvent _handle = new AutoResetEvent(false);
+        private volatile bool _linkLost;
         private List<MablethorpeVariable> _items;
         private MablethorpeRawComms _rawComms;
         private byte _slot;
@@ -57,8 +58,8 @@ namespace TalriZa.Services
 
         /// <summary>
         /// Sends the variable name in the fixed 16-byte description field and returns whatever the
-        /// Description reply decoded. The result may be a byte, short, int, float, string, byte
-        /// array or null.
+        /// Description reply decoded. The result may be a byte, short, int, long, float, string,
+        /// byte array or null.
         /// </summary>
         public object GetVariable(MablethorpeVariable variable, int timeout = SyncTimeout)
         {
@@ -66,16 +67,16 @@ namespace TalriZa.Services
             RemoteControlDescriptionMessage message = new RemoteControlDescriptionMessage();
             message.Data = new byte[RemoteControlDescriptionMessage.DescriptionSize];
             // The loop stops at 16 bytes or at the end of the name. A name of 16 or more
-            // characters makes the trailing zero write land at index 16, outside the array.
+            // characters fills the field and gets no trailing zero.
             for (int i = 0; i < message.Data.Length && i < variable.Name.Length;)
             {
                 message.Data[i] = (byte)variable.Name[i];
                 i++;
-                message.Data[i] = 0;
+                if (i < message.Data.Length) message.Data[i] = 0;
             }
             message.MessageId = (ushort)MablethorpeMessageId.GetDescription;
             _rawComms.SendMessage(_slot, MarshalHelper.StructureToBytes(message));
-            if (!_handle.WaitOne(timeout)) throw new Exception("Get Variable Timeout");
+            if (!_handle.WaitOne(timeout) || _linkLost) throw new Exception("Get Variable Timeout");
             return _value;
         }
 
@@ -97,7 +98,7 @@ namespace TalriZa.Services
             }
             message.MessageId = (ushort)MablethorpeMessageId.GetDescription;
             _rawComms.SendMessage(_slot, MarshalHelper.StructureToBytes(message));
-            if (!_handle.WaitOne(SyncTimeout)) throw new Exception("Get Variables Timeout");
+            if (!_handle.WaitOne(SyncTimeout) || _linkLost) throw new Exception("Get Variables Timeout");
             List<MablethorpeVariable> items;
 
             // The list is built under the same lock on the receive thread. Taking it and clearing
@@ -122,8 +123,9 @@ namespace TalriZa.Services
             _rawComms.LinkConnected += HandleLinkConnected;
             _rawComms.LinkDisconnected += HandleLinkDisconnected;
             _rawComms.DataRx += HandleDataRx;
+            _linkLost = false;
             _rawComms.Link(_slot, MablethorpeProtocols.RemoteControl);
-            if (!_handle.WaitOne(LinkTimeout)) throw new Exception("Link Timeout");
+            if (!_handle.WaitOne(LinkTimeout) || _linkLost) throw new Exception("Link Timeout");
         }
 
         /// <summary>
@@ -139,7 +141,7 @@ namespace TalriZa.Services
             {
                 message.Data[i] = (byte)variable.Name[i];
                 i++;
-                message.Data[i] = 0;
+                if (i < message.Data.Length) message.Data[i] = 0;
             }
             message.MessageId = (ushort)MablethorpeMessageId.SetVariable;
 
@@ -204,7 +206,7 @@ namespace TalriZa.Services
             // 16-byte name. VariableType is left as 0.
             byte[] messagearray = (MarshalHelper.StructureToBytes(message).Concat(data)).ToArray();
             _rawComms.SendMessage(_slot, messagearray);
-            if (!_handle.WaitOne(timeout)) throw new Exception("Set Variable Timeout");
+            if (!_handle.WaitOne(timeout) || _linkLost) throw new Exception("Set Variable Timeout");
         }
 
         /// <summary>
@@ -220,7 +222,7 @@ namespace TalriZa.Services
             {
                 message.Data[i] = (byte)variable.Name[i];
                 i++;
-                message.Data[i] = 0;
+                if (i < message.Data.Length) message.Data[i] = 0;
             }
             message.MessageId = (ushort)MablethorpeMessageId.SetVariable;
 
@@ -275,7 +277,7 @@ namespace TalriZa.Services
 
             byte[] messagearray = (MarshalHelper.StructureToBytes(message).Concat(data)).ToArray();
             _rawComms.SendMessage(_slot, messagearray);
-            if (!_handle.WaitOne(timeout)) throw new Exception("Set Variable Timeout");
+            if (!_handle.WaitOne(timeout) || _linkLost) throw new Exception("Set Variable Timeout");
         }
 
         /// <summary>
@@ -291,7 +293,7 @@ namespace TalriZa.Services
             {
                 message.Data[i] = (byte)variable.Name[i];
                 i++;
-                message.Data[i] = 0;
+                if (i < message.Data.Length) message.Data[i] = 0;
             }
             message.MessageId = (ushort)MablethorpeMessageId.SetVariable;
 
@@ -306,7 +308,7 @@ namespace TalriZa.Services
 
             byte[] messagearray = (MarshalHelper.StructureToBytes(message).Concat(data)).ToArray();
             _rawComms.SendMessage(_slot, messagearray);
-            if (!_handle.WaitOne(timeout)) throw new Exception("Set Variable Timeout");
+            if (!_handle.WaitOne(timeout) || _linkLost) throw new Exception("Set Variable Timeout");
         }
 
         //*************************************************************************************************
@@ -367,12 +369,13 @@ namespace TalriZa.Services
 
                     if ((uint)MablethorpeFormats.Integer == format)
                     {
-                        // Only widths 1, 2 and 4 are decoded. Any other width leaves _value
+                        // Only widths 1, 2, 4 and 8 are decoded. Any other width leaves _value
                         // holding its previous value while still signalling.
                         if (data.Length < itemCount) _value = null;
                         else if (1 == itemCount) _value = data[0];
                         else if (2 == itemCount) _value = (short)((data[0] & 0xff) + ((data[1] & 0xff) << 8));
                         else if (4 == itemCount) _value = (int)((data[0] & 0xff) + ((data[1] & 0xff) << 8) + ((data[2] & 0xff) << 16) + ((data[3] & 0xff) << 24));
+                        else if (8 == itemCount) _value = BitConverter.ToInt64(data, 0);
                     }
                     else if ((uint)MablethorpeFormats.Float == format)
                     {
@@ -412,6 +415,7 @@ namespace TalriZa.Services
         private void HandleLinkDisconnected(object sender, MablethorpeLinkEventArgs e)
         {
             if (e.Slot != _slot) return;
+            _linkLost = true;
             _handle.Set();
         }
 
