@@ -30,16 +30,19 @@ namespace TalriZa.Tests
         private static readonly Lazy<Task> Started = new Lazy<Task>(Start);
 
         /// <summary>
-        /// The devices in range: a 500 holding two batches, a 510 (which accepts a pull the app has not answered), a
+        /// The devices in range: a 500 holding three batches, a 510 (which accepts a pull the app has not answered), a
         /// 130 MK2 and a 7410 (Bluetooth LE), each taking a live reading when a test says, a device with a name no
         /// gauge type has, a gauge of each protocol family holding a batch, and a gauge of each other classic gauge type.
+        /// The 500, the 510 and the 480 also hold a batch that they split in two parts (SPLIT).
         /// </summary>
         public const string Gauges = @"{ ""gauges"": [ { ""name"": ""E-500-123456"", ""kind"": ""500"",
             ""batches"": [ { ""name"": ""DECK01"", ""limits"": { ""low"": 100, ""high"": 200 }, ""readings"": [ 120, 140, { ""values"": [ 900 ], ""deleted"": true } ] },
-                          { ""name"": ""HULL"", ""readings"": [ 210 ] } ] },
+                          { ""name"": ""HULL"", ""readings"": [ 210 ] },
+                          { ""name"": ""SPLIT"", ""created"": ""2024-05-01T09:00:00"", ""parts"": [ { ""readings"": [ 3 ] }, { ""readings"": [ 4 ] } ] } ] },
             { ""name"": ""-CME5-123"", ""kind"": ""7410"", ""manufacturerId"": 1450 },
             { ""name"": ""Headset-77"", ""kind"": ""500"" },
-            { ""name"": ""E-510-444444"", ""kind"": ""510"", ""answer"": ""accept"", ""live"": { ""readings"": [ { ""value"": 3.5, ""duration"": 1 } ] } },
+            { ""name"": ""E-510-444444"", ""kind"": ""510"", ""answer"": ""accept"", ""live"": { ""readings"": [ { ""value"": 3.5, ""duration"": 1 } ] },
+              ""batches"": [ { ""name"": ""SPLIT"", ""created"": ""2024-05-01T09:00:00"", ""parts"": [ { ""readings"": [ 3 ] }, { ""readings"": [ 4 ] } ] } ] },
             { ""name"": ""E-130-777777"", ""kind"": ""130MK2"", ""mode"": ""CD"" },
             { ""name"": ""E-224/2-100003"", ""kind"": ""STM456"", ""batches"": [ { ""name"": ""BEAM"", ""limits"": { ""low"": 100, ""high"": 150 }, ""readings"": [ [110, 105, 115], 130, { ""values"": [99], ""deleted"": true } ] } ] },
             { ""name"": ""Galtadex 456B 200001"", ""kind"": ""456MK3"", ""batches"": [ { ""name"": ""LID"", ""readings"": [ 75, 76, 77 ] } ] },
@@ -48,7 +51,7 @@ namespace TalriZa.Tests
             { ""name"": ""GALTADEX-130B-100002"", ""kind"": ""130MK1"" }, { ""name"": ""E-311-100001"", ""kind"": ""STM456"" },
             { ""name"": ""E-304-100004"", ""kind"": ""MTG"" }, { ""name"": ""E-307-100005"", ""kind"": ""MTG"" },
             { ""name"": ""E-324-100006"", ""kind"": ""STM456"" }, { ""name"": ""E-415-100007"", ""kind"": ""STM456"" },
-            { ""name"": ""E-480-100008"", ""kind"": ""480"" }, { ""name"": ""E-PTG-100009"", ""kind"": ""MTG"" } ] }";
+            { ""name"": ""E-480-100008"", ""kind"": ""480"", ""batches"": [ { ""name"": ""SPLIT"", ""created"": ""2024-05-01T09:00:00"", ""parts"": [ { ""readings"": [ 3 ] }, { ""readings"": [ 4 ] } ] } ] }, { ""name"": ""E-PTG-100009"", ""kind"": ""MTG"" } ] }";
 
         public static Task EnsureStarted() => Started.Value;
 

@@ -180,6 +180,37 @@ namespace TalriZa.Tests
             Assert.Equal(1, Service<IModelService>().GetBatch<DryFilmThicknessBatch>(project, "HULL").RowCount);
         });
 
+        /// <summary>
+        /// A batch that the gauge split in two parts downloads as one batch of both parts, made when the gauge began it.
+        /// </summary>
+        [Fact]
+        public Task SplitBatchDownloadsWithTheTimeTheGaugeBeganIt() => MainThread.Run(async () =>
+        {
+            var begun = new DateTime(2024, 5, 1, 9, 0, 0);
+            Assert.Equal(begun, (await DownloadSplit<DryFilmThicknessBatch>("E-500-123456")).CreatedDate);
+            Assert.Equal(begun, (await DownloadSplit<AdhesionBatch>("E-510-444444")).CreatedDate);
+            Assert.Equal(begun, (await DownloadSplit<AppearanceBatch>("E-480-100008")).CreatedDate);
+        });
+
+        /// <summary>
+        /// The gauge's batch SPLIT, downloaded into a project of its own.
+        /// </summary>
+        private static async Task<T> DownloadSplit<T>(string name) where T : Batch
+        {
+            var gauge = await Connect<IGauge>(name);
+            var project = Service<IModelService>().GetProject("Split " + gauge.SerialNumber);
+            await Task.Run(() =>
+            {
+                gauge.StartBatching();
+                gauge.DownloadBatchesTo(gauge.GetBatches().Where(b => b.Name == "SPLIT").ToList(), project, "");
+                gauge.EndBatching();
+            });
+
+            var batch = Service<IModelService>().GetBatch<T>(project, "SPLIT");
+            Assert.Equal(2, batch.RowCount);
+            return batch;
+        }
+
         [Fact]
         public Task LiveReadingsLandInTheOpenBatchWithItsStatistics() => MainThread.Run(async () =>
         {

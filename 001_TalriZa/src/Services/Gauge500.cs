@@ -214,6 +214,8 @@ namespace TalriZa.Services
                         Icon = gauge500batches[i].Icon,
                         IndexedType = gauge500batches[i].IndexedType,
                         Slot = -1,
+                        CreatedDate = gauge500batches[i].CreatedDate,
+                        UpdatedDate = gauge500batches[i].UpdatedDate,
                         Name = gauge500batches[i].Name.SafeSubstring(0,
                             gauge500batches[i].Name.Length - 2) // remove the end of the batches name, eg. AAA03_8 removes _8
                     };
@@ -249,8 +251,12 @@ namespace TalriZa.Services
         public void StartBatching()
         {
             // Live readings and batch connections are exclusive on the Gauge500 (unlike other fine
-            // coating gauges), it's one or the other for now
+            // coating gauges), it's one or the other for now. The live task closes the link when
+            // it ends, so it must have ended before the link is opened for batching.
+            var liveReadingTask = _liveReadingTask;
             EndLiveReading();
+            try { liveReadingTask?.Wait(); }
+            catch { }
             
             // Begin the batch process
             _interface.Link();
@@ -325,7 +331,7 @@ namespace TalriZa.Services
                             RaisePropertyChanged("SupportsLiveReading");
                         });
 
-                        while (!_ts.IsCancellationRequested)
+                        while (!ct.IsCancellationRequested)
                         {
                             List<double[]> readings;
                             if (_interface.GetLiveReading(out readings))
