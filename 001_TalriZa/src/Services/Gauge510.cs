@@ -267,6 +267,8 @@ namespace TalriZa.Services
 						Icon = batches[i].Icon,
 						IndexedType = batches[i].IndexedType,
 						Slot = -1,
+						CreatedDate = batches[i].CreatedDate,
+						UpdatedDate = batches[i].UpdatedDate,
 						Name = batches[i].Name.SafeSubstring(0, batches[i].Name.Length - 2)
 					};
 					// get sub batches
@@ -320,8 +322,12 @@ namespace TalriZa.Services
 		/// </summary>
 		public void StartBatching()
 		{
-			// shut down any live readings
+			// shut down any live readings; the live task closes the link when it ends, so it
+			// must have ended before the link is opened for batching
+			var liveReadingTask = _liveReadingTask;
 			EndLiveReading();
+			try { liveReadingTask?.Wait(); }
+			catch { }
 			// open interface
 			_interface.Link();
 			// enable batching
@@ -400,7 +406,7 @@ namespace TalriZa.Services
 						Gauge510Interface.LiveSettings? liveSettings = null;
 						List<float> plotData = new List<float>();
 						Gauge510Interface.LiveReading? lastLiveReading = null;
-						while (!_ts.IsCancellationRequested)
+						while (!ct.IsCancellationRequested)
 						{
 							// check live settings for changes or if gauge load has just been initiated
 							Gauge510Interface.LiveSettings newLiveSettings = _interface.GetLiveSettings();
@@ -602,9 +608,10 @@ namespace TalriZa.Services
 														points.MeasurementState == Gauge510Interface.MeasurementState.Suspended)
 												{
 													// send to app and leave load gauge page
+													Gauge510Interface.LiveReading reading = lastLiveReading.GetValueOrDefault();
 													Gauge510LiveReading finalReading = new Gauge510LiveReading(
-														saveReadingState == Gauge510Interface.SaveReadingState.Accept, lastLiveReading.Value.Value,
-														lastLiveReading.Value.Status, lastLiveReading.Value.Duration, plotData.ToArray());
+														saveReadingState == Gauge510Interface.SaveReadingState.Accept, lastLiveReading.HasValue ? reading.Value : Single.NaN,
+														reading.Status, reading.Duration, plotData.ToArray());
 													Device.BeginInvokeOnMainThread(() =>
 													{
 														MessagingCenterHelper.Send<Gauge510LiveReading>(this, "AdhesionReadingMessage",
