@@ -104,7 +104,7 @@ namespace TalriZa.Services
             {
                 if(gaugeBristolBatch.IndexedType == IndexedType.DuplexBatchFile)
                 {
-                    String fileName = Path.Combine(projectRelativePath, _modelService.GetNextAvailableBatchName<DryFilmThicknessBatch>(project, projectRelativePath, gaugeBristolBatch.Name));
+                    String fileName = Path.Combine(projectRelativePath, _modelService.GetNextAvailableBatchName<DuplexBatch>(project, projectRelativePath, gaugeBristolBatch.Name));
                     DuplexBatch batch = _modelService.GetBatch<DuplexBatch>(project, fileName, BatchSync.Flags.All);
                     batch.GaugeType = GaugeType.Description;
                     batch.GaugePCBId = "";
@@ -258,7 +258,7 @@ namespace TalriZa.Services
             CancellationToken ct = _ts.Token;
             _liveReadingTask = System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
-                while(!_ts.IsCancellationRequested)
+                while(!ct.IsCancellationRequested)
                 {
                     try
                     {
@@ -273,7 +273,7 @@ namespace TalriZa.Services
                         });
                         
                         // got details, so now we can start the live display
-                        while(!_ts.IsCancellationRequested)
+                        while(!ct.IsCancellationRequested)
                         {
                             // issue command to take a new reading
                             GaugeBristolInterface.GaltadexBristolGaugeLiveReadingResult result = _interface.GetLiveReading();
