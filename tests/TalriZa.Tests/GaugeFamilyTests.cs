@@ -176,6 +176,31 @@ namespace TalriZa.Tests
         }
 
         /// <summary>
+        /// A dry film thickness batch that a Bristol gauge (Dover link) took with a probe of one side downloads with its
+        /// reading and that side's calibration.
+        /// </summary>
+        [Fact]
+        public Task BristolBatchOfAOneSidedProbeDownloads() => MainThread.Run(async () =>
+        {
+            const string calibration = "{\"ProbeSerial\":\"P1\",\"ProbeType\":\"F\",\"ProbeSideCount\":1,\"Sides\":[{\"Id\":\"F\",\"Timestamp\":\"2024/05/01 08:00:00\",\"TopThickness\":1000,\"BottomThickess\":500}]}";
+            var json = "{\"Name\":\"ROOF\",\"Timestamp\":\"2024/05/01 09:00:00\",\"CollectId\":4294967295,\"NumberOfReadings\":1,\"CTLimit\":{},"
+                + "\"Calibration\":" + calibration + ",\"Calibrations\":[" + calibration + "],"
+                + "\"Readings\":[{\"Data\":{\"Timestamp\":\"2024/05/01 09:01:00\",\"CTMean\":1253,\"Tag\":true}}]}";
+            var session = new FakeSession();
+            session.Answer = request => DoverReply(request, DoverGauge.StatusOk, json, false);
+            var models = Service<IModelService>();
+            var batch = models.GetBatch<DryFilmThicknessBatch>(models.GetProject("Bristol"), "ROOF");
+
+            new GaugeBristolInterface(session, Service<ICollectTemplateService>()).GetDryFilmThicknessBatch(1, batch);
+
+            Assert.Equal(1, batch.RowCount);
+            Assert.Equal(125.3, batch.GetReading(0)[0], 3);
+            Assert.True(batch.CalibrationInfoSide0.Enabled);
+            Assert.Equal(100.0, batch.CalibrationInfoSide0.ThickFoil, 3);
+            Assert.False(batch.CalibrationInfoSide1.Enabled);
+        });
+
+        /// <summary>
         /// A packet of the packet gauges: SOH, the items separated by MDLM, EOP or EOT, the XOR of the payload as two
         /// hex digits (a wrong one when corrupt).
         /// </summary>

@@ -290,11 +290,14 @@ namespace TalriZa.Services
             c1.ThinFoil = calItem.Sides[0].BottomThickess / 10.0;
             c2.Enabled = calItem.ProbeSideCount >= 2;
             c2.CalibrationType = ThicknessBatchCalibrationType.Electromagnetic;
-            c2.Material = calItem.Sides[1].Id;
+            c2.Material = calItem.ProbeSideCount >= 2 ? calItem.Sides[1].Id : "";
             c2.IsFactory = calItem.ProbeCalibrationIndex == FactoryProbeCalibrationIndex;
-            c2.Date = StringToDateTime(calItem.Sides[1].Timestamp, now);
-            c2.ThickFoil = calItem.Sides[1].TopThickness / 10.0;
-            c2.ThinFoil = calItem.Sides[1].BottomThickess / 10.0;
+            if (calItem.ProbeSideCount >= 2)
+            {
+                c2.Date = StringToDateTime(calItem.Sides[1].Timestamp, now);
+                c2.ThickFoil = calItem.Sides[1].TopThickness / 10.0;
+                c2.ThinFoil = calItem.Sides[1].BottomThickess / 10.0;
+            }
 
             batch.CalibrationMethod = ThicknessBatchCalibrationMethods.TwoPoint;
 
@@ -387,7 +390,7 @@ namespace TalriZa.Services
                         // named by the next number, beginning at IncludedCount - 1 and holding 1
                         // reading. With a group size of 4 and every reading included, counts 1 and
                         // 5 start sub-batches "1" and "2" at indexes 0 and 4.
-                        if (batch.IncludedCount > 0 && (batch.IncludedCount % batch.MultiCollectCount) == 1)
+                        if (item.Data.Tag && batch.IncludedCount > 0 && (batch.IncludedCount % batch.MultiCollectCount) == 1)
                         {
                             var subBatchName = (batch.SubBatchCount + 1).ToString(CultureInfo.InvariantCulture);
 
@@ -446,9 +449,12 @@ namespace TalriZa.Services
             c1.ThinFoil = calItem.Sides[0].BottomThickess / 10.0;
             c2.Enabled = calItem.ProbeSideCount >= 2;
             c2.IsFactory = calItem.ProbeCalibrationIndex == FactoryProbeCalibrationIndex;
-            c2.Date = StringToDateTime(calItem.Sides[1].Timestamp, now);
-            c2.ThickFoil = calItem.Sides[1].TopThickness / 10.0;
-            c2.ThinFoil = calItem.Sides[1].BottomThickess / 10.0;
+            if (calItem.ProbeSideCount >= 2)
+            {
+                c2.Date = StringToDateTime(calItem.Sides[1].Timestamp, now);
+                c2.ThickFoil = calItem.Sides[1].TopThickness / 10.0;
+                c2.ThinFoil = calItem.Sides[1].BottomThickess / 10.0;
+            }
 
             batch.CalibrationInfoSide0 = c1;
             batch.CalibrationInfoSide1 = c2;
@@ -529,7 +535,7 @@ namespace TalriZa.Services
                         // Same grouping as the dry-film batch. Included readings form sub-batches
                         // of MultiCollectCount, and a new one starts whenever the included count
                         // leaves remainder 1.
-                        if (batch.IncludedCount > 0 && (batch.IncludedCount % batch.MultiCollectCount) == 1)
+                        if (item.Data.Tag && batch.IncludedCount > 0 && (batch.IncludedCount % batch.MultiCollectCount) == 1)
                         {
                             var subBatchName = (batch.SubBatchCount + 1).ToString(CultureInfo.InvariantCulture);
 
