@@ -223,12 +223,13 @@ namespace Google.Apis.Drive.v3
 
         /// <summary>
         /// Lists the drive's items, 100 a page. Q takes clauses joined by "and":
-        /// "'ID' in parents", "name='NAME'" and "mimeType='TYPE'".
+        /// "'ID' in parents", "name='NAME'", "mimeType='TYPE'" and "trashed=false" (or true).
         /// </summary>
         public class ListRequest : DriveRequest<Data.FileList>
         {
             private static readonly Regex InParents = new Regex(@"^\s*'(?<value>[^']*)'\s+in\s+parents\s*$");
             private static readonly Regex FieldEquals = new Regex(@"^\s*(?<field>name|mimeType)\s*=\s*'(?<value>[^']*)'\s*$");
+            private static readonly Regex TrashedEquals = new Regex(@"^\s*trashed\s*=\s*(?<value>true|false)\s*$");
 
             private readonly DriveStore _store;
 
@@ -261,6 +262,7 @@ namespace Google.Apis.Drive.v3
                     {
                         var inParents = InParents.Match(clause);
                         var fieldEquals = FieldEquals.Match(clause);
+                        var trashedEquals = TrashedEquals.Match(clause);
                         if (inParents.Success)
                         {
                             var parentId = inParents.Groups["value"].Value;
@@ -275,6 +277,11 @@ namespace Google.Apis.Drive.v3
                         {
                             var mimeType = fieldEquals.Groups["value"].Value;
                             tests.Add(file => file.MimeType == mimeType);
+                        }
+                        else if (trashedEquals.Success)
+                        {
+                            var trashed = trashedEquals.Groups["value"].Value == "true";
+                            tests.Add(file => (file.Trashed ?? false) == trashed);
                         }
                         else
                         {

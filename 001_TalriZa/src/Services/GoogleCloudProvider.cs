@@ -133,7 +133,7 @@ namespace TalriZa.Services
             listRequest.Fields = "nextPageToken, files(id, name, parents, trashed, mimeType, modifiedTime)";
             // This searches by name only, without limiting it to a parent. If several folders
             // match, the first one returned is used.
-            listRequest.Q = "mimeType='application/vnd.google-apps.folder' and name='" + Path.GetFileName(CloudRootPath) + "'";
+            listRequest.Q = "mimeType='application/vnd.google-apps.folder' and trashed=false and name='" + Path.GetFileName(CloudRootPath) + "'";
             FileList fileList = listRequest.Execute();
             if (fileList.Files.Count == 0)
             {
