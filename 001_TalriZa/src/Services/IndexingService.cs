@@ -325,18 +325,17 @@ namespace TalriZa.Services
                             UpdateFileInternal(relativeFilePath, dbt, false);
                         }
 
-                        // Folder paths and the parent folders of files are merged, and each
-                        // listener set is then notified through the parent of that path.
-                        var paths = indexedRelativeFolderPaths.Union(indexedRelativeFilePaths.Select(x => Path.GetDirectoryName(x))).Distinct().ToList();
+                        // The parent folders of the folders (the root has none) and of the files
+                        // are merged, and each of those listener sets is then notified once.
+                        var paths = indexedRelativeFolderPaths.Where(x => !string.IsNullOrEmpty(x)).Select(x => Path.GetDirectoryName(x)).Union(indexedRelativeFilePaths.Select(x => Path.GetDirectoryName(x))).Distinct().ToList();
 
                         lock (_callbacks)
                         {
                             foreach (var path in paths)
                             {
-                                // A file path goes through Path.GetDirectoryName twice here, once
-                                // above and once in this lookup, so it reaches the grandparent's
-                                // listeners, unlike UpdateFileInternal.
-                                if (!_callbacks.TryGetValue(Path.GetDirectoryName(path), out List<CallbackInfo> currentCallbacks))
+                                // Each path is already the parent folder, matching the listeners
+                                // that UpdateFileInternal and UpdateFolderInternal notify.
+                                if (!_callbacks.TryGetValue(path, out List<CallbackInfo> currentCallbacks))
                                 {
                                     currentCallbacks = null;
                                 }
