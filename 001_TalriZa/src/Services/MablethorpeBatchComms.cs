@@ -27,6 +27,7 @@ namespace TalriZa.Services
         const int BatchTimeout = 360 * 1000;                // Batch operation timeout
 
         AutoResetEvent _handle = new AutoResetEvent(false);
+        volatile bool _linkLost;                            // Set when the logger disconnects
         List<byte[]> _entry;
         List<MablethorpeBatchDescriptor> _items;               // List of batch descriptors received
         MablethorpeRawComms _rawComms;                          // Protocol handling layer
@@ -75,7 +76,7 @@ namespace TalriZa.Services
             message.MessageId = (ushort)MablethorpeMessageId.BatchGetList;
             _rawComms.SendMessage(_slot, MarshalHelper.StructureToBytes(message));
 
-            if (!_handle.WaitOne(BatchTimeout)) throw new Exception("Get Batch List Timeout");
+            if (!_handle.WaitOne(BatchTimeout) || _linkLost) throw new Exception("Get Batch List Timeout");
             // The list is filled across packets. If the total count is never reached, the handle
             // is not set by the list path.
             return _items;
@@ -92,7 +93,7 @@ namespace TalriZa.Services
             Message message = new Message();
             message.MessageId = (ushort)MablethorpeMessageId.BatchGetFirstDataEntries;
             _rawComms.SendMessage(_slot, MarshalHelper.StructureToBytes(message));
-            if (!_handle.WaitOne(SyncTimeout)) throw new Exception("Get Batch First Data Entries Timeout");
+            if (!_handle.WaitOne(SyncTimeout) || _linkLost) throw new Exception("Get Batch First Data Entries Timeout");
             // Null when the gauge replies with an empty response, meaning there are no entries.
             return _entry;
         }
@@ -108,7 +109,7 @@ namespace TalriZa.Services
             Message message = new Message();
             message.MessageId = (ushort)MablethorpeMessageId.BatchGetFirstEntries;
             _rawComms.SendMessage(_slot, MarshalHelper.StructureToBytes(message));
-            if (!_handle.WaitOne(SyncTimeout)) throw new Exception("Get Batch First Entries Timeout");
+            if (!_handle.WaitOne(SyncTimeout) || _linkLost) throw new Exception("Get Batch First Entries Timeout");
             return _entry;
         }
 
@@ -123,7 +124,7 @@ namespace TalriZa.Services
             Message message = new Message();
             message.MessageId = (ushort)MablethorpeMessageId.BatchGetNextDataEntries;
             _rawComms.SendMessage(_slot, MarshalHelper.StructureToBytes(message));
-            if (!_handle.WaitOne(SyncTimeout)) throw new Exception("Get Batch First Data Entries Timeout");
+            if (!_handle.WaitOne(SyncTimeout) || _linkLost) throw new Exception("Get Batch First Data Entries Timeout");
             // No empty response is handled for Next requests. Only a data reply or a timeout ends
             // this wait.
             return _entry;
@@ -140,7 +141,7 @@ namespace TalriZa.Services
             Message message = new Message();
             message.MessageId = (ushort)MablethorpeMessageId.BatchGetNextEntries;
             _rawComms.SendMessage(_slot, MarshalHelper.StructureToBytes(message));
-            if (!_handle.WaitOne(SyncTimeout)) throw new Exception("Get Batch Next Entries Timeout");
+            if (!_handle.WaitOne(SyncTimeout) || _linkLost) throw new Exception("Get Batch Next Entries Timeout");
             return _entry;
         }
 
@@ -151,7 +152,7 @@ namespace TalriZa.Services
             Message message = new Message();
             message.MessageId = (ushort)MablethorpeMessageId.BatchGetStats;
             _rawComms.SendMessage(_slot, MarshalHelper.StructureToBytes(message));
-            if (!_handle.WaitOne(SyncTimeout)) throw new Exception("Get Batch Stats Timeout");
+            if (!_handle.WaitOne(SyncTimeout) || _linkLost) throw new Exception("Get Batch Stats Timeout");
             return _stats;
         }
 
@@ -164,8 +165,9 @@ namespace TalriZa.Services
             _rawComms.LinkConnected += HandleLinkConnected;
             _rawComms.LinkDisconnected += HandleLinkDisconnected;
             _rawComms.DataRx += HandleDataRx;
+            _linkLost = false;
             _rawComms.Link(_slot, MablethorpeProtocols.Batch);
-            if (!_handle.WaitOne(LinkTimeout)) throw new Exception("Link Timeout");
+            if (!_handle.WaitOne(LinkTimeout) || _linkLost) throw new Exception("Link Timeout");
         }
 
         /// <summary>
@@ -180,7 +182,7 @@ namespace TalriZa.Services
             message.MessageId = (ushort)MablethorpeMessageId.BatchOpen;
             message.BatchNumber = batchNumber;
             _rawComms.SendMessage(_slot, MarshalHelper.StructureToBytes(message));
-            if (!_handle.WaitOne(SyncTimeout)) throw new Exception("Open Batch Timeout");
+            if (!_handle.WaitOne(SyncTimeout) || _linkLost) throw new Exception("Open Batch Timeout");
         }
 
         //*************************************************************************************************
@@ -258,6 +260,7 @@ namespace TalriZa.Services
         private void HandleLinkDisconnected(object sender, MablethorpeLinkEventArgs e)
         {
             if (e.Slot != _slot) return;
+            _linkLost = true;
             _handle.Set();
         }
 
