@@ -346,6 +346,27 @@ namespace TalriZa.Tests
         }
 
         /// <summary>
+        /// MablethorpeRawComms gives the payload of a frame whose body ends with ETX before its ETB without the ETX.
+        /// </summary>
+        [Fact]
+        public void MablethorpeFrameEndingItsBodyWithEtxGivesThePayloadAlone()
+        {
+            var session = new FakeSession();
+            var comms = new MablethorpeRawComms(session);
+            var received = new System.Collections.Generic.List<byte[]>();
+            comms.DataRx += (s, e) => received.Add(e.Data);
+            Assert.True(comms.Link(0, MablethorpeProtocols.Batch));
+            session.Feed(0x1C, 0x06, 0x17);
+            for (var i = 0; i < 10; i++)
+                comms.Process();
+
+            // SOH, sequence, STX, payload, ETX, ETB.
+            session.Feed(0x1C, 0x01, 0x30, 0x02, (byte)'h', (byte)'i', 0x03, 0x17);
+            comms.Process();
+            Assert.Equal(new[] { (byte)'h', (byte)'i' }, Assert.Single(received));
+        }
+
+        /// <summary>
         /// The simulated 510's adhesion batch open on its live tab, whose Measure item is tapped once the gauge's
         /// status has come; the settings the gauge is asked to take are taken.
         /// </summary>

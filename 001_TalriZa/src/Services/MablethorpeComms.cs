@@ -484,12 +484,12 @@ namespace TalriZa.Services
                       }
                       else
                       {
-                        len2 = buffer.EndOfMessage;
+                        len2 = buffer.EndOfMessage - 1;
                       }
 
                       // The buffer starts with SOH, sequence and STX, so those 3 bytes
                       // (MessageOffset) are dropped; a body of 5 stored bytes yields a 2-byte
-                      // payload. When ETX was seen, EndOfMessage includes the ETX byte itself.
+                      // payload. When ETX was seen, EndOfMessage counts the ETX byte, hence the - 1.
                       if(len2 > 3)
                       {
                         len2 -= 3;
