@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -53,6 +54,41 @@ namespace TalriZa.Tests
             new MessageSync().Sync(reader);
             Assert.Equal(new[] { 2 }, reader.GetHeaders().Keys);
             Assert.Equal(3, reader.AddHeader(date, "third").Modified);
+        }
+
+        /// <summary>
+        /// Reading times and message dates saved by one device read back the same on a device whose
+        /// culture has another calendar (Thai, Buddhist years).
+        /// </summary>
+        [Fact]
+        public void TimesReadBackTheSameUnderACultureWithAnotherCalendar()
+        {
+            var time = new DateTime(2026, 5, 1, 9, 1, 0);
+            var batchPath = Path.Combine(_folder, "Bridge", "Deck5.db");
+            Directory.CreateDirectory(Path.GetDirectoryName(batchPath));
+            var batch = new DryFilmThicknessBatch(new Project(_folder, "Bridge"), batchPath, new SystemUnits());
+            batch.AddReading(time, new[] { 123.4, double.NaN, double.NaN }, BatchReadingFlags.IncludeInStats);
+            new BatchSync().Sync(batch, true);
+            var notes = new Message(Path.Combine(_folder, "dated.eln"));
+            notes.AddHeader(time, "first");
+            new MessageSync().Sync(notes, createIfNotExist: true);
+
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+            try
+            {
+                var loaded = new DryFilmThicknessBatch(new Project(_folder, "Bridge"), batchPath, new SystemUnits());
+                new BatchSync().Sync(loaded);
+                var reader = new Message(notes.SqliteFilePath);
+                new MessageSync().Sync(reader);
+
+                Assert.Equal(time, loaded.GetReading(0).Time);
+                Assert.Equal(time, reader.GetHeaders()[1].Date);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -134,7 +134,7 @@ namespace TalriZa.Services
                 DateTime date;
                 // Accepts dates with or without seven fractional digits; unparsable dates become
                 // the zero tick value rather than failing the load.
-                if (!DateTime.TryParseExact(row[1].ToString(), new string[] { "yyyy-MM-dd HH:mm:ss.fffffff", "yyyy-MM-dd HH:mm:ss" }, CultureInfo.CurrentCulture, DateTimeStyles.None, out date))
+                if (!DateTime.TryParseExact(row[1].ToString(), new string[] { "yyyy-MM-dd HH:mm:ss.fffffff", "yyyy-MM-dd HH:mm:ss" }, CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
                 {
                     date = new DateTime(0);
                 }
