@@ -161,6 +161,25 @@ namespace TalriZa.Tests
         });
 
         /// <summary>
+        /// A batch renamed only in letter case on the details page is moved to the file of its new name,
+        /// with its readings.
+        /// </summary>
+        [Fact]
+        public Task NameChangedOnlyInLetterCaseMovesTheFile() => MainThread.Run(async () =>
+        {
+            var viewer = await Open("Cased", 100, 120);
+            var folder = Path.Combine(Service<IIndexingService>().IndexedRoot, "Data", "Cased");
+
+            Tab<DryFilmThicknessBatchDetailsPageModel>(viewer).BatchName = "DECK";
+            await AppHost.Home();
+            await AppHost.Until(() => File.Exists(Path.Combine(folder, "DECK.el3")));
+
+            Assert.Equal(new[] { "DECK.el3" }, Directory.GetFiles(folder, "*.el3").Select(Path.GetFileName));
+            var models = Service<IModelService>();
+            Assert.Equal(2, models.GetBatch<DryFilmThicknessBatch>(models.GetProject("Cased"), "DECK").RowCount);
+        });
+
+        /// <summary>
         /// A label set on the Labels tab is kept when the viewer is closed from that tab.
         /// </summary>
         [Fact]

@@ -21,8 +21,8 @@ namespace TalriZa.Services
         private IIndexingService _indexingService;
         private ISettingsService _settingsService;
 
-        private bool _blocked = false;
-        private bool _syncing = false;
+        private volatile bool _blocked = false;
+        private volatile bool _syncing = false;
         /// <summary>
         /// Keyed by the concrete batch class. Each entry pairs the file extension (through
         /// IndexedType), the BatchSync type used to read and write it, and its GUI. Entries exist
@@ -335,9 +335,9 @@ namespace TalriZa.Services
                 // See if the directory already exists and rename
                 string folderPath = Path.GetDirectoryName(project.SqliteFilePath);
                 string newPath = Path.Combine(_indexingService.IndexedRoot, "Data", name);
-                // The comparison ignores case, so a rename that changes only letter case does not
-                // move the folder. The directory path is still reassigned afterwards.
-                if (!project.Name.Equals(name, StringComparison.CurrentCultureIgnoreCase) && File.Exists(project.SqliteFilePath))
+                // The comparison is case-sensitive, so a rename that changes only letter case also
+                // moves the folder. The directory path is reassigned afterwards.
+                if (!project.Name.Equals(name, StringComparison.Ordinal) && File.Exists(project.SqliteFilePath))
                 {
                     // Directory.Move throws if newPath already exists. Nothing here checks for
                     // that first, in contrast to BatchCanRename.
@@ -359,9 +359,14 @@ namespace TalriZa.Services
 
             lock (this)
             {
-                while (this._blocked) Thread.Sleep(1);
-
-                _syncing = true;
+                while (true)
+                {
+                    _syncing = true;
+                    Thread.MemoryBarrier();
+                    if (!this._blocked) break;
+                    _syncing = false;
+                    Thread.Sleep(1);
+                }
                 try
                 {
                     result = (Activator.CreateInstance(syncType) as BatchSync).Sync(item, createifNotExist, fullRefresh, canSave, (int)flags);
@@ -388,9 +393,14 @@ namespace TalriZa.Services
 
             lock (this)
             {
-                while (this._blocked) Thread.Sleep(1);
-
-                _syncing = true;
+                while (true)
+                {
+                    _syncing = true;
+                    Thread.MemoryBarrier();
+                    if (!this._blocked) break;
+                    _syncing = false;
+                    Thread.Sleep(1);
+                }
                 try
                 {
                     result = new V().Sync(item, createifNotExist, fullRefresh, canSave);
@@ -418,6 +428,7 @@ namespace TalriZa.Services
         public void Pause()
         {
             _blocked = true;
+            Thread.MemoryBarrier();
             while (_syncing) Thread.Sleep(1); // Wait for any current read / write to finish..
         }
 
@@ -431,9 +442,8 @@ namespace TalriZa.Services
             lock (this)
             {
                 var bs = _batchSyncs[batch.GetType()];
-                // Note that the flags parameter is not forwarded; this call always syncs with the
-                // default flags and allows creating and saving the file.
-                return SyncBatch(bs.SyncType, batch, true, false, true);
+                // The flags parameter is forwarded; this call allows creating and saving the file.
+                return SyncBatch(bs.SyncType, batch, true, false, true, flags);
             }
         }
 
@@ -516,7 +526,7 @@ namespace TalriZa.Services
 
                 // The rename is skipped if the file is not on disk yet; the new path is still
                 // assigned so that the first save writes under the new name.
-                if (!batch.Name.Equals(name, StringComparison.CurrentCultureIgnoreCase) && File.Exists(batch.SqliteFilePath))
+                if (!batch.Name.Equals(name, StringComparison.Ordinal) && File.Exists(batch.SqliteFilePath))
                 {
                     File.Move(batch.SqliteFilePath, newPath);
                     // Both paths are reported to the index: the new one so it is added, and the
@@ -536,7 +546,7 @@ namespace TalriZa.Services
                 string ext = Path.GetExtension(note.SqliteFilePath);
                 string newPath = Path.Combine(folderPath, name + ext);
 
-                if (!note.Name.Equals(name, StringComparison.CurrentCultureIgnoreCase) && File.Exists(note.SqliteFilePath))
+                if (!note.Name.Equals(name, StringComparison.Ordinal) && File.Exists(note.SqliteFilePath))
                 {
                     File.Move(note.SqliteFilePath, newPath);
                     _indexingService.UpdateFile(PathHelper.RelativePathTo(_indexingService.IndexedRoot, newPath));
