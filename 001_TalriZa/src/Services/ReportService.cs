@@ -230,8 +230,12 @@ namespace TalriZa.Services
                                             batchPair.Value.EmbeddedProjectName = batchPair.Value.Batch.Project.Name;
 
                                         // This changes the live batch and project paths to temp
-                                        // files. After saving, the objects in the report refer to
-                                        // temp files that have been deleted.
+                                        // files. The original paths and sync states are restored
+                                        // once the temp files have been written and deleted.
+                                        var originalBatchPath = batchPair.Value.Batch.SqliteFilePath;
+                                        var originalProjectPath = batchPair.Value.Batch.Project.SqliteFilePath;
+                                        var originalBatchState = batchPair.Value.Batch.LastSyncState;
+                                        var originalProjectState = batchPair.Value.Batch.Project.LastSyncState;
                                         batchPair.Value.Batch.SqliteFilePath = batchPath;
                                         batchPair.Value.Batch.Project.SqliteFilePath = projectPath;
 
@@ -255,6 +259,11 @@ namespace TalriZa.Services
 
                                         File.Delete(batchPath);
                                         File.Delete(projectPath);
+
+                                        batchPair.Value.Batch.SqliteFilePath = originalBatchPath;
+                                        batchPair.Value.Batch.Project.SqliteFilePath = originalProjectPath;
+                                        batchPair.Value.Batch.LastSyncState = originalBatchState;
+                                        batchPair.Value.Batch.Project.LastSyncState = originalProjectState;
                                     }
                                 }                                
                             }
