@@ -93,10 +93,11 @@ namespace TalriZa.Services
 
 		void IXmlSerializable.ReadXml(XmlReader reader)
 		{
-			// An empty element such as <Dict/> has no end tag, so returning here before Read keeps
-			// the trailing ReadEndElement from failing.
+			// An empty element such as <Dict/> has no end tag, so it is consumed here and the method
+			// returns before the trailing ReadEndElement, which would fail.
 			if (reader.IsEmptyElement)
 			{
+				reader.Read();
 				return;
 			}
 
