@@ -60,11 +60,11 @@ namespace TalriZa.Services
                 node = CreateMissingNode("settings/" + xPath);
             }
             node.InnerText = value;
-            // Every write rewrites the whole document from the start of the stream. The stream is
-            // not truncated, so the saved document must be at least as long as anything already in
-            // it.
+            // Every write rewrites the whole document from the start of the stream. Anything left
+            // past the end of the new document is trimmed off.
             _stream.Position = 0;
             _xmlDocument.Save(_stream);
+            _stream.SetLength(_stream.Position);
         }
 
         /// <summary>
