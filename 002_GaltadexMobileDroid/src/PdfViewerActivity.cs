@@ -16,7 +16,7 @@ using IOException = Java.IO.IOException;
 
 namespace Galtadex.Mobile.Droid
 {
-	[Activity(Label = "PdfViewerActivity", Exported = true)]
+	[Activity(Label = "PdfViewerActivity", Exported = false)]
 	public class PdfViewerActivity : Activity
 	{
 		public const string PathId = "Path";
@@ -209,11 +209,13 @@ namespace Galtadex.Mobile.Droid
 
 					callback.OnWriteFinished(new[] {PageRange.AllPages});
 				}
-				catch (Java.IO.FileNotFoundException)
+				catch (Java.IO.FileNotFoundException e)
 				{
+					callback.OnWriteFailed(e.Message);
 				}
-				catch (Exception)
+				catch (Exception e)
 				{
+					callback.OnWriteFailed(e.Message);
 				}
 				finally
 				{

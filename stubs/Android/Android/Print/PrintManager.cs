@@ -30,7 +30,7 @@ namespace Android.Print
                 documentAdapter.OnWrite(new[] { PageRange.AllPages }, ParcelFileDescriptor.ForWriting(path), signal, write);
                 StandIn.Screen.WriteLine(write.Pages != null
                     ? "[printer] " + printJobName + ": printed to " + path
-                    : "[printer] " + printJobName + ": failed");
+                    : "[printer] " + printJobName + ": failed" + (write.Error != null ? ": " + write.Error : ""));
             });
         }
 
@@ -48,9 +48,16 @@ namespace Android.Print
         {
             public PageRange[] Pages { get; private set; }
 
+            public string Error { get; private set; }
+
             public override void OnWriteFinished(PageRange[] pages)
             {
                 Pages = pages;
+            }
+
+            public override void OnWriteFailed(string error)
+            {
+                Error = error;
             }
         }
     }
@@ -75,6 +82,10 @@ namespace Android.Print
         public abstract class WriteResultCallback : Java.Lang.Object
         {
             public virtual void OnWriteFinished(PageRange[] pages)
+            {
+            }
+
+            public virtual void OnWriteFailed(string error)
             {
             }
         }
