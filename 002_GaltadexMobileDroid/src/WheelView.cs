@@ -383,7 +383,9 @@ namespace Galtadex.Mobile.Droid
 			{
 				if (!_wheelView._scroller.IsFinished)
 				{
-					_wheelView._scroller.ForceFinished(false);
+					_wheelView._scroller.ForceFinished(true);
+					_wheelView._fling = false;
+					_wheelView._tapUp = false;
 				}
 				return true;
 			}
