@@ -175,13 +175,10 @@ namespace TalriZa.Model
             return aa.CompareTo(bb);
         }
 
-        /// <summary>
-        /// The int cast can overflow for very large values at a fine statistic resolution.
-        /// </summary>
         public virtual int CompareStatistic(double a, double b)
         {
-            int aa = (int)Math.Round(a / _statisticScalerResolution, MidpointRounding.AwayFromZero);
-            int bb = (int)Math.Round(b / _statisticScalerResolution, MidpointRounding.AwayFromZero);
+            double aa = Math.Round(a / _statisticScalerResolution, MidpointRounding.AwayFromZero);
+            double bb = Math.Round(b / _statisticScalerResolution, MidpointRounding.AwayFromZero);
 
             return aa.CompareTo(bb);
         }

@@ -435,8 +435,8 @@ namespace TalriZa.Model
         {
             // Scales each value to an integer count of its own last digit, rounding halves away
             // from zero: 1.25 at 1 place becomes 13.
-            var tempA = (int)Math.Round(a * Math.Pow(10, resolutionA), MidpointRounding.AwayFromZero);
-            var tempB = (int)Math.Round(b * Math.Pow(10, resolutionB), MidpointRounding.AwayFromZero);
+            var tempA = Math.Round(a * Math.Pow(10, resolutionA), MidpointRounding.AwayFromZero);
+            var tempB = Math.Round(b * Math.Pow(10, resolutionB), MidpointRounding.AwayFromZero);
 
             // Scales the coarser value up to the finer one's resolution so that the two integers
             // are directly comparable: 13 at 1 place becomes 130 at 2.
