@@ -198,7 +198,7 @@ namespace TalriZa.Services
             {
                 try
                 {
-                    while (!_ts.IsCancellationRequested)
+                    while (!ct.IsCancellationRequested)
                     {
                         if (_interface.ReadReading(out double reading, out string side, out BaseUnit unit))
                         {
