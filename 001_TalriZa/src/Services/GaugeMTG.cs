@@ -309,7 +309,12 @@ namespace TalriZa.Services
 
         public void StartBatching()
         {
+            // The live task closes the link when it ends, so it must have ended before the link
+            // is opened for batching.
+            var liveReadingTask = _liveReadingTask;
             EndLiveReading();
+            try { liveReadingTask?.Wait(); }
+            catch { }
             _interface.Link();
             _interface.EnableBatching();
         }
