@@ -161,6 +161,25 @@ namespace TalriZa.Tests
         });
 
         /// <summary>
+        /// A batch renamed only in letter case on the details page is moved to the file of its new name,
+        /// with its readings.
+        /// </summary>
+        [Fact]
+        public Task NameChangedOnlyInLetterCaseMovesTheFile() => MainThread.Run(async () =>
+        {
+            var viewer = await Open("Cased", 100, 120);
+            var folder = Path.Combine(Service<IIndexingService>().IndexedRoot, "Data", "Cased");
+
+            Tab<DryFilmThicknessBatchDetailsPageModel>(viewer).BatchName = "DECK";
+            await AppHost.Home();
+            await AppHost.Until(() => File.Exists(Path.Combine(folder, "DECK.el3")));
+
+            Assert.Equal(new[] { "DECK.el3" }, Directory.GetFiles(folder, "*.el3").Select(Path.GetFileName));
+            var models = Service<IModelService>();
+            Assert.Equal(2, models.GetBatch<DryFilmThicknessBatch>(models.GetProject("Cased"), "DECK").RowCount);
+        });
+
+        /// <summary>
         /// A label set on the Labels tab is kept when the viewer is closed from that tab.
         /// </summary>
         [Fact]
@@ -218,6 +237,33 @@ namespace TalriZa.Tests
             var chart = Tab<BatchIndividualsChartPageModel>(viewer);
             await AppHost.Until(() => chart.IndividualsModel?.Series.OfType<LineSeries>().First().Points.Count == 2);
             Assert.Equal(new[] { 100.0, 140 }, chart.IndividualsModel.Series.OfType<LineSeries>().First().Points.Select(p => p.Y));
+            await AppHost.Home();
+        });
+
+        /// <summary>
+        /// A batch on a multi-collect, with no readings and no gauge of its own, shows the collect's
+        /// first page on the live tab.
+        /// </summary>
+        [Fact]
+        public Task CollectOfABatchWithoutReadingsShowsItsFirstPage() => MainThread.Run(async () =>
+        {
+            var models = Service<IModelService>();
+            var batch = models.GetBatch<DryFilmThicknessBatch>(models.GetProject("Collected"), "Deck");
+            var area = new MultiCollectArea { Description = "Web", Width = 1, Height = 1 };
+            area.Readings.AddRange(Enumerable.Range(0, 4).Select(i => new MultiCollectReading { Placed = true, X = 0.2f * (i + 1), Y = 0.5f }));
+            using (var bitmap = new SkiaSharp.SKBitmap(40, 30))
+            using (var png = bitmap.Encode(SkiaSharp.SKEncodedImageFormat.Png, 100))
+                batch.MultiCollect = new MultiCollect { Guid = Guid.NewGuid().ToString(), Name = "Beam", Image = png.ToArray(), Areas = { area } };
+            batch.ShowCollect = true;
+            models.SyncBatch(batch);
+            Service<IIndexingService>().UpdateFolder("Data", true);
+            await Service<IIndexingService>().OpenViewer(AppHost.MainMenu.CoreMethods, Path.Combine("Data", "Collected", "Deck.el3"));
+            await AppHost.Until(() => AppHost.TopPage().Parent is TabbedPage);
+            var live = Tab<DryFilmThicknessBatchLiveReadingPageModel>((TabbedPage)AppHost.TopPage().Parent);
+            await AppHost.Until(() => live.CollectPages.Count == 1);
+
+            Assert.Equal("1 - 4", Assert.Single(live.CollectPages).Text);
+            Assert.Equal(0, live.SelectedCollectPage);
             await AppHost.Home();
         });
 

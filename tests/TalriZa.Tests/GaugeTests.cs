@@ -103,6 +103,28 @@ namespace TalriZa.Tests
         });
 
         /// <summary>
+        /// The new-batch page takes no blank name, nor one of spaces only: its save item is off.
+        /// </summary>
+        [Fact]
+        public Task NewBatchPageRefusesABlankName() => MainThread.Run(async () =>
+        {
+            var gauge = await Connect();
+            await new DryFilmThicknessBatchGui().AppendCreator(AppHost.MainMenu, Service<IModelService>().GetProject("NewBatches"), "", gauge);
+            var page = await AppHost.Top<DryFilmThicknessBatchNewBatchPageModel>();
+            await AppHost.Until(() => page.CollectNames.Count > 0);
+            var save = AppHost.TopPage().ToolbarItems.Single(t => t.Command == page.DoneCommand);
+            page.BatchName = "Deck 4";
+            Assert.True(save.IsEnabled);
+            foreach (var name in new[] { "", "   " })
+            {
+                page.BatchName = name;
+                Assert.False(save.IsEnabled);
+                Assert.True(page.BatchNameInvalid);
+            }
+            await AppHost.Home();
+        });
+
+        /// <summary>
         /// A fixed batch of 3 keeps its layout with BinaryFormatter, which the runtime settings of the
         /// programs that run the app (these tests', as the host's) allow: it is made, takes its live
         /// readings and reads back with them.
@@ -157,6 +179,37 @@ namespace TalriZa.Tests
             Assert.False(deck.GetLimitEnabled(0, Batch.Nominal));
             Assert.Equal(1, Service<IModelService>().GetBatch<DryFilmThicknessBatch>(project, "HULL").RowCount);
         });
+
+        /// <summary>
+        /// A batch that the gauge split in two parts downloads as one batch of both parts, made when the gauge began it.
+        /// </summary>
+        [Fact]
+        public Task SplitBatchDownloadsWithTheTimeTheGaugeBeganIt() => MainThread.Run(async () =>
+        {
+            var begun = new DateTime(2024, 5, 1, 9, 0, 0);
+            Assert.Equal(begun, (await DownloadSplit<DryFilmThicknessBatch>("E-500-123456")).CreatedDate);
+            Assert.Equal(begun, (await DownloadSplit<AdhesionBatch>("E-510-444444")).CreatedDate);
+            Assert.Equal(begun, (await DownloadSplit<AppearanceBatch>("E-480-100008")).CreatedDate);
+        });
+
+        /// <summary>
+        /// The gauge's batch SPLIT, downloaded into a project of its own.
+        /// </summary>
+        private static async Task<T> DownloadSplit<T>(string name) where T : Batch
+        {
+            var gauge = await Connect<IGauge>(name);
+            var project = Service<IModelService>().GetProject("Split " + gauge.SerialNumber);
+            await Task.Run(() =>
+            {
+                gauge.StartBatching();
+                gauge.DownloadBatchesTo(gauge.GetBatches().Where(b => b.Name == "SPLIT").ToList(), project, "");
+                gauge.EndBatching();
+            });
+
+            var batch = Service<IModelService>().GetBatch<T>(project, "SPLIT");
+            Assert.Equal(2, batch.RowCount);
+            return batch;
+        }
 
         [Fact]
         public Task LiveReadingsLandInTheOpenBatchWithItsStatistics() => MainThread.Run(async () =>
@@ -290,6 +343,27 @@ namespace TalriZa.Tests
             comms.Process();
             Assert.Single(received);
             Assert.Equal(new[] { (byte)'h', (byte)'i' }, received[0]);
+        }
+
+        /// <summary>
+        /// MablethorpeRawComms gives the payload of a frame whose body ends with ETX before its ETB without the ETX.
+        /// </summary>
+        [Fact]
+        public void MablethorpeFrameEndingItsBodyWithEtxGivesThePayloadAlone()
+        {
+            var session = new FakeSession();
+            var comms = new MablethorpeRawComms(session);
+            var received = new System.Collections.Generic.List<byte[]>();
+            comms.DataRx += (s, e) => received.Add(e.Data);
+            Assert.True(comms.Link(0, MablethorpeProtocols.Batch));
+            session.Feed(0x1C, 0x06, 0x17);
+            for (var i = 0; i < 10; i++)
+                comms.Process();
+
+            // SOH, sequence, STX, payload, ETX, ETB.
+            session.Feed(0x1C, 0x01, 0x30, 0x02, (byte)'h', (byte)'i', 0x03, 0x17);
+            comms.Process();
+            Assert.Equal(new[] { (byte)'h', (byte)'i' }, Assert.Single(received));
         }
 
         /// <summary>
