@@ -13,7 +13,6 @@ namespace TalriZa.Pages
 
     public AdhesionBatchReadingsPage()
     {
-      var mycoListView = ReadingsList;
       InitializeComponent();
     }
 

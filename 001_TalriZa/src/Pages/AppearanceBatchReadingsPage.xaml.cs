@@ -9,7 +9,6 @@ namespace TalriZa.Pages
     {
         public AppearanceBatchReadingsPage()
         {
-            var notUsed = ReadingsList;
             InitializeComponent();
         }
 

@@ -9,8 +9,6 @@ namespace TalriZa.Pages
 	{
         public BatchPhotosPage()
         {
-            GridView?.GetType();
-            ActionButton?.GetType();
             // Builds the XAML layout; the named GridView and ActionButton fields are assigned only
             // here.
             InitializeComponent();

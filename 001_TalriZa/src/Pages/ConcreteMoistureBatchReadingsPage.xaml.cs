@@ -11,7 +11,6 @@ namespace TalriZa.Pages
     {
         public ConcreteMoistureBatchReadingsPage()
         {
-            var list = ReadingsList;
             InitializeComponent();
         }
 

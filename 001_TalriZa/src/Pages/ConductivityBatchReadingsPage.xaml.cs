@@ -10,7 +10,6 @@ namespace TalriZa.Pages
 	{
         public ConductivityBatchReadingsPage()
 		{
-            var test = ReadingsList;
 			InitializeComponent ();
         }
 

@@ -12,8 +12,6 @@ namespace TalriZa.Pages
     {
         public DryFilmThicknessBatchReadingsPage() : base()
         {
-            var r = this.ReadingsList;
-
             // Creates the named XAML elements, such as StatisticsGrid, that OnAppearing uses.
             InitializeComponent();
         }

@@ -9,7 +9,6 @@ namespace TalriZa.Pages
     {
         public DuplexBatchReadingsPage()
         {
-            ReadingsList?.GetType();
             // This creates StatisticsGrid, which OnAppearing resizes.
             InitializeComponent();
         }

@@ -8,8 +8,6 @@ namespace TalriZa.Pages
 	{
         public GaugePopupPage ()
 		{			
-            GaugeGrid?.GetType();
-
             // Builds the XAML layout; named elements like GaugeGrid stay null until then.
             InitializeComponent ();
 		}        

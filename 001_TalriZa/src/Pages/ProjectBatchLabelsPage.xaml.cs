@@ -7,8 +7,6 @@ namespace TalriZa.Pages
     {
         public ProjectBatchLabelsPage()
         {
-            // References RepeaterView to keep the list control in use; tolerates null.
-            RepeaterView?.GetType();
             InitializeComponent();
         }
     }

@@ -6,7 +6,6 @@ namespace TalriZa.Pages
 	{
 		public ProjectLabelsPage()
 		{
-			RepeaterView?.GetType();
 			// Named XAML elements such as RepeaterView are assigned only by this call.
 			InitializeComponent();
 		}

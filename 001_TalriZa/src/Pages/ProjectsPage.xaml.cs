@@ -5,7 +5,6 @@ namespace TalriZa.Pages
     {
         public ProjectsPage()
         {
-            ((object)ListView)?.GetType();
             // Builds the layout from the markup; ListView stays null until this runs, so use it
             // only afterwards.
             this.InitializeComponent();

@@ -8,10 +8,6 @@ namespace TalriZa.Pages
     {
         public SurfaceProfileBatchReadingsPage()
         {
-            if (ReadingsList is var _)
-            {
-            }
-
             InitializeComponent();
         }
 
