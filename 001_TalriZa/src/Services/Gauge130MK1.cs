@@ -250,7 +250,7 @@ namespace TalriZa.Services
 			{
 				// A previous slot of 0xffff marks the head of a chain. Only heads are listed here;
 				// every other slot is reached by following its chain.
-				if (allBatches[count].AutoBatchPreviousSlot == 0xffff)
+				if (allBatches[count].AutoBatchPreviousSlot == Gauge130MK1Batch.EmptySlot)
 				{
 					var batch = allBatches.Find (x => x.AutoBatchPreviousSlot == allBatches[count].Slot);
 

@@ -272,7 +272,7 @@ namespace TalriZa.Services
             // own; they are only reached by walking their chain.
             for (int i = 0; i < batches.Count; i++)
             {
-                if (batches[i].AutoBatchPreviousSlot == 0xFFFF && batches.Find(x => x.AutoBatchPreviousSlot == batches[i].Slot) != null)
+                if (batches[i].AutoBatchPreviousSlot == Gauge130MK2Batch.EmptySlot && batches.Find(x => x.AutoBatchPreviousSlot == batches[i].Slot) != null)
                 {
                     // The set gets Slot -1 and the head's name minus its last two characters. Its
                     // sub-batches are listed in chain order, starting with the head.
@@ -297,7 +297,7 @@ namespace TalriZa.Services
                     }
                     returnList.Add(subBatchSet);
                 }
-                else if (batches[i].AutoBatchPreviousSlot == 0xFFFF)
+                else if (batches[i].AutoBatchPreviousSlot == Gauge130MK2Batch.EmptySlot)
                     returnList.Add(batches[i]);
             }
 

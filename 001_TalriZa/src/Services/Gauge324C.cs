@@ -269,7 +269,7 @@ namespace TalriZa.Services
                 // Only entries whose AutoBatchPreviousSlot is 65535 start a result. Every other
                 // entry is kept only when it is reached by following links from one, so an entry
                 // whose predecessor is not in the list is dropped.
-                if (list[i].AutoBatchPreviousSlot == 65535)
+                if (list[i].AutoBatchPreviousSlot == GaugeSTM456Batch.EmptySlot)
                 {
                     GaugeSTM456Batch first2 = list.Find((x) => { return x.AutoBatchPreviousSlot == list[i].Slot; });
                     if (first2 != null)
@@ -304,7 +304,7 @@ namespace TalriZa.Services
                     }
                 }
                 // A start entry with no follower is returned unchanged.
-                if (list[i].AutoBatchPreviousSlot == 65535)
+                if (list[i].AutoBatchPreviousSlot == GaugeSTM456Batch.EmptySlot)
                 {
                     list2.Add(list[i]);
                 }

@@ -303,7 +303,7 @@ namespace TalriZa.Services
                 // 65535 marks a batch with no previous slot, the head of a chain. Batches with any
                 // other value are never listed alone; they are only reached by walking a chain
                 // from its head, so a chain without a head is dropped.
-                if (batches[i].AutoBatchPreviousSlot == 65535)
+                if (batches[i].AutoBatchPreviousSlot == GaugeSTM456Batch.EmptySlot)
                 {
                     GaugeSTM456Batch? subBatch = batches.Find(x => x.AutoBatchPreviousSlot == batches[i].Slot);
                     if (subBatch != null)
@@ -341,7 +341,7 @@ namespace TalriZa.Services
                 }
 
                 // A head with no followers is listed unchanged.
-                if (batches[i].AutoBatchPreviousSlot == 65535)
+                if (batches[i].AutoBatchPreviousSlot == GaugeSTM456Batch.EmptySlot)
                 {
                     validBatches.Add(batches[i] as GaugeSTM456Batch);
                     continue;

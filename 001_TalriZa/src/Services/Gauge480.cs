@@ -224,7 +224,7 @@ namespace TalriZa.Services
                 // A batch whose previous slot is 65535 starts a chain; if another batch names it
                 // as previous, it heads chained sub-batches. Batches with any other previous slot
                 // are never listed on their own and appear only as links in some chain.
-                if ( new_batches[i].AutoBatchPreviousSlot == 65535 && new_batches.Find(x => x.AutoBatchPreviousSlot == new_batches[i].Slot) != null )
+                if ( new_batches[i].AutoBatchPreviousSlot == Gauge480Batch.EmptySlot && new_batches.Find(x => x.AutoBatchPreviousSlot == new_batches[i].Slot) != null )
                 {
                     var new_batch_parent = new Gauge480Batch
                     {
@@ -253,7 +253,7 @@ namespace TalriZa.Services
 
                     new_subBatches.Add(new_batch_parent);
                 }
-                else if (new_batches[i].AutoBatchPreviousSlot == 65535)
+                else if (new_batches[i].AutoBatchPreviousSlot == Gauge480Batch.EmptySlot)
                 {
                     new_subBatches.Add(new_batches[i]);
                 }

@@ -258,7 +258,7 @@ namespace TalriZa.Services
 				// A batch whose previous slot is 0xFFFF heads a chain. If another batch names its
 				// slot as previous, the head and its successors are bundled into one parent.
 				// Batches with any other previous slot only appear through such a chain.
-				if (batches[i].AutoBatchPreviousSlot == 0xFFFF && batches.Find(x => x.AutoBatchPreviousSlot == batches[i].Slot) != null)
+				if (batches[i].AutoBatchPreviousSlot == Gauge510Batch.EmptySlot && batches.Find(x => x.AutoBatchPreviousSlot == batches[i].Slot) != null)
 				{
 					// create batch
 					Gauge510Batch abp = new Gauge510Batch
@@ -283,7 +283,7 @@ namespace TalriZa.Services
 
 					result.Add(abp);
 				}
-				else if (batches[i].AutoBatchPreviousSlot == 0xFFFF)
+				else if (batches[i].AutoBatchPreviousSlot == Gauge510Batch.EmptySlot)
 				{
 					result.Add(batches[i]);
 				}
