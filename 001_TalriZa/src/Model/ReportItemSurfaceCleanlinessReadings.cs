@@ -739,11 +739,8 @@ namespace TalriZa.Model
                                             float percent = cr.Height / 10;
                                             cr.Inflate(new SizeF(-percent, -percent));
 
-                                            // The literal 480 here matches PointsChartWidth, so
-                                            // all three charts are laid out on the same canvas
-                                            // width.
-                                            double w = 480;
-                                            double h = 480 * (cr.Height / cr.Width);
+                                            double w = PointsChartWidth;
+                                            double h = PointsChartWidth * (cr.Height / cr.Width);
 
                                             gr.SetViewport(
                                                 this.MMToPoints(cr.Left),
@@ -759,7 +756,7 @@ namespace TalriZa.Model
 
                                                 // must be called to setup axis
                                                 ((IPlotModel)plotModel).Update(true);
-                                                ((IPlotModel)plotModel).Render((IRenderContext)gr, 480, 480 * (cr.Height / cr.Width));
+                                                ((IPlotModel)plotModel).Render((IRenderContext)gr, PointsChartWidth, PointsChartWidth * (cr.Height / cr.Width));
                                             }
                                             finally
                                             {
