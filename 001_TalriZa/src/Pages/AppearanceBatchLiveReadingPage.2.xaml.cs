@@ -17,7 +17,7 @@ namespace TalriZa.Pages
             label.SetValue(MycoView.HorizontalOptionsProperty, LayoutOptions.Fill);
             label.SetValue(MycoLabel.HorizontalTextAlignmentProperty, TextAlignment.Center);
             label.SetBinding(MycoLabel.TextProperty, new Binding("Text"));
-            label.SetValue(MycoLabel.TextColorProperty, Color.FromHex("#F37824"));
+            label.SetValue(MycoLabel.TextColorProperty, Helpers.ColorHelper.GaltadexOrange);
             label.SetValue(MycoLabel.VerticalTextAlignmentProperty, TextAlignment.Center);
             return label;
         }

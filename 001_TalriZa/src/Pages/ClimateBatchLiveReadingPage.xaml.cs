@@ -21,7 +21,7 @@ namespace TalriZa.Pages
                 // Bound by name, so the item must expose a Text property. A misspelt or missing
                 // property leaves the label empty and does not throw.
                 titleLabel.SetBinding(MycoLabel.TextProperty, "Text");
-                titleLabel.SetValue(MycoLabel.TextColorProperty, Color.FromHex("#F37824"));
+                titleLabel.SetValue(MycoLabel.TextColorProperty, Helpers.ColorHelper.GaltadexOrange);
                 titleLabel.SetValue(MycoLabel.VerticalTextAlignmentProperty, TextAlignment.Center);
                 return titleLabel;
             });

@@ -24,7 +24,7 @@ namespace TalriZa.Pages
 				// Items must expose a Text property; a missing one leaves the label blank without
 				// throwing.
 				label.SetBinding (MycoLabel.TextProperty, "Text");
-				label.TextColor = Color.FromRgb (243, 120, 36);
+				label.TextColor = Helpers.ColorHelper.GaltadexOrange;
 				label.VerticalTextAlignment = TextAlignment.Center;
 				return label;
 			});

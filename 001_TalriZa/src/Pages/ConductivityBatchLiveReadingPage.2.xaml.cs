@@ -26,7 +26,7 @@ namespace TalriZa.Pages
                 label.SetValue(MycoLabel.HorizontalTextAlignmentProperty, TextAlignment.Center);
                 // Binds to the group item's Text property.
                 label.SetBinding(MycoLabel.TextProperty, new Binding("Text"));
-                label.SetValue(MycoLabel.TextColorProperty, Color.FromHex("#F37824"));
+                label.SetValue(MycoLabel.TextColorProperty, Helpers.ColorHelper.GaltadexOrange);
                 label.SetValue(MycoLabel.VerticalTextAlignmentProperty, TextAlignment.Center);
                 return label;
             }

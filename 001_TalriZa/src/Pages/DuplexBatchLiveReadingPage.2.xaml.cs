@@ -20,7 +20,7 @@ namespace TalriZa.Pages
 			label.SetValue (MycoLabel.FontSizeProperty, 15);
 			label.SetValue (MycoLabel.HorizontalTextAlignmentProperty, TextAlignment.Center);
 			label.SetBinding (MycoLabel.TextProperty, new Binding ("Text"));
-			label.SetValue (MycoLabel.TextColorProperty, Color.FromRgb (243, 120, 36));
+			label.SetValue (MycoLabel.TextColorProperty, Helpers.ColorHelper.GaltadexOrange);
 			label.SetValue (MycoLabel.VerticalTextAlignmentProperty, TextAlignment.Center);
 			return label;
 		}

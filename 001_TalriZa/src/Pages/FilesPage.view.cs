@@ -9,7 +9,7 @@ namespace TalriZa.Pages
 {
     public partial class FilesPage
     {
-        private static readonly Color AccentColor = Color.FromHex("#F37824");
+        private static readonly Color AccentColor = Helpers.ColorHelper.GaltadexOrange;
         private static readonly Color SeparatorColor = Color.FromHex("#CCCCCC");
 
         /// <summary>

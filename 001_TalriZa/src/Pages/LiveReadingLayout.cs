@@ -14,7 +14,7 @@ namespace TalriZa.Pages
     /// </summary>
     internal static class LiveReadingLayout
     {
-        private static readonly Color TitleColor = Color.FromHex("#F37824");
+        private static readonly Color TitleColor = Helpers.ColorHelper.GaltadexOrange;
         private static readonly Color CaptionColor = Color.FromHex("#AAAAAA");
         private static readonly Color ValueColor = Color.FromHex("#333333");
         private static readonly Color SeparatorColor = new Color(0.8, 0.8, 0.8, 1);

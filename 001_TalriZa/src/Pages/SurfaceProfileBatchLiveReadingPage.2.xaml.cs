@@ -7,7 +7,7 @@ namespace TalriZa.Pages
   [XamlCompilation(XamlCompilationOptions.Compile)]
   public partial class SurfaceProfileBatchLiveReadingPage : FreshBasePage
   {
-    private static readonly Color TitleColor = Color.FromRgb(0xF3, 0x78, 0x24);
+    private static readonly Color TitleColor = Helpers.ColorHelper.GaltadexOrange;
     private static readonly Color ColumnColor = Color.FromRgb(0xAA, 0xAA, 0xAA);
     private static readonly Color ValueColor = Color.FromRgb(0x33, 0x33, 0x33);
 

@@ -35,7 +35,7 @@ namespace TalriZa.Pages {
                 // Relative to the statistic item the header is templated for, unlike the command
                 // binding above.
                 button.SetBinding(MycoLabel.TextProperty, new Binding("LongNameAndUnit"));
-                button.SetValue(MycoLabel.TextColorProperty, Color.FromRgb(243, 120, 36));
+                button.SetValue(MycoLabel.TextColorProperty, Helpers.ColorHelper.GaltadexOrange);
                 button.SetValue(MycoLabel.VerticalTextAlignmentProperty, TextAlignment.Center);
                 return button;
             });
