@@ -546,7 +546,7 @@ namespace TalriZa.Droid.Services
         /// <summary>
         /// The standard Serial Port Profile UUID, used to open an RFCOMM serial channel.
         /// </summary>
-        private static Java.Util.UUID VelvoroUUID = Java.Util.UUID.FromString("00001101-0000-1000-8000-00805F9B34FB");
+        private static Java.Util.UUID SerialPortProfileUuid = Java.Util.UUID.FromString("00001101-0000-1000-8000-00805F9B34FB");
 
         BluetoothDevice _device;
         Android.Runtime.InputStreamInvoker _inStream;
@@ -558,7 +558,7 @@ namespace TalriZa.Droid.Services
         public BluetoothSession(BluetoothDevice device)
         {
             _device = device;
-            _socket = device.CreateRfcommSocketToServiceRecord(VelvoroUUID);
+            _socket = device.CreateRfcommSocketToServiceRecord(SerialPortProfileUuid);
 
             // The streams are taken before Connect; they only carry data once Run has connected.
             _inStream = _socket.InputStream as Android.Runtime.InputStreamInvoker;
