@@ -615,7 +615,7 @@ namespace TalriZa.Pages
             w97.Add(typeof(global::Xamarin.Forms.Xaml.IXmlLineInfoProvider), new global::Xamarin.Forms.Xaml.Internals.XmlLineInfoProvider(new global::Xamarin.Forms.Xaml.XmlLineInfo(264, 17)));
             w75.SetBinding(MycoPagingView.SelectedIndexProperty, ((global::Xamarin.Forms.Xaml.IMarkupExtension<global::Xamarin.Forms.BindingBase>)w72).ProvideValue(w97));
             var w98 = (global::Xamarin.Forms.Internals.IDataTemplate)w74;
-            w98.LoadTemplate = new global::System.Func<object>((new GaugePopupPage.lv { root = w78, parentValues = new object[]{w74, w75, w76, w77, w78}}).LoadDataTemplate);
+            w98.LoadTemplate = new global::System.Func<object>((new GaugePopupPage.GaugeCardTemplate { root = w78, parentValues = new object[]{w74, w75, w76, w77, w78}}).LoadDataTemplate);
             w75.SetValue(MycoPagingView.ItemTemplateProperty, w74);
             w76.Children.Add(w75);
             w77.SetValue(MycoContainer.ContentProperty, w76);

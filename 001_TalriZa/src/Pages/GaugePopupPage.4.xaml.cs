@@ -8,7 +8,7 @@ namespace TalriZa.Pages
 {
     public partial class GaugePopupPage : FreshBasePopupPage
     {
-        private sealed partial class lv
+        private sealed partial class GaugeCardTemplate
         {
             internal object[] parentValues;
             internal GaugePopupPage root;
