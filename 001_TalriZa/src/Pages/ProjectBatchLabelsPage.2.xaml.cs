@@ -84,7 +84,7 @@ namespace TalriZa.Pages
 			repeaterView.SetValue(global::Xamarin.Forms.Layout.PaddingProperty, new Thickness(0d, 0d, 0d, 100d));
 			repeaterView.SetBinding(global::Galtadex.Mobile.RepeaterView.ItemsSourceProperty, new Binding("Labels"));
 			var itemTemplate = new DataTemplate();
-			var templateLoader = new ml();
+			var templateLoader = new LabelRowTemplate();
 			templateLoader.parentValues = new object[] { itemTemplate, repeaterView, scrollView, layout, this };
 			templateLoader.root = this;
 			((IDataTemplate)itemTemplate).LoadTemplate = new Func<object>(templateLoader.LoadDataTemplate);

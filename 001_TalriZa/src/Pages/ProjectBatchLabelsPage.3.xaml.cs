@@ -13,7 +13,7 @@ namespace TalriZa.Pages
 {
     public partial class ProjectBatchLabelsPage : FreshBasePage
     {
-        private sealed partial class ml
+        private sealed partial class LabelRowTemplate
         {
             internal object[] parentValues;
             internal ProjectBatchLabelsPage root;
