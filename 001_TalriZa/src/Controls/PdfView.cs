@@ -150,18 +150,6 @@ namespace TalriZa.Controls
                 Children.Add(_timeLabel, 1, 1);
 
                 MycoContainer myco6 = new MycoContainer();
-                MycoLabelButton setTimeButton = new MycoLabelButton()
-                {
-                    FontSize = 16,
-                    HorizontalTextAlignment = TextAlignment.Center,
-                    VerticalTextAlignment = TextAlignment.Center,
-                    TextColor = Helpers.ColorHelper.GaltadexOrange,
-                    Text = AppResources.Set
-                };
-                myco6.Content = setTimeButton;
-                setTimeButton.Clicked += PickDate_Clicked;
-
-                MycoContainer myco7 = new MycoContainer();
                 MycoLabelButton setDateButton = new MycoLabelButton()
                 {
                     FontSize = 16,
@@ -170,8 +158,20 @@ namespace TalriZa.Controls
                     TextColor = Helpers.ColorHelper.GaltadexOrange,
                     Text = AppResources.Set
                 };
-                myco7.Content = setDateButton;
-                setDateButton.Clicked += PickTime_Clicked;
+                myco6.Content = setDateButton;
+                setDateButton.Clicked += PickDate_Clicked;
+
+                MycoContainer myco7 = new MycoContainer();
+                MycoLabelButton setTimeButton = new MycoLabelButton()
+                {
+                    FontSize = 16,
+                    HorizontalTextAlignment = TextAlignment.Center,
+                    VerticalTextAlignment = TextAlignment.Center,
+                    TextColor = Helpers.ColorHelper.GaltadexOrange,
+                    Text = AppResources.Set
+                };
+                myco7.Content = setTimeButton;
+                setTimeButton.Clicked += PickTime_Clicked;
 
                 Children.Add(myco6, 2, 0);
                 Children.Add(myco7, 2, 1);
