@@ -149,7 +149,7 @@ namespace TalriZa.Controls
                 Children.Add(_dateLabel, 1, 0);
                 Children.Add(_timeLabel, 1, 1);
 
-                MycoContainer myco6 = new MycoContainer();
+                MycoContainer setDateContainer = new MycoContainer();
                 MycoLabelButton setDateButton = new MycoLabelButton()
                 {
                     FontSize = 16,
@@ -158,10 +158,10 @@ namespace TalriZa.Controls
                     TextColor = Helpers.ColorHelper.GaltadexOrange,
                     Text = AppResources.Set
                 };
-                myco6.Content = setDateButton;
+                setDateContainer.Content = setDateButton;
                 setDateButton.Clicked += PickDate_Clicked;
 
-                MycoContainer myco7 = new MycoContainer();
+                MycoContainer setTimeContainer = new MycoContainer();
                 MycoLabelButton setTimeButton = new MycoLabelButton()
                 {
                     FontSize = 16,
@@ -170,11 +170,11 @@ namespace TalriZa.Controls
                     TextColor = Helpers.ColorHelper.GaltadexOrange,
                     Text = AppResources.Set
                 };
-                myco7.Content = setTimeButton;
+                setTimeContainer.Content = setTimeButton;
                 setTimeButton.Clicked += PickTime_Clicked;
 
-                Children.Add(myco6, 2, 0);
-                Children.Add(myco7, 2, 1);
+                Children.Add(setDateContainer, 2, 0);
+                Children.Add(setTimeContainer, 2, 1);
             }
 
 
@@ -266,7 +266,7 @@ namespace TalriZa.Controls
                 UpdateValues();
                 Children.Add(_dateLabel, 1, 0);
 
-                MycoContainer myco7 = new MycoContainer();
+                MycoContainer setDateContainer = new MycoContainer();
                 MycoLabelButton setDateButton = new MycoLabelButton()
                 {
                     FontSize = 16,
@@ -275,10 +275,10 @@ namespace TalriZa.Controls
                     TextColor = Helpers.ColorHelper.GaltadexOrange,
                     Text = AppResources.Set
                 };
-                myco7.Content = setDateButton;
+                setDateContainer.Content = setDateButton;
                 setDateButton.Clicked += PickDate_Clicked;
 
-                Children.Add(myco7, 2, 0);
+                Children.Add(setDateContainer, 2, 0);
             }
 
 
@@ -349,7 +349,7 @@ namespace TalriZa.Controls
                 UpdateValues();
                 Children.Add(_timeLabel, 1, 0);
 
-                MycoContainer myco7 = new MycoContainer();
+                MycoContainer setTimeContainer = new MycoContainer();
                 MycoLabelButton setTimeButton = new MycoLabelButton()
                 {
                     FontSize = 16,
@@ -358,10 +358,10 @@ namespace TalriZa.Controls
                     TextColor = Helpers.ColorHelper.GaltadexOrange,
                     Text = AppResources.Set
                 };
-                myco7.Content = setTimeButton;
+                setTimeContainer.Content = setTimeButton;
                 setTimeButton.Clicked += PickTime_Clicked;
 
-                Children.Add(myco7, 2, 0);
+                Children.Add(setTimeContainer, 2, 0);
             }
 
 
@@ -507,7 +507,7 @@ namespace TalriZa.Controls
 
                 Children.Add(_selectedImage, 1, 3, 0, 1);
 
-                MycoContainer myco5 = new MycoContainer();
+                MycoContainer selectPhotoContainer = new MycoContainer();
                 MycoLabelButton selectPhotoButton = new MycoLabelButton()
                 {
                     FontSize = 16,
@@ -516,10 +516,10 @@ namespace TalriZa.Controls
                     TextColor = Helpers.ColorHelper.GaltadexOrange,
                     Text = AppResources.SelectPhoto
                 };
-                myco5.Content = selectPhotoButton;
+                selectPhotoContainer.Content = selectPhotoButton;
                 selectPhotoButton.Clicked += SelectPhoto_Clicked;
 
-                MycoContainer myco6 = new MycoContainer();
+                MycoContainer takePhotoContainer = new MycoContainer();
                 MycoLabelButton takePhotoButton = new MycoLabelButton()
                 {
                     FontSize = 16,
@@ -528,11 +528,11 @@ namespace TalriZa.Controls
                     TextColor = Helpers.ColorHelper.GaltadexOrange,
                     Text = AppResources.TakePhoto
                 };
-                myco6.Content = takePhotoButton;
+                takePhotoContainer.Content = takePhotoButton;
                 takePhotoButton.Clicked += TakePhoto_Clicked;
 
-                Children.Add(myco5, 1, 1);
-                Children.Add(myco6, 2, 1);
+                Children.Add(selectPhotoContainer, 1, 1);
+                Children.Add(takePhotoContainer, 2, 1);
             }
 
 
@@ -731,7 +731,7 @@ namespace TalriZa.Controls
                 Text = name,
                 Margin = new Thickness(10, 10, 10, 10),
             };
-            MycoContainer myco5 = new MycoContainer();
+            MycoContainer cancelContainer = new MycoContainer();
             MycoLabelButton labelcln = new MycoLabelButton()
             {
                 FontSize = 16,
@@ -740,10 +740,10 @@ namespace TalriZa.Controls
                 TextColor = Helpers.ColorHelper.GaltadexOrange,
                 Text = AppResources.Cancel
             };
-            myco5.Content = labelcln;
+            cancelContainer.Content = labelcln;
             labelcln.Clicked += Cancel_Clicked;
 
-            MycoContainer myco6 = new MycoContainer();
+            MycoContainer okContainer = new MycoContainer();
             MycoLabelButton labelok = new MycoLabelButton()
             {
                 FontSize = 16,
@@ -752,15 +752,15 @@ namespace TalriZa.Controls
                 TextColor = Helpers.ColorHelper.GaltadexOrange,
                 Text = AppResources.OK
             };
-            myco6.Content = labelok;
+            okContainer.Content = labelok;
             labelok.Clicked += OK_Clicked;
 
             // Title spans both columns on the top row, the editor fills the middle row, and Cancel
             // and OK share the bottom row.
             grid.Children.Add(label, 0, 2, 0, 1);
             grid.Children.Add(editor, 0, 2, 1, 2);
-            grid.Children.Add(myco5, 0, 1, 2, 3);
-            grid.Children.Add(myco6, 1, 2, 2, 3);
+            grid.Children.Add(cancelContainer, 0, 1, 2, 3);
+            grid.Children.Add(okContainer, 1, 2, 2, 3);
             _popupPage.Content = new AdvancedFrame()
             {
                 Padding = new Thickness(10, 10, 10, 10),
