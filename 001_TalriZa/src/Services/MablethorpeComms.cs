@@ -117,7 +117,7 @@ namespace TalriZa.Services
 
           if(_messageList[i] != null)
           {
-            if((int)MablethorpeCodes.NullSlot == _rrSlot)
+            if(MablethorpeCodes.NullSlot == _rrSlot)
             {
               _rrSlot = i;
             }
@@ -168,7 +168,7 @@ namespace TalriZa.Services
             }
             else
             {
-              if((byte)MablethorpeCodes.MessageCloseLink == messageID)
+              if(MablethorpeCodes.MessageCloseLink == messageID)
               {
                 // Assigning Protocol to itself runs its setter, which resets sequences, buffers
                 // and the TX queue for the slot.
@@ -191,8 +191,8 @@ namespace TalriZa.Services
 
           case MablethorpeSlotSendStates.Sequence:
             // SYN messages carry no sequence byte; the state moves straight to the payload or end.
-            if((byte)MablethorpeCodes.MessageSync == messageID ||
-              (byte)MablethorpeCodes.MessageSyncOverride == messageID)
+            if(MablethorpeCodes.MessageSync == messageID ||
+              MablethorpeCodes.MessageSyncOverride == messageID)
             {
               if(_currentMessage.Payload != null)
               {
@@ -209,7 +209,7 @@ namespace TalriZa.Services
               // may add SI/SO bytes.
               WriteSIByte(slot, _currentMessage.Sequence, false);
 
-              if((byte)MablethorpeCodes.MessageNak == messageID)
+              if(MablethorpeCodes.MessageNak == messageID)
               {
                 if(_currentMessage.Payload != null)
                 {
@@ -220,11 +220,11 @@ namespace TalriZa.Services
                   _slotSendState[slotID] = MablethorpeSlotSendStates.EndMessage;
                 }
               }
-              else if((byte)MablethorpeCodes.MessageAck == messageID)
+              else if(MablethorpeCodes.MessageAck == messageID)
               {
                 _slotSendState[slotID] = MablethorpeSlotSendStates.Message;
               }
-              else if((byte)MablethorpeCodes.MessageStartOfMessage == messageID)
+              else if(MablethorpeCodes.MessageStartOfMessage == messageID)
               {
                 _slotSendState[slotID] = MablethorpeSlotSendStates.StartMessageBody;
               }
@@ -232,7 +232,7 @@ namespace TalriZa.Services
             break;
 
           case MablethorpeSlotSendStates.StartMessageBody:
-            WriteByte((byte)MablethorpeCodes.MessageStartOfMessageBody, false);
+            WriteByte(MablethorpeCodes.MessageStartOfMessageBody, false);
 
             if(_currentMessage.Payload != null)
             {
@@ -271,7 +271,7 @@ namespace TalriZa.Services
 
           case MablethorpeSlotSendStates.EndMessage:
           default:
-            WriteByte((byte)MablethorpeCodes.MessageEndOfMessage, true);
+            WriteByte(MablethorpeCodes.MessageEndOfMessage, true);
             _slotSendState[slotID] = MablethorpeSlotSendStates.Initiator;
 
             // Advancing the round-robin pointer only when its own slot finished keeps turn order
@@ -289,7 +289,7 @@ namespace TalriZa.Services
       else
       {
         // With nothing to send, round robin restarts at the first slot that has a message.
-        _rrSlot = (int)MablethorpeCodes.NullSlot;
+        _rrSlot = MablethorpeCodes.NullSlot;
       }
 
       return _session.IsConnected;
@@ -303,7 +303,7 @@ namespace TalriZa.Services
       if(msg.Length > 0)
       {
         // _slots[slot] must already exist (Link called first), or this throws.
-        var message = new MablethorpeSlotMessage(slot, (byte)MablethorpeCodes.MessageStartOfMessage, _slots[slot].TXSequence, MablethorpeCodes.NullSlot, msg.Length);
+        var message = new MablethorpeSlotMessage(slot, MablethorpeCodes.MessageStartOfMessage, _slots[slot].TXSequence, MablethorpeCodes.NullSlot, msg.Length);
         _slots[slot].TXSequence++;
         Array.Copy(msg, 0, message.Payload, 0, msg.Length);
         _slots[slot].AddTXMessage(message);
@@ -350,8 +350,8 @@ namespace TalriZa.Services
         var rxb = data[i] & 0xFF;
 
         // Once EOT or ETB has been seen, lastControl stops tracking later bytes in this read.
-        if((int)MablethorpeCodes.MessageEndOfTransmission != lastControl &&
-          (int)MablethorpeCodes.MessageEndOfMessage != lastControl)
+        if(MablethorpeCodes.MessageEndOfTransmission != lastControl &&
+          MablethorpeCodes.MessageEndOfMessage != lastControl)
         {
           lastControl = rxb;
         }
@@ -364,32 +364,32 @@ namespace TalriZa.Services
         {
           switch(rxb)
           {
-            case (int)MablethorpeCodes.MessageStartOfMessage:
+            case MablethorpeCodes.MessageStartOfMessage:
               ParseSOH(slot, (byte)rxb);
               break;
 
-            case (int)MablethorpeCodes.MessageCloseLink:
+            case MablethorpeCodes.MessageCloseLink:
               CloseLink(_currentSlot);
               break;
 
-            case (int)MablethorpeCodes.Slot0:
+            case MablethorpeCodes.Slot0:
               _currentSlot = 0;
               break;
 
-            case (int)MablethorpeCodes.Slot1:
+            case MablethorpeCodes.Slot1:
               _currentSlot = 1;
               break;
 
-            case (int)MablethorpeCodes.Slot2:
+            case MablethorpeCodes.Slot2:
               _currentSlot = 2;
               break;
 
-            case (int)MablethorpeCodes.Slot3:
+            case MablethorpeCodes.Slot3:
               _currentSlot = 3;
               break;
 
-            case (int)MablethorpeCodes.MessageAck:
-            case (int)MablethorpeCodes.MessageNak:
+            case MablethorpeCodes.MessageAck:
+            case MablethorpeCodes.MessageNak:
               if(slot != null)
               {
                 NextSlotBuffer(slot);
@@ -400,33 +400,33 @@ namespace TalriZa.Services
               }
               break;
 
-            case (int)MablethorpeCodes.MessageShiftOut:
-            case (int)MablethorpeCodes.MessageShiftIn:
+            case MablethorpeCodes.MessageShiftOut:
+            case MablethorpeCodes.MessageShiftIn:
               if(slot != null)
               {
-                slot.RXSI = ((int)MablethorpeCodes.MessageShiftIn == rxb);
+                slot.RXSI = (MablethorpeCodes.MessageShiftIn == rxb);
               }
               break;
 
-            case (int)MablethorpeCodes.MessageCancel:
+            case MablethorpeCodes.MessageCancel:
               if(SlotLinked(slot))
               {
-                slot.RXState = (byte)MablethorpeCodes.MessageCancel;
+                slot.RXState = MablethorpeCodes.MessageCancel;
                 slot.RXBuffers[slot.Buffer].InPtr = 0;
-                slot.LastControl = (int)MablethorpeCodes.MessageCancel;
+                slot.LastControl = MablethorpeCodes.MessageCancel;
               }
               else
               {
-                SendNAK(_currentSlot, 0, (byte)MablethorpeCodes.MessageNAKNoLink);
+                SendNAK(_currentSlot, 0, MablethorpeCodes.MessageNAKNoLink);
               }
               break;
 
-            case (int)MablethorpeCodes.MessageStartOfMessageBody:
+            case MablethorpeCodes.MessageStartOfMessageBody:
               if(SlotLinked(slot))
               {
                 var buffer = slot.RXBuffers[slot.Buffer];
 
-                if((int)MablethorpeCodes.MessageStartOfMessage == slot.LastControl)
+                if(MablethorpeCodes.MessageStartOfMessage == slot.LastControl)
                 {
                   LoadSlotByte(buffer, (byte)rxb);
                   slot.LastControl = rxb;
@@ -434,14 +434,14 @@ namespace TalriZa.Services
               }
               else
               {
-                SendNAK(_currentSlot, 0, (byte)MablethorpeCodes.MessageNAKNoLink);
+                SendNAK(_currentSlot, 0, MablethorpeCodes.MessageNAKNoLink);
               }
               break;
 
-            case (int)MablethorpeCodes.MessageEndOfMessageBody:
+            case MablethorpeCodes.MessageEndOfMessageBody:
               if(SlotLinked(slot))
               {
-                if((int)MablethorpeCodes.MessageStartOfMessageBody == slot.LastControl)
+                if(MablethorpeCodes.MessageStartOfMessageBody == slot.LastControl)
                 {
                   var buffer = slot.RXBuffers[slot.Buffer];
 
@@ -452,31 +452,31 @@ namespace TalriZa.Services
               }
               else
               {
-                SendNAK(_currentSlot, 0, (byte)MablethorpeCodes.MessageNAKNoLink);
+                SendNAK(_currentSlot, 0, MablethorpeCodes.MessageNAKNoLink);
               }
               break;
 
-            case (int)MablethorpeCodes.MessageEndOfTransmission:
-            case (int)MablethorpeCodes.MessageEndOfMessage:
+            case MablethorpeCodes.MessageEndOfTransmission:
+            case MablethorpeCodes.MessageEndOfMessage:
               if(slot != null)
               {
                 var buffer = slot.RXBuffers[slot.Buffer];
 
                 // Only a SOH frame that reached STX or ETX, or a non-SOH frame, is acted on; a SOH
                 // frame ending without a body is discarded.
-                if(((int)MablethorpeCodes.MessageStartOfMessage != slot.RXState) ||
-                  (int)MablethorpeCodes.MessageStartOfMessageBody == slot.LastControl ||
-                  (int)MablethorpeCodes.MessageEndOfMessageBody == slot.LastControl)
+                if((MablethorpeCodes.MessageStartOfMessage != slot.RXState) ||
+                  MablethorpeCodes.MessageStartOfMessageBody == slot.LastControl ||
+                  MablethorpeCodes.MessageEndOfMessageBody == slot.LastControl)
                 {
-                  if(((byte)MablethorpeCodes.MessageStartOfMessage == slot.RXState) ||
-                    ((int)MablethorpeCodes.MessageAck == slot.LastControl) ||
-                    ((int)MablethorpeCodes.MessageNak == slot.LastControl) ||
-                    ((int)MablethorpeCodes.MessageSync == slot.LastControl) ||
-                    ((int)MablethorpeCodes.MessageSyncOverride == slot.LastControl))
+                  if((MablethorpeCodes.MessageStartOfMessage == slot.RXState) ||
+                    (MablethorpeCodes.MessageAck == slot.LastControl) ||
+                    (MablethorpeCodes.MessageNak == slot.LastControl) ||
+                    (MablethorpeCodes.MessageSync == slot.LastControl) ||
+                    (MablethorpeCodes.MessageSyncOverride == slot.LastControl))
                   {
                     int len2;
 
-                    if((int)MablethorpeCodes.MessageStartOfMessage == slot.RXState)
+                    if(MablethorpeCodes.MessageStartOfMessage == slot.RXState)
                     {
                       if(0 == buffer.EndOfMessage)
                       {
@@ -506,7 +506,7 @@ namespace TalriZa.Services
                         }
                       }
                     }
-                    else if((int)MablethorpeCodes.MessageAck == slot.RXState)
+                    else if(MablethorpeCodes.MessageAck == slot.RXState)
                     {
                       if(MablethorpeSlotStates.WaitingOnLink == slot.SlotState)
                       {
@@ -533,7 +533,7 @@ namespace TalriZa.Services
                         slot.MsgAcked(msgInAt, slot.RXSequence);
                       }
                     }
-                    else if((int)MablethorpeCodes.MessageNak == slot.RXState)
+                    else if(MablethorpeCodes.MessageNak == slot.RXState)
                     {
                       if(MablethorpeSlotStates.WaitingOnLink == slot.SlotState)
                       {
@@ -553,7 +553,7 @@ namespace TalriZa.Services
               }
               else
               {
-                SendNAK(_currentSlot, 0, (byte)MablethorpeCodes.MessageNAKNoLink);
+                SendNAK(_currentSlot, 0, MablethorpeCodes.MessageNAKNoLink);
               }
               break;
           }
@@ -584,7 +584,7 @@ namespace TalriZa.Services
           }
           else
           {
-            SendNAK(_currentSlot, 0, (byte)MablethorpeCodes.MessageNAKNoLink);
+            SendNAK(_currentSlot, 0, MablethorpeCodes.MessageNAKNoLink);
           }
         }
       }
@@ -594,12 +594,12 @@ namespace TalriZa.Services
     {
       if(slot != null)
       {
-        slot.RXState = (byte)MablethorpeCodes.MessageStartOfMessage;
+        slot.RXState = MablethorpeCodes.MessageStartOfMessage;
 
         NextSlotBuffer(slot);
 
         LoadSlotByte(slot.RXBuffers[slot.Buffer], rxb);
-        slot.LastControl = (int)MablethorpeCodes.MessageStartOfMessage;
+        slot.LastControl = MablethorpeCodes.MessageStartOfMessage;
       }
       return false;
     }
@@ -612,7 +612,7 @@ namespace TalriZa.Services
     {
       if(_slots[slot] != null)
       {
-        var message = new MablethorpeSlotMessage(slot, (byte)MablethorpeCodes.MessageCloseLink, 0, MablethorpeCodes.NullSlot, 0);
+        var message = new MablethorpeSlotMessage(slot, MablethorpeCodes.MessageCloseLink, 0, MablethorpeCodes.NullSlot, 0);
         _slots[slot].AddTXMessage(message);
       }
     }
@@ -621,7 +621,7 @@ namespace TalriZa.Services
     {
       if(_slots[slot] != null)
       {
-        var message = new MablethorpeSlotMessage(slot, (byte)MablethorpeCodes.MessageNak, sequence, MablethorpeCodes.NullSlot, 1);
+        var message = new MablethorpeSlotMessage(slot, MablethorpeCodes.MessageNak, sequence, MablethorpeCodes.NullSlot, 1);
         message.Payload[0] = reason;
         _slots[slot].AddTXMessage(message);
       }
@@ -635,7 +635,7 @@ namespace TalriZa.Services
     {
       if(_slots[slot] != null)
       {
-        var message = new MablethorpeSlotMessage(slot, (byte)MablethorpeCodes.MessageSyncOverride, 0, MablethorpeCodes.NullSlot, 1);
+        var message = new MablethorpeSlotMessage(slot, MablethorpeCodes.MessageSyncOverride, 0, MablethorpeCodes.NullSlot, 1);
         message.Payload[0] = (byte)protocol;
 
         _slots[slot].SlotState = MablethorpeSlotStates.WaitingOnLink;
@@ -677,14 +677,14 @@ namespace TalriZa.Services
       // shift-in.
       if(((value & 0x80) != 0) && (slot.TXSI))
       {
-        WriteByte((byte)MablethorpeCodes.MessageShiftOut, false);
+        WriteByte(MablethorpeCodes.MessageShiftOut, false);
         slot.TXSI = false;
       }
 
       if((value < 0x20) && (!slot.TXSI))
       {
         slot.TXSI = true;
-        WriteByte((byte)MablethorpeCodes.MessageShiftIn, false);
+        WriteByte(MablethorpeCodes.MessageShiftIn, false);
       }
 
       if(((value & 0x80) == 0) && (slot.TXSI))
@@ -701,7 +701,7 @@ namespace TalriZa.Services
     /// </summary>
     private void WriteSlotID(byte slot, bool force)
     {
-      WriteByte((byte)((byte)MablethorpeCodes.Slot0 + slot), force);
+      WriteByte((byte)(MablethorpeCodes.Slot0 + slot), force);
     }
   }
 
@@ -909,7 +909,7 @@ namespace TalriZa.Services
 
     public static bool IsImmediate(byte msg)
     {
-      return ((byte)MablethorpeCodes.MessageCloseLink == msg || (byte)MablethorpeCodes.MessagePing == msg || (byte)MablethorpeCodes.MessagePingResponseExpected == msg );
+      return (MablethorpeCodes.MessageCloseLink == msg || MablethorpeCodes.MessagePing == msg || MablethorpeCodes.MessagePingResponseExpected == msg );
     }
 
     public void AddTXMessage(MablethorpeSlotMessage message)
