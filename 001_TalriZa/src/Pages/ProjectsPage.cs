@@ -82,25 +82,25 @@ namespace TalriZa.Pages {
 				outerGrid.SetValue (global::Galtadex.Mobile.MycoGrid.ColumnSpacingProperty, 0d);	// <MycoGrid ColumnSpacing="0" RowSpacing="0">
 				outerGrid.SetValue (global::Galtadex.Mobile.MycoGrid.RowSpacingProperty, 0d);	// <MycoGrid ColumnSpacing="0" RowSpacing="0">
 				contentRow.SetValue (global::Xamarin.Forms.RowDefinition.HeightProperty, new global::Xamarin.Forms.GridLengthTypeConverter ().ConvertFromInvariantString ("Auto"));	// <RowDefinition Height="Auto">
-				((global::System.Collections.Generic.ICollection<global::Xamarin.Forms.RowDefinition>)outerGrid.RowDefinitions).Add (contentRow);
+				outerGrid.RowDefinitions.Add (contentRow);
 				// This is the divider row, half a unit high. The grey view in row 1, spanning all
 				// four columns, fills it to draw the separator line.
 				dividerRow.SetValue (global::Xamarin.Forms.RowDefinition.HeightProperty, new global::Xamarin.Forms.GridLengthTypeConverter ().ConvertFromInvariantString ("0.5"));	// <RowDefinition Height="0.5">
-				((global::System.Collections.Generic.ICollection<global::Xamarin.Forms.RowDefinition>)outerGrid.RowDefinitions).Add (dividerRow);
+				outerGrid.RowDefinitions.Add (dividerRow);
 				// The width 55 fits the icon exactly: a width request of 45 plus left and right
 				// margins of 5 each gives 45 + 5 + 5 = 55.
 				iconColumn.SetValue (global::Xamarin.Forms.ColumnDefinition.WidthProperty, new global::Xamarin.Forms.GridLengthTypeConverter ().ConvertFromInvariantString ("55"));	// <ColumnDefinition Width="55">
-				((global::System.Collections.Generic.ICollection<global::Xamarin.Forms.ColumnDefinition>)outerGrid.ColumnDefinitions).Add (iconColumn);
+				outerGrid.ColumnDefinitions.Add (iconColumn);
 				textColumn.SetValue (global::Xamarin.Forms.ColumnDefinition.WidthProperty, new global::Xamarin.Forms.GridLengthTypeConverter ().ConvertFromInvariantString ("*"));	// <ColumnDefinition Width="*">
-				((global::System.Collections.Generic.ICollection<global::Xamarin.Forms.ColumnDefinition>)outerGrid.ColumnDefinitions).Add (textColumn);
+				outerGrid.ColumnDefinitions.Add (textColumn);
 				// This Auto column sizes to the cloud marker. When CloudSynchronise is false the
 				// marker is hidden, and the column can collapse.
 				cloudColumn.SetValue (global::Xamarin.Forms.ColumnDefinition.WidthProperty, new global::Xamarin.Forms.GridLengthTypeConverter ().ConvertFromInvariantString ("Auto"));	// <ColumnDefinition Width="Auto">
-				((global::System.Collections.Generic.ICollection<global::Xamarin.Forms.ColumnDefinition>)outerGrid.ColumnDefinitions).Add (cloudColumn);
+				outerGrid.ColumnDefinitions.Add (cloudColumn);
 				// The width 50 holds the info button: a 32 wide request plus a right margin of 10
 				// is 42, which leaves 8 spare.
 				infoColumn.SetValue (global::Xamarin.Forms.ColumnDefinition.WidthProperty, new global::Xamarin.Forms.GridLengthTypeConverter ().ConvertFromInvariantString ("50"));	// <ColumnDefinition Width="50">
-				((global::System.Collections.Generic.ICollection<global::Xamarin.Forms.ColumnDefinition>)outerGrid.ColumnDefinitions).Add (infoColumn);
+				outerGrid.ColumnDefinitions.Add (infoColumn);
 
 				// The 10 top and bottom margins plus the 45 height request give this column a
 				// minimum of 65 in row 0.
@@ -149,25 +149,25 @@ namespace TalriZa.Pages {
 				// The title row has a fixed height of 25, so the title keeps its place even when
 				// all three detail lines are collapsed.
 				titleRow.SetValue (global::Xamarin.Forms.RowDefinition.HeightProperty, new global::Xamarin.Forms.GridLengthTypeConverter ().ConvertFromInvariantString ("25"));	// <RowDefinition Height="25">
-				((global::System.Collections.Generic.ICollection<global::Xamarin.Forms.RowDefinition>)textGrid.RowDefinitions).Add (titleRow);
+				textGrid.RowDefinitions.Add (titleRow);
 				// The detail rows have no fixed height. The converter turns Labels[0].Enabled into
 				// a row height, so a disabled line takes up no space. Hiding the labels alone
 				// (IsVisible further down) would still leave an empty row.
 				label0Row.SetBinding (global::Xamarin.Forms.RowDefinition.HeightProperty, new global::Xamarin.Forms.Binding ("Labels[0].Enabled", converter: (global::Xamarin.Forms.IValueConverter)FindResource ("booleanToGridLengthConverter")));
-				((global::System.Collections.Generic.ICollection<global::Xamarin.Forms.RowDefinition>)textGrid.RowDefinitions).Add (label0Row);
+				textGrid.RowDefinitions.Add (label0Row);
 				// Same rule for the second detail line: its height follows Labels[1].Enabled. Row
 				// n+1 of this grid always pairs with Labels[n], so adding a line means adding a
 				// row, both labels and the matching index here.
 				label1Row.SetBinding (global::Xamarin.Forms.RowDefinition.HeightProperty, new global::Xamarin.Forms.Binding ("Labels[1].Enabled", converter: (global::Xamarin.Forms.IValueConverter)FindResource ("booleanToGridLengthConverter")));
-				((global::System.Collections.Generic.ICollection<global::Xamarin.Forms.RowDefinition>)textGrid.RowDefinitions).Add (label1Row);
+				textGrid.RowDefinitions.Add (label1Row);
 				// Same rule for the third detail line. Only Labels[0] to Labels[2] are bound, so
 				// further entries in Labels are never shown.
 				label2Row.SetBinding (global::Xamarin.Forms.RowDefinition.HeightProperty, new global::Xamarin.Forms.Binding ("Labels[2].Enabled", converter: (global::Xamarin.Forms.IValueConverter)FindResource ("booleanToGridLengthConverter")));
-				((global::System.Collections.Generic.ICollection<global::Xamarin.Forms.RowDefinition>)textGrid.RowDefinitions).Add (label2Row);
+				textGrid.RowDefinitions.Add (label2Row);
 				headerColumn.SetValue (global::Xamarin.Forms.ColumnDefinition.WidthProperty, new global::Xamarin.Forms.GridLengthTypeConverter ().ConvertFromInvariantString ("*"));	// <ColumnDefinition Width="*">
-				((global::System.Collections.Generic.ICollection<global::Xamarin.Forms.ColumnDefinition>)textGrid.ColumnDefinitions).Add (headerColumn);
+				textGrid.ColumnDefinitions.Add (headerColumn);
 				valueColumn.SetValue (global::Xamarin.Forms.ColumnDefinition.WidthProperty, new global::Xamarin.Forms.GridLengthTypeConverter ().ConvertFromInvariantString ("*"));	// <ColumnDefinition Width="*">
-				((global::System.Collections.Generic.ICollection<global::Xamarin.Forms.ColumnDefinition>)textGrid.ColumnDefinitions).Add (valueColumn);
+				textGrid.ColumnDefinitions.Add (valueColumn);
 
 				// The title spans both inner columns, while the detail lines split into a header
 				// on the left and a value on the right.
