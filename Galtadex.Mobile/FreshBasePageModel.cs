@@ -145,7 +145,7 @@ namespace Galtadex.Mobile
         /// </summary>
         protected IRelayCommand AddCommand(Action execute, Func<bool> canExecute = null, [CallerMemberName] string name = null)
         {
-            return Keep(name, () => new RelayCommand(_ => { execute(); return Task.CompletedTask; }, canExecute == null ? null : (Func<object, bool>)(_ => canExecute()), null));
+            return Keep(name, () => new RelayCommand(_ => { execute(); return Task.CompletedTask; }, canExecute == null ? null : (_ => canExecute()), null));
         }
 
         protected IRelayCommand<T> AddCommand<T>(Action<T> execute, Func<T, bool> canExecute = null, [CallerMemberName] string name = null)
@@ -155,7 +155,7 @@ namespace Galtadex.Mobile
 
         protected IRelayCommand AddAsyncCommand(Func<Task> execute, Func<bool> canExecute = null, [CallerMemberName] string name = null)
         {
-            return Keep(name, () => new RelayCommand(_ => execute(), canExecute == null ? null : (Func<object, bool>)(_ => canExecute()), this));
+            return Keep(name, () => new RelayCommand(_ => execute(), canExecute == null ? null : (_ => canExecute()), this));
         }
 
         protected IRelayCommand<T> AddAsyncCommand<T>(Func<T, Task> execute, Func<T, bool> canExecute = null, [CallerMemberName] string name = null)

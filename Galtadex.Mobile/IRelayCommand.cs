@@ -80,7 +80,7 @@ namespace Galtadex.Mobile
     internal class RelayCommand<T> : RelayCommand, IRelayCommand<T>
     {
         public RelayCommand(Func<T, Task> execute, Func<T, bool> canExecute, FreshBasePageModelBase pageModel)
-            : base(p => execute(Cast(p)), canExecute == null ? null : (Func<object, bool>)(p => p is T || p == null ? canExecute(Cast(p)) : false), pageModel)
+            : base(p => execute(Cast(p)), canExecute == null ? null : (p => p is T || p == null ? canExecute(Cast(p)) : false), pageModel)
         {
         }
 

@@ -56,8 +56,8 @@ namespace Galtadex.Mobile.Droid
             // Android measures in pixels and Forms in device-independent units, so the width is
             // converted both ways. Height is unbounded so the cell picks its own.
             int widthConstraint = (int)context.FromPixels(size);
-            SizeRequest sizeRequest = _renderer.Element.Measure((double)widthConstraint, double.PositiveInfinity, MeasureFlags.None);
-            _renderer.Element.Layout(new Rectangle(0.0, 0.0, (double)widthConstraint, sizeRequest.Request.Height));
+            SizeRequest sizeRequest = _renderer.Element.Measure(widthConstraint, double.PositiveInfinity, MeasureFlags.None);
+            _renderer.Element.Layout(new Rectangle(0.0, 0.0, widthConstraint, sizeRequest.Request.Height));
             double width = _renderer.Element.Width;
             int widthMeasureSpec2 = MeasureSpec.MakeMeasureSpec((int)context.ToPixels(width), MeasureSpecMode.Exactly);
             double height = _renderer.Element.Height;

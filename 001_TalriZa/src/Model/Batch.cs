@@ -924,7 +924,7 @@ namespace TalriZa.Model
             // into a new digit.
             int modulo = (dividend - 1) % 26;
             name = Convert.ToChar(65 + modulo).ToString() + name;
-            dividend = (int)((dividend - modulo) / 26);
+            dividend = (dividend - modulo) / 26;
             }
          return name;
          }

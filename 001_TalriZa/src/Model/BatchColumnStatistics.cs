@@ -75,49 +75,49 @@ namespace TalriZa.Model
 			// With no valid readings the text is empty and RawValue is null, so placeholder values
 			// never reach the display.
 			statistics.Add(new FormattedStatistic { Id = BatchColumnStatistics.MeanId, Header = AppResources.Mean,
-				Value = ValidReadingCount > 0 ? units.ToStatisticStringWithUnit(Mean) : "", RawValue = ValidReadingCount > 0 ? units.ToStatisticValue(Mean) : (double?)null,
+				Value = ValidReadingCount > 0 ? units.ToStatisticStringWithUnit(Mean) : "", RawValue = ValidReadingCount > 0 ? units.ToStatisticValue(Mean) : null,
 				RawDecimalPoint = units.DisplayUnit.StatisticResolution, RawUnit = units.DisplayUnit.ShortName });
 			statistics.Add(new FormattedStatistic { Id = BatchColumnStatistics.MaximumId, Header = AppResources.Maximum,
-				Value = ValidReadingCount > 0 ? units.ToDisplayStringWithUnit(Maximum) : "", RawValue = ValidReadingCount > 0 ? units.ToDisplayValue(Maximum) : (double?)null, RawDecimalPoint = units.DisplayUnit.Resolution, 
+				Value = ValidReadingCount > 0 ? units.ToDisplayStringWithUnit(Maximum) : "", RawValue = ValidReadingCount > 0 ? units.ToDisplayValue(Maximum) : null, RawDecimalPoint = units.DisplayUnit.Resolution, 
 				RawUnit = units.DisplayUnit.ShortName });
 			statistics.Add(new FormattedStatistic { Id = BatchColumnStatistics.MinimumId, Header = AppResources.Minimum,
-				Value = ValidReadingCount > 0 ? units.ToDisplayStringWithUnit(Minimum) : "", RawValue = ValidReadingCount > 0 ? units.ToDisplayValue(Minimum) : (double?)null, RawDecimalPoint = units.DisplayUnit.Resolution, 
+				Value = ValidReadingCount > 0 ? units.ToDisplayStringWithUnit(Minimum) : "", RawValue = ValidReadingCount > 0 ? units.ToDisplayValue(Minimum) : null, RawDecimalPoint = units.DisplayUnit.Resolution, 
 				RawUnit = units.DisplayUnit.ShortName });
 			statistics.Add(new FormattedStatistic { Id = BatchColumnStatistics.RangeId, Header = AppResources.Range,
-				Value = ValidReadingCount > 0 ? units.ToDisplayStringWithUnit(Maximum - Minimum) : "", RawValue = ValidReadingCount > 0 ? units.ToDisplayValue(Maximum - Minimum) : (double?)null, RawDecimalPoint = units.DisplayUnit.Resolution, RawUnit = units.DisplayUnit.ShortName });
+				Value = ValidReadingCount > 0 ? units.ToDisplayStringWithUnit(Maximum - Minimum) : "", RawValue = ValidReadingCount > 0 ? units.ToDisplayValue(Maximum - Minimum) : null, RawDecimalPoint = units.DisplayUnit.Resolution, RawUnit = units.DisplayUnit.ShortName });
 			// The standard deviation needs at least two readings because it divides by n - 1.
 			statistics.Add(new FormattedStatistic { Id = BatchColumnStatistics.SDevId, Header = AppResources.StandardDeviation,
-				Value = ValidReadingCount > 1 ? units.ToStatisticStringWithUnit(StandardDeviation) : "", RawValue = ValidReadingCount > 1 ? units.ToStatisticValue(StandardDeviation) : (double?)null, 
+				Value = ValidReadingCount > 1 ? units.ToStatisticStringWithUnit(StandardDeviation) : "", RawValue = ValidReadingCount > 1 ? units.ToStatisticValue(StandardDeviation) : null, 
 				RawDecimalPoint = units.DisplayUnit.StatisticResolution, RawUnit = units.DisplayUnit.ShortName });
 			// The text needs at least two valid readings, but RawValue needs only one. With a
 			// single reading the deviation is 0, so RawValue equals the mean.
 			statistics.Add(new FormattedStatistic { Id = BatchColumnStatistics.SDevIdPlus3X, Header = $"{AppResources.Mean} +3σ",
-				Value = ValidReadingCount > 1 ? units.ToStatisticStringWithUnit(Mean + (StandardDeviation * 3.0)) : "", RawValue = ValidReadingCount > 0 ? units.ToStatisticValue(Mean + (StandardDeviation * 3.0)) : (double?)null,
+				Value = ValidReadingCount > 1 ? units.ToStatisticStringWithUnit(Mean + (StandardDeviation * 3.0)) : "", RawValue = ValidReadingCount > 0 ? units.ToStatisticValue(Mean + (StandardDeviation * 3.0)) : null,
 				RawDecimalPoint = units.DisplayUnit.StatisticResolution, RawUnit = units.DisplayUnit.ShortName });
 			statistics.Add(new FormattedStatistic { Id = BatchColumnStatistics.SDevIdNeg3X, Header = $"{AppResources.Mean} -3σ",
-				Value = ValidReadingCount > 1 ? units.ToStatisticStringWithUnit(Mean - (StandardDeviation * 3.0)) : "", RawValue = ValidReadingCount > 0 ? units.ToStatisticValue(Mean - (StandardDeviation * 3.0)) : (double?)null,
+				Value = ValidReadingCount > 1 ? units.ToStatisticStringWithUnit(Mean - (StandardDeviation * 3.0)) : "", RawValue = ValidReadingCount > 0 ? units.ToStatisticValue(Mean - (StandardDeviation * 3.0)) : null,
 				RawDecimalPoint = units.DisplayUnit.StatisticResolution, RawUnit = units.DisplayUnit.ShortName });
 			// The coefficient of variation is the standard deviation over the mean, times 100,
 			// rounded to one decimal place. For example, a deviation of 0.02 and a mean of 2.0
 			// give 1.0%.
 			statistics.Add(new FormattedStatistic { Id = BatchColumnStatistics.CoefId, Header = AppResources.CoefficientofVariation,
-				Value = ValidReadingCount > 1 ? $"{Math.Round(units.ToRelativeStatisticValue(StandardDeviation) / units.ToStatisticValue(Mean) * 100.0, 1, MidpointRounding.AwayFromZero).ToString("0.0")}%" : "", RawValue = ValidReadingCount > 1 ? Math.Round(units.ToRelativeStatisticValue(StandardDeviation) / units.ToStatisticValue(Mean) * 100.0, 1, MidpointRounding.AwayFromZero) : (double?)null,
+				Value = ValidReadingCount > 1 ? $"{Math.Round(units.ToRelativeStatisticValue(StandardDeviation) / units.ToStatisticValue(Mean) * 100.0, 1, MidpointRounding.AwayFromZero).ToString("0.0")}%" : "", RawValue = ValidReadingCount > 1 ? Math.Round(units.ToRelativeStatisticValue(StandardDeviation) / units.ToStatisticValue(Mean) * 100.0, 1, MidpointRounding.AwayFromZero) : null,
 				RawDecimalPoint = 1, RawUnit = "%" });
 			// The percentage is taken over IncludedCount, which also counts included rows with no
 			// value. Three readings above the limit out of 12 included rows show as "3 (25.0%)".
 			statistics.Add(new FormattedStatistic { Id = BatchColumnStatistics.AboveHighId, Header = AppResources.AboveHighLimit,
-				Value = ValidReadingCount > 0 && Batch.GetLimitEnabled(_column, "HighLimit") ? $"{AboveHighLimitCount} ({Math.Round(AboveHighLimitCount / (double)IncludedCount * 100, 1, MidpointRounding.AwayFromZero).ToString("0.0")}%)" : "", RawValue = ValidReadingCount > 0 && Batch.GetLimitEnabled(_column, "HighLimit") ? AboveHighLimitCount : (double?)null,
+				Value = ValidReadingCount > 0 && Batch.GetLimitEnabled(_column, "HighLimit") ? $"{AboveHighLimitCount} ({Math.Round(AboveHighLimitCount / (double)IncludedCount * 100, 1, MidpointRounding.AwayFromZero).ToString("0.0")}%)" : "", RawValue = ValidReadingCount > 0 && Batch.GetLimitEnabled(_column, "HighLimit") ? AboveHighLimitCount : null,
 				RawDecimalPoint = 0, RawUnit = "" });
 			statistics.Add(new FormattedStatistic { Id = BatchColumnStatistics.BelowLowId, Header = AppResources.BelowLowLimit,
-				Value = ValidReadingCount > 0 && Batch.GetLimitEnabled(_column, "LowLimit") ? $"{BelowLowLimitCount} ({Math.Round(BelowLowLimitCount / (double)IncludedCount * 100, 1, MidpointRounding.AwayFromZero).ToString("0.0")}%)" : "", RawValue = ValidReadingCount > 0 && Batch.GetLimitEnabled(_column, "LowLimit") ? BelowLowLimitCount : (double?)null,
+				Value = ValidReadingCount > 0 && Batch.GetLimitEnabled(_column, "LowLimit") ? $"{BelowLowLimitCount} ({Math.Round(BelowLowLimitCount / (double)IncludedCount * 100, 1, MidpointRounding.AwayFromZero).ToString("0.0")}%)" : "", RawValue = ValidReadingCount > 0 && Batch.GetLimitEnabled(_column, "LowLimit") ? BelowLowLimitCount : null,
 				RawDecimalPoint = 0, RawUnit = "" });
 			// Readings equal to nominal count as above nominal, so the above and below counts add
 			// up to ValidReadingCount.
 			statistics.Add(new FormattedStatistic { Id = BatchColumnStatistics.AboveNominalId, Header = AppResources.AboveEqualNominal,
-				Value = ValidReadingCount > 0 && Batch.GetLimitEnabled(_column, "Nominal") ? $"{AboveNominalLimitCount} ({Math.Round(AboveNominalLimitCount / (double)IncludedCount * 100, 1, MidpointRounding.AwayFromZero).ToString("0.0")}%)" : "", RawValue = ValidReadingCount > 0 && Batch.GetLimitEnabled(_column, "Nominal") ? AboveNominalLimitCount : (double?)null,
+				Value = ValidReadingCount > 0 && Batch.GetLimitEnabled(_column, "Nominal") ? $"{AboveNominalLimitCount} ({Math.Round(AboveNominalLimitCount / (double)IncludedCount * 100, 1, MidpointRounding.AwayFromZero).ToString("0.0")}%)" : "", RawValue = ValidReadingCount > 0 && Batch.GetLimitEnabled(_column, "Nominal") ? AboveNominalLimitCount : null,
 				RawDecimalPoint = 0, RawUnit = "" });
 			statistics.Add(new FormattedStatistic { Id = BatchColumnStatistics.BelowNominalId, Header = AppResources.BelowNominal,
-				Value = ValidReadingCount > 0 && Batch.GetLimitEnabled(_column, "Nominal") ? $"{BelowNominalLimitCount} ({Math.Round(BelowNominalLimitCount / (double)IncludedCount * 100, 1, MidpointRounding.AwayFromZero).ToString("0.0")}%)" : "", RawValue = ValidReadingCount > 0 && Batch.GetLimitEnabled(_column, "Nominal") ? BelowNominalLimitCount : (double?)null,
+				Value = ValidReadingCount > 0 && Batch.GetLimitEnabled(_column, "Nominal") ? $"{BelowNominalLimitCount} ({Math.Round(BelowNominalLimitCount / (double)IncludedCount * 100, 1, MidpointRounding.AwayFromZero).ToString("0.0")}%)" : "", RawValue = ValidReadingCount > 0 && Batch.GetLimitEnabled(_column, "Nominal") ? BelowNominalLimitCount : null,
 				RawDecimalPoint = 0, RawUnit = "" });
 
 			return statistics;

@@ -79,8 +79,8 @@ namespace TalriZa.Model
 					{
 						HorizontalAnchor = HorizontalAnchors.Resize,
 						VerticalAnchor = VerticalAnchors.Resize,
-						X = 10f + (float)photoColumn * photoWidth + photoColumn * 2.5f + 5,
-						Y = 30f + (float)photoRow * photoHeight + photoRow * 2.5f + 5,
+						X = 10f + photoColumn * photoWidth + photoColumn * 2.5f + 5,
+						Y = 30f + photoRow * photoHeight + photoRow * 2.5f + 5,
 						Width = photoWidth - 10,
 						Height = photoHeight - 19,
 						ImageSignature = ImageCache.Add(new OxyImageRaw(photoArray[photoListPointer].Image)),
@@ -90,8 +90,8 @@ namespace TalriZa.Model
                     {
                         HorizontalAnchor = HorizontalAnchors.Resize,
                         VerticalAnchor = VerticalAnchors.Resize,
-                        X = 10f + (float)photoColumn * photoWidth + photoColumn * 2.5f,
-                        Y = 30f + (float)photoRow * photoHeight + photoRow * 2.5f,
+                        X = 10f + photoColumn * photoWidth + photoColumn * 2.5f,
+                        Y = 30f + photoRow * photoHeight + photoRow * 2.5f,
                         Width = photoWidth,
                         Height = photoHeight,
                         Columns = 1,

@@ -117,8 +117,8 @@ namespace TalriZa.Model
 
                     // Uniform fit: the smaller ratio keeps the aspect. For example, a 400x300
                     // image in a 200x180 area gives rx 0.5 and ry 0.6, so it is drawn 200x150.
-                    double rx = (double)sw / (double)ir.Width;
-                    double ry = (double)sh / (double)ir.Height;
+                    double rx = (double)sw / ir.Width;
+                    double ry = (double)sh / ir.Height;
                     double rs = rx < ry ? rx : ry;
                     w = ir.Width * rs;
                     h = ir.Height * rs;

@@ -95,8 +95,8 @@ public class ReportItemMultiCollect : ReportItemBase
                 oxyImage = new OxyImageRaw(multiCollect.Image);
                     
                 // Calculate dimensions
-                double FitWidth = (double)DrawWidth / (double)oxyImage.Width;
-                double FitHeight = (double)DrawHeight / (double)oxyImage.Height;
+                double FitWidth = (double)DrawWidth / oxyImage.Width;
+                double FitHeight = (double)DrawHeight / oxyImage.Height;
                 // The smaller of the two scale factors keeps the aspect ratio and fits the whole
                 // image inside the area.
                 zoom = FitWidth < FitHeight ? FitWidth : FitHeight;

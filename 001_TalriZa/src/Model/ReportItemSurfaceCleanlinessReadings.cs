@@ -675,7 +675,7 @@ namespace TalriZa.Model
                                                 // must be called to setup axis
                                                 ((IPlotModel)heatMap).Update(true);
 
-                                                ((IPlotModel)heatMap).Render((IRenderContext)gr, w, h);
+                                                ((IPlotModel)heatMap).Render(gr, w, h);
                                             }
                                             finally
                                             {
@@ -724,7 +724,7 @@ namespace TalriZa.Model
 
                                                 // must be called to setup axis
                                                 ((IPlotModel)plotModel).Update(true);
-                                                ((IPlotModel)plotModel).Render((IRenderContext)gr, w, h);
+                                                ((IPlotModel)plotModel).Render(gr, w, h);
                                             }
                                             finally
                                             {
@@ -756,7 +756,7 @@ namespace TalriZa.Model
 
                                                 // must be called to setup axis
                                                 ((IPlotModel)plotModel).Update(true);
-                                                ((IPlotModel)plotModel).Render((IRenderContext)gr, PointsChartWidth, PointsChartWidth * (cr.Height / cr.Width));
+                                                ((IPlotModel)plotModel).Render(gr, PointsChartWidth, PointsChartWidth * (cr.Height / cr.Width));
                                             }
                                             finally
                                             {

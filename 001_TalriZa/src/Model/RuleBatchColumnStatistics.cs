@@ -46,7 +46,7 @@ namespace TalriZa.Model {
 					formattedStatistics.Add (new FormattedStatistic {
 						Id = NumberBelowNinetyPercent, 
 						Header = string.Format (AppResources.NumberReadingsXPercentOfX, ruleBatch.Ninety, ruleBatch.GetRawLimitName (ruleBatch.WhichLimit)),
-						Value = $"{BelowNinety} ({(Math.Round ((double)BelowNinety / (double)IncludedCount * 100, 1, System.MidpointRounding.AwayFromZero)).ToString ("0.0")}%)",
+						Value = $"{BelowNinety} ({(Math.Round (BelowNinety / (double)IncludedCount * 100, 1, System.MidpointRounding.AwayFromZero)).ToString ("0.0")}%)",
 						RawValue = BelowNinety,
 						RawDecimalPoint = 0,
 						RawUnit = ""
@@ -66,10 +66,10 @@ namespace TalriZa.Model {
 					double percentBelow;
 					switch (ruleBatch.WhichLimit) {
 						case "LowLimit":
-							percentBelow = ((double)BelowLowLimitCount / (double)IncludedCount) * 100;
+							percentBelow = (BelowLowLimitCount / (double)IncludedCount) * 100;
 							break;
 						case "Nominal":
-							percentBelow = ((double)BelowNominalLimitCount / (double)IncludedCount) * 100;
+							percentBelow = (BelowNominalLimitCount / (double)IncludedCount) * 100;
 							break;
 						default:
 							// Throwing here discards the whole statistics list, including the base
@@ -126,10 +126,10 @@ namespace TalriZa.Model {
 					// Nominal throws even when TenEnabled is off.
 					switch (ruleBatch.WhichLimit) {
 						case "LowLimit":
-							percentBelow = ((double)BelowLowLimitCount / (double)IncludedCount) * 100;
+							percentBelow = (BelowLowLimitCount / (double)IncludedCount) * 100;
 							break;
 						case "Nominal":
-							percentBelow = ((double)BelowNominalLimitCount / (double)IncludedCount) * 100;
+							percentBelow = (BelowNominalLimitCount / (double)IncludedCount) * 100;
 							break;
 						default:
 							throw new Exception ("Unexpected limit for rule check");

@@ -223,7 +223,7 @@ namespace TalriZa.PageModels
 			PullChartModel = Reading.GetPullChartModel();
 			Attribute = Reading.AttributeString;
 			// An attribute can be set only when the batch has layers and the dolly popped.
-			CanSetAttribute = (Byte)Reading.Batch.Layers != 0 && Reading.IsPopped;
+			CanSetAttribute = Reading.Batch.Layers != 0 && Reading.IsPopped;
 			CanStopMeasure = false;
 
 			// Clears the busy state set after the save question was answered.

@@ -400,7 +400,7 @@ namespace TalriZa.PageModels
 				}
 				else
 				{
-					HoldTimes.Add(string.Format("{0:F1}", ((double)i / 10.0)));
+					HoldTimes.Add(string.Format("{0:F1}", (i / 10.0)));
 				}
 			}		
 		}

@@ -132,7 +132,7 @@ namespace TalriZa.PageModels
 			Value = Reading.ToDisplayString(0);
 			Unit = Reading.Batch.GetColumn(0).GetUnits().DisplayUnit.ShortName;
 			// An attribute can be set only when the batch has layers and the dolly popped.
-			CanSetAttribute = (byte)Reading.Batch.Layers != 0 && Reading.IsPopped;
+			CanSetAttribute = Reading.Batch.Layers != 0 && Reading.IsPopped;
 		}
 	}
 }

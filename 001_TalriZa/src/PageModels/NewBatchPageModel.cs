@@ -383,7 +383,7 @@ namespace TalriZa.PageModels
             {
                 return NumberOfColumns != null && NumberOfRows != null
                     ? NumberOfColumns * NumberOfRows
-                    : (int?)null;
+                    : null;
             }
         }
 

@@ -212,7 +212,7 @@ namespace TalriZa.Pages
             /// </summary>
             private static string Translate(string key)
             {
-                return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+                return (string)new TranslateExtension { Text = key }.ProvideValue(null);
             }
         }
     }

@@ -126,7 +126,7 @@ namespace TalriZa.Pages
 			actionButton.MenuItems.Add(combinedItem);
 
 			var hideButtonBinding = new MultiBinding();
-			hideButtonBinding.Converter = (IMultiValueConverter)booleanOrConverter;
+			hideButtonBinding.Converter = booleanOrConverter;
 			hideButtonBinding.Bindings.Add(new Binding("HasSelected"));
 			hideButtonBinding.Bindings.Add(new Binding("IsPopupActive", source: this));
 			hideButtonBinding.Bindings.Add(new Binding("IsKeyboardActive", source: this));
@@ -148,7 +148,7 @@ namespace TalriZa.Pages
 			var selectionBar = new MycoContainer();
 			selectionBar.SetValue(MycoContainer.TransparentInputProperty, false);
 			var selectionBarVisibility = new MultiBinding();
-			selectionBarVisibility.Converter = (IMultiValueConverter)booleanAndConverter;
+			selectionBarVisibility.Converter = booleanAndConverter;
 			selectionBarVisibility.Bindings.Add(new Binding("HasSelected"));
 			selectionBarVisibility.Bindings.Add(new Binding("HasFileAction", converter: inverseBooleanConverter));
 			selectionBar.SetBinding(VisualElement.IsVisibleProperty, (BindingBase)selectionBarVisibility);

@@ -140,7 +140,7 @@ namespace TalriZa.Pages
                 label.SetBinding(VisualElement.IsVisibleProperty, visibilityPath);
             // Resolves the caption once, when the label is built. Changing the language later does
             // not update it.
-            label.Text = (string)((IMarkupExtension)new TranslateExtension { Text = textKey }).ProvideValue(null);
+            label.Text = (string)new TranslateExtension { Text = textKey }.ProvideValue(null);
             label.TextColor = Color.Black;
             label.VerticalTextAlignment = TextAlignment.Center;
             return label;

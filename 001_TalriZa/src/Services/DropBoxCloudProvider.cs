@@ -270,7 +270,7 @@ namespace TalriZa.Services
                     response.GetContentAsStreamAsync().Result.CopyTo(stream);
                     // Progress is reported once, after the whole copy. For example, 2048 of 2048
                     // bytes gives 100.
-                    progressCallback((int)((double)stream.Length / (double)response.Response.Size * 100.0));
+                    progressCallback((int)(stream.Length / (double)response.Response.Size * 100.0));
                 }
             }
         }

@@ -493,7 +493,7 @@ namespace TalriZa.Services
 						// (PeakAdc − ADC). For example, PeakAdc 4000 and ADC 1000 give 11000 Ω, so
 						// conductance ≈ 9.09e-5. ADC equal to PeakAdc gives zero current and
 						// infinite resistance.
-						var current		= ((double) (progress.CalibrationEntry.Value.PeakAdc - rdEntry.ADCReading) * BatchEntry.AdcMultiplier) / BatchEntry.SenseResistance;
+						var current		= ((progress.CalibrationEntry.Value.PeakAdc - rdEntry.ADCReading) * BatchEntry.AdcMultiplier) / BatchEntry.SenseResistance;
 						var resistance	= (rdEntry.ADCReading * BatchEntry.AdcMultiplier) / current;
 						var conductance = 1 / resistance;
 

@@ -256,8 +256,8 @@ namespace TalriZa.Services
                                                   // UTF-16 and the trailing NUL padding is removed.
                                                   Name = Encoding.Unicode.GetString(x.Name.SelectMany(y => BitConverter.GetBytes(y)).ToArray()).Trim('\0'),
                                                   Icon = (x.BatchDataType & (int)MablethorpeBatchDescriptorBatchDataTypes.Categories) == (int)MablethorpeBatchDescriptorBatchDataTypes.SurfaceCleanliness ? IndexedType.SurfaceCleanlinessBatchFile.GetInfo().Icon : IndexedType.ConductivtyBatchFile.GetInfo().Icon,
-                                                  IndexedType = (int)(x.BatchDataType & (int)MablethorpeBatchDescriptorBatchDataTypes.Categories) == (int)MablethorpeBatchDescriptorBatchDataTypes.SurfaceCleanliness ? IndexedType.SurfaceCleanlinessBatchFile : IndexedType.ConductivtyBatchFile,
-                                                  BatchType = (int)(x.BatchDataType & (int)MablethorpeBatchDescriptorBatchDataTypes.Categories) == (int)MablethorpeBatchDescriptorBatchDataTypes.SurfaceCleanliness ? Gauge130MK2BatchBatchTypes.Cleanliness : Gauge130MK2BatchBatchTypes.Conductivity,
+                                                  IndexedType = (x.BatchDataType & (int)MablethorpeBatchDescriptorBatchDataTypes.Categories) == (int)MablethorpeBatchDescriptorBatchDataTypes.SurfaceCleanliness ? IndexedType.SurfaceCleanlinessBatchFile : IndexedType.ConductivtyBatchFile,
+                                                  BatchType = (x.BatchDataType & (int)MablethorpeBatchDescriptorBatchDataTypes.Categories) == (int)MablethorpeBatchDescriptorBatchDataTypes.SurfaceCleanliness ? Gauge130MK2BatchBatchTypes.Cleanliness : Gauge130MK2BatchBatchTypes.Conductivity,
                                                   FixedReadings = x.FixedBatchSize,
                                                   IsFixed = (x.BatchType & (int)MablethorpeBatchDescriptorBatchTypes.Fixed) != 0,
                                                   Slot = x.Batch,

@@ -183,7 +183,7 @@ namespace TalriZa.Services
 
                 if ((Gauge130MK2ReadingMode)entry.ReadingMode == Gauge130MK2ReadingMode.Scan && entry.MeasurementCount > 0)
                 {
-                    var count = Math.Min((int)entry.MeasurementCount, (item.Length - entrySize) / sizeof(float));
+                    var count = Math.Min(entry.MeasurementCount, (item.Length - entrySize) / sizeof(float));
                     var measurements = new float[count];
 
                     for (var i = 0; i < count; i++)
@@ -298,7 +298,7 @@ namespace TalriZa.Services
                 return false;
             }
 
-            var count = Math.Min((int)BitConverter.ToUInt16(data, 2), (data.Length - recordHeaderSize) / sizeof(float));
+            var count = Math.Min(BitConverter.ToUInt16(data, 2), (data.Length - recordHeaderSize) / sizeof(float));
             values = new float[count];
 
             for (var i = 0; i < count; i++)

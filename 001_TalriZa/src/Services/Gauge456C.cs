@@ -150,7 +150,7 @@ namespace TalriZa.Services
             // InvalidCastException here.
             foreach (GaugeSTM456Batch batch in batchRequest)
             {
-                var request = batch as GaugeSTM456Batch;
+                var request = batch;
 
                 string safeName = Path.Combine(
                     projectRelativePath,
@@ -343,7 +343,7 @@ namespace TalriZa.Services
                 // A head with no followers is listed unchanged.
                 if (batches[i].AutoBatchPreviousSlot == GaugeSTM456Batch.EmptySlot)
                 {
-                    validBatches.Add(batches[i] as GaugeSTM456Batch);
+                    validBatches.Add(batches[i]);
                     continue;
                 }
             }

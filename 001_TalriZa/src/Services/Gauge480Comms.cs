@@ -155,7 +155,7 @@ namespace TalriZa.Services
                 // index 0 (little-endian). For example, width 2 and value 0x1234 gives { 0x34,
                 // 0x12 }.
                 int i = type;
-                long v = (long)value;
+                long v = value;
                 // If the width is not one of the cases, the array keeps that length but stays all
                 // zero.
                 data = new byte[type];
@@ -376,7 +376,7 @@ namespace TalriZa.Services
                     }
                     else if ((uint)MablethorpeFormats.Float == format)
                     {
-                        _value = data.Length >= sizeof(float) ? (object)BitConverter.ToSingle(data, 0) : null;
+                        _value = data.Length >= sizeof(float) ? BitConverter.ToSingle(data, 0) : null;
                     }
                     else if ((uint)MablethorpeFormats.Text == format)
                     {

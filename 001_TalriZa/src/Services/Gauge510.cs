@@ -127,7 +127,6 @@ namespace TalriZa.Services
 			{
 				// create required batch
 				Batch batch =
-					(Batch)
 						_modelService.GetBatch<AdhesionBatch>(project,
 							System.IO.Path.Combine(projectRelativePath,
 								_modelService.GetNextAvailableBatchName<AdhesionBatch>(project, projectRelativePath, req.Name)),
@@ -527,7 +526,7 @@ namespace TalriZa.Services
 										{
 											if (!Double.IsNaN(points.Points[i].Log))
 											{
-												plotData.Add((float)points.Points[i].Log);
+												plotData.Add(points.Points[i].Log);
 												++plotReadingsCount;
 											}
 										}

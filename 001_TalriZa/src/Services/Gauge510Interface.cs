@@ -123,7 +123,7 @@ namespace TalriZa.Services
                 throw new Exception("Gauge sent no pull points");
             }
 
-            var count = Math.Min((int)BitConverter.ToUInt16(data, 2), (data.Length - 4) / sizeof(float));
+            var count = Math.Min(BitConverter.ToUInt16(data, 2), (data.Length - 4) / sizeof(float));
             var points = new PullPoint[count];
 
             for (var i = 0; i < count; i++)

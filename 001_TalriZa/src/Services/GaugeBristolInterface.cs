@@ -135,7 +135,7 @@ namespace TalriZa.Services
                     // and as tall as all heights together. The zero-image check above must come
                     // first because Max throws on an empty sequence.
                     long totalWidth = imageInfo.Max(x => (long)x.processedImageWidth);
-                    long totalHeight = imageInfo.Sum(x => (long)x.processedImageHeight);
+                    long totalHeight = imageInfo.Sum(x => x.processedImageHeight);
                     // A 4-byte-per-pixel bitmap must fit in an int-sized buffer. For example, a
                     // width of 1000 and total height of 1800 need 7,200,000 bytes.
                     if (totalWidth * totalHeight * 4 > int.MaxValue)
@@ -179,7 +179,7 @@ namespace TalriZa.Services
 
                         // Pixel coordinates are scaled to fractions of their own image. On a
                         // 400-wide image, x = 100 becomes 0.25.
-                        multiCollect.Areas[imageIndex].Readings.Add(new MultiCollectReading() { Placed = true, X = ((float)x / (float)imageInfo[imageIndex].processedImageWidth), Y = ((float)y / (float)imageInfo[imageIndex].processedImageHeight) });
+                        multiCollect.Areas[imageIndex].Readings.Add(new MultiCollectReading() { Placed = true, X = (x / (float)imageInfo[imageIndex].processedImageWidth), Y = (y / (float)imageInfo[imageIndex].processedImageHeight) });
                     }
 
                     //get actual image

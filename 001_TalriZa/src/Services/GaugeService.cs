@@ -64,7 +64,7 @@ namespace TalriZa.Services
                 // Removed from the list before disposal so observers never see a disposed gauge in
                 // Gauges.
                 Gauges.Remove(foundGauge);
-                ((IDisposable)foundGauge).Dispose();
+                foundGauge.Dispose();
               }
             }
           }

@@ -180,7 +180,7 @@ namespace TalriZa.Services
                 _lastChangeRequest = DateTime.Now;
                 return true;
             }
-            else if (((TimeSpan)(DateTime.Now - _lastChangeRequest)).TotalSeconds > ChangePollingSeconds || forceUpdate)
+            else if ((DateTime.Now - _lastChangeRequest).TotalSeconds > ChangePollingSeconds || forceUpdate)
             {
                 if (CheckIfRootFolderPresent(dbt))
                 {
@@ -230,7 +230,7 @@ namespace TalriZa.Services
             getRequest.MediaDownloader.ProgressChanged +=
                 (Google.Apis.Download.IDownloadProgress obj) =>
                 {
-                    progressCallback?.Invoke((int)(((double)obj.BytesDownloaded / (double)info.Size.Value) * 100.0));
+                    progressCallback?.Invoke((int)((obj.BytesDownloaded / (double)info.Size.Value) * 100.0));
 
                     // Throwing inside the progress handler is how a cancel is requested. The
                     // exception surfaces through progress.Exception and is rethrown below.
@@ -272,7 +272,7 @@ namespace TalriZa.Services
                         {
                             // Progress is a share of the local file length, for example 1,024,000
                             // of 2,048,000 bytes gives 50.
-                            progressCallback?.Invoke((int)(((double)obj.BytesSent / (double)fileSize) * 100.0));
+                            progressCallback?.Invoke((int)((obj.BytesSent / (double)fileSize) * 100.0));
 
                             if (IsCancelled)
                                 throw new Exception("Upload cancelled");
@@ -301,7 +301,7 @@ namespace TalriZa.Services
                     request.ProgressChanged +=
                         (Google.Apis.Upload.IUploadProgress obj) =>
                         {
-                            progressCallback?.Invoke((int)(((double)obj.BytesSent / (double)fileSize) * 100.0));
+                            progressCallback?.Invoke((int)((obj.BytesSent / (double)fileSize) * 100.0));
 
                             if (IsCancelled)
                                 throw new Exception("Upload cancelled");

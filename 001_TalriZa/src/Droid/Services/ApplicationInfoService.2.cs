@@ -392,8 +392,8 @@ namespace TalriZa.Droid.Services
             {
                 // A recycled row is reused when offered, otherwise a stock one-line item is
                 // inflated.
-                var view = (convertView ?? _context.LayoutInflater.Inflate(
-                           Android.Resource.Layout.SimpleListItem1, null)) as Android.Views.View;
+                var view = convertView ?? _context.LayoutInflater.Inflate(
+                           Android.Resource.Layout.SimpleListItem1, null);
 
                 view.FindViewById<TextView>(Android.Resource.Id.Text1).Text = _devices[position].Name;
                 return view;
