@@ -1,4 +1,4 @@
-// The Styleable arrays that Resource.2.Designer.cs assigns (aapt declares them from the app's
+// The Styleable arrays that Resource.Styleable.Designer.cs assigns (aapt declares them from the app's
 // resources and those of the libraries it uses).
 namespace TalriZa.Droid
 {
