@@ -5,8 +5,8 @@ namespace TalriZa.Pages
 {
     /// <summary>
     /// The batches of a project folder, grouped by kind (BatchesPage.xaml); each batch row comes
-    /// from LoadDataTemplate (BatchesPage.2.xaml.cs), whose commands reach the page model through
-    /// the list.
+    /// from LoadDataTemplate (BatchesPage.BatchRowTemplate.cs), whose commands reach the page
+    /// model through the list.
     /// </summary>
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BatchesPage : FreshBasePage

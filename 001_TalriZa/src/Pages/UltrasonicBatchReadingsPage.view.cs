@@ -7,8 +7,8 @@ namespace TalriZa.Pages
 {
     /// <summary>
     /// What the page's own InitializeComponent (UltrasonicBatchReadingsPage.xaml.cs) takes from its
-    /// other parts: the templates (statistics in .2, sheet cells in .3, reading rows in
-    /// .xaml.sg.cs), the light or dark look and its texts.
+    /// other parts: the templates (statistics in .StatisticsTemplates.cs, sheet cells in
+    /// .SheetCellTemplates.cs, reading rows in .xaml.sg.cs), the light or dark look and its texts.
     /// </summary>
     public partial class UltrasonicBatchReadingsPage
     {
