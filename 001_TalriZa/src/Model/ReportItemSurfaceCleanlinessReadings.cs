@@ -674,7 +674,7 @@ namespace TalriZa.Model
                                                 // must be called to setup axis
                                                 ((IPlotModel)heatMap).Update(true);
 
-                                                ((IPlotModel)heatMap).Render((IRenderContext)gr, w, h);
+                                                ((IPlotModel)heatMap).Render(gr, w, h);
                                             }
                                             finally
                                             {
@@ -723,7 +723,7 @@ namespace TalriZa.Model
 
                                                 // must be called to setup axis
                                                 ((IPlotModel)plotModel).Update(true);
-                                                ((IPlotModel)plotModel).Render((IRenderContext)gr, w, h);
+                                                ((IPlotModel)plotModel).Render(gr, w, h);
                                             }
                                             finally
                                             {
@@ -738,11 +738,8 @@ namespace TalriZa.Model
                                             float percent = cr.Height / 10;
                                             cr.Inflate(new SizeF(-percent, -percent));
 
-                                            // The literal 480 here matches PointsChartWidth, so
-                                            // all three charts are laid out on the same canvas
-                                            // width.
-                                            double w = 480;
-                                            double h = 480 * (cr.Height / cr.Width);
+                                            double w = PointsChartWidth;
+                                            double h = PointsChartWidth * (cr.Height / cr.Width);
 
                                             gr.SetViewport(
                                                 this.MMToPoints(cr.Left),
@@ -758,7 +755,7 @@ namespace TalriZa.Model
 
                                                 // must be called to setup axis
                                                 ((IPlotModel)plotModel).Update(true);
-                                                ((IPlotModel)plotModel).Render((IRenderContext)gr, 480, 480 * (cr.Height / cr.Width));
+                                                ((IPlotModel)plotModel).Render(gr, PointsChartWidth, PointsChartWidth * (cr.Height / cr.Width));
                                             }
                                             finally
                                             {

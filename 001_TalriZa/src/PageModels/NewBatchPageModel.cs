@@ -384,7 +384,7 @@ namespace TalriZa.PageModels
             {
                 return NumberOfColumns != null && NumberOfRows != null
                     ? NumberOfColumns * NumberOfRows
-                    : (int?)null;
+                    : null;
             }
         }
 

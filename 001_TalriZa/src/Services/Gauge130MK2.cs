@@ -256,8 +256,8 @@ namespace TalriZa.Services
                                                   // UTF-16 and the trailing NUL padding is removed.
                                                   Name = Encoding.Unicode.GetString(x.Name.SelectMany(y => BitConverter.GetBytes(y)).ToArray()).Trim('\0'),
                                                   Icon = (x.BatchDataType & (int)MablethorpeBatchDescriptorBatchDataTypes.Categories) == (int)MablethorpeBatchDescriptorBatchDataTypes.SurfaceCleanliness ? IndexedType.SurfaceCleanlinessBatchFile.GetInfo().Icon : IndexedType.ConductivtyBatchFile.GetInfo().Icon,
-                                                  IndexedType = (int)(x.BatchDataType & (int)MablethorpeBatchDescriptorBatchDataTypes.Categories) == (int)MablethorpeBatchDescriptorBatchDataTypes.SurfaceCleanliness ? IndexedType.SurfaceCleanlinessBatchFile : IndexedType.ConductivtyBatchFile,
-                                                  BatchType = (int)(x.BatchDataType & (int)MablethorpeBatchDescriptorBatchDataTypes.Categories) == (int)MablethorpeBatchDescriptorBatchDataTypes.SurfaceCleanliness ? Gauge130MK2BatchBatchTypes.Cleanliness : Gauge130MK2BatchBatchTypes.Conductivity,
+                                                  IndexedType = (x.BatchDataType & (int)MablethorpeBatchDescriptorBatchDataTypes.Categories) == (int)MablethorpeBatchDescriptorBatchDataTypes.SurfaceCleanliness ? IndexedType.SurfaceCleanlinessBatchFile : IndexedType.ConductivtyBatchFile,
+                                                  BatchType = (x.BatchDataType & (int)MablethorpeBatchDescriptorBatchDataTypes.Categories) == (int)MablethorpeBatchDescriptorBatchDataTypes.SurfaceCleanliness ? Gauge130MK2BatchBatchTypes.Cleanliness : Gauge130MK2BatchBatchTypes.Conductivity,
                                                   FixedReadings = x.FixedBatchSize,
                                                   IsFixed = (x.BatchType & (int)MablethorpeBatchDescriptorBatchTypes.Fixed) != 0,
                                                   Slot = x.Batch,
@@ -272,7 +272,7 @@ namespace TalriZa.Services
             // own; they are only reached by walking their chain.
             for (int i = 0; i < batches.Count; i++)
             {
-                if (batches[i].AutoBatchPreviousSlot == 0xFFFF && batches.Find(x => x.AutoBatchPreviousSlot == batches[i].Slot) != null)
+                if (batches[i].AutoBatchPreviousSlot == Gauge130MK2Batch.EmptySlot && batches.Find(x => x.AutoBatchPreviousSlot == batches[i].Slot) != null)
                 {
                     // The set gets Slot -1 and the head's name minus its last two characters. Its
                     // sub-batches are listed in chain order, starting with the head.
@@ -297,7 +297,7 @@ namespace TalriZa.Services
                     }
                     returnList.Add(subBatchSet);
                 }
-                else if (batches[i].AutoBatchPreviousSlot == 0xFFFF)
+                else if (batches[i].AutoBatchPreviousSlot == Gauge130MK2Batch.EmptySlot)
                     returnList.Add(batches[i]);
             }
 

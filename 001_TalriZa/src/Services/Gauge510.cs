@@ -127,7 +127,6 @@ namespace TalriZa.Services
 			{
 				// create required batch
 				Batch batch =
-					(Batch)
 						_modelService.GetBatch<AdhesionBatch>(project,
 							System.IO.Path.Combine(projectRelativePath,
 								_modelService.GetNextAvailableBatchName<AdhesionBatch>(project, projectRelativePath, req.Name)),
@@ -258,7 +257,7 @@ namespace TalriZa.Services
 				// A batch whose previous slot is 0xFFFF heads a chain. If another batch names its
 				// slot as previous, the head and its successors are bundled into one parent.
 				// Batches with any other previous slot only appear through such a chain.
-				if (batches[i].AutoBatchPreviousSlot == 0xFFFF && batches.Find(x => x.AutoBatchPreviousSlot == batches[i].Slot) != null)
+				if (batches[i].AutoBatchPreviousSlot == Gauge510Batch.EmptySlot && batches.Find(x => x.AutoBatchPreviousSlot == batches[i].Slot) != null)
 				{
 					// create batch
 					Gauge510Batch abp = new Gauge510Batch
@@ -285,7 +284,7 @@ namespace TalriZa.Services
 
 					result.Add(abp);
 				}
-				else if (batches[i].AutoBatchPreviousSlot == 0xFFFF)
+				else if (batches[i].AutoBatchPreviousSlot == Gauge510Batch.EmptySlot)
 				{
 					result.Add(batches[i]);
 				}
@@ -533,7 +532,7 @@ namespace TalriZa.Services
 										{
 											if (!Double.IsNaN(points.Points[i].Log))
 											{
-												plotData.Add((float)points.Points[i].Log);
+												plotData.Add(points.Points[i].Log);
 												++plotReadingsCount;
 											}
 										}

@@ -1,117 +1,203 @@
+using TalriZa.Helpers;
+using TalriZa.Model;
+using Galtadex.Mobile;
 using System;
 using System.Collections.Generic;
-using TalriZa.Model;
-using TalriZa.PageModels;
-using System.Linq;
-using static TalriZa.Services.Gauge7410Interface;
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Threading.Tasks;
+using Xamarin.Forms;
 
 namespace TalriZa.Services
 {
-    /// <summary>
-    /// One live moisture reading from the 7410, always a single value and always marked as a
-    /// preview.
-    /// </summary>
-    public class Gauge7410LiveReading : ILiveReadingMessageParams
-    {
-        public Gauge7410LiveReading(DateTime measuredTime, Galtadex7410GaugeLiveReadingItem reading)
-        {
-            MeasuredTime = measuredTime;
-            Values = new double[] { reading.Value };
-            IsPreview = true;
-        }
+	/// <summary>
+	/// Streams live readings only. The batch members do nothing and GetBatches always returns an
+	/// empty list.
+	/// </summary>
+	public class Gauge7410 : IGauge
+	{
+		private const int CancelLiveReadingTimeout = 3000;
 
-        public bool IsPreview { get; }
-        public DateTime MeasuredTime { get; }
-        public string Side { get; }
-        public double[] Values { get; }
+		private IBluetoothDeviceInfo _device;
+		private IGaugeType _gaugeType;
+		private Gauge7410Interface _interface;
+		private Task _liveReadingTask;
+		private IModelService _modelService;
+		private CancellationTokenSource _ts;
 
-        /// <summary>
-        /// The array has one slot per value, but only the first min(values, columns) are filled, so
-        /// a batch with no columns returns a one-element array holding null.
-        /// </summary>
-        public IList<LiveReadingItem> GetReadings(SystemUnits units, Batch batch)
-        {
-            var items = new LiveReadingItem[Values.Length];
-            for (int i = 0; i < Math.Min(Values.Length, batch.ColumnCount); i++)
-            {
-                var column = batch.GetColumn(i);
-                var baseUnits = column.GetUnits();
-                items[i] = new LiveReadingItem(i, column.Name, baseUnits.ToDisplayString(Values[i]), baseUnits.ToDisplayStringWithUnit(Values[i]), batch.OutsideLimitForHighlight(i, Values[i]).ToReadingStatus());
-            }
-            return items;
-        }
+		public Gauge7410(IModelService modelService, IBluetoothSession session, IBluetoothDeviceInfo device, IGaugeType gaugeType)
+		{
+			_interface = new Gauge7410Interface(session);
+			_device = device;
+			_gaugeType = gaugeType;
+			_modelService = modelService;
+			// Polling starts as soon as the gauge is constructed, so readings can be sent before
+			// any screen subscribes.
+			StartLiveReading();
+		}
 
-        /// <summary>
-        /// Readings are stored only in concrete moisture batches; any other batch is ignored. The
-        /// return value is always 0, whatever was saved.
-        /// </summary>
-        public int SaveToBatch(Batch batch, int readingNumber = -1)
-        {
-            if (batch is ConcreteMoistureBatch cmBatch)
-            {
-                var newReading = cmBatch.AddReading(MeasuredTime, Values, BatchReadingFlags.IncludeInStats, Longitude, Latitude, "", readingNumber, true);
-                // Column data is refreshed from the new reading so the batch stays in step with
-                // what was just added.
-                cmBatch.UpdateColumnsForReading(newReading);
-            }
-            return 0;
-        }
+		~Gauge7410()
+		{
+			Dispose(false);
+		}
 
-        /// <summary>
-        /// NaN marks a reading with no position; it stays NaN until SetPosition is called.
-        /// </summary>
-        public double Latitude { get; private set; } = double.NaN;
-        public double Longitude { get; private set; } = double.NaN;
+		public event PropertyChangedEventHandler PropertyChanged;
 
-        public void SetPosition(double longitude, double latitude)
-        {
-            Longitude = longitude;
-            Latitude = latitude;
-        }
+		public IBluetoothDeviceInfo BluetoothDevice
+		{
+			get
+			{
+				return _device;
+			}
+		}
 
+		public IGaugeType GaugeType
+		{
+			get
+			{
+				return _gaugeType;
+			}
+		}
 
-        public bool SupportsBatch(Batch batch)
-        {
-            return batch is ConcreteMoistureBatch;
-        }
-    }
+		public string SerialNumber
+		{
+			get
+			{
+				// The first six characters are dropped, so "-CME5 12345" gives "12345". Any other
+				// description gives an empty serial.
+				if (_device.Description.StartsWith("-CME5", StringComparison.OrdinalIgnoreCase) && _device.Description.Length > 6)
+				{
+					return _device.Description.Substring(6);
+				}
+				return "";
+			}
+		}
 
-    public class GaugeType7410 : IGaugeType
-    {
-        public GaugeType7410()
-        {
-        }
+		public bool SupportsBatching
+		{
+			get
+			{
+				return false;
+			}
+		}
 
-        public string Description => "Galtadex 7410";
+		public bool SupportsLiveReading
+		{
+			get
+			{
+				return true;
+			}
+		}
 
-        public string Icon => "Gauge7410.png";
+		public void Dispose()
+		{
+			Dispose(true);
+			GC.SuppressFinalize(this);
+		}
 
-        public IList<Type> SupportedLiveBatches => new[] { typeof(ConcreteMoistureBatch) };
+		public void DownloadBatchesTo(IReadOnlyList<IGaugeBatch> batchRequest, Project project, string projectRelativePath)
+		{
+		}
 
-        public bool IsGauge(string description, uint manufacturerId)
-        {
-            // Either the advertised name prefix or the manufacturer id is enough to claim the
-            // device.
-            if (description.StartsWith("-CME5", StringComparison.InvariantCulture))
-                return true;
+		public void EndBatching()
+		{
+		}
 
-            if (manufacturerId == 1450)
-                return true;
+		public List<IGaugeBatch> GetBatches()
+		{
+			return new List<IGaugeBatch>();
+		}
 
-            return false;
-        }
+		public void StartBatching()
+		{
+		}
 
-        public string GetCustomDescription(string description)
-        {
-            // Keeps whatever follows the first six characters of the advertised name, for example
-            // "-CME5 1234" becomes "Galtadex 7410 1234"; names of six characters or fewer give the
-            // plain description.
-            return description.Length > 6 ? Description + " " + description.Substring(6) : Description;
-        }
+		protected void RaisePropertyChanged([CallerMemberName] string propertyName = null)
+		{
+			// take a copy to prevent thread issues
+			PropertyChangedEventHandler handler = PropertyChanged;
+			if (handler != null)
+			{
+				handler(this, new PropertyChangedEventArgs(propertyName));
+			}
+		}
 
-        public IGauge Open(IBluetoothService bluetoothService, IModelService modelService, IBluetoothDeviceInfo device, ICollectTemplateService collectTemplateService)
-        {
-            return new Gauge7410(modelService, bluetoothService.Connect(device), device, this);
-        }
-    }
+		private void Dispose(bool disposing)
+		{
+			if (disposing)
+			{
+				// get rid of managed resources
+				EndLiveReading();
+				if (_interface != null)
+				{
+					_interface.Dispose();
+					_interface = null;
+				}
+			}
+		}
+
+		private void EndLiveReading()
+		{
+			if (_ts != null && _liveReadingTask != null)
+			{
+				_ts.Cancel();
+				try
+				{
+					// give it a small amount of time to land
+					// let it timeout after 3 seconds to prevent any lockups
+					_liveReadingTask.Wait(CancelLiveReadingTimeout);
+				}
+				catch
+				{
+				}
+				_liveReadingTask = null;
+				_ts = null;
+			}
+		}
+
+		private void StartLiveReading()
+		{
+			_ts = new CancellationTokenSource();
+			CancellationToken ct = _ts.Token;
+			_liveReadingTask = Task.Factory.StartNew(() =>
+			{
+				// After an exception, the outer loop logs it, clears queued packets and resumes
+				// polling.
+				while (!_ts.IsCancellationRequested)
+				{
+					try
+					{
+						Device.BeginInvokeOnMainThread(() =>
+						{
+							RaisePropertyChanged("SupportsBatching");
+							RaisePropertyChanged("SupportsLiveReading");
+						});
+						// clear the live readings
+						_interface.ClearLiveReadings();
+						// read them
+						while (!_ts.IsCancellationRequested)
+						{
+							Gauge7410Interface.Galtadex7410GaugeLiveReadingItem item = _interface.GetLiveReading();
+							if (item != null)
+							{
+								var scanReading = new Gauge7410LiveReading(DateTime.Now, item);
+								Device.BeginInvokeOnMainThread(() =>
+								{
+									MessagingCenterHelper.Send<TalriZa.PageModels.ILiveReadingMessageParams>(this, "LiveReadingMessage", scanReading);
+								});
+							}
+
+							// At most one packet is taken per 100 ms pass.
+							Thread.Sleep(100);
+						}
+					}
+					catch (Exception ex)
+					{
+						LogHelper.Log(ex.ToString());
+					}
+				}
+			}, ct, TaskCreationOptions.LongRunning, TaskScheduler.Default);
+		}
+	}
 }

@@ -8,7 +8,7 @@ namespace TalriZa.Pages
 {
     public partial class GaugePopupPage : FreshBasePopupPage
     {
-        private sealed partial class lv
+        private sealed partial class GaugeCardTemplate
         {
             internal object[] parentValues;
             internal GaugePopupPage root;
@@ -212,7 +212,7 @@ namespace TalriZa.Pages
             /// </summary>
             private static string Translate(string key)
             {
-                return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+                return (string)new TranslateExtension { Text = key }.ProvideValue(null);
             }
         }
     }
