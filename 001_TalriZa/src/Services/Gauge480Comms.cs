@@ -374,7 +374,7 @@ namespace TalriZa.Services
                         if (data.Length < itemCount) _value = null;
                         else if (1 == itemCount) _value = data[0];
                         else if (2 == itemCount) _value = (short)((data[0] & 0xff) + ((data[1] & 0xff) << 8));
-                        else if (4 == itemCount) _value = (int)((data[0] & 0xff) + ((data[1] & 0xff) << 8) + ((data[2] & 0xff) << 16) + ((data[3] & 0xff) << 24));
+                        else if (4 == itemCount) _value = (data[0] & 0xff) + ((data[1] & 0xff) << 8) + ((data[2] & 0xff) << 16) + ((data[3] & 0xff) << 24);
                         else if (8 == itemCount) _value = BitConverter.ToInt64(data, 0);
                     }
                     else if ((uint)MablethorpeFormats.Float == format)
