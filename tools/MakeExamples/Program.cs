@@ -33,7 +33,7 @@ namespace TalriZa.Tools
             for (var i = 0; i < 200 && !File.Exists(index); i++)
                 await Task.Delay(50);
 
-            var assets = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../001_TalriZa/src/Droid/Assets"));
+            var assets = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../TalriZa/src/Droid/Assets"));
             Directory.CreateDirectory(assets);
             var root = await Device.InvokeOnMainThreadAsync(MakeProject);
             Zip(root, "Data/Example Project", Path.Combine(assets, "Examples.zip"));
