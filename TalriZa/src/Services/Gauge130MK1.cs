@@ -293,10 +293,7 @@ namespace TalriZa.Services
 		{
 			// Live reading must stop before relinking, since it shares the same interface and
 			// link, which it closes when it ends.
-			var liveReadingTask = _liveReadingTask;
-			EndLiveReading ();
-			try { liveReadingTask?.Wait (); }
-			catch { }
+			EndLiveReading (Timeout.Infinite);
 			_interface.Link ();
 			_interface.EnableBatching ();
 		}
@@ -338,17 +335,17 @@ namespace TalriZa.Services
 		}
 
 		// ------------------------------------------------------------------------
-		void EndLiveReading ()
+		void EndLiveReading (int timeout = CancelLiveReadingTimeout)
 		{
-			// Waits at most 3 s for the polling task. Its exceptions are ignored, and the fields
-			// are cleared even if it has not finished.
+			// Waits at most timeout (3 s unless told otherwise) for the polling task. Its exceptions
+			// are ignored, and the fields are cleared even if it has not finished.
 			if (_ts != null && _liveReadingTask != null)
 			{
 				_ts.Cancel ();
 
 				try
 				{
-					_liveReadingTask.Wait (CancelLiveReadingTimeout);
+					_liveReadingTask.Wait (timeout);
 				}
 				catch
 				{

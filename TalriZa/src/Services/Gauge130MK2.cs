@@ -24,8 +24,8 @@ namespace TalriZa.Services
     public class Gauge130MK2 : IGauge, INotifyPropertyChanged, IDisposable
     {
         /// <summary>
-        /// Milliseconds EndLiveReading waits for the live loop to stop. After that it carries on
-        /// whether or not the loop has finished.
+        /// Milliseconds EndLiveReading waits for the live loop to stop, unless it is told to wait for
+        /// the end. After that it carries on whether or not the loop has finished.
         /// </summary>
         const int CancelLiveReadingTimeout = 3000;
         private Gauge130MK2Builds _build = Gauge130MK2Builds.Unknown;
@@ -330,10 +330,7 @@ namespace TalriZa.Services
         public void StartBatching()
         {
             // The live loop must stop first, since it holds the link and closes it when it exits.
-            var liveReadingTask = _liveReadingTask;
-            EndLiveReading();
-            try { liveReadingTask?.Wait(); }
-            catch { }
+            EndLiveReading(Timeout.Infinite);
             _interface.Link();
             _interface.EnableBatching();
         }
@@ -367,7 +364,7 @@ namespace TalriZa.Services
             MessagingCenterHelper.Unsubscribe<Gauge130MK2Setup>(this, "SetupGaugeMessage");
         }
 
-        void EndLiveReading()
+        void EndLiveReading(int timeout = CancelLiveReadingTimeout)
         {
             // This does nothing unless a loop was started. Wait errors are ignored and the fields
             // are cleared even if the wait timed out.
@@ -376,7 +373,7 @@ namespace TalriZa.Services
 
                 _ts.Cancel();
 
-                try { _liveReadingTask.Wait(CancelLiveReadingTimeout); }
+                try { _liveReadingTask.Wait(timeout); }
                 catch { }
                 _liveReadingTask = null;
                 _ts = null;

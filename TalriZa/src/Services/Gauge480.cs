@@ -268,10 +268,7 @@ namespace TalriZa.Services
         {
             // The live-reading task holds the link and closes it when it ends, so it must stop
             // before the link is opened for batching.
-            var liveReadingTask = _liveReadingTask;
-            EndLiveReading();
-            try { liveReadingTask?.Wait(); }
-            catch { }
+            EndLiveReading(Timeout.Infinite);
             _interface.Link();
             _interface.EnableBatching();
         }
@@ -299,14 +296,14 @@ namespace TalriZa.Services
             }
         }
 
-        private void EndLiveReading()
+        private void EndLiveReading(int timeout = CancelLiveReadingTimeout)
         {
             if (_ts != null && _liveReadingTask != null)
             {
                 _ts.Cancel();
-                // Waits at most 3 s, and any fault from the task is ignored. The fields are
-                // cleared even if the task has not yet ended.
-                try { _liveReadingTask.Wait(CancelLiveReadingTimeout); }
+                // Waits at most timeout (3 s unless told otherwise); any fault from the task is
+                // ignored. The fields are cleared even if the task has not yet ended.
+                try { _liveReadingTask.Wait(timeout); }
                 catch { }
                 _liveReadingTask = null;
                 _ts = null;

@@ -253,10 +253,7 @@ namespace TalriZa.Services
             // Live readings and batch connections are exclusive on the Gauge500 (unlike other fine
             // coating gauges), it's one or the other for now. The live task closes the link when
             // it ends, so it must have ended before the link is opened for batching.
-            var liveReadingTask = _liveReadingTask;
-            EndLiveReading();
-            try { liveReadingTask?.Wait(); }
-            catch { }
+            EndLiveReading(Timeout.Infinite);
             
             // Begin the batch process
             _interface.Link();
@@ -284,10 +281,10 @@ namespace TalriZa.Services
         }
 
         /// <summary>
-        /// The wait is bounded by CancelLiveReadingTimeout. Any exception from the task is
-        /// swallowed here, since it was already logged.
+        /// The wait is bounded by timeout (CancelLiveReadingTimeout unless told otherwise). Any
+        /// exception from the task is swallowed here, since it was already logged.
         /// </summary>
-        private void EndLiveReading()
+        private void EndLiveReading(int timeout = CancelLiveReadingTimeout)
         {
             // Both fields are cleared afterwards, so a second call (for example Dispose after
             // StartBatching) does nothing.
@@ -296,7 +293,7 @@ namespace TalriZa.Services
                 _ts.Cancel();
                 try
                 {
-                    _liveReadingTask.Wait(CancelLiveReadingTimeout);
+                    _liveReadingTask.Wait(timeout);
                 }
                 catch
                 {

@@ -323,10 +323,7 @@ namespace TalriZa.Services
 		{
 			// shut down any live readings; the live task closes the link when it ends, so it
 			// must have ended before the link is opened for batching
-			var liveReadingTask = _liveReadingTask;
-			EndLiveReading();
-			try { liveReadingTask?.Wait(); }
-			catch { }
+			EndLiveReading(Timeout.Infinite);
 			// open interface
 			_interface.Link();
 			// enable batching
@@ -362,7 +359,7 @@ namespace TalriZa.Services
 			MessagingCenterHelper.Unsubscribe(this, "AbandonAdhesionMeasurementMessage");
 		}
 
-		private void EndLiveReading()
+		private void EndLiveReading(int timeout = CancelLiveReadingTimeout)
 		{
 			// shut down live reading
 			if (_ts != null && _liveReadingTask != null)
@@ -370,9 +367,9 @@ namespace TalriZa.Services
 				_ts.Cancel();
 				try
 				{
-					// Waits at most 3 seconds. Any exception from the task is ignored, and the
-					// fields are cleared whether or not it has finished.
-					_liveReadingTask.Wait(CancelLiveReadingTimeout);
+					// Waits at most timeout (3 seconds unless told otherwise). Any exception from the
+					// task is ignored, and the fields are cleared whether or not it has finished.
+					_liveReadingTask.Wait(timeout);
 				}
 				catch { }
 				_liveReadingTask = null;

@@ -311,10 +311,7 @@ namespace TalriZa.Services
         {
             // The live task closes the link when it ends, so it must have ended before the link
             // is opened for batching.
-            var liveReadingTask = _liveReadingTask;
-            EndLiveReading();
-            try { liveReadingTask?.Wait(); }
-            catch { }
+            EndLiveReading(Timeout.Infinite);
             _interface.Link();
             _interface.EnableBatching();
         }
@@ -338,7 +335,7 @@ namespace TalriZa.Services
             }
         }
 
-        private void EndLiveReading()
+        private void EndLiveReading(int timeout = CancelLiveReadingTimeout)
         {
             if (_ts != null && _liveReadingTask != null)
             {
@@ -346,7 +343,7 @@ namespace TalriZa.Services
 
                 try
                 {
-                    _liveReadingTask.Wait(CancelLiveReadingTimeout);
+                    _liveReadingTask.Wait(timeout);
                 }
                 catch
                 {
