@@ -359,14 +359,7 @@ namespace TalriZa.Services
 
             lock (this)
             {
-                while (true)
-                {
-                    _syncing = true;
-                    Thread.MemoryBarrier();
-                    if (!this._blocked) break;
-                    _syncing = false;
-                    Thread.Sleep(1);
-                }
+                WaitUntilNotBlocked();
                 try
                 {
                     result = (Activator.CreateInstance(syncType) as BatchSync).Sync(item, createifNotExist, fullRefresh, canSave, (int)flags);
@@ -393,14 +386,7 @@ namespace TalriZa.Services
 
             lock (this)
             {
-                while (true)
-                {
-                    _syncing = true;
-                    Thread.MemoryBarrier();
-                    if (!this._blocked) break;
-                    _syncing = false;
-                    Thread.Sleep(1);
-                }
+                WaitUntilNotBlocked();
                 try
                 {
                     result = new V().Sync(item, createifNotExist, fullRefresh, canSave);
@@ -425,6 +411,23 @@ namespace TalriZa.Services
         /// Pause sets _blocked before waiting on _syncing. Pause itself takes no lock, so a sync
         /// that has already passed the _blocked check is allowed to finish first.
         /// </summary>
+        /// <summary>
+        /// Waits while Pause blocks reads and writes, and marks one as running. _syncing is set before
+        /// _blocked is read, as Pause sets _blocked before it reads _syncing, so the two never pass
+        /// each other.
+        /// </summary>
+        private void WaitUntilNotBlocked()
+        {
+            while (true)
+            {
+                _syncing = true;
+                Thread.MemoryBarrier();
+                if (!this._blocked) break;
+                _syncing = false;
+                Thread.Sleep(1);
+            }
+        }
+
         public void Pause()
         {
             _blocked = true;
