@@ -169,5 +169,21 @@ namespace TalriZa.Tests
             Assert.Contains("12000", text);
             Assert.Contains(batch.UpdatedDate.SafeToShortDateString(), text);
         });
+
+        /// <summary>
+        /// A printed report crosses the chosen option of a radio group in its check colour.
+        /// </summary>
+        [Fact]
+        public Task PrintedReportCrossesTheChosenRadioOption() => MainThread.Run(async () =>
+        {
+            var page = new ReportPage(new CustomReport());
+            new ReportItemRadioButton(page) { Rectangle = new RectangleF(20, 20, 10, 10), FieldName = "Finish", Value = "Gloss", CheckColor = XmlColor.FromRgb(255, 0, 0) }.Checked = true;
+            var pdf = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".pdf");
+
+            await Service<IReportService>().GenerateCustomReport(page.ParentReport, pdf);
+
+            using (var document = UglyToad.PdfPig.PdfDocument.Open(pdf))
+                Assert.Contains(document.GetPage(1).ExperimentalAccess.Paths, p => p.IsStroked && p.StrokeColor?.ToRGBValues() == (1, 0, 0));
+        });
     }
 }

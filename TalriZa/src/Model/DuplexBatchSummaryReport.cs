@@ -136,9 +136,8 @@ namespace TalriZa.Model
                     calibration.AddRow(AppResources.ThickFoil, units.ToDisplayStringWithUnit(cal[i].ThickFoil));
                     calibration.AddRow(AppResources.ThinFoil, units.ToDisplayStringWithUnit(cal[i].ThinFoil));
                     if (Batch.HasOffset) {
-                        // The offset row comes from GetAltOffsetValue(0) for either side and is
-                        // added once for each enabled side.
-                        calibration.AddRow(AppResources.CalibratedDate, Batch.GetAltOffsetValue(0).ToString());
+                        // Each enabled side adds its own offset row.
+                        calibration.AddRow(AppResources.Offset, Batch.GetAltOffsetValue(i).ToString());
                     }
                 }
             }

@@ -13,13 +13,13 @@ namespace TalriZa.Model
         public ReflectanceUnits(BaseUnit displayUnit)
             : base(displayUnit)
         {
-            // Storage and display both use GlossUnit here, matching GetDisplayUnits.
-            StoreUnit = new GlossUnit();
+            // Storage is always in reflectance units, whatever display unit is passed in.
+            StoreUnit = new ReflectanceUnit();
         }
 
         public override List<Type> GetDisplayUnits()
         {
-            return new List<Type>() { typeof(GlossUnit) };
+            return new List<Type>() { typeof(ReflectanceUnit) };
         }
     }
 }

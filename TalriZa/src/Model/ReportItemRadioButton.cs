@@ -61,9 +61,9 @@ namespace TalriZa.Model
         {
             base.Draw(gr);
             RectangleF dr = ReportItemBase.GetNormalizedRectangle(Rectangle);
-            // Outside design mode only the editable area is filled, and the check cross is drawn
-            // only in design mode.
-            if (Parent.ParentReport.ViewMode != ViewModes.Designing)
+            // While the report is filled in only the editable area is filled; the check cross is
+            // drawn in the other modes.
+            if (Parent.ParentReport.ViewMode == ViewModes.Viewing)
             {
                 gr.FillRectangle(dr.ToOxyRect(), ReportItemBase.EditableColor);
                 return;

@@ -122,6 +122,10 @@ namespace TalriZa.PageModels
                                 if (save)
                                 {
                                     ShowBusy = true;
+                                    // The report is written to a temporary file first, so a
+                                    // failed write leaves the existing report in place.
+                                    var savedReportFilename = Path.Combine(_applicationInfoService.TemporaryRoot, "Report" + IndexedType.EdfFile.GetInfo().Extension);
+                                    await _reportService.SaveCustomReport(_report, savedReportFilename);
                                     // Saving an existing report deletes the file under its
                                     // original name and reindexes it, which also covers renames.
                                     if (!IsNew)
@@ -130,9 +134,9 @@ namespace TalriZa.PageModels
                                         File.Delete(Path.Combine(_indexingService.IndexedRoot, source));
                                         _indexingService.UpdateFile(source);
                                     }
-                                    // The delete happens before this write, so an unchanged name
+                                    // The delete happens before this move, so an unchanged name
                                     // still ends with one file.
-                                    await _reportService.SaveCustomReport(_report, Path.Combine(_indexingService.IndexedRoot, temporaryReportFilename));
+                                    File.Move(savedReportFilename, Path.Combine(_indexingService.IndexedRoot, temporaryReportFilename), true);
                                     // Reindexing makes the saved report appear in the project
                                     // listings.
                                     _indexingService.UpdateFile(temporaryReportFilename);
